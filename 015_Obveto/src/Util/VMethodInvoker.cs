@@ -1,0 +1,7 @@
+namespace Obveto.Util
+{
+	/// <summary>
+	/// Simple void-returning, parameterless delegate.
+	/// </summary>
+	public delegate void VMethodInvoker();
+}

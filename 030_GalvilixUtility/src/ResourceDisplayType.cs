@@ -1,0 +1,22 @@
+namespace Galvilix.Utility
+{
+	/// <summary>
+	/// This enumeration defines the different types of potential 
+	/// network items that are available to be discovered.
+	/// </summary>
+	public enum ResourceDisplayType
+	{ 
+		RESOURCEDISPLAYTYPE_GENERIC		=0, 
+		RESOURCEDISPLAYTYPE_DOMAIN		=1, 
+		RESOURCEDISPLAYTYPE_SERVER		=2, 
+		RESOURCEDISPLAYTYPE_SHARE		=3, 
+		RESOURCEDISPLAYTYPE_FILE		=4, 
+		RESOURCEDISPLAYTYPE_GROUP		=5, 
+		RESOURCEDISPLAYTYPE_NETWORK		=6, 
+		RESOURCEDISPLAYTYPE_ROOT		=7, 
+		RESOURCEDISPLAYTYPE_SHAREADMIN	=8, 
+		RESOURCEDISPLAYTYPE_DIRECTORY	=9,
+		RESOURCEDISPLAYTYPE_TREE		=10,
+		RESOURCEDISPLAYTYPE_NDSCONTAINER=11
+	}
+}

@@ -1,0 +1,4 @@
+namespace Galvilix.Utility
+{
+	public delegate void RssReaderErrorEventHandler(object sender, RssReaderErrorEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Galvilix.Utility
+{
+	public delegate void RssReaderEventHandler(object sender, RssReaderEventArgs e);
+}

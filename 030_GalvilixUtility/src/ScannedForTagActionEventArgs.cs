@@ -1,0 +1,4 @@
+namespace Galvilix.Utility
+{
+	public delegate void ScannedForTagAction(object sender, ScannedForTagActionEventArgs args);
+}
