@@ -92,7 +92,7 @@ namespace DraveDor
 
         #region Private Methods
         /// <summary>
-        /// Marks that the first trace call has been made.
+        /// Writes a trace line to the listeners; the first call also logs the command line.
         /// </summary>
         /// <param name="level"></param>
         /// <param name="s"></param>
@@ -103,7 +103,11 @@ namespace DraveDor
                 if (isFirstCall)
                 {
                     isFirstCall = false;
+                    Trace.WriteLine(String.Format("{0} - {1}", DateTime.Now, Environment.CommandLine));
                 }
+
+                Trace.WriteLine(String.Format("{0}: {1} - {2}", level.ToString().Substring(0, 1), DateTime.Now, s));
+                Trace.Flush();
             }
             catch
             {

@@ -1,0 +1,21 @@
+using System;
+using System.IO;
+
+namespace Gartelix.Tests
+{
+    /// <summary>Paths the tests share.</summary>
+    static class Tools
+    {
+        public static string BinDir
+        {
+            get { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Tools).Assembly.Location), "../../bin")); }
+        }
+
+        public static string NewTempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "gtx-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+    }
+}
