@@ -5,3 +5,13 @@ namespace Microsoft.Windows.Forms.Navigation
 	/// </summary>
 	public delegate void NavigateEventHandler(object sender, NavigateEventArgs e);
 }
+
+namespace Microsoft.Windows.Forms.Navigation
+{
+	/// <summary>
+	/// Arguments of a frame's Navigate event, raised once a new page is current.
+	/// </summary>
+	public class NavigateEventArgs : System.EventArgs
+	{
+	}
+}

@@ -5,3 +5,13 @@ namespace Microsoft.Windows.Forms.Navigation
 	/// </summary>
 	public delegate void PageEventHandler(object sender, PageEventArgs e);
 }
+
+namespace Microsoft.Windows.Forms.Navigation
+{
+	/// <summary>
+	/// Arguments of a page's PageEnter and PageLeave events.
+	/// </summary>
+	public class PageEventArgs : System.EventArgs
+	{
+	}
+}
