@@ -15,7 +15,7 @@ LOCK = threading.Lock()
 
 
 def route(method, prefix):
-    """Registers f(request) -> (status, content type, body) for paths starting with prefix."""
+    """Registers f(request) -> (status, content type, body[, extra headers]) for paths starting with prefix."""
     def register(f):
         ROUTES.append((method, prefix, f))
         return f
@@ -40,10 +40,12 @@ class Request:
 class Handler(BaseHTTPRequestHandler):
     def answer(self, method):
         request = Request(self, method)
+        headers = {}
         for m, prefix, f in sorted(ROUTES, key=lambda r: -len(r[1])):
             if m in (method, '*') and request.path.startswith(prefix):
                 with LOCK:
-                    status, ctype, body = f(request)
+                    status, ctype, body, *more = f(request)
+                headers = more[0] if more else {}
                 break
         else:
             status, ctype, body = 404, 'text/plain', b'not found'
@@ -52,6 +54,8 @@ class Handler(BaseHTTPRequestHandler):
         self.send_response(status)
         self.send_header('Content-Type', ctype)
         self.send_header('Content-Length', str(len(body)))
+        for name, value in headers.items():
+            self.send_header(name, value)
         self.end_headers()
         if method != 'HEAD':
             self.wfile.write(body)
