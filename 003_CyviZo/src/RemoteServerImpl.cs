@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.Remoting;
+using System.Threading;
 using CyviZo.Business;
 
 namespace CyviZo
@@ -9,6 +10,7 @@ namespace CyviZo
     {
         private object lockObject = new object();
         private VSSProcessor vssProcessor = null;
+        private RunProcess diskImageProcess = null;
 
         public override object InitializeLifetimeService()
         {
@@ -42,6 +44,58 @@ namespace CyviZo
         public void StartWDDriveInfo(int argsLen, string args, string wdDriveInfoPath)
         {
             StartWDDriveInfoUtil.StartWDDriveInfo(argsLen, args, wdDriveInfoPath);
+        }
+
+        public bool StartDiskImage(string command, string args, int partitions)
+        {
+            lock (lockObject)
+            {
+                // Only one disk image runs at a time
+                if (RunProcess.Busy)
+                    return false;
+
+                ManualResetEvent started = new ManualResetEvent(false);
+                diskImageProcess = new RunProcess(started, command, args, partitions);
+                Thread worker = new Thread(new ThreadStart(diskImageProcess.DoWork));
+                worker.Name = "DiskImage";
+                worker.IsBackground = true;
+                worker.Start();
+
+                // The worker signals once the tool runs; a tool that fails to start ends it unsignalled
+                while (!started.WaitOne(100))
+                {
+                    if (!worker.IsAlive)
+                        return started.WaitOne(0);
+                }
+                return true;
+            }
+        }
+
+        public bool WaitForExit(int milliseconds)
+        {
+            if (diskImageProcess == null)
+                return true;
+
+            return diskImageProcess.WaitForExit(milliseconds);
+        }
+
+        public int GetDiskImageStatus()
+        {
+            if (diskImageProcess == null)
+                return 0;
+
+            return diskImageProcess.Progress;
+        }
+
+        public bool IsDiskImageBusy()
+        {
+            return RunProcess.Busy;
+        }
+
+        public void CancelDiskImage()
+        {
+            if (diskImageProcess != null)
+                diskImageProcess.Cancel();
         }
     }
 

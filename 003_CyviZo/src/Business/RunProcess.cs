@@ -221,9 +221,13 @@ namespace CyviZo.Business
 
         public bool WaitForExit(int milliseconds)
         {
+            // CompleteOperation clears the shared process once the tool has exited
+            Process process = cmdProcess;
+            if (process == null)
+                return HasCompleted;
             try
             {
-                return cmdProcess.WaitForExit(milliseconds);
+                return process.WaitForExit(milliseconds);
             }
             catch (InvalidOperationException)
             {

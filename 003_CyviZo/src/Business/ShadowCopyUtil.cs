@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.ServiceProcess;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -75,6 +76,10 @@ namespace CyviZo.Business
         /// </summary>
         public static ServiceControllerStatus QueryVssStatus()
         {
+            // Linux has no VSS service to start (and Mono no service control): the shadow needs none
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                return ServiceControllerStatus.Running;
+
             ServiceController vss = new ServiceController("VSS");
             vss.Refresh();
             return vss.Status;
@@ -175,6 +180,17 @@ namespace CyviZo.Business
 
         public static IntPtr FileOpenForShadowRead(string fullyQualifiedFilePath)
         {
+            // Linux has no shadow volumes: the shadow of a file is the file itself. Mono's FileStream
+            // takes only handles Mono opened, so Mono opens it and hands its handle on.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                FileStream file = new FileStream(fullyQualifiedFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                IntPtr handle = file.SafeFileHandle.DangerousGetHandle();
+                file.SafeFileHandle.SetHandleAsInvalid();
+                GC.SuppressFinalize(file);
+                return handle;
+            }
+
             if (IsAboveXP)
                 return VSSFileOpenForShadowReadPlus(fullyQualifiedFilePath);
             else

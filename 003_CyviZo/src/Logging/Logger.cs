@@ -104,6 +104,23 @@ namespace CyviZo.Logging
             }
         }
 
+        public static void LogVerbose(string message)
+        {
+            lock (locker)
+            {
+                if (!loggerInitialized)
+                    return;
+
+                try
+                {
+                    Trace.WriteLineIf(switch1.TraceVerbose, DateTime.Now.ToString() + " : " + message);
+                }
+                catch (UnauthorizedAccessException)
+                {
+                }
+            }
+        }
+
         public static void LogInfo(string message)
         {
             lock (locker)
