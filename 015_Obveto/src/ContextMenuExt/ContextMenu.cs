@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using System.Drawing;
 using System.IO;
-using Gartelix.Logging;
 using Obveto.Util;
 using Obveto.SQLProvider;
 using Obveto.Configuration;
@@ -13,7 +12,6 @@ using Obveto.Resources;
 using Obveto.Properties;
 using Obveto.GartelixContextMenu;
 using Obveto.Dialogs;
-using Gartelix.Logging.Interface;
 using System.Diagnostics;
 using System.Xml;
 
@@ -33,7 +31,7 @@ namespace Obveto.ContextMenuExt
         /// Handle to the CF_HDROP data for a file or folder selection. It is zero when Explorer
         /// passes only a folder pidl, as for a folder background.
         /// </summary>
-        protected uint m_hDrop;
+        protected IntPtr m_hDrop;
         private string selectedItemPath;
         /// <summary>
         /// Existing files in the current selection, used by the tag actions. Entries are only
@@ -164,9 +162,9 @@ namespace Obveto.ContextMenuExt
                 System.Runtime.InteropServices.ComTypes.STGMEDIUM medium = new
                                             System.Runtime.InteropServices.ComTypes.STGMEDIUM();
                 dataObject.GetData( ref formatetc, out medium );
-                // The HGLOBAL from the medium is truncated to uint. Zero later means "no
-                // selection", so this value drives every m_hDrop check.
-                m_hDrop = (uint) ( (IntPtr) medium.unionmember );
+                // The HGLOBAL from the medium. Zero later means "no selection", so this value
+                // drives every m_hDrop check.
+                m_hDrop = medium.unionmember;
             }
             else
             {
@@ -204,14 +202,14 @@ namespace Obveto.ContextMenuExt
             Logger.DBG.INFO( "QueryContextMenu: " + uFlags );
             //http://www.codeproject.com/KB/shell/ctxextsample2.aspx
 
-            if ( uFlags == ( (uint) ContextMenuQueryFlags.CMF_EXPLORE ) && m_hDrop != 0 )
+            if ( uFlags == ( (uint) ContextMenuQueryFlags.CMF_EXPLORE ) && m_hDrop != IntPtr.Zero )
                 FilterParent = false;
 
             // For the bugfix Build number 45, where the menu is shown, when 
             // right clicked the My Computer icon
             if ( ( uFlags == ( (uint) ContextMenuQueryFlags.CMF_NODEFAULT | 0x00010000 )
                     || uFlags == ( (uint) ContextMenuQueryFlags.CMF_EXPLORE | (uint) ContextMenuQueryFlags.CMF_CANRENAME ) )
-                    && m_hDrop != 0 )
+                    && m_hDrop != IntPtr.Zero )
                 FilterParent = true;
 
             // Returning 0 tells the shell no items were added. This happens for CMF_NORMAL, and
@@ -219,12 +217,12 @@ namespace Obveto.ContextMenuExt
             // set earlier.
             if ( ( ( uFlags == ( (uint) ContextMenuQueryFlags.CMF_NODEFAULT | 0x00010000 ) )
                     || ( uFlags == ( (uint) ContextMenuQueryFlags.CMF_EXPLORE | (uint) ContextMenuQueryFlags.CMF_CANRENAME ) ) )
-                    && m_hDrop == 0 && FilterParent
+                    && m_hDrop == IntPtr.Zero && FilterParent
                     || ( uFlags == ( (uint) ContextMenuQueryFlags.CMF_NORMAL ) ) )
                 return 0; // This menu is invoked from desktop and My Computer explorer
 
             // If a file was selected, get its path
-            if ( m_hDrop != 0 )
+            if ( m_hDrop != IntPtr.Zero )
             {
                 // Only the first selected item decides the file or folder layout below. The others
                 // feed FilePaths only when they are existing files.

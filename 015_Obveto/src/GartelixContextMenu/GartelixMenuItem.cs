@@ -48,17 +48,17 @@ namespace Obveto.GartelixContextMenu
 
             if (this.type == MenuItemType.String)
             {
-                itemInfo.fMask = (uint)(MenuItemMask.MIIM_FTYPE | MenuItemMask.MIIM_ID | MenuItemMask.MIIM_BITMAP | MenuItemMask.MIIM_DATA | MenuItemMask.MIIM_STATE | MenuItemMask.MIIM_STRING);
+                itemInfo.fMask = (uint)(MIIM.FTYPE | MIIM.ID | MIIM.BITMAP | MIIM.DATA | MIIM.STATE | MIIM.STRING);
                 itemInfo.wID = (uint)this.ID;
                 itemInfo.fType = (uint)MenuItemType.String;
                 itemInfo.dwTypeData = this.Text;
-                itemInfo.fState = (uint)(Enabled ? MenuItemState.MFS_ENABLED : MenuItemState.MFS_DISABLED);
+                itemInfo.fState = (uint)(Enabled ? MF.ENABLED : MF.GRAYED | MF.DISABLED);
                 itemInfo.hbmpItem = this.Image;
             }
             else if (this.Type == MenuItemType.Separator)
             {
                 // A separator needs only its type; text, ID and image are not sent.
-                itemInfo.fMask = (uint)(MenuItemMask.MIIM_TYPE);
+                itemInfo.fMask = (uint)(MIIM.TYPE);
                 itemInfo.fType = (uint)(MenuItemType.Separator);
             }
             else if (this.Type == MenuItemType.Image)

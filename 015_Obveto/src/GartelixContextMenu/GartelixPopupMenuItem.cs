@@ -129,9 +129,9 @@ namespace Obveto.GartelixContextMenu
         {
             MENUINFO mi = new MENUINFO();
             mi.cbSize = (UInt32)Marshal.SizeOf(typeof(MENUINFO));
-            mi.fMask = (uint)MenuInfoMask.MIIM_STYLE;
+            mi.fMask = (uint)MIM.STYLE;
             // MNS_CHECKORBMP lets check marks and item bitmaps share one column.
-            mi.dwStyle = (uint)MenuInfoStyle.MNS_CHECKORBMP;
+            mi.dwStyle = (uint)MNS.CHECKORBMP;
             User32.SetMenuInfo(hMenu, ref mi);
 
                 Logger.DBG.INFO("Set menu info for hmenu: " + hMenu + " last win32 error: " + Marshal.GetLastWin32Error()); 
@@ -147,11 +147,11 @@ namespace Obveto.GartelixContextMenu
 
             mii.cbSize = MENUITEMINFO.sizeOf;
             // MIIM_ID is absent, so the submenu entry's own ID is not sent to Windows.
-            mii.fMask = (uint)(MenuItemMask.MIIM_FTYPE | MenuItemMask.MIIM_BITMAP | MenuItemMask.MIIM_DATA | MenuItemMask.MIIM_STRING | MenuItemMask.MIIM_SUBMENU | MenuItemMask.MIIM_STATE);
+            mii.fMask = (uint)(MIIM.FTYPE | MIIM.BITMAP | MIIM.DATA | MIIM.STRING | MIIM.SUBMENU | MIIM.STATE);
 			mii.hSubMenu = thisHMenu;
             mii.fType = (uint)MenuItemType.String;
 			mii.dwTypeData = this.Text;
-            mii.fState = (uint)(Enabled ? MenuItemState.MFS_ENABLED : MenuItemState.MFS_DISABLED);
+            mii.fState = (uint)(Enabled ? MF.ENABLED : MF.GRAYED | MF.DISABLED);
 			mii.hbmpItem = Image;
 
 
