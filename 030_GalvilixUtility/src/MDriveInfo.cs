@@ -43,7 +43,7 @@ namespace Galvilix.Utility
         }
 
         [DllImport("kernel32")]
-        private static extern bool GetDiskFreeSpaceEx(string path, out Int64 lpFreeAvail, out Int64 lpCapacity, out Int64 lpFree);
+        public static extern bool GetDiskFreeSpaceEx(string path, out Int64 lpFreeAvail, out Int64 lpCapacity, out Int64 lpFree);
         [DllImport("kernel32")]
         private static extern int GetDriveType(string path);
         [DllImport("kernel32.dll",CharSet=CharSet.Auto, SetLastError=true)]
@@ -129,6 +129,13 @@ namespace Galvilix.Utility
         /// <summary>
         /// Returns the Device Type
         /// </summary>
+        public ulong TotalFreeSpace
+        {
+            get
+            {
+                return mFreeSpace;
+            }
+        }
         public DeviceType DriveType 
         {
             get 
@@ -283,6 +290,71 @@ namespace Galvilix.Utility
             }
 
             return drives;
+        }
+
+        /// <summary>
+        /// Drives of the given type that do not hold the system: the drives a plan can go to.
+        /// </summary>
+        public static IEnumerable GetExternalDrives(DeviceType type)
+        {
+            ArrayList drives = new ArrayList();
+            foreach (MDriveInfo drive in GetAllNonSystemDrives())
+            {
+                if (drive.DriveType == type)
+                    drives.Add(drive);
+            }
+            return drives;
+        }
+
+        public static IEnumerable GetExternalDrives()
+        {
+            return GetExternalDrives(DeviceType.DRIVE_FIXED);
+        }
+
+        public static IEnumerable GetUSBKeys()
+        {
+            return GetExternalDrives(DeviceType.DRIVE_REMOVABLE);
+        }
+
+        public static ArrayList GetAllNonSystemDrives()
+        {
+            ArrayList drives = new ArrayList();
+            string systemRoot = Path.GetPathRoot(Environment.SystemDirectory);
+            foreach (MDriveInfo drive in GetAllDrives())
+            {
+                if (String.Compare(drive.Name, systemRoot, true) != 0 && drive.DriveType != DeviceType.DRIVE_CDROM)
+                    drives.Add(drive);
+            }
+            return drives;
+        }
+
+        /// <summary>
+        /// The drives of the type as DriveIDs. The USB vendor and product ids are not known here,
+        /// so VID, PID and SerialNumber stay empty.
+        /// </summary>
+        public static ArrayList GetExternalDriveIDs(DeviceType type)
+        {
+            ArrayList ids = new ArrayList();
+            foreach (MDriveInfo drive in GetExternalDrives(type))
+            {
+                DriveID id = new DriveID();
+                id.Drive = drive.Name.TrimEnd('\\', '/');
+                id.Name = drive.Label;
+                ids.Add(id);
+            }
+            return ids;
+        }
+
+        /// <summary>
+        /// The largest file the file system of the path's drive holds: 4 GB less a byte on FAT.
+        /// </summary>
+        public static ulong GetDriveMaxFileSize(string path, bool log)
+        {
+            MDriveInfo drive = new MDriveInfo(Path.GetPathRoot(Path.GetFullPath(path)));
+            ulong max = drive.FileSystemType.ToUpper().StartsWith("FAT") || drive.FileSystemType.ToLower() == "vfat" ? 0xFFFFFFFFUL : ulong.MaxValue;
+            if (log)
+                DBG.WARNING("MDriveInfo::GetDriveMaxFileSize() - " + path + " is on " + drive.FileSystemType + ", largest file " + max);
+            return max;
         }
     }
 }
