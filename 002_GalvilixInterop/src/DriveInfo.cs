@@ -326,7 +326,7 @@ namespace Galvilix.Interop
 			display.AppendFormat( "{0} {1} {2}", Name, 
 				( string.Compare( Label, resourcesFormStrings.GetString( "Unknown.Text" ), true, System.Globalization.CultureInfo.InvariantCulture ) == 0 ||
 				string.Compare( Label, "", true ) == 0 ) ? sTypeNames[ (int)DriveType ] : Label,
-				FreeSpace == 0 ? "" : "(" + ( Formatter.BytesToKBMBGB( FreeSpace ) ) + " " + resourcesFormStrings.GetString( "Free.Text" ) + ")"  );
+				FreeSpace == 0 ? "" : "(" + ( Formatter.Instance.BytesToKBMBGB( FreeSpace ) ) + " " + resourcesFormStrings.GetString( "Free.Text" ) + ")"  );
 			return display.ToString();
 		}
 		#endregion

@@ -211,7 +211,7 @@ namespace Galvilix.Utility
 			string build = mBackupSettingsXML.GetSettingStr(SECTION_BUILDS, ConfigManager.CompanyName, string.Empty);
 			if (build == string.Empty)
 				mBackupSettingsXML.SaveSettingStr(SECTION_BUILDS, ConfigManager.CompanyName, 
-					Path.Combine(ConfigManager.CompanyName, ConfigManager.ProductName));
+					Path.Combine(ConfigManager.CompanyName, ConfigManager.Instance.ProductName));
 			
 			string destination = InstanceManager.Instance.GetSettingStr(providerID, 
 				"ProviderSettings", "dest", string.Empty);

@@ -194,10 +194,10 @@ namespace Galvilix.Utility
 		/// <summary>
 		/// The branded image, or null if this build has none of that type.
 		/// </summary>
-		public Image GetImage(ImageType type)
+		public Bitmap GetImage(ImageType type)
 		{
 			Stream stream = GetImageStream(type);
-			return stream == null ? null : Image.FromStream(stream);
+			return stream == null ? null : new Bitmap(stream);
 		}
 
 		public Stream GetImageStream(ImageType type)

@@ -30,6 +30,10 @@ namespace Galvilix.Utility
 	{
 		public long TotalBytes;
 		public long TotalFiles;
+		/// <summary>
+		/// Extension (".jpg") to the TotalTally of the files of that type.
+		/// </summary>
+		public Hashtable FileTypeDistribution = new Hashtable();
 
 		public FSTally2Info()
 		{

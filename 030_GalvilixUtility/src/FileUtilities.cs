@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.Collections;
 using System.Data;
 using System.IO;
+using XMLSettings;
 using System.Security;
 using System.Security.Permissions;
 using System.Runtime.InteropServices;

@@ -65,7 +65,7 @@ namespace Galvilix.Utility
 
                             case "BZIP2":
                             {
-                                BZip2.Compress(ifs, ofs, 2048);//setting block size the same as sys page size
+                                BZip2.Compress(ifs, ofs, true, 2048);//setting block size the same as sys page size
                             }
                             break;
 
@@ -115,7 +115,7 @@ namespace Galvilix.Utility
                         {
                             case "BZIP2":
                             {
-                                BZip2.Decompress(ifs, ofs);
+                                BZip2.Decompress(ifs, ofs, true);
                             }
                             break;
 

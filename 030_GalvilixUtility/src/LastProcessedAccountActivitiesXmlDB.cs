@@ -40,7 +40,7 @@ namespace Galvilix.Utility
 			this.AccountActivities.EmailAddedTimeStamp = _now;
 			this.AccountActivities.EmailRemovedTimeStamp = _now;
 			this.AccountActivities.EmptyEmailTimeStamp = _now;
-			this.AccountActivities.AvatorChangedTimeStamp = _now;
+			this.AccountActivities.AvatarChangedTimeStamp = _now;
 			this.AccountActivities.AccountNewsRssPollingTimeStamp = _now;
 			this.AccountActivities.UserNewsRssPollingTimeStamp = _now;
 			this.AccountActivities.ShareNewsRssPollingTimeStamp = _now;
@@ -84,7 +84,7 @@ namespace Galvilix.Utility
 
 		public void AvatorChangedTimeStamp_Save(long newTimeStamp)
 		{
-			AccountActivities.AvatorChangedTimeStamp = newTimeStamp;
+			AccountActivities.AvatarChangedTimeStamp = newTimeStamp;
 			Save();
 		}
 

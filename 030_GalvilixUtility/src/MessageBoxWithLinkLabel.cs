@@ -98,6 +98,37 @@ namespace Galvilix.Utility
             linkLabel1.Links[0].LinkData = url;
         }
 
+        public MessageBoxWithLinkLabel(string caption, string text, string link, string url)
+            : this(caption, text, link, url, null)
+        {
+        }
+
+        /// <summary>
+        /// A dialog titled caption; without a link the text has none, and image, if given,
+        /// replaces the picture.
+        /// </summary>
+        public MessageBoxWithLinkLabel(string caption, string text, string link, string url, Image image)
+        {
+            InitializeComponent();
+            DoBranding();
+
+            this.Text = caption;
+            linkLabel1.Text = text;
+            if (String.IsNullOrEmpty(link))
+            {
+                linkLabel1.LinkArea = new LinkArea(0, 0);
+            }
+            else
+            {
+                linkLabel1.LinkArea = new LinkArea(Math.Max(text.IndexOf(link), 0), link.Length);
+                linkLabel1.Links[0].LinkData = url;
+            }
+            if (image != null)
+            {
+                pictureBox1.Image = image;
+            }
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing)

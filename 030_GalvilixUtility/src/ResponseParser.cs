@@ -620,6 +620,9 @@ namespace Galvilix.Utility
         public List<UrlMetadata> ClientUrl = new List<UrlMetadata>();
 
         public String d = String.Empty;
+
+        public String show_account_creation = String.Empty;
+        public String show_account_prompt_for_free_trials_only = String.Empty;
     }
 
     public class UrlMetadata
@@ -673,7 +676,7 @@ namespace Galvilix.Utility
                     DBG.VERBOSE("Parsing server response using JSON class");
                     // Fields absent from the reply keep their initializers, so most strings stay
                     // String.Empty while lists without an initializer stay null.
-                    mServResponse = JavaScriptConvert.DeserializeObject(response, typeof(ServerResponse)) as ServerResponse;
+                    mServResponse = JsonConvert.DeserializeObject(response, typeof(ServerResponse)) as ServerResponse;
                 }
             }
             catch (Exception e)
@@ -1331,7 +1334,7 @@ namespace Galvilix.Utility
 
                     // Serializes the list of Subscription objects directly. owner_name and the
                     // share_names array become JSON properties of those names.
-                    ret = JavaScriptConvert.SerializeObject(subs);
+                    ret = JsonConvert.SerializeObject(subs);
                 }
                 catch (Exception e)
                 {
@@ -1347,6 +1350,23 @@ namespace Galvilix.Utility
         /// To get the serial number
         /// </summary>
         /// <returns>serial number as string</returns>
+        /// <summary>
+        /// Whether the client offers to create an online account ("true"/"false"; empty if the
+        /// reply does not say).
+        /// </summary>
+        public string GetShowAccountCreation()
+        {
+            return mServResponse == null ? String.Empty : mServResponse.show_account_creation;
+        }
+
+        /// <summary>
+        /// Whether the client asks for an online account only in free trials.
+        /// </summary>
+        public string GetShowAccountPromptForFreeTrialsOnly()
+        {
+            return mServResponse == null ? String.Empty : mServResponse.show_account_prompt_for_free_trials_only;
+        }
+
         public string getSerialNumber()
         {
             string serial = String.Empty;

@@ -36,6 +36,22 @@ namespace Galvilix.Utility {
             public const string PREMIUM		= "830646B3-284E-416b-879A-A56CB8DD5470";
             public const string PRO			= "33E4843A-9FFD-4696-B776-17479D844DC4";
 
+            /// <summary>
+            /// "STANDARD", "PREMIUM" or "PRO": the product level of ProductInfo/ProductLevel.
+            /// </summary>
+            public static string GetProductTypeDesc()
+            {
+                switch (ConfigManager.Instance.ProductLevel)
+                {
+                    case PREMIUM:
+                        return "PREMIUM";
+                    case PRO:
+                        return "PRO";
+                    default:
+                        return "STANDARD";
+                }
+            }
+
             // Constants used for various forms used for managing rules
             public const string AddUserApps        = "add_user_apps";
             /// <summary>

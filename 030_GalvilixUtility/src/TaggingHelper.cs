@@ -593,6 +593,19 @@ namespace Galvilix.Utility
         /// <param name="tags">file tags</param>
         /// <param name="tagType"></param>
         /// <returns></returns>
+        /// <summary>
+        /// For each tag, whether the file carries it (tag to true or false).
+        /// </summary>
+        public static Hashtable FileMultipleTagExistence(string filePath, ArrayList tags, string tagType)
+        {
+            Hashtable existence = new Hashtable();
+            foreach (string tag in tags)
+            {
+                existence[tag] = FileTagExistence(filePath, tag, tagType);
+            }
+            return existence;
+        }
+
         public static bool FileTagExistence(string filePath, ArrayList tags, string tagType) 
         {
             // All tags are checked against the cache before any file read, so a cache hit on a
