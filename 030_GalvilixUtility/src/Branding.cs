@@ -363,11 +363,15 @@ namespace Galvilix.Utility
 				link.LinkColor = color;
 		}
 
-		public void SetBackColor(Control control, ColorType type)
+		/// <summary>
+		/// True if the branding has that colour and the control got it.
+		/// </summary>
+		public bool SetBackColor(Control control, ColorType type)
 		{
 			Color color = GetColor(type);
 			if (color != Color.Empty)
 				control.BackColor = color;
+			return color != Color.Empty;
 		}
 
 		public void SetButton(Control button)
