@@ -6,8 +6,9 @@ using System.Text;
 namespace Galvilix.Utility
 {
 	/// <summary>
-	/// The tags a photo carries in its EXIF block as Windows writes them: title, comments,
-	/// author, keywords (";"-separated), subject and the star rating.
+	/// The tags a photo carries: the title, comments and keywords (";"-separated) of its IPTC block,
+	/// as TagEmbedder writes them, else of its EXIF block as Windows writes them; the author,
+	/// subject and star rating of its EXIF block.
 	/// </summary>
 	public class ImageTaggingInfo
 	{
@@ -42,6 +43,14 @@ namespace Galvilix.Utility
 					}
 				}
 			}
+			Title = FirstOf(TagEmbedder.ReadTitleJPEG(path), Title);
+			Comments = FirstOf(TagEmbedder.ReadCommentJPEG(path), Comments);
+			Keywords = FirstOf(TagEmbedder.ReadKeywordsJPEG(path), Keywords);
+		}
+
+		private static string FirstOf(string iptc, string exif)
+		{
+			return String.IsNullOrEmpty(iptc) ? exif : iptc;
 		}
 
 		public bool HasTagInformation

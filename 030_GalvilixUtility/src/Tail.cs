@@ -1,14 +1,15 @@
 using System;
-using System.ComponentModel;
 using System.IO;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 
 namespace Galvilix.Utility
 {
 	/// <summary>
 	/// Follows a growing text file, like tail -f: MoreData gets each piece of text added to it,
-	/// starting with what it already holds. A handler on a control runs on the control's thread.
+	/// starting with what it already holds. A handler on a window runs on the window's thread and
+	/// stops the following when the window is gone.
 	/// </summary>
 	public class Tail
 	{
@@ -75,15 +76,19 @@ namespace Galvilix.Utility
 				return;
 			foreach (MoreDataHandler one in handler.GetInvocationList())
 			{
-				ISynchronizeInvoke target = one.Target as ISynchronizeInvoke;
-				if (target != null && target.InvokeRequired)
+				Control window = one.Target as Control;
+				if (window == null)
 				{
-					if (!mStop)
-						target.Invoke(one, new object[] { this, text });
+					one(this, text);
+				}
+				else if (window.IsDisposed || !window.IsHandleCreated)
+				{
+					// The window that showed the log is gone: nobody follows the file any more.
+					mStop = true;
 				}
 				else
 				{
-					one(this, text);
+					window.Invoke(one, new object[] { this, text });
 				}
 			}
 		}

@@ -21,6 +21,40 @@ namespace Galvilix.Utility
         {   // this class cannot be instantiated
         }
 
+        /// <summary>
+        /// Days of the trial the monitor starts; 0 until it reads them from the branding.
+        /// </summary>
+        public static int ExpirePeriod = 0;
+
+        // The product's own trial lives under its registry base.
+        private static string ProductKeyName
+        {
+            get { return RegistryConfigInfo.Instance.RegistryBase; }
+        }
+
+        public static bool Expired()
+        {
+            return Expired(ProductKeyName);
+        }
+
+        /// <summary>
+        /// Time left of the product's trial; negative once it is over or when there is none.
+        /// </summary>
+        public static TimeSpan RemainingTime()
+        {
+            return DecryptKey(ProductKeyName) - DateTime.Now;
+        }
+
+        public static bool TimeBombExists()
+        {
+            return IsTimeBombExist(ProductKeyName);
+        }
+
+        public static bool CreateRegistryTimeBomb(int daysBeforeExpiration)
+        {
+            return CreateRegistryTimeBomb(ProductKeyName, daysBeforeExpiration);
+        }
+
         // decrypts the registry value
         // returns date time object representing the time when App expires
         public static DateTime DecryptKey(string regKeyName)
