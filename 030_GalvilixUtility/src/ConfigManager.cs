@@ -69,9 +69,12 @@ namespace Galvilix.Utility
 			get { return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location); }
 		}
 
+		/// <summary>
+		/// relativePath may use Windows separators, e.g. config\BackMeUp.xml.
+		/// </summary>
 		public string PathToConfig(string relativePath)
 		{
-			return Path.Combine(InstallDir, relativePath);
+			return Path.Combine(InstallDir, relativePath.Replace('\\', Path.DirectorySeparatorChar));
 		}
 
 		/// <summary>
