@@ -333,11 +333,15 @@ namespace Galvilix.EvriMex.DataAccess
                 // becomes an empty string and matches no table.
                 string safeName = (tableName ?? String.Empty).Replace("'", "''");
                 cmd.CommandText = String.Format("SELECT name FROM sqlite_master WHERE type='table' AND name='{0}' LIMIT 1",safeName);
-                IDataReader DataReader = cmd.ExecuteReader();
-                // Any row from sqlite_master means the table exists; no row means it does not.
-                if (!DataReader.Read()) // the table does not exist
+                // The reader is closed at once: left open, it keeps the file locked after the
+                // connection closes, and another connection can't write to it.
+                using (IDataReader DataReader = cmd.ExecuteReader())
                 {
-                    ret = false;
+                    // Any row from sqlite_master means the table exists; no row means it does not.
+                    if (!DataReader.Read()) // the table does not exist
+                    {
+                        ret = false;
+                    }
                 }
             }
             return ret;
