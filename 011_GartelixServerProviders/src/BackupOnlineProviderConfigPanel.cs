@@ -13,6 +13,7 @@ using Galvilix.EvriMex;
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.UI;
 using Galvilix.EvriMex.Utility;
+using Galvilix.EvriMex.DataAccess;
 using Galvilix.BMU.Login;
 using XMLSettings;
 

@@ -17,6 +17,7 @@ using Galvilix.EvriMex;
 using Galvilix.EvriMex.Utility;
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.MessageQueue;
+using Galvilix.EvriMex.DataAccess;
 
 
 namespace Gartelix.Server.Providers

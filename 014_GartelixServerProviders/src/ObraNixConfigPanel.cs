@@ -13,6 +13,7 @@ using Galvilix.Utility;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.Utility;
 using Galvilix.EvriMex.Providers;
+using Galvilix.EvriMex.DataAccess;
 using Microsoft.Samples.DPAPI;
 
 namespace Gartelix.Server.Providers {

@@ -15,6 +15,7 @@ using System.Threading;
 using System.Globalization;
 using System.Configuration;
 using Microsoft.Windows.Forms.Navigation;
+using Galvilix.EvriMex.DataAccess;
 
 namespace Galvilix.BMU.Configuration{
   /// <summary>

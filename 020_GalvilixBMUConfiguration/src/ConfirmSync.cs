@@ -15,6 +15,7 @@ namespace Galvilix.BMU.Configuration
     using Galvilix.EvriMex;
     using Galvilix.EvriMex.Providers;
     using Galvilix.EvriMex.UI;
+    using Galvilix.EvriMex.DataAccess;
     using Galvilix.Interop;
     using Galvilix.Utility;
     using XMLSettings;

@@ -16,6 +16,7 @@ using Galvilix.Utility;
 
 using DevComponents.DotNetBar;
 using Galvilix.EvriMex;
+using Galvilix.EvriMex.DataAccess;
 
 namespace Galvilix.BMU.Configuration
 {

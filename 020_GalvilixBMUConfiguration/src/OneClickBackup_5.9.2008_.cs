@@ -11,6 +11,7 @@ using Microsoft.Windows.Forms.Navigation;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.UI;
+using Galvilix.EvriMex.DataAccess;
 using XMLSettings;
 using Galvilix.Utility;
 using Galvilix.Interop;

@@ -16,6 +16,7 @@ using Galvilix.Utility;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.UI;
 using Galvilix.EvriMex.Providers;
+using Galvilix.EvriMex.DataAccess;
 using Microsoft.Windows.Forms.Navigation;
 using XMLSettings;
 

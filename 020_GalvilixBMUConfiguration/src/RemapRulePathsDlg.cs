@@ -7,6 +7,7 @@ using System.Resources;
 using System.Security.Principal;
 
 using Galvilix.EvriMex;
+using Galvilix.EvriMex.DataAccess;
 using Galvilix.Utility;
 
 namespace Galvilix.BMU.Configuration

@@ -20,6 +20,7 @@ using Microsoft.Samples.DPAPI;
 using Microsoft.Win32;
 using System.Security.Permissions;
 using Galvilix.EvriMex.UserSetup;
+using Galvilix.EvriMex.DataAccess;
 using Microsoft.Windows.Forms.Navigation;
 
 namespace Galvilix.BMU.Configuration

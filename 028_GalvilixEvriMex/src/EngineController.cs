@@ -19,6 +19,7 @@ using Galvilix.Utility;
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.Rules;
 using Galvilix.EvriMex.Utility;
+using Galvilix.EvriMex.DataAccess;
 
 using MessageQueue = Galvilix.EvriMex.MessageQueue;
 

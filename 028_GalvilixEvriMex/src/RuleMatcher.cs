@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using Galvilix.Utility;
 using Galvilix.EvriMex.Config;
+using Galvilix.EvriMex.DataAccess;
 
 namespace Galvilix.EvriMex
 {

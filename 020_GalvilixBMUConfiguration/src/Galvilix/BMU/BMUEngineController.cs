@@ -8,6 +8,7 @@ using Galvilix.Utility;
 
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.Providers;
+using Galvilix.EvriMex.DataAccess;
 using Galvilix.BMU.BusinessLogic;
 
 #pragma warning disable 618

@@ -1,5 +1,6 @@
 using System;
 using Galvilix.EvriMex;
+using Galvilix.EvriMex.DataAccess;
 using Galvilix.Utility;
 using Galvilix.BMU.Properties;
 using System.Threading;
