@@ -8,7 +8,18 @@ namespace Galvilix.Utility
 				HardDisk = 1,
 				USB = 2,
 				iPod = 3,
-				Network = 4
+				Network = 4,
+				FTP = 5,
+				ONLINE = 6,
+				BMQ = 7,
+				VST = 8,
+
+				// The names the sync providers give the same kinds.
+				MD_UNKNOWNDRIVE = Default, Unknown = Default, DRIVE_UNKNOWN = Default,
+				Fixed = HardDisk, FIXED = HardDisk, Local = HardDisk,
+				Removable = USB, REMOVABLE = USB,
+				NETWORK = Network, Remote = Network, RemoteNetDrive = Network,
+				MD_FTPDRIVE = FTP
 		}
 
 		public enum ShareType

@@ -36,6 +36,10 @@ namespace Galvilix.Utility {
             public const string PREMIUM		= "830646B3-284E-416b-879A-A56CB8DD5470";
             public const string PRO			= "33E4843A-9FFD-4696-B776-17479D844DC4";
 
+            // The rules of the two folders of a sync plan.
+            public const string SYNC_LEFT_DRIVE_RULE_ID  = "5E0C7B6A-2B1D-4C1F-9E57-0A1D3C4B5E61";
+            public const string SYNC_RIGHT_DRIVE_RULE_ID = "5E0C7B6A-2B1D-4C1F-9E57-0A1D3C4B5E62";
+
             /// <summary>
             /// "STANDARD", "PREMIUM" or "PRO": the product level of ProductInfo/ProductLevel.
             /// </summary>
