@@ -8,6 +8,22 @@ using Galvilix.Utility;
 namespace Galvilix.EvriMex
 {
 	/// <summary>
+	/// The kind of a change; the values are those of System.IO.WatcherChangeTypes, which
+	/// FSWatcherChangeManager casts from.
+	/// </summary>
+	[ Flags ]
+	public enum ChangeType
+	{
+		Created = 1,
+		Deleted = 2,
+		Changed = 4,
+		Renamed = 8,
+		All = 15
+	}
+
+	public delegate void ChangeManagerEventHandler( object sender, ChangeManagerEventArgs e );
+
+	/// <summary>
 	/// The ChangeMessage class is used to notify the ProcessorListeners of a change.
 	/// </summary>
 	[ Serializable ]

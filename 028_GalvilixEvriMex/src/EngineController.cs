@@ -17,7 +17,6 @@ using Galvilix.Interop;
 using Galvilix.Utility;
 
 using Galvilix.EvriMex.Providers;
-using Galvilix.EvriMex.Rules;
 using Galvilix.EvriMex.Utility;
 
 using MessageQueue = Galvilix.EvriMex.MessageQueue;

@@ -36,6 +36,13 @@ namespace Galvilix.EvriMex
 			mProgress = progress;
 		}
 
+		/// <summary>
+		/// As the stores report a transfer; the size of the file is not kept.
+		/// </summary>
+		public ProcessingProgressEventArgs(String file, long size, int progress) : this(file, progress)
+		{
+		}
+
 		public ProcessingProgressEventArgs(ActionTypes action, String file, ResultCode result, int progress)
 		{
             mAction = action;

@@ -22,6 +22,7 @@ namespace Galvilix.EvriMex
 		private string mName;
 		private string mStrongName;
 		private string mVersion;
+		private string mTypeId;
 
 		#endregion
 
@@ -51,9 +52,25 @@ namespace Galvilix.EvriMex
 			set { mVersion = value; }
 		}
 
+		/// <summary>
+		/// The ID the provider is registered under in RegisteredProviders.xml.
+		/// </summary>
+		public string TypeId
+		{
+			get { return mTypeId; }
+			set { mTypeId = value; }
+		}
+
 		#endregion
 
 		#region Constructor
+
+		public ProviderInfo(Guid id, string name, string typeId)
+		{
+			mID = id;
+			mName = name;
+			mTypeId = typeId;
+		}
 
 		/// <summary>
 		/// Needs an ID attribute in Guid form and Name, StrongName and Version child elements; a

@@ -1069,6 +1069,14 @@ namespace Galvilix.EvriMex
             return mRemoteMessageSinkController.GetUsedSpace();
         }
 
+        /// <summary>
+        /// The size of the destination: what is free on it plus what the plan uses.
+        /// </summary>
+        public UInt64 GetTotalSpace()
+        {
+            return GetFreeSpace() + GetUsedSpace();
+        }
+
         public String PathToSettings()
         {
             if (IsDisposed)

@@ -15,7 +15,6 @@ using Galvilix.Utility;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.Providers;
 using XMLSettings;
-using Galvilix.EvriMex.Providers.ResultCodes;
 using Galvilix.EvriMex.Utility;
 
 namespace Galvilix.EvriMex

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using Galvilix.Utility;
-using Galvilix.EvriMex.Config;
 
 namespace Galvilix.EvriMex
 {

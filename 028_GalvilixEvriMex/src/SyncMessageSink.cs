@@ -9,16 +9,12 @@ using System.Runtime.Remoting.Lifetime;
 using System.ServiceProcess;
 using System.Windows.Forms;
 
-using Galvilix.EvriMex.Backup;
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.MessageQueue;
 using Galvilix.EvriMex.Utility;
-using Galvilix.EvriMex.RestoreManager;
 
 using Galvilix.Utility;
 using Galvilix.Interop;
-using Galvilix.Third_Party;
-using Galvilix.Backup;
 
 namespace Galvilix.EvriMex
 {

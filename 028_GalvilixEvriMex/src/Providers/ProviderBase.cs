@@ -3,8 +3,6 @@ using System.IO;
 using System.Collections;
 using Galvilix.Utility;
 using Galvilix.EvriMex.MessageQueue;
-using Galvilix.EvriMex.Manifest;
-using Galvilix.EvriMex.Configuration;
 using System.Runtime.CompilerServices;
 using System.Security.Permissions;
 
@@ -308,10 +306,8 @@ namespace Galvilix.EvriMex.Providers
         /// </summary>
         #region Provider metadata methods
         //the default implementation is used for backward compatibility
-        public virtual bool StoreMetaData(string name, Stream rules)
+        public virtual void StoreMetaData(string name, Stream rules)
         {
-       
-            return false;
         }
 
         public virtual Stream GetMetaData(string name)
@@ -384,6 +380,11 @@ namespace Galvilix.EvriMex.Providers
         public virtual bool RestoreFileToManifest(IProvider provider, Message msg)
         {
             return true;
+        }
+
+        public bool RestoreFileToManifest(Message msg)
+        {
+            return RestoreFileToManifest(this, msg);
         }
 
         public string GetOwnerName()

@@ -18,7 +18,12 @@ namespace Galvilix.EvriMex.Providers
 		Incomplete,
 		OutOfTempSpaceError,
 		InvalidPasswordError,
-		Info
+		Info,
+		Deleted,
+		OutOfDestinationSpaceError,
+		DestNotAvail,
+		PathTooLong,
+		SizeExceedsDriveFormat
 	}
 
 	public delegate void ProviderEventHandler(object o, ProviderEventArgs a);

@@ -7,6 +7,52 @@ using System.Security.Permissions;
 namespace Galvilix.EvriMex.Providers
 {
 	/// <summary>
+	/// Base of the errors a provider raises while it works an item. LogEntry is the text for the
+	/// plan's log, beside the message for the user.
+	/// </summary>
+	[Serializable]
+	[PermissionSet(SecurityAction.LinkDemand, Name="FullTrust"),
+	PermissionSet(SecurityAction.InheritanceDemand, Name="FullTrust")]
+	public class ProviderException : ApplicationException
+	{
+		private string mLogEntry = string.Empty;
+
+		public string LogEntry
+		{
+			get { return mLogEntry; }
+		}
+
+		public ProviderException() : base()
+		{
+		}
+
+		public ProviderException(string message) : base(message)
+		{
+		}
+
+		public ProviderException(string message, string logEntry) : base(message)
+		{
+			mLogEntry = logEntry;
+		}
+
+		public ProviderException(string message, Exception inner) : base(message, inner)
+		{
+		}
+
+		public ProviderException(SerializationInfo info, StreamingContext context) :
+			base(info, context)
+		{
+			mLogEntry = info.GetString("LogEntry");
+		}
+
+		public override void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			base.GetObjectData(info, context);
+			info.AddValue("LogEntry", mLogEntry);
+		}
+	}
+
+	/// <summary>
 	/// Exception to use when an item exception has occurred.
 	/// </summary>
 	[Serializable]

@@ -3,10 +3,7 @@ using System.Runtime.Serialization;
 using System.Security.Permissions;
 
 using Galvilix.EvriMex.Providers;
-using Galvilix.EvriMex.Providers.BackupComm;
 using Galvilix.Utility;
-using Galvilix.EvriMex.ThirdParty_Helper;
-using Galvilix.Utility.Third_Party;
 
 namespace Galvilix.EvriMex.Providers
 {

@@ -3,10 +3,8 @@ using System.Resources;
 using System.Reflection;
 using System.Globalization;
 
-using Galvilix.MsgQueue;
 using Galvilix.EvriMex.MessageQueue;
 using Galvilix.EvriMex.Utility;
-using Galvilix.EvriMex.Configuration;
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex;
 using Galvilix.Utility;

@@ -11,7 +11,6 @@ using System.Runtime.Remoting;
 using Galvilix.Utility;
 using Galvilix.EvriMex.Utility;
 using Galvilix.EvriMex.MessageQueue;
-using Galvilix.EvriMex.FileStore;
 
 namespace Galvilix.EvriMex.Providers
 {
@@ -65,6 +64,36 @@ namespace Galvilix.EvriMex.Providers
 		public virtual ulong GetUsedSpace()
 		{
 			return 0;
+		}
+
+		public virtual ulong GetFreeSpace()
+		{
+			return 0;
+		}
+
+		/// <summary>
+		/// Idle when the provider can sync now; a provider that knows more about its two sides
+		/// tells which one is missing.
+		/// </summary>
+		public virtual StatusCode ReadyToSyncProcess(bool connectIfNecessary)
+		{
+			return ReadyToProcess(connectIfNecessary) ? StatusCode.Idle : StatusCode.Waiting;
+		}
+
+		/// <summary>
+		/// Removes the working folders a sync leaves behind; the base has none.
+		/// </summary>
+		public virtual bool DeleteTempDirectories()
+		{
+			return true;
+		}
+
+		/// <summary>
+		/// Whether the folder of an FTP sync exists on the server; the base syncs no FTP folder.
+		/// </summary>
+		public virtual bool CheckFTPDirExists()
+		{
+			return false;
 		}
 
 		/// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Management;
 using System.Windows.Forms;
-using Galvilix.Generic;
 using Galvilix.Utility;
 using System.Security.Permissions;
 using Galvilix.EvriMex.UI;

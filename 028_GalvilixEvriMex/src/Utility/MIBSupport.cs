@@ -2,7 +2,6 @@ using System;
 using Galvilix.EvriMex;
 using System.IO;
 using Galvilix.Utility;
-using Galvilix.EvriMex.SQLiteDataAccess;
 
 namespace Galvilix.EvriMex.Utility
 {

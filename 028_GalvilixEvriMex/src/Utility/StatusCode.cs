@@ -14,6 +14,8 @@ namespace Galvilix.EvriMex.Utility
 		Suspended		= 0x00000010,
 		Rebuilding		= 0x00000020,
 		Initializing	= 0x00000040,
+		Processing		= Running,
+		BusyPending		= Running | Pending,
 	
 		/// <summary>
 		/// 0x7F covers the seven state bits, 0x01 through 0x40.
