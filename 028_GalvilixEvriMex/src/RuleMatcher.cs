@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using Galvilix.Utility;
+using Galvilix.EvriMex.DataAccess;
 
 namespace Galvilix.EvriMex
 {
