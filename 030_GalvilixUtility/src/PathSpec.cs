@@ -124,8 +124,8 @@ namespace Galvilix.Utility
 		}
 
 		/// <summary>
-		/// True if the path is this folder or lies in it (directly, unless SubFolders), and lies
-		/// in none of the exceptions.
+		/// True if the path is this folder or lies in it (directly, unless SubFolders), lies in
+		/// none of the exceptions and, being a file, fits one of the filters (if any).
 		/// </summary>
 		public bool MatchesPath(string path)
 		{
@@ -139,7 +139,28 @@ namespace Galvilix.Utility
 				if (PathContainsPath(exception, path))
 					return false;
 			}
-			return true;
+			// The filters are file filters: a folder is not held to them.
+			if (mFilters.Count == 0 || System.IO.Directory.Exists(path))
+				return true;
+			string name = System.IO.Path.GetFileName(p);
+			foreach (string filter in mFilters)
+			{
+				if (FilterMatches(filter, name))
+					return true;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// A file-name filter as the file system reads it: "*" any run of characters, "?" one,
+		/// "*.*" every name.
+		/// </summary>
+		public static bool FilterMatches(string filter, string name)
+		{
+			if (filter == "*.*" || filter == "*")
+				return true;
+			string pattern = "^" + System.Text.RegularExpressions.Regex.Escape(filter).Replace("\\*", ".*").Replace("\\?", ".") + "$";
+			return System.Text.RegularExpressions.Regex.IsMatch(name, pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 		}
 
 		private static string Normalize(string path)

@@ -168,8 +168,8 @@ namespace Galvilix.EvriMex.Providers
 			FileInfo info = new FileInfo(path);
 			StoreFileInstance inst = new StoreFileInstance(path, FileChecksum.Calculate(path), info.Attributes,
 				info.CreationTimeUtc, info.LastWriteTimeUtc, info.Length, 0);
-			StoreFileInstance latest = mStore.GetLatestInstanceInfo(inst);
-			if (latest != null && latest.Checksum == inst.Checksum)
+			// A version with this content is already in the store.
+			if (mStore.GetInstanceInfo(inst) != null)
 			{
 				return ResultCode.NothingToDo;
 			}
@@ -178,7 +178,7 @@ namespace Galvilix.EvriMex.Providers
 			ResultCode result = ResultCode.GeneralError;
 			try
 			{
-				if (BackupAFile(path, ref inst, false, path, latest != null))
+				if (BackupAFile(path, ref inst, false, path, false))
 				{
 					Manifest.AddFileInstance(Path.GetDirectoryName(path), new FileInstance(info.Name, inst.Checksum,
 						inst.Attributes, inst.CreationTimeUtc, inst.LastWriteTimeUtc, inst.Length, inst.InstanceID));
@@ -212,7 +212,7 @@ namespace Galvilix.EvriMex.Providers
 
 		protected virtual bool BackupAFile(string fileToBackup, FileInstance inst)
 		{
-			mStore.PutInstance(new StoreFileInstance(inst), fileToBackup, mSecure, false, false);
+			mStore.PutInstance(new StoreFileInstance(inst), fileToBackup, mSecure, mStore.IsFileBackedUp(inst, fileToBackup), false);
 			return true;
 		}
 

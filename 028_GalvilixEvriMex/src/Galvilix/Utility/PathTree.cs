@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Text.RegularExpressions;
 
 namespace Galvilix.Utility
 {
@@ -56,22 +55,10 @@ namespace Galvilix.Utility
 			string name = Path.GetFileName(path);
 			foreach (string filter in FiltersForPath(Path.GetDirectoryName(path)))
 			{
-				if (FilterMatches(filter, name))
+				if (PathSpec.FilterMatches(filter, name))
 					return true;
 			}
 			return false;
-		}
-
-		/// <summary>
-		/// A wildcard filter as the file system reads it: "*" any run of characters, "?" one,
-		/// "*.*" every name.
-		/// </summary>
-		private static bool FilterMatches(string filter, string name)
-		{
-			if (filter == "*.*")
-				return true;
-			string pattern = "^" + Regex.Escape(filter).Replace("\\*", ".*").Replace("\\?", ".") + "$";
-			return Regex.IsMatch(name, pattern, RegexOptions.IgnoreCase);
 		}
 
 		/// <summary>
@@ -82,7 +69,9 @@ namespace Galvilix.Utility
 			ArrayList filters = new ArrayList();
 			foreach (PathSpec spec in mFolders.Values)
 			{
-				if (spec.MatchesPath(Path.Combine(folder, "x")))
+				bool covers = spec.SubFolders ? PathSpec.PathContainsPath(spec.Path, folder)
+					: PathSpec.PathContainsPath(spec.Path, folder) && PathSpec.PathContainsPath(folder, spec.Path);
+				if (covers)
 				{
 					foreach (string f in spec.Filters)
 					{
