@@ -1,8 +1,13 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
 using System.Threading;
 using Galvilix.EvriMex;
+using Galvilix.EvriMex.MessageQueue;
+using Galvilix.EvriMex.Utility;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.Providers;
 using Galvilix.Utility;
@@ -24,6 +29,131 @@ namespace Gartelix.Tests
 
     public class EngineTests
     {
+        /// <summary>
+        /// Application data in a temp folder, this assembly registered as the plug-in of
+        /// provider "Gartelix.FolderTest", and one plan of it backing up to a folder store.
+        /// </summary>
+        private static Guid MakePlan(string root, string dest)
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
+            Directory.CreateDirectory(ConfigManager.Instance.AppDataPath(string.Empty));
+            ProcessingRulesManager.PathToRules = Path.Combine(root, "BackupRules.xml");
+            ProcessingRulesManager.Instance.LoadRules();
+
+            string typeId = "5B2C5D6E-0F1A-4B2C-9D3E-4F5A6B7C8D9E";
+            XMLSettings.Settings registry = new XMLSettings.Settings(string.Empty, ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml"));
+            registry.SaveSettingStr("Backup", "Gartelix.FolderTest", typeId);
+            registry.SaveSettingStr(typeId, "Name", "Gartelix.FolderTest");
+            registry.SaveSettingStr(typeId, "Friendly Name", "Folder");
+            registry.SaveSettingStr(typeId, "Type", "Backup");
+            registry.SaveSettingStr(typeId, "Assembly", Path.GetFileName(typeof(FolderTestProvider).Assembly.Location));
+            registry.SaveSettingStr(typeId, "Class", typeof(FolderTestProvider).FullName);
+
+            Guid id = Guid.NewGuid();
+            XMLSettings.Settings plan = new XMLSettings.Settings(string.Empty, Path.Combine(Path.Combine(ConfigManager.Instance.InstanceDir, id.ToString()), id + ".xml"));
+            plan.SaveSettingStr("Instance", "ID", id.ToString());
+            plan.SaveSettingStr("Instance", "Name", "Gartelix.FolderTest");
+            plan.SaveSettingStr("Instance", "User Name", "Docs");
+            plan.SaveSettingStr("ProviderSettings", "dest", dest);
+            plan.SaveSettingStr("ProviderSettings", "usermachine", "user.machine");
+            // The destination as the configuration wizard leaves it.
+            using (FSFileStore2 store = new FSFileStore2(dest, "user.machine", id.ToString()))
+            {
+                store.InitJob(string.Empty, null, BackupProviderBase.sDummyEncryptionPassword, false);
+            }
+            return id;
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                Thread.Sleep(100);
+            return condition();
+        }
+
+        [Fact]
+        public void EngineLoadsThePlanBacksUpAndPauses()
+        {
+            string root = Tools.NewTempDir();
+            string dest = Path.Combine(root, "store");
+            Directory.CreateDirectory(dest);
+            Guid id = MakePlan(root, dest);
+            string file = Path.Combine(root, "report.txt");
+            File.WriteAllText(file, "quarterly figures");
+
+            using (EngineController engine = new EngineController(Path.Combine(root, "BackMeUp.xml")))
+            {
+                engine.ChangeManager = FSWatcherChangeManagerFactory.Instance.GetChangeManager();
+                engine.Start();
+                IProviderInstanceHUD hud = engine.GetProviderInstanceHUD(id);
+                Assert.Equal("Docs", hud.GetName());
+
+                Message msg = new Message();
+                msg.Path = file;
+                msg.Name = "report.txt";
+                msg.Type = Message.MessageTypes.Created;
+                engine.DragAndDrop(id, new ArrayList(new object[] { msg }));
+                Assert.True(WaitFor(() => hud.GetProcessedCount() == 1));
+                Assert.Equal(1, hud.GetBackedUpCount());
+
+                IBackupProvider provider = (IBackupProvider)hud.GetProvider();
+                FileInstance[] versions = provider.EnumerateInstances(file, false);
+                Assert.Single(versions);
+                string restored = Path.Combine(root, "restored.txt");
+                versions[0].Name = file;
+                Assert.Equal(ResultCode.Success, provider.Restore(file, versions[0], restored, new ArrayList(new string[] { string.Empty })));
+                Assert.Equal("quarterly figures", File.ReadAllText(restored));
+
+                engine.Pause(id, 1000);
+                Assert.True(hud.IsPaused());
+                Assert.Equal(StatusCode.Suspended, hud.GetStatus() & StatusCode.BaseStatus);
+                engine.Resume(id);
+                Assert.False(hud.IsPaused());
+                engine.Stop();
+            }
+        }
+
+        [Fact]
+        public void ProxyEngineControllerReachesTheEngineOverIpc()
+        {
+            string root = Tools.NewTempDir();
+            string dest = Path.Combine(root, "store");
+            Directory.CreateDirectory(dest);
+            Guid id = MakePlan(root, dest);
+            string port = "engine-" + Guid.NewGuid().ToString("N");
+            IpcChannel channel = new IpcChannel(port);
+            ChannelServices.RegisterChannel(channel, false);
+            try
+            {
+                using (EngineController engine = new EngineController(Path.Combine(root, "BackMeUp.xml")))
+                {
+                    engine.ChangeManager = FSWatcherChangeManagerFactory.Instance.GetChangeManager();
+                    engine.Start();
+                    RemotingServices.Marshal(engine, "Engine");
+
+                    using (ProxyEngineController proxy = new ProxyEngineController("ipc://" + port + "/Engine"))
+                    {
+                        Assert.Equal(StatusCode.Idle, proxy.GetStatus() & StatusCode.BaseStatus);
+                        IMessageSinkController[] plans = proxy.EnumMessageSinkControllers();
+                        Assert.Single(plans);
+                        Assert.Equal(id, plans[0].GetMessageSinkId());
+                        Assert.Equal("Docs", plans[0].GetName());
+
+                        proxy.Pause();
+                        Assert.True(WaitFor(() => proxy.GetStatus() == StatusCode.Suspended));
+                        proxy.Resume();
+                        Assert.True(WaitFor(() => (proxy.GetStatus() & StatusCode.BaseStatus) == StatusCode.Idle));
+                    }
+                    RemotingServices.Disconnect(engine);
+                    engine.Stop();
+                }
+            }
+            finally
+            {
+                ChannelServices.UnregisterChannel(channel);
+            }
+        }
+
         [Fact]
         public void FolderStoreKeepsVersionsAndRestoresThem()
         {

@@ -740,7 +740,7 @@ namespace Galvilix.EvriMex
             bool isMoved = false;
 
             try {
-                MDriveInfo driveInfo = new MDriveInfo(restoreFilePath);
+                MDriveInfo driveInfo = new MDriveInfo(Path.GetDirectoryName(restoreFilePath));
                 if (null != driveInfo) {
                     long storeRemainingBytes = (long)driveInfo.FreeSpace;
                     // The whole instance length must fit in the free space of the restore target's

@@ -169,7 +169,7 @@ namespace Galvilix.EvriMex.Providers
 			StoreFileInstance inst = new StoreFileInstance(path, FileChecksum.Calculate(path), info.Attributes,
 				info.CreationTimeUtc, info.LastWriteTimeUtc, info.Length, 0);
 			// A version with this content is already in the store.
-			if (mStore.GetInstanceInfo(inst) != null)
+			if (mStore.IsFileBackedUp(inst, path) && mStore.GetInstanceInfo(inst) != null)
 			{
 				return ResultCode.NothingToDo;
 			}
