@@ -15,7 +15,6 @@ using Galvilix.Utility;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.Providers;
 using XMLSettings;
-using Galvilix.EvriMex.Providers.ResultCodes;
 using Galvilix.EvriMex.Utility;
 
 namespace Galvilix.EvriMex
@@ -741,7 +740,7 @@ namespace Galvilix.EvriMex
             bool isMoved = false;
 
             try {
-                MDriveInfo driveInfo = new MDriveInfo(restoreFilePath);
+                MDriveInfo driveInfo = new MDriveInfo(Path.GetDirectoryName(restoreFilePath));
                 if (null != driveInfo) {
                     long storeRemainingBytes = (long)driveInfo.FreeSpace;
                     // The whole instance length must fit in the free space of the restore target's
