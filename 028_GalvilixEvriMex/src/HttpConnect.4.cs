@@ -117,7 +117,7 @@ namespace Galvilix.EvriMex
        /// name makes ToLower throw, and on this framework invalid path characters make GetExtension
        /// throw.
        /// </summary>
-       private string GetContentType(string fileName)
+       public static string GetContentType(string fileName)
        {
            // Lowercasing lets ".JPG" and ".jpg" match the same case label.
            string extension = Path.GetExtension(fileName).ToLower();

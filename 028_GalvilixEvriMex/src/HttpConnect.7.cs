@@ -148,7 +148,7 @@ namespace Galvilix.EvriMex
 
                 // The signature is computed over mSendDownloadFileUrl, not over source. The server
                 // must therefore verify against that base URL.
-                if (HttpConnect.GenerateOAuthSignature(mSendDownloadFileUrl, "GET", ConfigManager.Instance.ConsumerKey,
+                if (GenerateOAuthSignature(mSendDownloadFileUrl, "GET", ConfigManager.Instance.ConsumerKey,
                     ConfigManager.Instance.ConsumerSecret, ConfigManager.Instance.AccessToken,
                     ConfigManager.Instance.AccessTokenSecret, out urlPrefix, out authorization))
                 {
@@ -243,7 +243,7 @@ namespace Galvilix.EvriMex
             {
                 string authorization = string.Empty;
                 string urlPrefix = string.Empty;
-                if (HttpConnect.GenerateOAuthSignature(url, "GET", ConfigManager.Instance.ConsumerKey,
+                if (GenerateOAuthSignature(url, "GET", ConfigManager.Instance.ConsumerKey,
                     ConfigManager.Instance.ConsumerSecret, ConfigManager.Instance.AccessToken,
                     ConfigManager.Instance.AccessTokenSecret, out urlPrefix, out authorization))
                 {
@@ -326,7 +326,7 @@ namespace Galvilix.EvriMex
             {
                 string authorization = string.Empty;
                 string urlPrefix = string.Empty;
-                if (HttpConnect.GenerateOAuthSignature(mDeleteFileUrl, "DELETE", ConfigManager.Instance.ConsumerKey,
+                if (GenerateOAuthSignature(mDeleteFileUrl, "DELETE", ConfigManager.Instance.ConsumerKey,
                     ConfigManager.Instance.ConsumerSecret, ConfigManager.Instance.AccessToken,
                     ConfigManager.Instance.AccessTokenSecret, out urlPrefix, out authorization))
                 {
@@ -388,7 +388,7 @@ namespace Galvilix.EvriMex
             {
                 string authorization = string.Empty;
                 string urlPrefix = string.Empty;
-                if (HttpConnect.GenerateOAuthSignature(mDeleteMyFilesUrl, "DELETE", ConfigManager.Instance.ConsumerKey,
+                if (GenerateOAuthSignature(mDeleteMyFilesUrl, "DELETE", ConfigManager.Instance.ConsumerKey,
                     ConfigManager.Instance.ConsumerSecret, ConfigManager.Instance.AccessToken,
                     ConfigManager.Instance.AccessTokenSecret, out urlPrefix, out authorization))
                 {
@@ -429,7 +429,7 @@ namespace Galvilix.EvriMex
             {
                 string authorization = string.Empty;
                 string urlPrefix = string.Empty;
-                if (HttpConnect.GenerateOAuthSignature(mDeclineInvitationUrl, "DELETE", ConfigManager.Instance.ConsumerKey,
+                if (GenerateOAuthSignature(mDeclineInvitationUrl, "DELETE", ConfigManager.Instance.ConsumerKey,
                     ConfigManager.Instance.ConsumerSecret, ConfigManager.Instance.AccessToken,
                     ConfigManager.Instance.AccessTokenSecret, out urlPrefix, out authorization))
                 {
@@ -472,7 +472,7 @@ namespace Galvilix.EvriMex
             {
                 string authorization = string.Empty;
                 string urlPrefix = string.Empty;
-                if (HttpConnect.GenerateOAuthSignature(mDeleteShareUrl, "DELETE", ConfigManager.Instance.ConsumerKey,
+                if (GenerateOAuthSignature(mDeleteShareUrl, "DELETE", ConfigManager.Instance.ConsumerKey,
                     ConfigManager.Instance.ConsumerSecret, ConfigManager.Instance.AccessToken,
                     ConfigManager.Instance.AccessTokenSecret, out urlPrefix, out authorization))
                 {
@@ -512,7 +512,7 @@ namespace Galvilix.EvriMex
             {
                 string authorization = string.Empty;
                 string urlPrefix = string.Empty;
-                if (HttpConnect.GenerateOAuthSignature(mAccountInfoUrl, "POST", ConfigManager.Instance.ConsumerKey,
+                if (GenerateOAuthSignature(mAccountInfoUrl, "POST", ConfigManager.Instance.ConsumerKey,
                     ConfigManager.Instance.ConsumerSecret, ConfigManager.Instance.AccessToken,
                     ConfigManager.Instance.AccessTokenSecret, out urlPrefix, out authorization))
                 {
@@ -556,7 +556,7 @@ namespace Galvilix.EvriMex
             {
                 string authorization = string.Empty;
                 string urlPrefix = string.Empty;
-                if (HttpConnect.GenerateOAuthSignature(mAccountInfoUrl, "PUT", ConfigManager.Instance.ConsumerKey,
+                if (GenerateOAuthSignature(mAccountInfoUrl, "PUT", ConfigManager.Instance.ConsumerKey,
                     ConfigManager.Instance.ConsumerSecret, ConfigManager.Instance.AccessToken,
                     ConfigManager.Instance.AccessTokenSecret, out urlPrefix, out authorization))
                 {
@@ -597,7 +597,7 @@ namespace Galvilix.EvriMex
             {
                 string authorization = string.Empty;
                 string urlPrefix = string.Empty;
-                if (HttpConnect.GenerateOAuthSignature(mAccountInfoUrl, "DELETE", ConfigManager.Instance.ConsumerKey,
+                if (GenerateOAuthSignature(mAccountInfoUrl, "DELETE", ConfigManager.Instance.ConsumerKey,
                     ConfigManager.Instance.ConsumerSecret, ConfigManager.Instance.AccessToken,
                     ConfigManager.Instance.AccessTokenSecret, out urlPrefix, out authorization))
                 {
@@ -636,7 +636,7 @@ namespace Galvilix.EvriMex
             {
                 string authorization = string.Empty;
                 string urlPrefix = string.Empty;
-                if (HttpConnect.GenerateOAuthSignature(mAccountInfoUrl, "GET", ConfigManager.Instance.ConsumerKey,
+                if (GenerateOAuthSignature(mAccountInfoUrl, "GET", ConfigManager.Instance.ConsumerKey,
                     ConfigManager.Instance.ConsumerSecret, ConfigManager.Instance.AccessToken,
                     ConfigManager.Instance.AccessTokenSecret, out urlPrefix, out authorization))
                 {

@@ -62,7 +62,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
             
             
             mConn = new HttpConnect();
-            mConn.SetProgressDelegate = new HttpConnect.ProgressDelegate(this.DoNotifyProgress);
+            mConn.SetProgressDelegate = new ProgressDelegate(this.DoNotifyProgress);
 
             mEncryptionPassword = ConfigManager.Instance.ProductKey;
             if (mEncryptionPassword.Length == 0) {
@@ -85,7 +85,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
             mInstanceID = instanceId;
             mPlanName = planName;
 
-            mConn.SetProgressDelegate = new HttpConnect.ProgressDelegate(this.DoNotifyProgress);
+            mConn.SetProgressDelegate = new ProgressDelegate(this.DoNotifyProgress);
 
             mEncryptionPassword = ConfigManager.Instance.ProductKey;
             if (mEncryptionPassword.Length == 0) {
