@@ -1090,8 +1090,8 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
 
                     ulong totalAvailable = 0;
                     ulong totalSpace = 0;
-                    string available = parser.GetAvailableStorage();
-                    string total = parser.GetMaxStorage();
+                    string available = parser.getAvaliableStorage();
+                    string total = parser.getMaxStorage();
                     if (available.Equals("Unlimit"))
                     {
                         totalAvailable = ulong.MaxValue;
@@ -1157,7 +1157,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
                 ConfigManager.Instance.SetAppServerStatus(ConfigManager.ServerStatus.Available);
                 if (parser.isValidStatus())
                 {
-                    string available = parser.GetAvailableStorage();
+                    string available = parser.getAvaliableStorage();
 
                     if (available.Equals("Unlimit"))
                     {
@@ -1920,8 +1920,8 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
                 if (parser.isValidStatus())
                 {
                     
-                    string available = parser.GetAvailableStorage();
-                    string totalUsed = parser.GetAvailableStorage();
+                    string available = parser.getAvaliableStorage();
+                    string totalUsed = parser.getAvaliableStorage();
                     if (available.Equals("Unlimit"))
                     {
                         totalAvailable = 0;

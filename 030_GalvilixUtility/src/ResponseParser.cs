@@ -620,6 +620,35 @@ namespace Galvilix.Utility
         public List<UrlMetadata> ClientUrl = new List<UrlMetadata>();
 
         public String d = String.Empty;
+
+        // online backup plans and their files
+        public List<BackupSummary> backups = new List<BackupSummary>();
+        public List<FileList> file_list = new List<FileList>();
+        public String file_count = "0";
+        public String total_count = "0";
+        public String plan_readme = String.Empty;
+        public String plan_rules = String.Empty;
+        public String plan_jim = String.Empty;
+        public String s3_file_url = String.Empty;
+        public String s3_meta_url = String.Empty;
+        public String s3_sqlite_url = String.Empty;
+        public String x_amz_acl = String.Empty;
+    }
+
+    /// <summary>
+    /// One backup plan in the list the online service keeps for the user.
+    /// </summary>
+    public class BackupSummary
+    {
+        public String backup_name = String.Empty;
+    }
+
+    /// <summary>
+    /// One file of an online backup plan.
+    /// </summary>
+    public class FileList
+    {
+        public String file_full_path = String.Empty;
     }
 
     public class UrlMetadata
@@ -1692,6 +1721,19 @@ namespace Galvilix.Utility
             }
             return m;
         }
+
+        public List<BackupSummary> GetBackups() { return mServResponse != null && mServResponse.backups != null ? mServResponse.backups : new List<BackupSummary>(); }
+        public List<FileList> GetFileList() { return mServResponse != null && mServResponse.file_list != null ? mServResponse.file_list : new List<FileList>(); }
+        public string GetFileCount() { return mServResponse != null ? mServResponse.file_count : "0"; }
+        public string getTotalCount() { return mServResponse != null ? mServResponse.total_count : "0"; }
+        public string GetStartIndex() { return mServResponse != null ? mServResponse.start_index : String.Empty; }
+        public string getPlanReadme() { return mServResponse != null ? mServResponse.plan_readme : String.Empty; }
+        public string getPlanRules() { return mServResponse != null ? mServResponse.plan_rules : String.Empty; }
+        public string GetPlanJim() { return mServResponse != null ? mServResponse.plan_jim : String.Empty; }
+        public string getS3FileUrl() { return mServResponse != null ? mServResponse.s3_file_url : String.Empty; }
+        public string getS3MetaUrl() { return mServResponse != null ? mServResponse.s3_meta_url : String.Empty; }
+        public string getS3SqliteUrl() { return mServResponse != null ? mServResponse.s3_sqlite_url : String.Empty; }
+        public string getXAmzAcl() { return mServResponse != null ? mServResponse.x_amz_acl : String.Empty; }
         #endregion Public Method
     }
 }
