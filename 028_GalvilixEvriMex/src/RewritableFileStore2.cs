@@ -2266,6 +2266,19 @@ namespace Galvilix.EvriMex
             DoRemoveDirectory(storePath);
         }
 
+        /// <summary>
+        /// Copies a local file into the store through DoPutFile, for stores that take streams
+        /// only (FTP).
+        /// </summary>
+        protected virtual void DoCopyFileByStream(string sourceFile, string destFile, string displayFile) {
+            mCurrentTransferFileName = displayFile;
+            mCurrentTransferFileProgress = 0;
+            using (Stream source = LongPathFile.OpenRead(sourceFile)) {
+                mCurrentTransferFileLength = source.Length;
+                DoPutFile(source, destFile);
+            }
+        }
+
         protected virtual void DoDeleteFile(string path) {
             // Every version under the path is removed without promotion, because none of them is
             // meant to survive.
