@@ -515,6 +515,22 @@ namespace Galvilix.Utility
     }
 
     /// <summary>
+    /// One backup plan in the list the online service keeps for the user.
+    /// </summary>
+    public class BackupSummary
+    {
+        public String backup_name = String.Empty;
+    }
+
+    /// <summary>
+    /// One file of an online backup plan.
+    /// </summary>
+    public class FileList
+    {
+        public String file_full_path = String.Empty;
+    }
+
+    /// <summary>
     /// Represents Server Response Object
     /// </summary>
     public class ServerResponse
@@ -578,6 +594,17 @@ namespace Galvilix.Utility
         public String[] creators;
         public List<ShareRecipient> recipients;
         public String start_index = string.Empty;
+        // online backup plans and their files
+        public List<BackupSummary> backups = new List<BackupSummary>();
+        public List<FileList> file_list = new List<FileList>();
+        public String total_count = "0";
+        public String plan_readme = String.Empty;
+        public String plan_rules = String.Empty;
+        public String plan_jim = String.Empty;
+        public String s3_file_url = String.Empty;
+        public String s3_meta_url = String.Empty;
+        public String s3_sqlite_url = String.Empty;
+        public String x_amz_acl = String.Empty;
         public String file_count = string.Empty;
         /// <summary>
         /// A numeric field, unlike the string pic_update_date on ShareSummary.
@@ -620,35 +647,6 @@ namespace Galvilix.Utility
         public List<UrlMetadata> ClientUrl = new List<UrlMetadata>();
 
         public String d = String.Empty;
-
-        // online backup plans and their files
-        public List<BackupSummary> backups = new List<BackupSummary>();
-        public List<FileList> file_list = new List<FileList>();
-        public String file_count = "0";
-        public String total_count = "0";
-        public String plan_readme = String.Empty;
-        public String plan_rules = String.Empty;
-        public String plan_jim = String.Empty;
-        public String s3_file_url = String.Empty;
-        public String s3_meta_url = String.Empty;
-        public String s3_sqlite_url = String.Empty;
-        public String x_amz_acl = String.Empty;
-    }
-
-    /// <summary>
-    /// One backup plan in the list the online service keeps for the user.
-    /// </summary>
-    public class BackupSummary
-    {
-        public String backup_name = String.Empty;
-    }
-
-    /// <summary>
-    /// One file of an online backup plan.
-    /// </summary>
-    public class FileList
-    {
-        public String file_full_path = String.Empty;
     }
 
     public class UrlMetadata
