@@ -717,6 +717,23 @@ namespace Galvilix.EvriMex
             return null;
         }
 
+        /// <summary>
+        /// The share store keeps no instances of its own: uploads are registered with the share.
+        /// </summary>
+        public StoreFileInstance GetLatestInstanceInfo(FileInstance fi)
+        {
+            return null;
+        }
+
+        public string[] EnumAllFiles(string path)
+        {
+            return new string[0];
+        }
+
+        public void CheckDCMFolder(string instanceID)
+        {
+        }
+
         public StoreFileInstance GetLatestInstanceInfo(string path)
         {
             return null;
@@ -895,6 +912,11 @@ namespace Galvilix.EvriMex
             return false;
         }
         
+        public string GetEncryptionKey(string password)
+        {
+            return GetEncryptionKey();
+        }
+
         public String GetEncryptionKey()
         {
             return String.Empty;

@@ -1,5 +1,4 @@
 using System;
-using InitCom;
 using System.IO;
 using Galvilix.Utility;
 

@@ -15,7 +15,7 @@ using Galvilix.Utility;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.Providers;
 using XMLSettings;
-using Galvilix.EvriMex.Providers.ResultCodes;
+using static Galvilix.EvriMex.Providers.ResultCodes;
 using Galvilix.EvriMex.Utility;
 
 namespace Galvilix.EvriMex
@@ -2264,19 +2264,6 @@ namespace Galvilix.EvriMex
             FileInstance fi = new FileInstance(dirPath);
             string storePath = ConvertClientPathToStorePath(fi);
             DoRemoveDirectory(storePath);
-        }
-
-        /// <summary>
-        /// Copies a local file into the store through DoPutFile, for stores that take streams
-        /// only (FTP).
-        /// </summary>
-        protected virtual void DoCopyFileByStream(string sourceFile, string destFile, string displayFile) {
-            mCurrentTransferFileName = displayFile;
-            mCurrentTransferFileProgress = 0;
-            using (Stream source = LongPathFile.OpenRead(sourceFile)) {
-                mCurrentTransferFileLength = source.Length;
-                DoPutFile(source, destFile);
-            }
         }
 
         protected virtual void DoDeleteFile(string path) {
