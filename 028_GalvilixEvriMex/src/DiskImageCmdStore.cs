@@ -5,7 +5,7 @@ using System.Resources;
 using System.Reflection;
 using System.Threading;
 
-using static Galvilix.EvriMex.Providers.ResultCodes;
+using ResultCode = Galvilix.EvriMex.Providers.ResultCodes.ResultCode;
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.CyviZo;
 using Galvilix.Utility;

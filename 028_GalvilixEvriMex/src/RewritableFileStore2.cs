@@ -15,7 +15,7 @@ using Galvilix.Utility;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.Providers;
 using XMLSettings;
-using static Galvilix.EvriMex.Providers.ResultCodes;
+using ResultCode = Galvilix.EvriMex.Providers.ResultCodes.ResultCode;
 using Galvilix.EvriMex.Utility;
 
 namespace Galvilix.EvriMex

@@ -22,7 +22,7 @@ using Galvilix.Utility;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.Providers;
-using static Galvilix.EvriMex.Providers.ResultCodes;
+using ResultCode = Galvilix.EvriMex.Providers.ResultCodes.ResultCode;
 using Galvilix.EvriMex.Utility;
 using Galvilix.EvriMex.CyviZo;
 
