@@ -8,7 +8,13 @@ namespace Galvilix.Utility
 				HardDisk = 1,
 				USB = 2,
 				iPod = 3,
-				Network = 4
+				Network = 4,
+				// the names the stores use: an FTP site is a remote drive
+				RemoteNetDrive = 5,
+				MD_FTPDRIVE = RemoteNetDrive,
+				Fixed = HardDisk,
+				Removable = USB,
+				Unknown = Default
 		}
 
 		public enum ShareType
@@ -59,6 +65,7 @@ namespace Galvilix.Utility
 				WM = 2,
 				OFFICE = 3,
 				IMAGE = 4,
+				Image = IMAGE,
 				UNAVAILABLE = 5
 		}
 
