@@ -61,10 +61,10 @@ namespace Galvilix.Utility
 		{
 			List<KeyValuePair<string, string>> parameters = new List<KeyValuePair<string, string>>();
 			System.Collections.Specialized.NameValueCollection query = HttpUtility.ParseQueryString(url.Query);
-			foreach (string key in query)
+			foreach (string name in query)
 			{
-				if (key != null && !key.StartsWith("oauth_"))
-					parameters.Add(new KeyValuePair<string, string>(key, query[key]));
+				if (name != null && !name.StartsWith("oauth_"))
+					parameters.Add(new KeyValuePair<string, string>(name, query[name]));
 			}
 			parameters.Add(new KeyValuePair<string, string>("oauth_consumer_key", consumerKey));
 			parameters.Add(new KeyValuePair<string, string>("oauth_nonce", nonce));
