@@ -3613,7 +3613,7 @@ namespace Galvilix.EvriMex
 		/// Releases the FTP connection.
 		/// </summary>
 		/// <param name="disposing"></param>
-		protected void Dispose(bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (IsDisposed == false)
 			{

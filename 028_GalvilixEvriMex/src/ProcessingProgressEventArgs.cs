@@ -30,6 +30,13 @@ namespace Galvilix.EvriMex
 		/// <summary>
 		/// Result and Msg keep their default values with this overload.
 		/// </summary>
+		/// <summary>
+		/// The stores' form; the size of the file is not kept.
+		/// </summary>
+		public ProcessingProgressEventArgs(String file, long size, int progress) : this(file, progress)
+		{
+		}
+
 		public ProcessingProgressEventArgs(String file, int progress)
 		{
 			mFile = file;

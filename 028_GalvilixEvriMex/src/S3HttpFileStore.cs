@@ -35,6 +35,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
     {
 
         private const int MAX_RETRY_DELAY = 3000;
+        public const int MAX_RETRIES = HttpConnect.MAX_RETRIES;
         
         public string GetInstanceID() { return mInstanceID; }
         public void SetInstanceID(string instanceID) { mInstanceID = instanceID; }
@@ -367,6 +368,19 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Progress of a transfer as HttpConnect reports it ("task:file", percent).
+        /// </summary>
+        public void DoNotifyProgress(string file, int progress)
+        {
+            DoNotifyProgress(file, 0, progress);
+        }
+
+        private void DoMoveFile(string sourceStorePath, string destStorePath)
+        {
+            Rename(ConvertStorePathToClientPath(sourceStorePath), ConvertStorePathToClientPath(destStorePath), HttpConnect.DEFAULT_RETRIES);
         }
 
         public void RemoveBackupDestination(string destPath)
@@ -1180,7 +1194,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
             
             if (mConn != null)
             {
-                isOnline = mConn.IsOnline();
+                isOnline = new ResponseParser(mConn.IsOnline()).isValidStatus();
             }
 
             if (!isOnline)

@@ -77,6 +77,7 @@ namespace Galvilix.Utility
 		public enum CopyFileOptions
 		{
 				None = 0x0,
+				Overwrite = None,
 				FailIfDestinationExists = 0x1,
 				Restartable = 0x2,
 				AllowDecryptedDestination = 0x8,

@@ -180,6 +180,10 @@ namespace Galvilix.Utility
             DRIVE_FIXED = 3,
             DRIVE_REMOTE = 4,
             DRIVE_CDROM = 5,
+            // the names the stores use for a remote (network) drive
+            Network = DRIVE_REMOTE,
+            NetworkDrive = DRIVE_REMOTE,
+            RemoteNetDrive = DRIVE_REMOTE,
 
         }
         /// <summary>

@@ -21,6 +21,8 @@ namespace Galvilix.EvriMex.Utility
 		RightIsDeleted,
 		LeftIsRenamed,
 		RightIsRenamed,
-		Conflict
+		Conflict,
+		LeftMarkXmlDocIsMissing,
+		RightMarkXmlDocIsMissing
 	}
 }

@@ -20,7 +20,9 @@ namespace Galvilix.EvriMex.Utility
 	public enum SyncSide
 	{
 		LeftSide,
-		RightSide
+		RightSide,
+		Left = LeftSide,
+		Right = RightSide
 	}
 
 	[Serializable]
