@@ -16,7 +16,8 @@ namespace Galvilix.Utility
     /// </summary>
     public class BackUpFileTypes
     {
-		public enum FileType { Office, Photos, Songs, Videos, Others, Bookmarks, FinancialFiles, Emails };
+		public enum FileType { Office, Photos, Songs, Videos, Others, Bookmarks, FinancialFiles, Emails,
+			Image = Photos, Music = Songs, Video = Videos, Email = Emails, Financial = FinancialFiles, Bookmark = Bookmarks };
 
         public BackUpFileTypes() 
         {
