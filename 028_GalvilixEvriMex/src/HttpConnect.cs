@@ -564,6 +564,8 @@ namespace Galvilix.EvriMex
                     {
                         ConfigManager.Instance.ConsumerKey = resParser.getConsumerKey();
                         ConfigManager.Instance.ConsumerSecret = resParser.getConsumerSecret();
+                        consumer_key = ConfigManager.Instance.ConsumerKey;
+                        consumer_secret = ConfigManager.Instance.ConsumerSecret;
                         DBG.VERBOSE(String.Format("HttpConnect::GenerateOAuthSignature - Set Consumer Key To: {0} and Consumer Secret", resParser.getConsumerKey()));
 
                     }
