@@ -37,6 +37,13 @@ namespace Galvilix.EvriMex
 		{
 		}
 
+		/// <summary>
+		/// The send transfers' form, with the bytes moved so far; they are not kept either.
+		/// </summary>
+		public ProcessingProgressEventArgs(String file, int progress, ulong bytesProcessed) : this(file, progress)
+		{
+		}
+
 		public ProcessingProgressEventArgs(String file, int progress)
 		{
 			mFile = file;
