@@ -11,9 +11,11 @@ with the consumer and access token.
 Licence keys and subscriptions are always refused. The storage quota of an account can only be
 changed by a test: POST /api/admin/quota user_name=<name>&max_storage=<bytes>.
 The usage reports LogPlanInformationManager posts are kept under DATA/online/planinfo/.
-The WebDAV upload folder (GARTELIX_WEBDAV_URL, default http://127.0.0.1:8752/dav) lets in the
-holder of an access token: its user file (GARTELIX_WEBDAV_USERS, default
-DATA/online/webdav.users) is written here when a token is issued.
+The WebDAV upload folder (GARTELIX_WEBDAV_URL, default http://127.0.0.1:8752/dav, its files in
+GARTELIX_WEBDAV_FILES, default DATA/webdav/dav) lets in the holder of an access token: its user
+file (GARTELIX_WEBDAV_USERS, default DATA/online/webdav.users) is written here when a token is
+issued. A file put there joins a share with POST /file/metadata and is fetched back from
+/file/download/<file id>.
 """
 import base64, fnmatch, hashlib, hmac, json, os, re, secrets, time
 import xml.etree.ElementTree as ET
@@ -26,6 +28,7 @@ STATE = os.path.join(ROOT, 'state.json')
 OBJECTS = os.path.join(ROOT, 'objects')
 WEBDAV_URL = os.environ.get('GARTELIX_WEBDAV_URL', 'http://127.0.0.1:8752/dav')
 WEBDAV_USERS = os.environ.get('GARTELIX_WEBDAV_USERS', os.path.join(ROOT, 'webdav.users'))
+WEBDAV_FILES = os.environ.get('GARTELIX_WEBDAV_FILES', os.path.join(DATA, 'webdav', 'dav'))
 API = '/api/1.0'
 S3_SECRET = secrets.token_bytes(32)
 DEFAULT_QUOTA = 2 * 1024 ** 3
@@ -296,6 +299,36 @@ def set_quota(request):
     state['users'][request.arg('user_name')]['max_storage'] = int(request.arg('max_storage'))
     save(state)
     return ok()
+
+
+# ---- shared files (uploaded over WebDAV) ---------------------------------------------------
+@route('*', API + '/file/metadata')
+def share_file_metadata(request):
+    state = load()
+    user = signed_user(request, state)
+    if user is None:
+        return not_signed()
+    file_id = request.arg('file_id', '')
+    if not re.fullmatch(r'[0-9a-f]{32}', file_id) or not os.path.exists(os.path.join(WEBDAV_FILES, file_id)):
+        return fail(501, 'The file has not been uploaded')
+    share = user.setdefault('shares', {}).setdefault(request.arg('share_name', ''), {})
+    share[file_id] = {k: request.arg(k, '') for k in ('file_name', 'file_size', 'mime_type', 'metadata', 'modify_date')}
+    save(state)
+    return ok(id=file_id)
+
+
+@route('GET', API + '/file/download/')
+def share_file_download(request):
+    state = load()
+    user = signed_user(request, state)
+    if user is None:
+        return not_signed()
+    file_id = request.path.rsplit('/', 1)[-1]
+    record = next((s[file_id] for s in user.get('shares', {}).values() if file_id in s), None)
+    if record is None:
+        return (404, 'text/plain', 'No such shared file')
+    with open(os.path.join(WEBDAV_FILES, file_id), 'rb') as f:
+        return (200, record['mime_type'] or 'application/octet-stream', f.read())
 
 
 # ---- backup plans --------------------------------------------------------------------------
