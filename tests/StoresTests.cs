@@ -1,0 +1,265 @@
+using System;
+using System.Collections;
+using System.Collections.Specialized;
+using System.IO;
+using System.Net;
+using Galvilix.EvriMex;
+using Galvilix.EvriMex.DataAccess;
+using Galvilix.EvriMex.Utility;
+using Galvilix.Utility;
+using Xunit;
+
+namespace Gartelix.Tests
+{
+    /// <summary>
+    /// An account made on the online-service stand-in (127.0.0.1:8750, stubs/webservices) and
+    /// signed in through the product's own sign-in, shared by the store tests.
+    /// </summary>
+    public class OnlineAccount
+    {
+        public readonly string UserName = "u" + Guid.NewGuid().ToString("N").Substring(0, 12);
+        public const string Password = "secret-pw";
+        public readonly OnlineUserRegistrationResponse SignIn;
+
+        public OnlineAccount()
+        {
+            SignIn = new OnlineUserRegistration().CreateNewAccount(UserName + "@example.org", UserName, "Ann", "Tester", Password, true, 3);
+            ConfigManager.Instance.UserName = UserName;
+            using (HttpConnect conn = new HttpConnect())
+                conn.ConfigureServerUrls(conn.GetServerUrls());
+        }
+    }
+
+    /// <summary>
+    /// The network stores against the servers .ci/run starts on 127.0.0.1: the online backup
+    /// service (S3 store), the WebDAV folder (lighttpd :8752), the FTP site (vsftpd :2121).
+    /// </summary>
+    public class StoresTests : IClassFixture<OnlineAccount>
+    {
+        const string FtpHost = "127.0.0.1";
+        const int FtpPort = 2121;
+        const string FtpUser = "gtxftp";
+        const string FtpPassword = "gtxftp-pass";
+
+        readonly OnlineAccount account;
+        readonly string dir = Tools.NewTempDir();
+
+        public StoresTests(OnlineAccount account)
+        {
+            this.account = account;
+        }
+
+        string MakeFile(string name, byte[] content)
+        {
+            string path = Path.Combine(dir, name);
+            File.WriteAllBytes(path, content);
+            return path;
+        }
+
+        static FileInstance Instance(string path)
+        {
+            FileInfo info = new FileInfo(path);
+            return new FileInstance(path, FileChecksum.Calculate(path), info.Attributes, info.CreationTimeUtc,
+                                    info.LastWriteTimeUtc, info.Length, 1);
+        }
+
+        static string NewName(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+
+        [Fact]
+        public void SignInGivesAnAccessToken()
+        {
+            Assert.Equal("0", account.SignIn.ErrorCode);
+            Assert.False(string.IsNullOrEmpty(ConfigManager.Instance.AccessToken));
+        }
+
+        [Fact]
+        public void OnlinePlanIsCreatedUpdatedAndRemoved()
+        {
+            string plan = NewName("plan");
+            using (S3HttpFileStore store = new S3HttpFileStore(plan, Guid.NewGuid().ToString(), false, 1))
+            {
+                Assert.True(store.IsValidJobName(plan));
+                store.Initialize(true);
+                Assert.False(store.IsValidJobName(plan));
+
+                store.SetPassword("plan-pw", store.GetInstanceID());
+                using (HttpConnect conn = new HttpConnect())
+                    Assert.Contains("EncryptionKey", new ResponseParser(conn.GetBackupPlanSummary(plan)).getPlanReadme());
+
+                store.RemoveBackupDestination(plan);
+                Assert.True(store.IsValidJobName(plan));
+            }
+        }
+
+        [Fact]
+        public void OnlineStoreBacksUpAndRestoresAFile()
+        {
+            byte[] content = new byte[200000];
+            new Random(7).NextBytes(content);
+            string source = MakeFile("report.bin", content);
+            FileInstance fi = Instance(source);
+
+            using (S3HttpFileStore store = new S3HttpFileStore(NewName("plan"), Guid.NewGuid().ToString(), false, 1))
+            {
+                store.Initialize(true);
+                Assert.True(store.Connect(string.Empty));
+                store.PutInstance(new StoreFileInstance(fi), source, false);
+                Assert.Contains(source, store.EnumAllFiles(string.Empty));
+
+                string restored = Path.Combine(dir, "restored.bin");
+                store.Restore(source, fi, restored, new ArrayList { string.Empty });
+                Assert.Equal(content, File.ReadAllBytes(restored));
+            }
+        }
+
+        [Fact]
+        public void OnlineStoreRefusesAFileOverTheQuota()
+        {
+            string source = MakeFile("big.bin", new byte[5000]);
+            new WebClient().UploadValues("http://127.0.0.1:8750/api/admin/quota",
+                new NameValueCollection { { "user_name", account.UserName }, { "max_storage", "4000" } });
+            try
+            {
+                using (S3HttpFileStore store = new S3HttpFileStore(NewName("plan"), Guid.NewGuid().ToString(), false, 1))
+                {
+                    store.Initialize(true);
+                    Assert.Throws<OutOfSpaceException>(() => store.PutInstance(new StoreFileInstance(Instance(source)), source, false));
+                }
+            }
+            finally
+            {
+                new WebClient().UploadValues("http://127.0.0.1:8750/api/admin/quota",
+                    new NameValueCollection { { "user_name", account.UserName }, { "max_storage", "2147483648" } });
+            }
+        }
+
+        [Fact]
+        public void ServerDownIsTheRemoteServerNotAvailable()
+        {
+            using (HttpConnect conn = new HttpConnect("http://127.0.0.1:9/api"))
+            {
+                WebException ex = Assert.Throws<WebException>(() => conn.GetBackupPlans(false));
+                Assert.True(HttpConnect.IsRemoteServerNotAvailable(ex.Message));
+                Assert.False(HttpConnect.IsGeneralError(ex.Message));
+            }
+        }
+
+        [Fact]
+        public void WrongPasswordIsRefusedWithItsMessage()
+        {
+            // A sign-in from scratch: no access token yet.
+            string token = ConfigManager.Instance.AccessToken, secret = ConfigManager.Instance.AccessTokenSecret;
+            ConfigManager.Instance.AccessToken = string.Empty;
+            try
+            {
+                OnlineUserRegistrationResponse response = new OnlineUserRegistration().VerifyLogin(account.UserName, "not-the-password", 1);
+                Assert.Equal("201", response.ErrorCode);
+                Assert.Contains("The password is not correct.", response.ErrorMessage);
+                Assert.Equal(string.Empty, ConfigManager.Instance.AccessToken);
+            }
+            finally
+            {
+                ConfigManager.Instance.AccessToken = token;
+                ConfigManager.Instance.AccessTokenSecret = secret;
+            }
+        }
+
+        [Fact]
+        public void WebDavShareStoreUploadsAndRestoresAPicture()
+        {
+            byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
+            string source = MakeFile("photo.png", png);
+            string share = NewName("share");
+            HttpFileStore store = new HttpFileStore(AutoShareSettingsManager.Instance.ServerUrl, account.UserName + "@example.org", share);
+            store.PutInstance(Instance(source), source, false);
+
+            // The name HttpFileStore gives the upload in the WebDAV folder.
+            string fileId = Encryptor.HashFromString(account.UserName + share + source).ToLower();
+            string restored = Path.Combine(dir, "restored.png");
+            Assert.True(store.DownloadFile(AutoShareSettingsManager.Instance.ServerUrl + "/1.0/file/download/" + fileId, restored, "photo.png", png.Length, null));
+            Assert.Equal(png, File.ReadAllBytes(restored));
+        }
+
+        [Fact]
+        public void FtpStoreBacksUpAndRestoresAFile()
+        {
+            string source = MakeFile("notes.txt", System.Text.Encoding.UTF8.GetBytes("kept on the FTP site"));
+            FileInstance fi = Instance(source);
+            using (FTPFileStore2 store = new FTPFileStore2(FtpHost, FtpPort, FtpUser, FtpPassword, "backups", NewName("pc")))
+            {
+                store.InitJob("owner-token", string.Empty, string.Empty, false);
+                Assert.True(store.Connect("owner-token"));
+                store.PutInstance(new StoreFileInstance(fi), source, false);
+
+                using (MemoryStream restored = new MemoryStream())
+                {
+                    store.GetInstance(fi, restored);
+                    Assert.Equal(File.ReadAllBytes(source), restored.ToArray());
+                }
+            }
+        }
+
+        [Fact]
+        public void FtpsStoreConnectsOverTls()
+        {
+            FTPConfigurations config = new FTPConfigurations();
+            config.Host = FtpHost;
+            config.Port = FtpPort;
+            config.UserName = FtpUser;
+            config.Password = FtpPassword;
+            config.BaseDir = "backups";
+            config.UserDir = NewName("pc");
+            config.UseFTPS = true;
+            config.SecureDataTransfer = true;
+            using (FTPFileStore2 store = new FTPFileStore2(config, string.Empty))
+            {
+                store.InitJob("owner-token", string.Empty, string.Empty, false);
+                Assert.True(store.Connect("owner-token"));
+                Assert.True(store.Ping());
+            }
+        }
+
+        [Fact]
+        public void FtpWrongPasswordIsALoginError()
+        {
+            using (FTPFileStore2 store = new FTPFileStore2(FtpHost, FtpPort, FtpUser, "wrong", "backups", "pc"))
+            {
+                LoginException ex = Assert.Throws<LoginException>(() => store.InitJob("owner-token", string.Empty, string.Empty, false));
+                Assert.Equal("The user name or password is not correct.", ex.Message);
+            }
+        }
+
+        [Fact]
+        public void FtpSyncCopiesAFolderToTheSiteAndMarksIt()
+        {
+            string left = Path.Combine(dir, "left");
+            Directory.CreateDirectory(left);
+            string source = Path.Combine(left, "a.txt");
+            File.WriteAllText(source, "left side");
+            string right = NewName("sync");
+
+            FTPConfigurations config = new FTPConfigurations();
+            config.Host = FtpHost;
+            config.Port = FtpPort;
+            config.UserName = FtpUser;
+            config.Password = FtpPassword;
+            config.LeftBaseDir = left;
+            config.RightBaseDir = right;
+            using (FTPFileStoreSync store = new FTPFileStoreSync(config))
+            {
+                Assert.True(store.Connect());
+                string target = right + "/a.txt";
+                Assert.True(store.CopyFile(source, target, true, true, MDriveType.Fixed, MDriveType.RemoteNetDrive));
+                Assert.True(store.ExistsFile(target, MDriveType.RemoteNetDrive));
+                Assert.Equal(new FileInfo(source).Length, store.GetFTPFileLength(target));
+                Assert.Equal(CompareResult.Identical, store.CompareFile(source, target, MDriveType.RemoteNetDrive));
+
+                string mark = store.CreateRightSyncMarkFile("plan1", "1", "2", false);
+                Assert.Equal(mark, store.VerifyRightSyncMarkFile("plan1"));
+            }
+        }
+    }
+}
