@@ -153,6 +153,7 @@ namespace Gartelix.Tests
             // A sign-in from scratch: no access token yet.
             string token = ConfigManager.Instance.AccessToken, secret = ConfigManager.Instance.AccessTokenSecret;
             ConfigManager.Instance.AccessToken = string.Empty;
+            ConfigManager.Instance.AccessTokenSecret = string.Empty;
             try
             {
                 OnlineUserRegistrationResponse response = new OnlineUserRegistration().VerifyLogin(account.UserName, "not-the-password", 1);
@@ -251,6 +252,7 @@ namespace Gartelix.Tests
             using (FTPFileStoreSync store = new FTPFileStoreSync(config))
             {
                 Assert.True(store.Connect());
+                store.CreateDirectory(right, MDriveType.RemoteNetDrive);
                 string target = right + "/a.txt";
                 Assert.True(store.CopyFile(source, target, true, true, MDriveType.Fixed, MDriveType.RemoteNetDrive));
                 Assert.True(store.ExistsFile(target, MDriveType.RemoteNetDrive));

@@ -1977,7 +1977,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
             try
             {
                 DBG.VERBOSE("S3HttpFileStore::Restore() - Check if enough space to restore");
-                MDriveInfo driveInfo = new MDriveInfo(restoreFilePath);
+                MDriveInfo driveInfo = new MDriveInfo(Path.GetPathRoot(restoreFilePath));
                 if (driveInfo != null)
                 {
                     long driveSpace = (long)driveInfo.FreeSpace;
