@@ -178,7 +178,7 @@ namespace Gartelix.Tests
             store.PutInstance(Instance(source), source, false);
 
             // The name HttpFileStore gives the upload in the WebDAV folder.
-            string fileId = Encryptor.HashFromString(account.UserName + share + source).ToLower();
+            string fileId = Encryptor.HashFromString(ConfigManager.Instance.UserName + share + source).ToLower();
             string restored = Path.Combine(dir, "restored.png");
             Assert.True(store.DownloadFile(AutoShareSettingsManager.Instance.ServerUrl + "/1.0/file/download/" + fileId, restored, "photo.png", png.Length, null));
             Assert.Equal(png, File.ReadAllBytes(restored));
@@ -214,7 +214,6 @@ namespace Gartelix.Tests
             config.BaseDir = "backups";
             config.UserDir = NewName("pc");
             config.UseFTPS = true;
-            config.SecureDataTransfer = true;
             using (FTPFileStore2 store = new FTPFileStore2(config, string.Empty))
             {
                 store.InitJob("owner-token", string.Empty, string.Empty, false);
@@ -252,6 +251,7 @@ namespace Gartelix.Tests
             using (FTPFileStoreSync store = new FTPFileStoreSync(config))
             {
                 Assert.True(store.Connect());
+                store.ValidateFTP();
                 store.CreateDirectory(right, MDriveType.RemoteNetDrive);
                 string target = right + "/a.txt";
                 Assert.True(store.CopyFile(source, target, true, true, MDriveType.Fixed, MDriveType.RemoteNetDrive));
