@@ -253,7 +253,7 @@ namespace Gartelix.Tests
                 Assert.True(store.Connect());
                 store.ValidateFTP();
                 store.CreateDirectory(right, MDriveType.RemoteNetDrive);
-                string target = right + "/a.txt";
+                string target = "/" + right + "/a.txt";
                 Assert.True(store.CopyFile(source, target, true, true, MDriveType.Fixed, MDriveType.RemoteNetDrive));
                 Assert.True(store.ExistsFile(target, MDriveType.RemoteNetDrive));
                 Assert.Equal(new FileInfo(source).Length, store.GetFTPFileLength(target));

@@ -209,7 +209,7 @@ namespace Galvilix.Utility
 
             string rootDirectory = rootDir;
             // The Win32 volume calls need a trailing backslash, for example "C:" becomes "C:\".
-            if (!rootDirectory.EndsWith("\\"))
+            if (!rootDirectory.EndsWith("\\") && !rootDirectory.EndsWith("/"))
             {
                 rootDirectory += Path.DirectorySeparatorChar;
             }
