@@ -359,17 +359,19 @@ namespace Galvilix.EvriMex
         }
 
         /// <summary>
-        /// PUTs the stream to a signed store address and returns the answer's status line
+        /// PUTs the whole stream to a signed store address and returns the answer's status line
         /// ("HTTP/1.1 200 OK"), also when the store refuses. The checksum travels as object
         /// metadata.
         /// </summary>
         public string UploadFile(string url, string xAmzAcl, Stream data, string fileName, string checksum, string contentType, bool notifyProgress)
         {
+            // The whole stream is sent, also when a checksum was read from it before.
+            data.Seek(0, SeekOrigin.Begin);
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "PUT";
             request.KeepAlive = false;
             request.ContentType = contentType;
-            request.ContentLength = data.Length - data.Position;
+            request.ContentLength = data.Length;
             request.Headers.Add("x-amz-acl", xAmzAcl);
             request.Headers.Add("x-amz-meta-checksum", checksum);
             request.AllowWriteStreamBuffering = false;
