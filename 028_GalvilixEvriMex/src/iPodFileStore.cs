@@ -8,6 +8,7 @@ using System.Management;
 using Outlook = Interop.Outlook; //Added to interop Outlook
 using Galvilix.Utility;
 using Galvilix.EvriMex.Providers;
+using Galvilix.EvriMex.Utility;
 
 namespace Galvilix.EvriMex
 {

@@ -31,6 +31,14 @@ namespace Galvilix.Utility
 			}
 		}
 
+		/// <summary>
+		/// An Outlook Restrict filter for the items received in the last days.
+		/// </summary>
+		public static string Filter(int days)
+		{
+			return "[ReceivedTime] >= '" + DateTime.Now.AddDays(-days).ToString("MM/dd/yyyy hh:mm tt", System.Globalization.CultureInfo.InvariantCulture) + "'";
+		}
+
 		public static string GetOutlookInfo(OLProfile profile)
 		{
 			string pst = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Microsoft\Outlook\Outlook.pst");
