@@ -725,6 +725,40 @@ namespace Galvilix.EvriMex
             return null;
         }
 
+        public StoreFileInstance GetInstanceInfo(FileInstance fi)
+        {
+            return null;
+        }
+
+        public bool IsFileBackedUp(FileInstance instance, string sourceFile)
+        {
+            return false;
+        }
+
+        public StoreFileInstance PutInstance(StoreFileInstance instance, string sourceFile, bool encrypted, bool previousBackupExists, bool fileExistsAtDest)
+        {
+            PutInstance((FileInstance)instance, sourceFile, encrypted);
+            return instance;
+        }
+
+        void IFileStore2.StoreMetaData(string name, Stream data)
+        {
+            StoreMetaData(name, data);
+        }
+
+        /// <summary>
+        /// Fetches a shared file back from the address filePath names.
+        /// </summary>
+        public ResultCode Restore(string filePath, FileInstance fInstance, string restoreFilePath, System.Collections.ArrayList encryptionKeys)
+        {
+            return DownloadFile(filePath, restoreFilePath, Path.GetFileName(fInstance.Name), fInstance.Length, null) ? ResultCode.Success : ResultCode.GeneralError;
+        }
+
+        public Galvilix.EvriMex.Utility.SpaceInfo GetSpaceInfo()
+        {
+            return new Galvilix.EvriMex.Utility.SpaceInfo(Galvilix.EvriMex.Utility.ProviderDestinationStatus.Available, false, GetAvailableSpace(), GetUsedSpace(), 0);
+        }
+
         public string[] EnumAllFiles(string path)
         {
             return new string[0];

@@ -22,7 +22,6 @@ using Galvilix.Utility;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.Providers;
-using ResultCode = Galvilix.EvriMex.Providers.ResultCodes.ResultCode;
 using Galvilix.EvriMex.Utility;
 using Galvilix.EvriMex.CyviZo;
 
