@@ -28,22 +28,15 @@ namespace Galvilix.EvriMex
         private MessageQueue.Message mMsg;
 
 		/// <summary>
-		/// Result and Msg keep their default values with this overload.
-		/// </summary>
-		/// <summary>
-		/// The stores' form; the size of the file is not kept.
-		/// </summary>
-		public ProcessingProgressEventArgs(String file, long size, int progress) : this(file, progress)
-		{
-		}
-
-		/// <summary>
-		/// The send transfers' form, with the bytes moved so far; they are not kept either.
+		/// The send transfers' form, with the bytes moved so far; they are not kept.
 		/// </summary>
 		public ProcessingProgressEventArgs(String file, int progress, ulong bytesProcessed) : this(file, progress)
 		{
 		}
 
+		/// <summary>
+		/// Result and Msg keep their default values with this overload.
+		/// </summary>
 		public ProcessingProgressEventArgs(String file, int progress)
 		{
 			mFile = file;
