@@ -89,6 +89,8 @@ namespace Gartelix.Tests
                 using (HttpConnect conn = new HttpConnect())
                     Assert.Contains("EncryptionKey", new ResponseParser(conn.GetBackupPlanSummary(plan)).getPlanReadme());
 
+                Assert.True(new LogPlanInformationManager().SendInformation(new IMessageSinkController[0]));
+
                 store.RemoveBackupDestination(plan);
                 Assert.True(store.IsValidJobName(plan));
             }

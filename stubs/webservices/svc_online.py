@@ -18,7 +18,6 @@ issued. A file put there joins a share with POST /file/metadata and is fetched b
 /file/download/<file id>.
 """
 import base64, fnmatch, hashlib, hmac, json, os, re, secrets, time
-import xml.etree.ElementTree as ET
 from urllib.parse import quote
 import server
 from server import route, DATA
@@ -580,13 +579,15 @@ def file_list(request):
 # ---- usage reports (LogPlanInformationManager) ----------------------------------------------
 @route('POST', '/planinfo')
 def plan_information_report(request):
-    try:
-        report = ET.fromstring('<Report>%s</Report>' % request.arg('planInformation', ''))
-    except ET.ParseError as e:
-        return (400, 'text/plain', 'Malformed report: %s' % e)
-    user_id = re.sub(r'[^A-Za-z0-9-]', '_', report.findtext('UserID') or 'anonymous')
+    """Keeps the report (XML fragments, values as the client wrote them) per user id and
+    answers how many records it holds: the install and each Plan."""
+    report = request.arg('planInformation', '')
+    match = re.search(r'<UserID>([^<]*)</UserID>', report)
+    if match is None:
+        return (400, 'text/plain', 'No UserID in the report')
+    user_id = re.sub(r'[^A-Za-z0-9-]', '_', match.group(1)) or 'anonymous'
     folder = os.path.join(ROOT, 'planinfo')
     os.makedirs(folder, exist_ok=True)
-    with open(os.path.join(folder, user_id + '.xml'), 'wb') as f:
-        f.write(ET.tostring(report))
-    return (200, 'text/plain', 'Success queries: %d' % (1 + len(report.findall('Plan'))))
+    with open(os.path.join(folder, user_id + '.xml'), 'w') as f:
+        f.write(report)
+    return (200, 'text/plain', 'Success queries: %d' % (1 + len(re.findall(r'<Plan\b', report))))
