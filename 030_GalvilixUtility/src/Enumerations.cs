@@ -10,7 +10,6 @@ namespace Galvilix.Utility
 				iPod = 3,
 				Network = 4,
 				FTP = 5,
-				ONLINE = 6,
 				BMQ = 7,
 				VST = 8,
 
@@ -18,8 +17,9 @@ namespace Galvilix.Utility
 				MD_UNKNOWNDRIVE = Default, Unknown = Default, DRIVE_UNKNOWN = Default,
 				Fixed = HardDisk, FIXED = HardDisk, Local = HardDisk,
 				Removable = USB, REMOVABLE = USB,
-				NETWORK = Network, Remote = Network, RemoteNetDrive = Network,
-				MD_FTPDRIVE = FTP
+				NETWORK = Network, Remote = Network,
+				// The internet disk of the FTP sync: the stores name it a remote drive, its panel an online one.
+				MD_FTPDRIVE = FTP, RemoteNetDrive = FTP, ONLINE = FTP
 		}
 
 		public enum ShareType
@@ -70,6 +70,7 @@ namespace Galvilix.Utility
 				WM = 2,
 				OFFICE = 3,
 				IMAGE = 4,
+				Image = IMAGE,
 				UNAVAILABLE = 5,
 				GARTELIX_TAGGING = 6
 		}
@@ -82,6 +83,7 @@ namespace Galvilix.Utility
 		public enum CopyFileOptions
 		{
 				None = 0x0,
+				Overwrite = None,
 				FailIfDestinationExists = 0x1,
 				Restartable = 0x2,
 				AllowDecryptedDestination = 0x8,
