@@ -15,7 +15,6 @@ using Gartelix.Client.UI.Backup;
 using Gartelix.Utilities;
 
 using Galvilix.EvriMex;
-using Galvilix.EvriMex.Actions;
 using Galvilix.EvriMex.Utility;
 using Galvilix.Utility;
 using Galvilix.Utility.Configuration;

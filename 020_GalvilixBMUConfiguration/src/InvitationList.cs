@@ -19,7 +19,6 @@ using Galvilix.BMU.Configuration;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.Providers;
-using Galvilix.EvriMex.Services;
 using Galvilix.Utility;
 using Microsoft.Windows.Forms.Navigation;
 

@@ -18,7 +18,6 @@ using Galvilix.Interop;
 using Microsoft.Samples.DPAPI;
 using Microsoft.Win32;
 using System.Security.Permissions;
-using Galvilix.EvriMex.UserSetup;
 using Microsoft.Windows.Forms.Navigation;
 
 namespace Galvilix.BMU.Configuration

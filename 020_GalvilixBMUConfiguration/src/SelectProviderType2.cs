@@ -19,7 +19,6 @@ using Galvilix.Interop;
 using Microsoft.Samples.DPAPI;
 using Microsoft.Win32;
 using System.Security.Permissions;
-using Galvilix.EvriMex.UserSetup;
 using Galvilix.EvriMex.DataAccess;
 using Microsoft.Windows.Forms.Navigation;
 

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Windows.Forms;
 using Galvilix.Utility;
 using Galvilix.EvriMex.Providers;
-using Galvilix.EvriMex.Threads;
 using Galvilix.EvriMex.Utility;
 
 namespace Galvilix.BMU.Providers 

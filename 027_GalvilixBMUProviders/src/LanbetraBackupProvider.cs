@@ -11,7 +11,6 @@ using Galvilix.Utility;
 
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
-using Galvilix.EvriMex.Signals;
 using Galvilix.EvriMex.Utility;
 using Galvilix.EvriMex.Providers;
 

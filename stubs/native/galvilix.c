@@ -1,4 +1,4 @@
-/* Stand-in for the Windows system libraries (kernel32, shell32, shlwapi, user32, netapi32) that
+/* Stand-in for the Windows system libraries (kernel32, shell32, shlwapi, user32, netapi32, mpr) that
  * Galvilix.Utility and Galvilix.Interop call on their job paths; Mono maps them here with <dllmap> in
  * Galvilix.Utility.dll.config and Galvilix.Interop.dll.config. Only the functions those assemblies
  * declare. Volumes, free space and the trash do the real work on Linux (mounts, statvfs, the
@@ -319,5 +319,57 @@ int NetShareEnum(const wchar16 *server, int level, void **bufptr, int prefmaxlen
 int NetApiBufferFree(void *buffer)
 {
     free(buffer);
+    return 0;
+}
+
+/* mpr WNetOpenEnumA / WNetEnumResourceA / WNetCloseEnum, for ServerEnum: the computers of the SMB
+ * browse list (smbtree -S), one NETRESOURCEA per call, display type server; no computers when the
+ * network cannot be browsed. */
+typedef struct { int scope, type, displayType, usage; char *localName, *remoteName, *comment, *provider; } NETRESOURCEA;
+typedef struct { int count, next; char names[64][256]; } NETENUM;
+#define ERROR_NO_MORE_ITEMS 259
+#define ERROR_MORE_DATA 234
+
+int WNetOpenEnumA(int scope, int type, int usage, NETRESOURCEA *container, void **handle)
+{
+    NETENUM *e = calloc(1, sizeof *e);
+    *handle = e;
+    if (container && container->remoteName) return 0;
+    FILE *f = popen("smbtree -N -S 2>/dev/null", "r");
+    char line[512];
+    while (f && e->count < 64 && fgets(line, sizeof line, f)) {
+        char *p = line;
+        while (*p == '\t' || *p == ' ') p++;
+        if (p == line || strncmp(p, "\\\\", 2) != 0) continue;
+        char *end = p + strcspn(p, " \t\r\n");
+        *end = 0;
+        snprintf(e->names[e->count++], 256, "%s", p);
+    }
+    if (f) pclose(f);
+    return 0;
+}
+
+int WNetEnumResourceA(void *handle, unsigned *count, void *buffer, unsigned *bufferSize)
+{
+    NETENUM *e = handle;
+    if (e->next >= e->count) { *count = 0; return ERROR_NO_MORE_ITEMS; }
+    const char *name = e->names[e->next];
+    if (*bufferSize < sizeof(NETRESOURCEA) + strlen(name) + 1) return ERROR_MORE_DATA;
+    NETRESOURCEA *r = buffer;
+    memset(r, 0, sizeof *r);
+    r->scope = 2; /* RESOURCE_GLOBALNET */
+    r->type = 1; /* RESOURCETYPE_DISK */
+    r->displayType = 2; /* RESOURCEDISPLAYTYPE_SERVER */
+    r->usage = 1; /* RESOURCEUSAGE_CONNECTABLE: not entered as a container */
+    r->remoteName = (char *)(r + 1);
+    strcpy(r->remoteName, name);
+    e->next++;
+    *count = 1;
+    return 0;
+}
+
+int WNetCloseEnum(void *handle)
+{
+    free(handle);
     return 0;
 }

@@ -212,6 +212,7 @@ namespace Galvilix.EvriMex.UI
 			this.columnHeader1 = new System.Windows.Forms.ColumnHeader();
 			this.columnHeader2 = new System.Windows.Forms.ColumnHeader();
 			this.mOtherAppsTab = new System.Windows.Forms.TabPage();
+			this.mOtherAppsListView = new Galvilix.EvriMex.UI.KnownDocTypesListView();
 			this.mLogoPic = new System.Windows.Forms.PictureBox();
 			this.mApplicationsTabControl.SuspendLayout();
 			this.mMajorAppsTab.SuspendLayout();
@@ -286,6 +287,9 @@ namespace Galvilix.EvriMex.UI
 			// mOtherAppsTab
 			// 
 			this.mOtherAppsTab.BackColor = System.Drawing.SystemColors.Control;
+			this.mOtherAppsTab.Controls.Add(this.mOtherAppsListView);
+			this.mOtherAppsListView.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.mOtherAppsListView.Name = "mOtherAppsListView";
 			resources.ApplyResources(this.mOtherAppsTab, "mOtherAppsTab");
 			this.mOtherAppsTab.Name = "mOtherAppsTab";
 			// 

@@ -16,7 +16,7 @@ namespace Galvilix.EvriMex.UI
 		private System.Windows.Forms.PictureBox mLogoPic;
 		private System.Windows.Forms.Button btnCancel;
 		private System.Windows.Forms.Button btnOK;
-		private System.Windows.Forms.Label label2;
+		protected System.Windows.Forms.Label label2;
 		private System.ComponentModel.Container components;
 		private System.Resources.ResourceManager resourcesFormStrings = new System.Resources.ResourceManager("Galvilix.EvriMex.FormStrings", System.Reflection.Assembly.GetExecutingAssembly());
 

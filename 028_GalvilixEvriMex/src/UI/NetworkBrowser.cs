@@ -69,7 +69,15 @@ namespace Galvilix.EvriMex.UI
 			this.mDescriptionLabel = new System.Windows.Forms.Label();
 			this.mTimer = new System.Windows.Forms.Timer(this.components);
 			this.mAddNewFolder = new System.Windows.Forms.Button();
+			this.networkSelect1 = new Galvilix.EvriMex.UI.NetworkTreeView();
 			this.SuspendLayout();
+			// 
+			// networkSelect1
+			// 
+			this.networkSelect1.Location = new System.Drawing.Point(12, 52);
+			this.networkSelect1.Name = "networkSelect1";
+			this.networkSelect1.Size = new System.Drawing.Size(416, 240);
+			this.networkSelect1.TabIndex = 0;
 			// 
 			// mSelectButton
 			// 
@@ -182,6 +190,7 @@ namespace Galvilix.EvriMex.UI
 			this.AutoScrollMinSize = ((System.Drawing.Size)(resources.GetObject("$this.AutoScrollMinSize")));
 			this.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("$this.BackgroundImage")));
 			this.ClientSize = ((System.Drawing.Size)(resources.GetObject("$this.ClientSize")));
+			this.Controls.Add(this.networkSelect1);
 			this.Controls.Add(this.mAddNewFolder);
 			this.Controls.Add(this.mDescriptionLabel);
 			this.Controls.Add(this.mCloseButton);

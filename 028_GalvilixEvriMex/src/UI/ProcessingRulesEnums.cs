@@ -9,7 +9,8 @@ namespace Galvilix.EvriMex.UI
 	{
 		AllRules,
 		DefaultRules,
-		UserAddedRules
+		UserAddedRules,
+		Yes = UserAddedRules
 	}
 
 	/// <summary>
@@ -28,7 +29,9 @@ namespace Galvilix.EvriMex.UI
 	{
 		All,
 		Selected,
-		Unselected
+		Unselected,
+		SelectedOnly = Selected,
+		Configured = Selected
 	}
 
 	/// <summary>

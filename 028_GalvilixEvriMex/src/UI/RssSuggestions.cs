@@ -208,7 +208,7 @@ namespace Galvilix.EvriMex.UI
 			string path = Galvilix.Utility.ConfigManager.Instance.AppDataPath(RSS_SUGGESTION_FILE);
 			if(System.IO.File.Exists(path))
 			{
-				Galvilix.Utility.Settings os = new Galvilix.Utility.Settings("Backup", path);
+				XMLSettings.Settings os = new XMLSettings.Settings("Backup", path);
 				string[,] t = os.GetSettingAll(SECTION_RSS_SITES);
 				for (int i = 0; i < t.GetLength(0); i++) 
 				{
