@@ -205,7 +205,7 @@ namespace Galvilix.Utility
 
             string rootDirectory = rootDir;
             // The Win32 volume calls need a trailing backslash, for example "C:" becomes "C:\".
-            if (!rootDirectory.EndsWith("\\"))
+            if (!rootDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
                 rootDirectory += Path.DirectorySeparatorChar;
             }

@@ -402,9 +402,8 @@ namespace Galvilix.EvriMex.UI
                             parent = nde.TreeView.SelectedNode;
                             getSubDirs(parent);
                         }
-                        // FullPath may contain a doubled backslash after the drive; DirectoryInfo
-                        // accepts it.
-                        mFolder = new System.IO.DirectoryInfo(parent.FullPath);
+                        // fixPath drops the separator doubled after the drive.
+                        mFolder = new System.IO.DirectoryInfo(fixPath(parent));
                     }
                 }
             }
@@ -460,7 +459,7 @@ namespace Galvilix.EvriMex.UI
 
 				if(parent.Nodes.Count == 0)
 				{
-					directory = new System.IO.DirectoryInfo(parent.FullPath);
+					directory = new System.IO.DirectoryInfo(fixPath(parent));
 					foreach(System.IO.DirectoryInfo dir in directory.GetDirectories())
 					{
                         if (!Blacklist.Instance.IsBlacklisted(dir.FullName))
@@ -482,7 +481,7 @@ namespace Galvilix.EvriMex.UI
 					{
 						try
 						{
-							directory = new System.IO.DirectoryInfo(tmp.FullPath);
+							directory = new System.IO.DirectoryInfo(fixPath(tmp));
 							foreach(System.IO.DirectoryInfo dir in directory.GetDirectories())
 							{
                                 if (!Blacklist.Instance.IsBlacklisted(dir.FullName))
@@ -516,6 +515,11 @@ namespace Galvilix.EvriMex.UI
 				{
 					retStr = node.FullPath.Remove(index,1);
 				}
+				// The Unix root "/" joined with "\" would read as a UNC path ("/\home").
+				if (retStr.StartsWith(@"/\"))
+				{
+					retStr = retStr.Remove(1, 1);
+				}
 			}
 			catch (Exception ex)
 			{
@@ -532,13 +536,13 @@ namespace Galvilix.EvriMex.UI
 		{
 			// Loaded before selection so the chosen node has children to expand.
 			getSubDirs(e.Node);
-            mFolder = new System.IO.DirectoryInfo( e.Node.FullPath);
+            mFolder = new System.IO.DirectoryInfo(fixPath(e.Node));
         }
 
 		private void treeView1_BeforeExpand(object sender, System.Windows.Forms.TreeViewCancelEventArgs e)
 		{
 			getSubDirs(e.Node);
-            mFolder = new System.IO.DirectoryInfo(e.Node.FullPath);
+            mFolder = new System.IO.DirectoryInfo(fixPath(e.Node));
         }
 
 		private void mNewFolder_Click(object sender, System.EventArgs e)

@@ -140,6 +140,10 @@ namespace Galvilix.EvriMex.UI
 					using(Stream s = reqiredAssembly.GetManifestResourceStream(iconFile))
 					{
 						Bitmap b = new Bitmap(s);
+						// The strip is made of 48-pixel frames; an icon of another height is
+						// scaled to one frame.
+						if (b.Height != 48)
+							b = new Bitmap(b, 48, 48);
 						// The pixel at (1, 1) is taken as the background colour and made
 						// transparent; the bitmap must be at least 2 by 2 pixels.
 						Color transparencyTest = b.GetPixel(1, 1);
@@ -313,6 +317,8 @@ namespace Galvilix.EvriMex.UI
 				using(Stream s = reqiredAssembly.GetManifestResourceStream(iconFile))
 				{
 					Bitmap b = new Bitmap(s);
+					if (b.Height != 48)
+						b = new Bitmap(b, 48, 48);
 					Color transparencyTest = b.GetPixel(1, 1);
 					b.MakeTransparent(transparencyTest);
         

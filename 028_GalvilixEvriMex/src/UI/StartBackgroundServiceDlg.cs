@@ -56,8 +56,8 @@ namespace Galvilix.EvriMex.UI
 				branding.SetRegularTextColor(label1);
 			}
 			branding.SetImage(mLogoPic);
-			mYesButton.SetButtonStyle(CustomButton.ButtonStyle.OkStyle);
-			mNoButton.SetButtonStyle(CustomButton.ButtonStyle.OkStyle);
+			mYesButton.SetButtonStyle(CustomButton.ButtonStyle.Regular);
+			mNoButton.SetButtonStyle(CustomButton.ButtonStyle.Regular);
 
 			OSVersion.OSType osType = OSVersion.GetOSVersion();
 			// Only an exact Vista match gets the shield.
