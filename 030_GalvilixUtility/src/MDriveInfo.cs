@@ -181,6 +181,8 @@ namespace Galvilix.Utility
             DRIVE_REMOTE = 4,
             DRIVE_CDROM = 5,
 
+            // The names DriveFolderBrowser gives the kinds GetDriveType reports.
+            HardDiskDrive = DRIVE_FIXED, CDRom = DRIVE_CDROM, Network = DRIVE_REMOTE, Removable = DRIVE_REMOVABLE,
         }
         /// <summary>
         /// Class Constructor.  Called with a device path, will call the internal methods
