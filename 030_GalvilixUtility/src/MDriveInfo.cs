@@ -175,14 +175,14 @@ namespace Galvilix.Utility
         public enum DeviceType : int
         {
             DRIVE_UNKNOWN = 0,
+            // The names DriveFolderBrowser gives the kinds GetDriveType reports (Network: with the stores' names).
+            HardDiskDrive = DRIVE_FIXED, CDRom = DRIVE_CDROM, Removable = DRIVE_REMOVABLE,
             DRIVE_NO_ROOT = 1,
             DRIVE_REMOVABLE = 2,
             DRIVE_FIXED = 3,
             DRIVE_REMOTE = 4,
             DRIVE_CDROM = 5,
 
-            // The names DriveFolderBrowser gives the kinds GetDriveType reports.
-            HardDiskDrive = DRIVE_FIXED, CDRom = DRIVE_CDROM, Network = DRIVE_REMOTE, Removable = DRIVE_REMOVABLE,
         }
         /// <summary>
         /// Class Constructor.  Called with a device path, will call the internal methods
@@ -207,7 +207,7 @@ namespace Galvilix.Utility
 
             string rootDirectory = rootDir;
             // The Win32 volume calls need a trailing backslash, for example "C:" becomes "C:\".
-            if (!rootDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            if (!rootDirectory.EndsWith("\\") && !rootDirectory.EndsWith("/"))
             {
                 rootDirectory += Path.DirectorySeparatorChar;
             }
