@@ -16,6 +16,7 @@ namespace Galvilix.Utility
 		private bool mCancelRequested;
 		private bool mCancelAcknowledged;
 		private bool mIsDone;
+		private bool mIsRunning;
 		private Exception mException;
 		private readonly object mLock = new object();
 
@@ -38,6 +39,7 @@ namespace Galvilix.Utility
 			lock (mLock)
 			{
 				mIsDone = false;
+				mIsRunning = true;
 				mCancelRequested = false;
 				mCancelAcknowledged = false;
 				mException = null;
@@ -73,6 +75,14 @@ namespace Galvilix.Utility
 			get { lock (mLock) { return mIsDone; } }
 		}
 
+		/// <summary>
+		/// True from Start until the work has ended.
+		/// </summary>
+		public bool IsRunning
+		{
+			get { lock (mLock) { return mIsRunning; } }
+		}
+
 		public Exception Exception
 		{
 			get { return mException; }
@@ -106,6 +116,7 @@ namespace Galvilix.Utility
 			lock (mLock)
 			{
 				mIsDone = true;
+				mIsRunning = false;
 				Monitor.PulseAll(mLock);
 			}
 			if (mException != null)

@@ -1,6 +1,5 @@
 using System;
 using TUtil = Galvilix.Utility;
-using dcWin = Galvilix.EvriMex.Win.Database;
 
 namespace Galvilix.EvriMex.Policy
 { 
