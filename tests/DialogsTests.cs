@@ -319,6 +319,27 @@ namespace Gartelix.Tests
             }
         }
         [Fact]
+        public void ApplicationListsOfferTheKnownApplications()
+        {
+            KnownApplications apps = KnownApplicationsHelper.Instance.KnownApplications;
+            Assert.True(apps.Application.Rows.Count > 0);
+            KnownApplicationsListView list = new KnownApplicationsListView();
+            list.CheckBoxes = true;
+            list.ShowNewApplicationItem = true;
+            list.Apps = apps;
+            Assert.Equal(apps.Application.Rows.Count + 1, list.Items.Count);
+            Assert.Contains("*.jpg", list.FindAppItemByID("4510D4AF-2510-402C-80B5-BAE99A74DDEE").SubItems[1].Text);
+
+            AddApplicationForm add = new AddApplicationForm();
+            Assert.Equal(DialogResult.OK, Show(add, delegate
+            {
+                Field<ListView>(add, "mMajorAppsListView").Items[0].Selected = true;
+                Click(add, "mOKButton");
+            }));
+            Assert.IsType<KnownApplications.ApplicationRow>(add.SelectedType);
+        }
+
+        [Fact]
         public void ProviderListsShowTheIconsAndTheContainerHostsTheConfigPanel()
         {
             // This signed test assembly stands as a registered provider, with the blank icon and
