@@ -16,7 +16,7 @@ namespace Gartelix.Server.Providers
         /// Called once per sync action with the compare result, the path on this side and the
         /// matching path on the other side.
         /// </summary>
-        public delegate void SyncActionDelegate(CompareResult compareResult, string relPath, string otherRelPath);
+        public delegate void SyncActionDelegate(CompareResult compareResult, string relPath, string otherRelPath = null);
 
         protected SyncActionDelegate syncActionDelegate;
 

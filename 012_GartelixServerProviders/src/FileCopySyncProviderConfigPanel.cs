@@ -1228,5 +1228,13 @@ namespace Gartelix.Server.Providers
             }
         }
         #endregion
+
+        #region IProviderConfigPanel forms the other callers use
+        public void Initialize(Settings settings, bool creating, string driveLetter) { Initialize(creating ? RuleTask.NEWPROVIDER : RuleTask.CHANGESETTINGS, settings, driveLetter); }
+        public void Initialize(Settings settings, bool creating, Hashtable ruleConfig) { Initialize(settings, creating, string.Empty); }
+        public bool CommitConfiguration(Settings settings, RuleTask task, bool bCopyOneClick) { return CommitConfiguration(settings, task); }
+        public bool CommitConfiguration(Hashtable config) { return CommitConfiguration((Settings)config["provider_instance_settings"], (RuleTask)config["task"]); }
+        public string GetTask() { return string.Empty; }
+        #endregion
     }
 }

@@ -185,10 +185,10 @@ namespace Gartelix.Server.Providers
       /// <summary>
       /// Callback signatures handed to both sync points and raised while a run is in progress.
       /// </summary>
-      public delegate void CompletionDelegate(string message, ResultCode resCode);
+      public delegate void CompletionDelegate(string destFilePath, ResultCode result);
       public delegate void FullSyncCompletionDelegate(SyncPairStats stats, ResultCode resultCode);
       public delegate void ProgressDelegate(string message, int percentage);
-      public delegate void StartDelegate(string message);
+      public delegate void StartDelegate(string sourceFilePath);
 
       string mInstanceID;
       public string InstanceID

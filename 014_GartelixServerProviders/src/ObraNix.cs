@@ -253,7 +253,7 @@ namespace Gartelix.Server.Providers
 
         }
 
-        public override void Init(Galvilix.EvriMex.Providers.ProviderInfo info)
+        public override void Init(Galvilix.EvriMex.ProviderInfo info)
         {
             base.Init(info);
 

@@ -411,7 +411,7 @@ namespace Gartelix.Server.Providers {
                 return false;
             }
             catch (Galvilix.Utility.ConfigurationException configException) {
-                if (configException.InnerException is Galvilix.Utility.OwnershipException) {
+                if (configException.InnerException is Galvilix.EvriMex.OwnershipException) {
                     MessageBox.Show(this, string.Format(resources.GetString("OwnershipException.Text", ci), mProductName), resources.GetString("OwnershipExceptionWindowTitle.Text", ci), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 bRetVal = false;
@@ -752,5 +752,12 @@ namespace Gartelix.Server.Providers {
             ShowLeftBrowse();
         }
 
+        #region IProviderConfigPanel forms the other callers use
+        public void Initialize(Settings settings, bool creating, string driveLetter) { Initialize(creating ? RuleTask.NEWPROVIDER : RuleTask.CHANGESETTINGS, settings, driveLetter); }
+        public void Initialize(Settings settings, bool creating, Hashtable ruleConfig) { Initialize(settings, creating, string.Empty); }
+        public bool CommitConfiguration(Settings settings, RuleTask task, bool bCopyOneClick) { return CommitConfiguration(settings, task); }
+        public bool CommitConfiguration(Hashtable config) { return CommitConfiguration((Settings)config["provider_instance_settings"], (RuleTask)config["task"]); }
+        public string GetTask() { return string.Empty; }
+        #endregion
     }
 }

@@ -186,6 +186,8 @@ namespace Galvilix.Utility
             Network = DRIVE_REMOTE, CDRom = DRIVE_CDROM, GartelixCloud = 7, Other = 8, SDCard = 9,
             NetworkDrive = DRIVE_REMOTE,
             RemoteNetDrive = DRIVE_REMOTE,
+            // the sync panels' names
+            CD = DRIVE_CDROM, CDROM = DRIVE_CDROM,
 
         }
         /// <summary>

@@ -23,7 +23,14 @@ namespace Galvilix.EvriMex.Providers
 		OutOfDestinationSpaceError,
 		DestNotAvail,
 		PathTooLong,
-		SizeExceedsDriveFormat
+		SizeExceedsDriveFormat,
+		// the names the sync providers give the codes above
+		NONE = Success, SUCCESS = Success, Success_No_Sync_Status = NothingToDo, BACKUP_NOT_NECESSARY = NothingToDo,
+		UNABLE_TO_CONNECT = DestNotAvail, INVALID_DESTINATION = DestNotAvail, Login_Failed = AccountError,
+		BAD_PASSWORD = InvalidPasswordError, FileStoreError = IOError, FAILURE_CORRUPTEDSTORE = IOError,
+		FAILURE_OUTOFSPACE = OutOfDestinationSpaceError, FAILURE_SYNCRULEVIOLATION = FileNotFoundError,
+		UNKNOWN_ERROR = GeneralError, UNDEFINED_ERROR = GeneralError, GeneralProviderError = GeneralError,
+		FAILURE_UNEXPECTEDERROR = GeneralError
 	}
 
 	public delegate void ProviderEventHandler(object o, ProviderEventArgs a);

@@ -15,6 +15,11 @@ namespace Galvilix.EvriMex.Providers
 		REATTACH,
 		REATTACH_AND_RESTORE,
 		CHANGEWHAT,
-		CHANGESETTINGS
+		CHANGESETTINGS,
+		// the online panel's names of the same tasks
+		kCreate = FIRSTRUN, kSwitch = NEWPROVIDER, kApplyName = REATTACH, kRestore = REATTACH_AND_RESTORE,
+		kUnassign = CHANGEWHAT, kExpert = CHANGESETTINGS,
+		// the internet-disk panel's: change only the local folder
+		Sync = CHANGEWHAT
 	}
 }

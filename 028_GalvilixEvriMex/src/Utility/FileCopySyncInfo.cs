@@ -33,7 +33,9 @@ namespace Galvilix.EvriMex.Utility
 		public enum FCS_SyncTypes
 		{
 			Full,
-			Single
+			Single,
+			// the sync providers' names
+			FCS_FULL = Full, FullSync = Full, FCS_UNIDIRECTIONAL = Single, SingleFileSync = Single
 		}
 
 		/// <summary>
@@ -43,7 +45,9 @@ namespace Galvilix.EvriMex.Utility
 		{
 			Start,
 			Process,
-			Finish
+			Finish,
+			// the sync providers' names
+			FCS_UNKNOWN = Start, FCS_PROGRESS = Process, Progress = Process, FCS_COMPLETE = Finish, Complete = Finish
 		}
 		#endregion
 

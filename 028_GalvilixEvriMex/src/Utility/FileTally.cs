@@ -14,7 +14,10 @@ namespace Galvilix.EvriMex.Utility
 		MyVideos,
 		MSOffice,
 		MSOutlook,
-		Financial
+		Financial,
+		// the sync panels' names
+		MyDocs = MyDocument, MyPhotos = MyPicture, MyPictures = MyPicture, MyVideo = MyVideos, Outlook = MSOutlook,
+		Unknown = MyDocument
 	}
 
 	public enum SyncSide
@@ -22,7 +25,9 @@ namespace Galvilix.EvriMex.Utility
 		LeftSide,
 		RightSide,
 		Left = LeftSide,
-		Right = RightSide
+		Right = RightSide,
+		// the sync providers' names: a side, or the direction from it
+		left = LeftSide, right = RightSide, LeftToRight = LeftSide, RightToLeft = RightSide
 	}
 
 	[Serializable]

@@ -8,6 +8,10 @@ namespace Galvilix.EvriMex.Utility
 	public enum ProviderDestinationStatus
 	{
 		Available,
-		Unavailable
+		Unavailable,
+		// the names the backup providers give the same two answers
+		Valid = Available, Ok = Available, InvalidSpace = Unavailable, Fail = Unavailable,
+		// and the sync and online providers
+		OK = Available, CONNECTED = Available, Valid_Destination = Available, DISCONNECTED = Unavailable, DestinationUnavailable = Unavailable
 	}
 }

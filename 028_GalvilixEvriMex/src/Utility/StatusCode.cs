@@ -29,7 +29,13 @@ namespace Galvilix.EvriMex.Utility
 		/// <summary>
 		/// 0x380 is Waiting 0x80 | Warning 0x100 | UserInterventionRequired 0x200.
 		/// </summary>
-		ExtendedStatus	= 0x00000380
+		ExtendedStatus	= 0x00000380,
+
+		// what a sync provider's ReadyToSyncProcess reports (ObraNix's names, then FileCopySyncProvider's)
+		Unknown = 0, Ready = 0x00000800, LeftSyncDriveBad = 0x00001000, RightSyncDriveBad = 0x00002000,
+		RightSyncDriveConnectFailed = 0x00004000,
+		JOB_NOT_READY = Unknown, JOB_READY = Ready, JOB_NEED_MOUNT_LEFT_DRIVE = LeftSyncDriveBad,
+		JOB_NEED_MOUNT_RIGHT_DRIVE = RightSyncDriveBad, JOB_CONNECTION_FAILED = RightSyncDriveConnectFailed
 
 	}
 }
