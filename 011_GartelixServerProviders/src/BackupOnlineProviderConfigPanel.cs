@@ -24,7 +24,7 @@ namespace Gartelix.Server.Providers
 	/// and reattachment of plans already stored online, and it turns the choices into provider
 	/// settings.
 	/// </summary>
-	public class BackupOnlineProviderConfigPanel : System.Windows.Forms.UserControl, IProviderConfigPanel
+	public class BackupOnlineProviderConfigPanel : ProviderConfigPanelForms, IProviderConfigPanel
     {
         #region Private Members
         private Control mWndOwner;
@@ -105,7 +105,7 @@ namespace Gartelix.Server.Providers
         /// <param name="task">The type of user task</param>
         /// <param name="settings">The serialized configuration panel settings</param>
         /// <param name="driveLetter">The drive associated with the original job</param>
-        public void Initialize(RuleTask task, Settings settings, string driveLetter)
+        public override void Initialize(RuleTask task, Settings settings, string driveLetter)
         {
             DBG.INFO("BackupOnlineProviderConfigPanel::Initialize() - Online provider selected");
 
@@ -593,7 +593,7 @@ namespace Gartelix.Server.Providers
         /// <param name="settings">serialized settings</param>
         /// <param name="task">The configuration task</param>
         /// <returns>A boolean value indicating success or failure of the Commit.</returns>
-        public bool CommitConfiguration(Settings settings, RuleTask task)
+        public override bool CommitConfiguration(Settings settings, RuleTask task)
         {
             bool success = true;
             Hashtable ht = new Hashtable();
@@ -1041,14 +1041,6 @@ namespace Gartelix.Server.Providers
         /// DialogResult.
         /// </summary>
         delegate DialogResult ShowMessageLinkLabel(IWin32Window windowOwner);
-        #endregion
-
-        #region IProviderConfigPanel forms the other callers use
-        public void Initialize(Settings settings, bool creating, string driveLetter) { Initialize(creating ? RuleTask.NEWPROVIDER : RuleTask.CHANGESETTINGS, settings, driveLetter); }
-        public void Initialize(Settings settings, bool creating, Hashtable ruleConfig) { Initialize(settings, creating, string.Empty); }
-        public bool CommitConfiguration(Settings settings, RuleTask task, bool bCopyOneClick) { return CommitConfiguration(settings, task); }
-        public bool CommitConfiguration(Hashtable config) { return CommitConfiguration((Settings)config["provider_instance_settings"], (RuleTask)config["task"]); }
-        public string GetTask() { return string.Empty; }
         #endregion
     }
 }

@@ -26,7 +26,7 @@ namespace Gartelix.Server.Providers
 	/// <summary>
 	/// Class sets up the workflow configuration wizard for configuring the File Copy Sync Provider.
 	/// </summary>
-	public class FileCopySyncProviderConfigPanel : UserControl, IProviderConfigPanel
+	public class FileCopySyncProviderConfigPanel : ProviderConfigPanelForms, IProviderConfigPanel
 	{
 		#region Constructors
 
@@ -370,7 +370,7 @@ namespace Gartelix.Server.Providers
         /// <param name="settings">The current settings for the scope specified.</param>
         /// <param name="driveLetter">The drive letter passed to the ConfigPanel, if applicable. Null or string.empty will be passed if not.</param>
         /// <exception cref="System.ObjectDisposedException">The object has been disposed.</exception>
-        public void Initialize(RuleTask task, Settings settings, string driveLetter)
+        public override void Initialize(RuleTask task, Settings settings, string driveLetter)
         {
             // Every IProviderConfigPanel entry point checks for disposal first, since the controls
             // it touches are gone after Dispose.
@@ -701,7 +701,7 @@ namespace Gartelix.Server.Providers
         /// <param name="task">The Task name to commit the settings to.</param>
         /// <returns>True on success, false on fail.</returns>
         /// <exception cref="System.ObjectDisposedException">The object has been disposed.</exception>
-        public bool CommitConfiguration(Settings settings, RuleTask task)
+        public override bool CommitConfiguration(Settings settings, RuleTask task)
         {
             if (this.IsDisposed)
                 throw new ObjectDisposedException("Object Disposed");
@@ -1227,14 +1227,6 @@ namespace Gartelix.Server.Providers
                 }
             }
         }
-        #endregion
-
-        #region IProviderConfigPanel forms the other callers use
-        public void Initialize(Settings settings, bool creating, string driveLetter) { Initialize(creating ? RuleTask.NEWPROVIDER : RuleTask.CHANGESETTINGS, settings, driveLetter); }
-        public void Initialize(Settings settings, bool creating, Hashtable ruleConfig) { Initialize(settings, creating, string.Empty); }
-        public bool CommitConfiguration(Settings settings, RuleTask task, bool bCopyOneClick) { return CommitConfiguration(settings, task); }
-        public bool CommitConfiguration(Hashtable config) { return CommitConfiguration((Settings)config["provider_instance_settings"], (RuleTask)config["task"]); }
-        public string GetTask() { return string.Empty; }
         #endregion
     }
 }

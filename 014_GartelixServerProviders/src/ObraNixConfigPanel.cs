@@ -17,7 +17,7 @@ using Galvilix.EvriMex.DataAccess;
 using Microsoft.Samples.DPAPI;
 
 namespace Gartelix.Server.Providers {
-    public partial class ObraNixConfigPanel : System.Windows.Forms.UserControl, Galvilix.EvriMex.Providers.IProviderConfigPanel {
+    public partial class ObraNixConfigPanel : ProviderConfigPanelForms, Galvilix.EvriMex.Providers.IProviderConfigPanel {
         ResourceManager resources = new ResourceManager("Gartelix.Server.Providers.FormStrings", System.Reflection.Assembly.GetExecutingAssembly());
         /// <summary>
         /// The culture name is read from the application's config file once, when the control is
@@ -203,7 +203,7 @@ namespace Gartelix.Server.Providers {
         /// With earlier settings, the fields are filled from them. Without them, the given drive
         /// letter starts as the local folder and focus goes to the user name.
         /// </summary>
-        public void Initialize(Galvilix.EvriMex.Providers.RuleTask task, XMLSettings.Settings settings, string driveLetter) {
+        public override void Initialize(Galvilix.EvriMex.Providers.RuleTask task, XMLSettings.Settings settings, string driveLetter) {
             if (IsDisposed) {
                 throw new ObjectDisposedException("Object Disposed");
             }
@@ -374,7 +374,7 @@ namespace Gartelix.Server.Providers {
             return settings;
         }
 
-        public bool CommitConfiguration(XMLSettings.Settings settings, Galvilix.EvriMex.Providers.RuleTask task) {
+        public override bool CommitConfiguration(XMLSettings.Settings settings, Galvilix.EvriMex.Providers.RuleTask task) {
             if (IsDisposed) {
                 throw new ObjectDisposedException("Object Disposed");
             }
@@ -751,13 +751,5 @@ namespace Gartelix.Server.Providers {
         private void mMyBrowseButtonItem_Click(object sender, EventArgs e) {
             ShowLeftBrowse();
         }
-
-        #region IProviderConfigPanel forms the other callers use
-        public void Initialize(Settings settings, bool creating, string driveLetter) { Initialize(creating ? RuleTask.NEWPROVIDER : RuleTask.CHANGESETTINGS, settings, driveLetter); }
-        public void Initialize(Settings settings, bool creating, Hashtable ruleConfig) { Initialize(settings, creating, string.Empty); }
-        public bool CommitConfiguration(Settings settings, RuleTask task, bool bCopyOneClick) { return CommitConfiguration(settings, task); }
-        public bool CommitConfiguration(Hashtable config) { return CommitConfiguration((Settings)config["provider_instance_settings"], (RuleTask)config["task"]); }
-        public string GetTask() { return string.Empty; }
-        #endregion
     }
 }
