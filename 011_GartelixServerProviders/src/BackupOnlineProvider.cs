@@ -93,11 +93,11 @@ namespace Gartelix.Server.Providers
 			using (S3HttpFileStore store = new S3HttpFileStore(jobName, instanceID,
 				Convert.ToBoolean(config["secure"]), Convert.ToInt32(config["revisions"])))
 			{
-				if (task == RuleTask.kCreate || task == RuleTask.kSwitch)
+				if (task == RuleTask.FIRSTRUN || task == RuleTask.NEWPROVIDER)
 				{
 					store.Initialize(true);
 				}
-				else if (task == RuleTask.kApplyName || task == RuleTask.kRestore)
+				else if (task == RuleTask.kSwitch || task == RuleTask.kRestore || task == RuleTask.kApplyName)
 				{
 					store.Initialize(false);
 				}

@@ -1272,7 +1272,8 @@ namespace Gartelix.Server.Providers
 					throw new Galvilix.EvriMex.Providers.NotReadyException("Connection to the right drive not available");
 				}
 
-				if( this.FileStore.IsIncluded(file1Name))
+				// An FTP listing gives bare names, so the test is on the name under the right folder.
+				if( this.FileStore.IsIncluded(FileStore.Combine(currentDirPair[1], relFile1Name)))
 				{
 					if( ! this.FileStore.ExistsFile(file2Name, this.SyncRule.LeftDriveType) )
 					{
@@ -1690,8 +1691,11 @@ namespace Gartelix.Server.Providers
 				string[] subFiles = FileStore.GetFiles(sourceDir, driveType);
 
 				// Copy all the files of this folder
-				foreach(string subFile in subFiles)	// subFile is actually a full file name
-				{	
+				foreach(string listedFile in subFiles)
+				{
+					// A full file name; an FTP listing gives the bare name, taken under sourceDir.
+					string subFile = FileStore.Combine(sourceDir, FileStore.GetFileName(listedFile));
+
 					// Cancel is checked before each file and each subfolder, so a copy already
 					// under way is not interrupted.
 					if(cancelRequested)

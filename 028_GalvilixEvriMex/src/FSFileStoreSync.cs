@@ -244,9 +244,9 @@ namespace Galvilix.EvriMex
 						  {
                 destination = xsInstMap.GetSettingStr("RightSection", "RightFolder", String.Empty);
 						  }
-						  // The comparison is on the text only, so a trailing backslash or another
-						  // way of writing the same folder counts as a mismatch.
-						  if (String.Compare(rootDir, destination, true) == 0)
+						  // The marker stores the folder with a trailing backslash (CommitConfiguration);
+						  // the trailing separator aside, the text must match.
+						  if (String.Compare(rootDir.TrimEnd('\\', '/'), destination.TrimEnd('\\', '/'), true) == 0)
 						  {
 							  bRet = true;
 						  }
@@ -291,7 +291,7 @@ namespace Galvilix.EvriMex
 						  // When the stored folder does not match, the UNC form supplied by the
 						  // caller is compared with rootDir; the stored folder is not compared
 						  // with it.
-						  if (String.Compare(rootDir, destination, true) == 0)
+						  if (String.Compare(rootDir.TrimEnd('\\', '/'), destination.TrimEnd('\\', '/'), true) == 0)
 						  {
 							  bRet = true;
 						  }

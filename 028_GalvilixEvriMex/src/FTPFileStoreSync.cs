@@ -1419,7 +1419,7 @@ namespace Galvilix.EvriMex
 				XMLSettings.Settings settings = new XMLSettings.Settings("", jimFileName);
 				leftFolder = settings.GetSettingStr("LeftSection", "LeftFolder", string.Empty);
 				// Folders are compared without regard to case, as Windows paths are.
-				if (string.Compare(leftRoot, leftFolder, true) == 0)
+				if (string.Compare(leftRoot.TrimEnd('\\', '/'), leftFolder.TrimEnd('\\', '/'), true) == 0)
 				{
                     result = true;
 				}
@@ -1455,7 +1455,7 @@ namespace Galvilix.EvriMex
 			{
 				XMLSettings.Settings settings = new XMLSettings.Settings("", jimFileName);
 				leftFolder = settings.GetSettingStr("LeftSection", "LeftFolder", string.Empty);
-				if (string.Compare(leftRoot, leftFolder, true) == 0)
+				if (string.Compare(leftRoot.TrimEnd('\\', '/'), leftFolder.TrimEnd('\\', '/'), true) == 0)
 				{
 					result = true;
 				}

@@ -25,6 +25,8 @@ namespace Galvilix.Utility {
                 dbPath = string.Format("{0}\\{1}\\snapshot\\", Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),
                                                                 ConfigManager.Instance.GetAppDataSubDir());
 
+            // The snapshot databases are created in it, so it has to be there.
+            System.IO.Directory.CreateDirectory(dbPath);
             return dbPath;
         }
     }

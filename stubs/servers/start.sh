@@ -2,7 +2,7 @@
 # Starts the Debian servers the store tests talk to, on 127.0.0.1, keeping their files under the
 # data folder given (the one the web services stand-in uses, so the WebDAV folder can read the
 # user file it writes):
-#   FTP/FTPS  vsftpd    127.0.0.1:2121  user gtxftp, password gtxftp-pass, home <data>/ftp (chrooted)
+#   FTP/FTPS  vsftpd    127.0.0.1:2121  user gtxftp (also as corp.example\gtxftp), password gtxftp-pass, home <data>/ftp (chrooted)
 #   WebDAV    lighttpd  http://127.0.0.1:8752/dav/  users from <data>/online/webdav.users
 # Stop them with stubs/servers/stop.sh <data folder>.
 set -euo pipefail
@@ -14,6 +14,10 @@ id gtxftp >/dev/null 2>&1 || useradd -M -s /bin/sh gtxftp
 echo 'gtxftp:gtxftp-pass' | chpasswd
 usermod -d "$data/ftp" gtxftp
 chown gtxftp "$data/ftp"
+# The internet disk of the FTP sync logs in as domain\user: the same account under that name.
+id 'corp.example\gtxftp' >/dev/null 2>&1 || useradd -M --badname -o -u "$(id -u gtxftp)" -g "$(id -g gtxftp)" -s /bin/sh 'corp.example\gtxftp'
+echo 'corp.example\gtxftp:gtxftp-pass' | chpasswd
+usermod -d "$data/ftp" 'corp.example\gtxftp'
 cat > "$data/vsftpd.conf" <<CONF
 listen=YES
 listen_address=127.0.0.1

@@ -16,9 +16,10 @@ namespace Galvilix.EvriMex.Providers
 		REATTACH_AND_RESTORE,
 		CHANGEWHAT,
 		CHANGESETTINGS,
-		// the online panel's names of the same tasks
-		kCreate = FIRSTRUN, kSwitch = NEWPROVIDER, kApplyName = REATTACH, kRestore = REATTACH_AND_RESTORE,
-		kUnassign = CHANGEWHAT, kExpert = CHANGESETTINGS,
+		// the online panel's names: reattach a stored plan (it asks for one), reattach to restore,
+		// change the settings; and the tasks of another wizard, which nothing here sets
+		kCreate = REATTACH, kSwitch = REATTACH, kRestore = REATTACH_AND_RESTORE, kExpert = CHANGESETTINGS,
+		kApplyName = 100, kUnassign = 101,
 		// the internet-disk panel's: change only the local folder
 		Sync = CHANGEWHAT
 	}

@@ -1,0 +1,164 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Net;
+using System.Windows.Forms;
+using Galvilix.EvriMex;
+using Galvilix.EvriMex.DataAccess;
+using Galvilix.EvriMex.Providers;
+using Galvilix.EvriMex.Utility;
+using Galvilix.Utility;
+using Gartelix.Server.Providers;
+using Xunit;
+using Settings = XMLSettings.Settings;
+
+namespace Gartelix.Tests
+{
+    /// <summary>
+    /// The sync and online providers (Gartelix.Server.Providers), each set up through its config
+    /// panel and run as the engine loads it (RegisteredProvider, ProviderInstance). Needs a
+    /// display (xvfb-run), MONO_IOMAP=all, and the servers of .ci/run.
+    /// </summary>
+    public class SyncProvidersTests
+    {
+        static IProviderConfigPanel Panel(string providerName)
+        {
+            return (IProviderConfigPanel)RegisteredProvider.LoadProviderConfigPanel(RegisteredProvider.GetRegisteredProvider(providerName, "Backup"));
+        }
+
+        static Hashtable RuleConfig(string providerName)
+        {
+            Hashtable ruleConfig = new Hashtable();
+            ruleConfig["provider_name"] = providerName;
+            ruleConfig[providerName + "_rules"] = new ProcessingRules();
+            ruleConfig["task"] = RuleTask.FIRSTRUN;
+            return ruleConfig;
+        }
+
+        /// <summary>
+        /// What the wizard does after the panel validated: the panel's settings become the plan's
+        /// settings file, the panel checks the destination and commits them, the plan's rules join the rules, and the engine
+        /// loads the plan.
+        /// </summary>
+        static ProviderInstance Commit(IProviderConfigPanel panel, string id, string providerName, Hashtable ruleConfig, Settings panelSettings)
+        {
+            string path = ConfigManager.Instance.PathToInstanceSettings(id);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.Copy(panelSettings.XMLFileName, path, true);
+            Settings plan = new Settings(string.Empty, path);
+            plan.SaveSettingStr("Instance", "ID", id);
+            plan.SaveSettingStr("Instance", "Name", providerName);
+            plan.SaveSettingStr("ProviderSettings", "InstanceID", id);
+            ruleConfig["provider_instance_settings"] = plan;
+            Assert.Equal(ProviderDestinationStatus.Available, panel.ValidateConfiguration(plan).ProviderDestinationStatus);
+            Assert.True(panel.CommitConfiguration(ruleConfig));
+            ProcessingRulesHelper.AddRules(ProcessingRulesManager.Instance.Rules, (ProcessingRules)ruleConfig["configured_rules"]);
+            return ProviderInstance.CreateProviderInstance(providerName, plan);
+        }
+
+        static string Write(string dir, string name, string text, int ageSeconds)
+        {
+            string path = Path.Combine(dir, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+            File.SetLastWriteTime(path, DateTime.Now.AddSeconds(-ageSeconds));
+            return path;
+        }
+
+        static ProviderInstance FolderSync(string left, string right, out string id)
+        {
+            id = Guid.NewGuid().ToString();
+            IProviderConfigPanel panel = Panel("Gartelix.FileCopySync");
+            panel.Initialize(null, true, left);
+            ((Control)panel).Controls["mRightFolderTextBox"].Text = right;
+            Hashtable ruleConfig = RuleConfig("Gartelix.FileCopySync");
+            Assert.True(panel.ValidateSettings(id, "Docs", ruleConfig));
+            return Commit(panel, id, "Gartelix.FileCopySync", ruleConfig, panel.SerializeSettings());
+        }
+
+        [Fact]
+        public void FolderSyncKeepsTwoFoldersTheSame()
+        {
+            DBG.Level = System.Diagnostics.TraceLevel.Verbose; DBG.AddListener(new System.Diagnostics.TextWriterTraceListener("/tmp/sync/dbg.log")); //DEBUG
+            string root = Tools.NewTempDir();
+            string left = Path.Combine(root, "left"), right = Path.Combine(root, "right");
+            Write(left, "a.txt", "left a", 60);
+            Write(left, "old.txt", "to move", 60);
+            Write(right, "docs/b.txt", "right b", 60);
+            Write(right, "gone.txt", "to delete", 60);
+            string id;
+            using (ProviderInstance plan = FolderSync(left, right, out id))
+            {
+                ISyncProvider sync = (ISyncProvider)plan.Provider;
+                sync.Sync(false);
+                Assert.Equal("left a", File.ReadAllText(Path.Combine(right, "a.txt")));
+                Assert.Equal("right b", File.ReadAllText(Path.Combine(left, "docs/b.txt")));
+                Assert.Equal(4, sync.GetBackedUpCount());
+
+                // A new, a changed, a moved and a deleted file on either side.
+                Write(left, "new.txt", "new on the left", 0);
+                Write(right, "docs/b.txt", "changed on the right", 0);
+                File.Move(Path.Combine(left, "old.txt"), Path.Combine(left, "docs/moved.txt"));
+                File.Delete(Path.Combine(right, "gone.txt"));
+                sync.Sync(false);
+
+                Assert.Equal("new on the left", File.ReadAllText(Path.Combine(right, "new.txt")));
+                Assert.Equal("changed on the right", File.ReadAllText(Path.Combine(left, "docs/b.txt")));
+                Assert.Equal("to move", File.ReadAllText(Path.Combine(right, "docs/moved.txt")));
+                Assert.False(File.Exists(Path.Combine(right, "old.txt")));
+                Assert.False(File.Exists(Path.Combine(left, "gone.txt")));
+                Assert.Equal(4, sync.GetBackedUpCount());
+                Assert.True(File.Exists(SyncUtilities.GetSnapshotDBPath(id) + id + "-snapshot.db3"));
+            }
+        }
+
+        const string FtpSite = "ftp://127.0.0.1:2121/";
+
+        static WebClient Ftp()
+        {
+            WebClient client = new WebClient();
+            client.Credentials = new NetworkCredential("gtxftp", "gtxftp-pass");
+            return client;
+        }
+
+        /// <summary>
+        /// The internet-disk panel filled in as a user does (the server's port is a setting the
+        /// panel leaves at 21: the plan's settings point it at the test's FTP site).
+        /// </summary>
+        static ProviderInstance InternetDiskSync(string left, string folder, string password, out string id)
+        {
+            id = Guid.NewGuid().ToString();
+            IProviderConfigPanel panel = Panel("Gartelix.ObraNix");
+            panel.Initialize(null, true, left);
+            Control.ControlCollection controls = ((Control)panel).Controls;
+            controls["mServerTextBox"].Text = "127.0.0.1";
+            controls["mUserNameTextBox"].Text = "gtxftp";
+            controls["mPasswordTextBox"].Text = password;
+            controls["mDirectoryTextBox"].Text = folder;
+            panel.SetJobName("Internet disk");
+            Hashtable ruleConfig = RuleConfig("Gartelix.ObraNix");
+            Assert.True(panel.ValidateSettings(id, "Internet disk", ruleConfig));
+            Settings settings = panel.SerializeSettings();
+            Assert.Equal(@"corp.example\gtxftp", settings.GetSettingStr("ProviderSettings", "user", null));
+            settings.SaveSettingInt("ProviderSettings", "port", 2121);
+            return Commit(panel, id, "Gartelix.ObraNix", ruleConfig, settings);
+        }
+
+        [Fact]
+        public void InternetDiskSyncsAFolderWithTheFtpSite()
+        {
+            DBG.Level = System.Diagnostics.TraceLevel.Verbose; DBG.AddListener(new System.Diagnostics.TextWriterTraceListener("/tmp/sync/dbg2.log")); //DEBUG
+            string left = Path.Combine(Tools.NewTempDir(), "left");
+            Write(left, "l.txt", "from this computer", 60);
+            string folder = "sync" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string id;
+            using (ProviderInstance plan = InternetDiskSync(left, folder, "gtxftp-pass", out id))
+            {
+                Ftp().UploadString(FtpSite + folder + "/r.txt", "from the internet disk");
+                ((ISyncProvider)plan.Provider).Sync(false);
+                Assert.Equal("from the internet disk", File.ReadAllText(Path.Combine(left, "r.txt")));
+                Assert.Equal("from this computer", Ftp().DownloadString(FtpSite + folder + "/l.txt"));
+            }
+        }
+    }
+}
