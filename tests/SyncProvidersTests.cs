@@ -7,9 +7,11 @@ using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.Utility;
+using Galvilix.BMU.Login;
 using Galvilix.Utility;
 using Gartelix.Server.Providers;
 using Xunit;
+using Message = Galvilix.EvriMex.MessageQueue.Message;
 using Settings = XMLSettings.Settings;
 
 namespace Gartelix.Tests
@@ -37,7 +39,7 @@ namespace Gartelix.Tests
 
         /// <summary>
         /// What the wizard does after the panel validated: the panel's settings become the plan's
-        /// settings file, the panel checks the destination and commits them, the plan's rules join the rules, and the engine
+        /// settings file, the panel checks the destination and commits them, the plan's rules (folders) join the rules, and the engine
         /// loads the plan.
         /// </summary>
         static ProviderInstance Commit(IProviderConfigPanel panel, string id, string providerName, Hashtable ruleConfig, Settings panelSettings)
@@ -52,7 +54,8 @@ namespace Gartelix.Tests
             ruleConfig["provider_instance_settings"] = plan;
             Assert.Equal(ProviderDestinationStatus.Available, panel.ValidateConfiguration(plan).ProviderDestinationStatus);
             Assert.True(panel.CommitConfiguration(ruleConfig));
-            ProcessingRulesHelper.AddRules(ProcessingRulesManager.Instance.Rules, (ProcessingRules)ruleConfig["configured_rules"]);
+            if (ruleConfig["configured_rules"] != null)
+                ProcessingRulesHelper.AddRules(ProcessingRulesManager.Instance.Rules, (ProcessingRules)ruleConfig["configured_rules"]);
             return ProviderInstance.CreateProviderInstance(providerName, plan);
         }
 
@@ -79,7 +82,6 @@ namespace Gartelix.Tests
         [Fact]
         public void FolderSyncKeepsTwoFoldersTheSame()
         {
-            DBG.Level = System.Diagnostics.TraceLevel.Verbose; DBG.AddListener(new System.Diagnostics.TextWriterTraceListener("/tmp/sync/dbg.log")); //DEBUG
             string root = Tools.NewTempDir();
             string left = Path.Combine(root, "left"), right = Path.Combine(root, "right");
             Write(left, "a.txt", "left a", 60);
@@ -147,7 +149,6 @@ namespace Gartelix.Tests
         [Fact]
         public void InternetDiskSyncsAFolderWithTheFtpSite()
         {
-            DBG.Level = System.Diagnostics.TraceLevel.Verbose; DBG.AddListener(new System.Diagnostics.TextWriterTraceListener("/tmp/sync/dbg2.log")); //DEBUG
             string left = Path.Combine(Tools.NewTempDir(), "left");
             Write(left, "l.txt", "from this computer", 60);
             string folder = "sync" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -158,6 +159,100 @@ namespace Gartelix.Tests
                 ((ISyncProvider)plan.Provider).Sync(false);
                 Assert.Equal("from the internet disk", File.ReadAllText(Path.Combine(left, "r.txt")));
                 Assert.Equal("from this computer", Ftp().DownloadString(FtpSite + folder + "/l.txt"));
+            }
+        }
+
+        /// <summary>
+        /// Runs drive on the next form of type T that opens (a dialog the code under test shows);
+        /// a form of the test still open after 30 seconds is closed so the test fails instead of
+        /// hanging.
+        /// </summary>
+        static void WhenOpen<T>(Action<T> drive) where T : Form
+        {
+            Timer poll = new Timer();
+            poll.Interval = 100;
+            DateTime start = DateTime.Now;
+            poll.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form.Visible && (form is T || DateTime.Now - start > TimeSpan.FromSeconds(30)))
+                    {
+                        poll.Stop();
+                        try
+                        {
+                            if (form is T)
+                                drive((T)form);
+                        }
+                        finally
+                        {
+                            if (form.Visible && !(form is T && form.DialogResult == DialogResult.OK))
+                                form.Close();
+                        }
+                        return;
+                    }
+                }
+            };
+            poll.Start();
+        }
+
+        static T Find<T>(Control parent, Predicate<T> match) where T : Control
+        {
+            foreach (Control control in parent.Controls)
+                if (control is T && match((T)control))
+                    return (T)control;
+            return null;
+        }
+
+        /// <summary>
+        /// The user types a name and password into the sign-in window and signs in.
+        /// </summary>
+        static string SignIn(LoginWizard wizard, string user, string password)
+        {
+            Find<TextBox>(wizard, box => box.PasswordChar == 0).Text = user;
+            Find<TextBox>(wizard, box => box.PasswordChar != 0).Text = password;
+            ((Button)wizard.AcceptButton).PerformClick();
+            return Find<Label>(wizard, label => label.ForeColor == System.Drawing.Color.Red).Text;
+        }
+
+        [Fact]
+        public void OnlineBackupSignsInBacksUpAndRestores()
+        {
+            string user = "u" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            Assert.Equal("0", new OnlineUserRegistration().CreateNewAccount(user + "@example.org", user, "Ann", "Tester", "secret-pw", true, 3).ErrorCode);
+            // Not signed in: the panel asks for the account first.
+            ConfigManager.Instance.UserName = string.Empty;
+            ConfigManager.Instance.AccessToken = ConfigManager.Instance.AccessTokenSecret = string.Empty;
+            string wrongPassword = null;
+            WhenOpen<LoginWizard>(wizard =>
+            {
+                wrongPassword = SignIn(wizard, user, "not-the-password");
+                SignIn(wizard, user, "secret-pw");
+            });
+            IProviderConfigPanel panel = Panel("Gartelix.Online");
+            panel.Initialize(null, true, string.Empty);
+            Assert.Equal("The password for " + user + " is not correct.", wrongPassword);
+            Assert.Equal(user, ConfigManager.Instance.UserName);
+
+            string id = Guid.NewGuid().ToString(), planName = "plan" + id.Substring(0, 8);
+            Hashtable ruleConfig = RuleConfig("Gartelix.Online");
+            Assert.True(panel.ValidateSettings(id, planName, ruleConfig));
+            string root = Tools.NewTempDir();
+            string file = Write(root, "report.txt", "kept online", 60);
+            using (ProviderInstance plan = Commit(panel, id, "Gartelix.Online", ruleConfig, panel.SerializeSettings()))
+            {
+                Assert.False(BackupOnlineProvider.ValidateJobName(planName));
+                IBackupProvider provider = (IBackupProvider)plan.Provider;
+                Message msg = new Message();
+                msg.Path = file;
+                msg.Name = "report.txt";
+                msg.Type = Message.MessageTypes.Created;
+                Assert.Equal(ResultCode.Success, provider.Backup(msg));
+                FileInstance[] versions = provider.EnumerateInstances(file, false);
+                versions[0].Name = file;
+                string restored = Path.Combine(root, "restored.txt");
+                Assert.Equal(ResultCode.Success, provider.Restore(file, versions[0], restored, new ArrayList(new string[] { string.Empty })));
+                Assert.Equal("kept online", File.ReadAllText(restored));
             }
         }
     }

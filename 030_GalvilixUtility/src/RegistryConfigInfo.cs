@@ -375,10 +375,13 @@ namespace Galvilix.Utility
         {
             try
             {
-                // A missing value returns defaultValue. If mCurrentUser is null, the
-                // NullReferenceException is caught and defaultValue is returned as well.
-                object value = mCurrentUser.GetValue(key, defaultValue);
-                return value;
+                // A missing value returns defaultValue. The key is opened for each read, as
+                // SetValue opens it for each write: a handle kept open does not see later writes
+                // (Mono's registry), and a missing key gives defaultValue through the catch below.
+                using (RegistryKey currentUser = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(mRegistryBase))
+                {
+                    return currentUser.GetValue(key, defaultValue);
+                }
             }
             catch (Exception exp)
             {
