@@ -21,8 +21,40 @@ namespace Gartelix.Tests
     /// panel and run as the engine loads it (RegisteredProvider, ProviderInstance). Needs a
     /// display (xvfb-run), MONO_IOMAP=all, and the servers of .ci/run.
     /// </summary>
-    public class SyncProvidersTests
+    public class SyncProvidersTests : IDisposable
     {
+        readonly ArrayList plans = new ArrayList();
+        readonly Timer guard = new Timer();
+
+        /// <summary>
+        /// A window the code opens and nobody closes (a message box on the test's thread) is
+        /// closed after 20 seconds, so the test fails instead of hanging.
+        /// </summary>
+        public SyncProvidersTests()
+        {
+            guard.Interval = 20000;
+            guard.Tick += delegate
+            {
+                foreach (Form form in new ArrayList(Application.OpenForms))
+                    form.Close();
+            };
+            guard.Start();
+        }
+
+        /// <summary>
+        /// The sync plans' markers sit at the root of the folders' drive (_Gartelix/AutoSync).
+        /// </summary>
+        public void Dispose()
+        {
+            guard.Stop();
+            foreach (string id in plans)
+                File.Delete(Marker(id));
+        }
+
+        static string Marker(string id)
+        {
+            return Path.Combine(Path.Combine(Path.Combine(Directory.GetDirectoryRoot(Path.GetTempPath()), "_Gartelix"), "AutoSync"), id + ".jim");
+        }
         static IProviderConfigPanel Panel(string providerName)
         {
             return (IProviderConfigPanel)RegisteredProvider.LoadProviderConfigPanel(RegisteredProvider.GetRegisteredProvider(providerName, "Backup"));
@@ -68,9 +100,10 @@ namespace Gartelix.Tests
             return path;
         }
 
-        static ProviderInstance FolderSync(string left, string right, out string id)
+        ProviderInstance FolderSync(string left, string right, out string id)
         {
             id = Guid.NewGuid().ToString();
+            plans.Add(id);
             IProviderConfigPanel panel = Panel("Gartelix.FileCopySync");
             panel.Initialize(null, true, left);
             ((Control)panel).Controls["mRightFolderTextBox"].Text = right;
@@ -88,6 +121,7 @@ namespace Gartelix.Tests
             Write(left, "old.txt", "to move", 60);
             Write(right, "docs/b.txt", "right b", 60);
             Write(right, "gone.txt", "to delete", 60);
+            Write(left, "both.txt", "as first synced", 60);
             string id;
             using (ProviderInstance plan = FolderSync(left, right, out id))
             {
@@ -95,13 +129,16 @@ namespace Gartelix.Tests
                 sync.Sync(false);
                 Assert.Equal("left a", File.ReadAllText(Path.Combine(right, "a.txt")));
                 Assert.Equal("right b", File.ReadAllText(Path.Combine(left, "docs/b.txt")));
-                Assert.Equal(4, sync.GetBackedUpCount());
+                Assert.Equal(5, sync.GetBackedUpCount());
 
-                // A new, a changed, a moved and a deleted file on either side.
+                // A new, a changed, a moved and a deleted file on either side, and a file changed
+                // on both sides: the rule keeps both, the older as a numbered copy.
                 Write(left, "new.txt", "new on the left", 0);
                 Write(right, "docs/b.txt", "changed on the right", 0);
                 File.Move(Path.Combine(left, "old.txt"), Path.Combine(left, "docs/moved.txt"));
                 File.Delete(Path.Combine(right, "gone.txt"));
+                Write(right, "both.txt", "changed on the right", 30);
+                Write(left, "both.txt", "changed on the left", 0);
                 sync.Sync(false);
 
                 Assert.Equal("new on the left", File.ReadAllText(Path.Combine(right, "new.txt")));
@@ -109,8 +146,61 @@ namespace Gartelix.Tests
                 Assert.Equal("to move", File.ReadAllText(Path.Combine(right, "docs/moved.txt")));
                 Assert.False(File.Exists(Path.Combine(right, "old.txt")));
                 Assert.False(File.Exists(Path.Combine(left, "gone.txt")));
-                Assert.Equal(4, sync.GetBackedUpCount());
+                foreach (string side in new string[] { left, right })
+                {
+                    Assert.Equal("changed on the left", File.ReadAllText(Path.Combine(side, "both.txt")));
+                    Assert.Equal("changed on the right", File.ReadAllText(Path.Combine(side, "both (1).txt")));
+                }
+                Assert.Equal(6, sync.GetBackedUpCount());
                 Assert.True(File.Exists(SyncUtilities.GetSnapshotDBPath(id) + id + "-snapshot.db3"));
+            }
+        }
+
+        /// <summary>
+        /// A file deleted on both sides stays deleted; a file changed on one side and deleted on
+        /// the other comes back; a watcher event copies the file at once and the event its copy
+        /// raises is taken as an echo; a drive whose marker names another folder is not synced.
+        /// </summary>
+        [Fact]
+        public void FolderSyncRulesForDeletionsEventsAndAnotherDrive()
+        {
+            string root = Tools.NewTempDir();
+            string left = Path.Combine(root, "left"), right = Path.Combine(root, "right");
+            Write(left, "both.txt", "deleted on both sides", 60);
+            Write(left, "kept.txt", "as first synced", 60);
+            Directory.CreateDirectory(right);
+            string id;
+            using (ProviderInstance plan = FolderSync(left, right, out id))
+            {
+                ISyncProvider sync = (ISyncProvider)plan.Provider;
+                sync.Sync(false);
+                File.Delete(Path.Combine(left, "both.txt"));
+                File.Delete(Path.Combine(right, "both.txt"));
+                Write(left, "kept.txt", "changed on the left", 0);
+                File.Delete(Path.Combine(right, "kept.txt"));
+                sync.Sync(false);
+                Assert.False(File.Exists(Path.Combine(left, "both.txt")) || File.Exists(Path.Combine(right, "both.txt")));
+                Assert.Equal("changed on the left", File.ReadAllText(Path.Combine(right, "kept.txt")));
+                Assert.Equal(1, sync.GetBackedUpCount());
+
+                Message msg = new Message();
+                msg.Path = Write(left, "event.txt", "copied on its event", 0);
+                msg.Name = "event.txt";
+                msg.Type = Message.MessageTypes.Created;
+                sync.HandleChangeEvent(msg);
+                Assert.Equal("copied on its event", File.ReadAllText(Path.Combine(right, "event.txt")));
+                Message echo = new Message();
+                echo.Path = Path.Combine(right, "event.txt");
+                echo.LastUpdatedTime = DateTime.Now;
+                Assert.True(sync.IsFileJustSynced(echo));
+
+                // The drive's marker names another folder for the right side (another disk under
+                // that name): the plan waits for its own, and nothing is copied.
+                new Settings(string.Empty, Marker(id)).SaveSettingStr("RightSection", "RightFolder", Path.Combine(root, "other"));
+                Assert.Equal(StatusCode.JOB_NEED_MOUNT_RIGHT_DRIVE, sync.ReadyToSyncProcess(true));
+                Write(left, "later.txt", "not copied", 0);
+                sync.Sync(false);
+                Assert.False(File.Exists(Path.Combine(right, "later.txt")));
             }
         }
 
@@ -127,9 +217,8 @@ namespace Gartelix.Tests
         /// The internet-disk panel filled in as a user does (the server's port is a setting the
         /// panel leaves at 21: the plan's settings point it at the test's FTP site).
         /// </summary>
-        static ProviderInstance InternetDiskSync(string left, string folder, string password, out string id)
+        static IProviderConfigPanel InternetDiskPanel(string left, string folder, string password, string id, Hashtable ruleConfig, out Settings settings)
         {
-            id = Guid.NewGuid().ToString();
             IProviderConfigPanel panel = Panel("Gartelix.ObraNix");
             panel.Initialize(null, true, left);
             Control.ControlCollection controls = ((Control)panel).Controls;
@@ -138,11 +227,20 @@ namespace Gartelix.Tests
             controls["mPasswordTextBox"].Text = password;
             controls["mDirectoryTextBox"].Text = folder;
             panel.SetJobName("Internet disk");
-            Hashtable ruleConfig = RuleConfig("Gartelix.ObraNix");
             Assert.True(panel.ValidateSettings(id, "Internet disk", ruleConfig));
-            Settings settings = panel.SerializeSettings();
+            settings = panel.SerializeSettings();
             Assert.Equal(@"corp.example\gtxftp", settings.GetSettingStr("ProviderSettings", "user", null));
             settings.SaveSettingInt("ProviderSettings", "port", 2121);
+            return panel;
+        }
+
+        ProviderInstance InternetDiskSync(string left, string folder, out string id)
+        {
+            id = Guid.NewGuid().ToString();
+            plans.Add(id);
+            Hashtable ruleConfig = RuleConfig("Gartelix.ObraNix");
+            Settings settings;
+            IProviderConfigPanel panel = InternetDiskPanel(left, folder, "gtxftp-pass", id, ruleConfig, out settings);
             return Commit(panel, id, "Gartelix.ObraNix", ruleConfig, settings);
         }
 
@@ -153,7 +251,7 @@ namespace Gartelix.Tests
             Write(left, "l.txt", "from this computer", 60);
             string folder = "sync" + Guid.NewGuid().ToString("N").Substring(0, 8);
             string id;
-            using (ProviderInstance plan = InternetDiskSync(left, folder, "gtxftp-pass", out id))
+            using (ProviderInstance plan = InternetDiskSync(left, folder, out id))
             {
                 Ftp().UploadString(FtpSite + folder + "/r.txt", "from the internet disk");
                 ((ISyncProvider)plan.Provider).Sync(false);
@@ -254,6 +352,39 @@ namespace Gartelix.Tests
                 Assert.Equal(ResultCode.Success, provider.Restore(file, versions[0], restored, new ArrayList(new string[] { string.Empty })));
                 Assert.Equal("kept online", File.ReadAllText(restored));
             }
+        }
+
+        static string Refused(IProviderConfigPanel panel, string right)
+        {
+            ((Control)panel).Controls["mRightFolderTextBox"].Text = right;
+            string caption = null;
+            WhenOpen<Form>(form => caption = form.Text);
+            Assert.False(panel.ValidateSettings(Guid.NewGuid().ToString(), "Docs", RuleConfig("Gartelix.FileCopySync")));
+            return caption;
+        }
+
+        [Fact]
+        public void FolderPanelRefusesTheSameOrANestedFolder()
+        {
+            string left = Path.Combine(Tools.NewTempDir(), "left");
+            Directory.CreateDirectory(Path.Combine(left, "inner"));
+            IProviderConfigPanel panel = Panel("Gartelix.FileCopySync");
+            panel.Initialize(null, true, left);
+            Assert.Equal("Same folder", Refused(panel, left));
+            Assert.Equal("Folder inside the other", Refused(panel, Path.Combine(left, "inner")));
+        }
+
+        [Fact]
+        public void InternetDiskRefusesAWrongPassword()
+        {
+            string left = Path.Combine(Tools.NewTempDir(), "left");
+            Directory.CreateDirectory(left);
+            Settings settings;
+            IProviderConfigPanel panel = InternetDiskPanel(left, "sync", "wrong", Guid.NewGuid().ToString(), RuleConfig("Gartelix.ObraNix"), out settings);
+            string caption = null;
+            WhenOpen<Form>(form => caption = form.Text);
+            Assert.Equal(ProviderDestinationStatus.DestinationUnavailable, panel.ValidateConfiguration(settings).ProviderDestinationStatus);
+            Assert.Equal("Log-in failed", caption);
         }
     }
 }
