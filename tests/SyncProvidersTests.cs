@@ -10,6 +10,7 @@ using Galvilix.EvriMex.Utility;
 using Galvilix.BMU.Login;
 using Galvilix.Utility;
 using Gartelix.Server.Providers;
+using Microsoft.Samples.DPAPI;
 using Xunit;
 using Message = Galvilix.EvriMex.MessageQueue.Message;
 using Settings = XMLSettings.Settings;
@@ -313,44 +314,60 @@ namespace Gartelix.Tests
             return Find<Label>(wizard, label => label.ForeColor == System.Drawing.Color.Red).Text;
         }
 
+        static void SignOut()
+        {
+            ConfigManager.Instance.UserName = string.Empty;
+            ConfigManager.Instance.AccessToken = ConfigManager.Instance.AccessTokenSecret = string.Empty;
+        }
+
         [Fact]
         public void OnlineBackupSignsInBacksUpAndRestores()
         {
+            // A new account, then not signed in: the panel asks for the account first.
+            string[] signedIn = { ConfigManager.Instance.UserName, ConfigManager.Instance.AccessToken, ConfigManager.Instance.AccessTokenSecret };
             string user = "u" + Guid.NewGuid().ToString("N").Substring(0, 12);
-            Assert.Equal("0", new OnlineUserRegistration().CreateNewAccount(user + "@example.org", user, "Ann", "Tester", "secret-pw", true, 3).ErrorCode);
-            // Not signed in: the panel asks for the account first.
-            ConfigManager.Instance.UserName = string.Empty;
-            ConfigManager.Instance.AccessToken = ConfigManager.Instance.AccessTokenSecret = string.Empty;
-            string wrongPassword = null;
-            WhenOpen<LoginWizard>(wizard =>
+            try
             {
-                wrongPassword = SignIn(wizard, user, "not-the-password");
-                SignIn(wizard, user, "secret-pw");
-            });
-            IProviderConfigPanel panel = Panel("Gartelix.Online");
-            panel.Initialize(null, true, string.Empty);
-            Assert.Equal("The password for " + user + " is not correct.", wrongPassword);
-            Assert.Equal(user, ConfigManager.Instance.UserName);
+                SignOut();
+                Assert.Equal("0", new OnlineUserRegistration().CreateNewAccount(user + "@example.org", user, "Ann", "Tester", "secret-pw", true, 3).ErrorCode);
+                SignOut();
+                string wrongPassword = null;
+                WhenOpen<LoginWizard>(wizard =>
+                {
+                    wrongPassword = SignIn(wizard, user, "not-the-password");
+                    SignIn(wizard, user, "secret-pw");
+                });
+                IProviderConfigPanel panel = Panel("Gartelix.Online");
+                panel.Initialize(null, true, string.Empty);
+                Assert.Equal("The password for " + user + " is not correct.", wrongPassword);
+                Assert.Equal(user, ConfigManager.Instance.UserName);
 
-            string id = Guid.NewGuid().ToString(), planName = "plan" + id.Substring(0, 8);
-            Hashtable ruleConfig = RuleConfig("Gartelix.Online");
-            Assert.True(panel.ValidateSettings(id, planName, ruleConfig));
-            string root = Tools.NewTempDir();
-            string file = Write(root, "report.txt", "kept online", 60);
-            using (ProviderInstance plan = Commit(panel, id, "Gartelix.Online", ruleConfig, panel.SerializeSettings()))
+                string id = Guid.NewGuid().ToString(), planName = "plan" + id.Substring(0, 8);
+                Hashtable ruleConfig = RuleConfig("Gartelix.Online");
+                Assert.True(panel.ValidateSettings(id, planName, ruleConfig));
+                string root = Tools.NewTempDir();
+                string file = Write(root, "report.txt", "kept online", 60);
+                using (ProviderInstance plan = Commit(panel, id, "Gartelix.Online", ruleConfig, panel.SerializeSettings()))
+                {
+                    Assert.False(BackupOnlineProvider.ValidateJobName(planName));
+                    IBackupProvider provider = (IBackupProvider)plan.Provider;
+                    Message msg = new Message();
+                    msg.Path = file;
+                    msg.Name = "report.txt";
+                    msg.Type = Message.MessageTypes.Created;
+                    Assert.Equal(ResultCode.Success, provider.Backup(msg));
+                    FileInstance[] versions = provider.EnumerateInstances(file, false);
+                    versions[0].Name = file;
+                    string restored = Path.Combine(root, "restored.txt");
+                    Assert.Equal(ResultCode.Success, provider.Restore(file, versions[0], restored, new ArrayList(new string[] { string.Empty })));
+                    Assert.Equal("kept online", File.ReadAllText(restored));
+                }
+            }
+            finally
             {
-                Assert.False(BackupOnlineProvider.ValidateJobName(planName));
-                IBackupProvider provider = (IBackupProvider)plan.Provider;
-                Message msg = new Message();
-                msg.Path = file;
-                msg.Name = "report.txt";
-                msg.Type = Message.MessageTypes.Created;
-                Assert.Equal(ResultCode.Success, provider.Backup(msg));
-                FileInstance[] versions = provider.EnumerateInstances(file, false);
-                versions[0].Name = file;
-                string restored = Path.Combine(root, "restored.txt");
-                Assert.Equal(ResultCode.Success, provider.Restore(file, versions[0], restored, new ArrayList(new string[] { string.Empty })));
-                Assert.Equal("kept online", File.ReadAllText(restored));
+                ConfigManager.Instance.UserName = signedIn[0];
+                ConfigManager.Instance.AccessToken = signedIn[1];
+                ConfigManager.Instance.AccessTokenSecret = signedIn[2];
             }
         }
 
@@ -375,7 +392,7 @@ namespace Gartelix.Tests
         }
 
         [Fact]
-        public void InternetDiskRefusesAWrongPassword()
+        public void FtpSiteRefusesAWrongPasswordAndTakesThePlainLogIn()
         {
             string left = Path.Combine(Tools.NewTempDir(), "left");
             Directory.CreateDirectory(left);
@@ -385,6 +402,11 @@ namespace Gartelix.Tests
             WhenOpen<Form>(form => caption = form.Text);
             Assert.Equal(ProviderDestinationStatus.DestinationUnavailable, panel.ValidateConfiguration(settings).ProviderDestinationStatus);
             Assert.Equal("Log-in failed", caption);
+
+            // The same site with the plain FTP log-in and the right password.
+            settings.SaveSettingStr("ProviderSettings", "user", "gtxftp");
+            settings.SaveSettingStr("ProviderSettings", "password", DataProtection.ProtectData("gtxftp-pass", "Galvilix.BMU.Providers.FTPBackupProvider", 5));
+            Assert.Equal(ProviderDestinationStatus.Available, FTPSyncProvider.ValidateConfiguration(settings).ProviderDestinationStatus);
         }
     }
 }

@@ -2,6 +2,9 @@ using Xunit.Abstractions;
 using Xunit.Sdk;
 
 [assembly: Xunit.TestFramework("Gartelix.Tests.TestFramework", "Gartelix.Tests")]
+// One test class at a time: the classes share the process's singletons (ConfigManager's account and
+// sign-in, ProcessingRulesManager, the registry, XDG_CONFIG_HOME, the providers' registry file).
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Gartelix.Tests
 {
