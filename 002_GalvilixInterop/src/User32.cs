@@ -12,9 +12,9 @@ namespace Galvilix.Interop
 		public static extern int FindWindow(string className, string windowName);
 
 		[DllImport("user32", CharSet = CharSet.Auto)]
-		public static extern int RegisterWindowMessage(string message);
+		public static extern uint RegisterWindowMessage(string message);
 
 		[DllImport("user32", CharSet = CharSet.Auto)]
-		public static extern int SendMessage(int hWnd, int msg, int wParam, int lParam);
+		public static extern int SendMessage(int hWnd, uint msg, int wParam, int lParam);
 	}
 }

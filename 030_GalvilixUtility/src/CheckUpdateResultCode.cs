@@ -10,6 +10,11 @@ namespace Galvilix.Utility
 		/// </summary>
 		HasUpdates,
 		/// <summary>
+		/// The updater's names for HasUpdates: the check went through and offers a newer version
+		/// </summary>
+		Ok = HasUpdates,
+		UP_TO_DATE = HasUpdates,
+		/// <summary>
 		/// Check completed, no updates found
 		/// </summary>
 		NoUpdates,

@@ -84,6 +84,29 @@ namespace Galvilix.Utility
 		}
 	}
 	
+	/// <summary>
+	/// The answer of UpdateManager.HasUpdates, in the two forms its callers read.
+	/// </summary>
+	public struct UpdateCheckResult
+	{
+		private CheckUpdateResultCode mCode;
+
+		public UpdateCheckResult(CheckUpdateResultCode code)
+		{
+			mCode = code;
+		}
+
+		public static implicit operator bool(UpdateCheckResult result)
+		{
+			return result.mCode == CheckUpdateResultCode.HasUpdates;
+		}
+
+		public static implicit operator CheckUpdateResultCode(UpdateCheckResult result)
+		{
+			return result.mCode;
+		}
+	}
+
 	public class UpdateManager
 	{
 		private Version mInstalledVersion = null;
@@ -148,7 +171,15 @@ namespace Galvilix.Utility
 			}
 		}
 
-		public bool HasUpdates()
+		/// <summary>
+		/// Read as a bool (true: a newer version is offered) or as a CheckUpdateResultCode.
+		/// </summary>
+		public UpdateCheckResult HasUpdates()
+		{
+			return new UpdateCheckResult(IsNewerVersionOffered() ? CheckUpdateResultCode.HasUpdates : CheckUpdateResultCode.NoUpdates);
+		}
+
+		private bool IsNewerVersionOffered()
 		{
 			try
 			{

@@ -2,7 +2,8 @@
  * Galvilix.Utility and Galvilix.Interop call on their job paths; Mono maps them here with <dllmap> in
  * Galvilix.Utility.dll.config and Galvilix.Interop.dll.config. Only the functions those assemblies
  * declare. Volumes, free space and the trash do the real work on Linux (mounts, statvfs, the
- * freedesktop trash); window messages and application restart give plain answers.
+ * freedesktop trash), window messages go to Mono's Windows Forms windows on the X display;
+ * application restart gives a plain answer.
  * Mono passes CharSet.Unicode strings as UTF-16 to the ...W name and Ansi/Auto strings as UTF-8. */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -16,6 +17,7 @@
 #include <sys/statvfs.h>
 #include <time.h>
 #include <unistd.h>
+#include "xwindow.h"
 
 typedef uint16_t wchar16;
 
@@ -270,10 +272,11 @@ int SHFileOperationW(SHFILEOPSTRUCTW *op)
     return 0;
 }
 
-/* user32: no windows of other programs are reachable from here; FindWindow finds none and
- * messages go nowhere. RegisterWindowMessage gives each name its own number in 0xC000-0xFFFF. */
-int FindWindow(const char *className, const char *windowName) { return 0; }
-int SendMessage(int hWnd, int msg, int wParam, int lParam) { return 0; }
+/* user32 on the X display (xwindow.h): FindWindow finds a Windows Forms window of a program running
+ * under Mono by its title and gives its Handle; SendMessage posts the message to it and does not
+ * wait for the answer (0). RegisterWindowMessage gives each name its own number in 0xC000-0xFFFF. */
+int FindWindow(const char *className, const char *windowName) { return (int)x_find_window(windowName, 1); }
+int SendMessage(int hWnd, int msg, int wParam, int lParam) { x_post_message((XID)(unsigned)hWnd, msg, wParam, lParam); return 0; }
 int RegisterWindowMessage(const char *message)
 {
     unsigned h = 5381;

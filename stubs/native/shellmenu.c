@@ -9,7 +9,7 @@
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
-#include <dlfcn.h>
+#include "xwindow.h"
 
 typedef uint32_t UINT;
 typedef int BOOL;
@@ -238,53 +238,10 @@ BOOL SHGetPathFromIDList(const uint8_t *pidl, char *path)
     return items > 0;
 }
 
-/* Finds a top-level window by title on the X display (the class name has no X counterpart and
- * is not compared). Returns the X window id, or 0 when there is no display or no such window. */
-typedef unsigned long XID;
-static void *x11;
-static void *(*pXOpenDisplay)(const char *);
-static int (*pXCloseDisplay)(void *);
-static XID (*pXDefaultRootWindow)(void *);
-static int (*pXQueryTree)(void *, XID, XID *, XID *, XID **, unsigned int *);
-static int (*pXFetchName)(void *, XID, char **);
-static int (*pXFree)(void *);
-
-static XID find_title(void *dpy, XID w, const char *title, int depth)
-{
-    char *name = NULL;
-    XID found = 0;
-    if (pXFetchName(dpy, w, &name) && name) {
-        if (strcmp(name, title) == 0) found = w;
-        pXFree(name);
-    }
-    if (found || depth == 0) return found;
-    XID root, parent, *kids = NULL;
-    unsigned int nkids = 0;
-    if (pXQueryTree(dpy, w, &root, &parent, &kids, &nkids)) {
-        for (unsigned int i = 0; i < nkids && !found; i++)
-            found = find_title(dpy, kids[i], title, depth - 1);
-        if (kids) pXFree(kids);
-    }
-    return found;
-}
-
+/* Finds a top-level window by title on the X display (xwindow.h). Returns the X window id, or 0
+ * when there is no display or no such window. */
 intptr_t FindWindow(const char *className, const char *title)
 {
     (void)className;
-    if (!title) return 0;
-    if (!x11) {
-        x11 = dlopen("libX11.so.6", RTLD_NOW);
-        if (!x11) return 0;
-        pXOpenDisplay = dlsym(x11, "XOpenDisplay");
-        pXCloseDisplay = dlsym(x11, "XCloseDisplay");
-        pXDefaultRootWindow = dlsym(x11, "XDefaultRootWindow");
-        pXQueryTree = dlsym(x11, "XQueryTree");
-        pXFetchName = dlsym(x11, "XFetchName");
-        pXFree = dlsym(x11, "XFree");
-    }
-    void *dpy = pXOpenDisplay(NULL);
-    if (!dpy) return 0;
-    XID found = find_title(dpy, pXDefaultRootWindow(dpy), title, 2);
-    pXCloseDisplay(dpy);
-    return (intptr_t)found;
+    return (intptr_t)x_find_window(title, 0);
 }
