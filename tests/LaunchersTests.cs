@@ -34,13 +34,15 @@ namespace Gartelix.Tests
             foreach (Process process in started)
                 if (!process.HasExited)
                     process.Kill();
+            Directory.Delete(dir, true);
         }
 
         static string Install(out string buildType)
         {
             string dir = Tools.NewTempDir();
             foreach (string file in Directory.GetFiles(Tools.BinDir))
-                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+                if (!file.EndsWith(".pdb"))
+                    File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
             foreach (string sub in new string[] { "config", "docs/en-US" })
             {
                 Directory.CreateDirectory(Path.Combine(dir, sub));
