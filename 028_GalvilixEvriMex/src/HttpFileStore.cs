@@ -717,6 +717,57 @@ namespace Galvilix.EvriMex
             return null;
         }
 
+        /// <summary>
+        /// The share store keeps no instances of its own: uploads are registered with the share.
+        /// </summary>
+        public StoreFileInstance GetLatestInstanceInfo(FileInstance fi)
+        {
+            return null;
+        }
+
+        public StoreFileInstance GetInstanceInfo(FileInstance fi)
+        {
+            return null;
+        }
+
+        public bool IsFileBackedUp(FileInstance instance, string sourceFile)
+        {
+            return false;
+        }
+
+        public StoreFileInstance PutInstance(StoreFileInstance instance, string sourceFile, bool encrypted, bool previousBackupExists, bool fileExistsAtDest)
+        {
+            PutInstance((FileInstance)instance, sourceFile, encrypted);
+            return instance;
+        }
+
+        void IFileStore2.StoreMetaData(string name, Stream data)
+        {
+            StoreMetaData(name, data);
+        }
+
+        /// <summary>
+        /// Fetches a shared file back from the address filePath names.
+        /// </summary>
+        public ResultCode Restore(string filePath, FileInstance fInstance, string restoreFilePath, System.Collections.ArrayList encryptionKeys)
+        {
+            return DownloadFile(filePath, restoreFilePath, Path.GetFileName(fInstance.Name), fInstance.Length, null) ? ResultCode.Success : ResultCode.GeneralError;
+        }
+
+        public Galvilix.EvriMex.Utility.SpaceInfo GetSpaceInfo()
+        {
+            return new Galvilix.EvriMex.Utility.SpaceInfo(Galvilix.EvriMex.Utility.ProviderDestinationStatus.Available, false, GetAvailableSpace(), GetUsedSpace(), 0);
+        }
+
+        public string[] EnumAllFiles(string path)
+        {
+            return new string[0];
+        }
+
+        public void CheckDCMFolder(string instanceID)
+        {
+        }
+
         public StoreFileInstance GetLatestInstanceInfo(string path)
         {
             return null;
@@ -895,6 +946,11 @@ namespace Galvilix.EvriMex
             return false;
         }
         
+        public string GetEncryptionKey(string password)
+        {
+            return GetEncryptionKey();
+        }
+
         public String GetEncryptionKey()
         {
             return String.Empty;

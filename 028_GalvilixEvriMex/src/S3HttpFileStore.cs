@@ -22,7 +22,6 @@ using Galvilix.Utility;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.Providers;
-using Galvilix.EvriMex.Providers.ResultCodes;
 using Galvilix.EvriMex.Utility;
 using Galvilix.EvriMex.CyviZo;
 
@@ -35,6 +34,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
     {
 
         private const int MAX_RETRY_DELAY = 3000;
+        public const int MAX_RETRIES = HttpConnect.MAX_RETRIES;
         
         public string GetInstanceID() { return mInstanceID; }
         public void SetInstanceID(string instanceID) { mInstanceID = instanceID; }
@@ -62,7 +62,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
             
             
             mConn = new HttpConnect();
-            mConn.SetProgressDelegate = new HttpConnect.ProgressDelegate(this.DoNotifyProgress);
+            mConn.SetProgressDelegate = new ProgressDelegate(this.DoNotifyProgress);
 
             mEncryptionPassword = ConfigManager.Instance.ProductKey;
             if (mEncryptionPassword.Length == 0) {
@@ -85,7 +85,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
             mInstanceID = instanceId;
             mPlanName = planName;
 
-            mConn.SetProgressDelegate = new HttpConnect.ProgressDelegate(this.DoNotifyProgress);
+            mConn.SetProgressDelegate = new ProgressDelegate(this.DoNotifyProgress);
 
             mEncryptionPassword = ConfigManager.Instance.ProductKey;
             if (mEncryptionPassword.Length == 0) {
@@ -367,6 +367,19 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Progress of a transfer as HttpConnect reports it ("task:file", percent).
+        /// </summary>
+        public void DoNotifyProgress(string file, int progress)
+        {
+            DoNotifyProgress(file, 0, progress);
+        }
+
+        private void DoMoveFile(string sourceStorePath, string destStorePath)
+        {
+            Rename(ConvertStorePathToClientPath(sourceStorePath), ConvertStorePathToClientPath(destStorePath), HttpConnect.DEFAULT_RETRIES);
         }
 
         public void RemoveBackupDestination(string destPath)
@@ -1090,8 +1103,8 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
 
                     ulong totalAvailable = 0;
                     ulong totalSpace = 0;
-                    string available = parser.GetAvailableStorage();
-                    string total = parser.GetMaxStorage();
+                    string available = parser.getAvaliableStorage();
+                    string total = parser.getMaxStorage();
                     if (available.Equals("Unlimit"))
                     {
                         totalAvailable = ulong.MaxValue;
@@ -1157,7 +1170,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
                 ConfigManager.Instance.SetAppServerStatus(ConfigManager.ServerStatus.Available);
                 if (parser.isValidStatus())
                 {
-                    string available = parser.GetAvailableStorage();
+                    string available = parser.getAvaliableStorage();
 
                     if (available.Equals("Unlimit"))
                     {
@@ -1180,7 +1193,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
             
             if (mConn != null)
             {
-                isOnline = mConn.IsOnline();
+                isOnline = new ResponseParser(mConn.IsOnline()).isValidStatus();
             }
 
             if (!isOnline)
@@ -1920,8 +1933,8 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
                 if (parser.isValidStatus())
                 {
                     
-                    string available = parser.GetAvailableStorage();
-                    string totalUsed = parser.GetAvailableStorage();
+                    string available = parser.getAvaliableStorage();
+                    string totalUsed = parser.getAvaliableStorage();
                     if (available.Equals("Unlimit"))
                     {
                         totalAvailable = 0;
@@ -1963,7 +1976,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
             try
             {
                 DBG.VERBOSE("S3HttpFileStore::Restore() - Check if enough space to restore");
-                MDriveInfo driveInfo = new MDriveInfo(restoreFilePath);
+                MDriveInfo driveInfo = new MDriveInfo(Path.GetPathRoot(restoreFilePath));
                 if (driveInfo != null)
                 {
                     long driveSpace = (long)driveInfo.FreeSpace;

@@ -180,6 +180,10 @@ namespace Galvilix.Utility
             DRIVE_FIXED = 3,
             DRIVE_REMOTE = 4,
             DRIVE_CDROM = 5,
+            // the names the stores use for a remote (network) drive
+            Network = DRIVE_REMOTE,
+            NetworkDrive = DRIVE_REMOTE,
+            RemoteNetDrive = DRIVE_REMOTE,
 
         }
         /// <summary>
@@ -205,7 +209,7 @@ namespace Galvilix.Utility
 
             string rootDirectory = rootDir;
             // The Win32 volume calls need a trailing backslash, for example "C:" becomes "C:\".
-            if (!rootDirectory.EndsWith("\\"))
+            if (!rootDirectory.EndsWith("\\") && !rootDirectory.EndsWith("/"))
             {
                 rootDirectory += Path.DirectorySeparatorChar;
             }
