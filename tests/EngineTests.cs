@@ -27,12 +27,25 @@ namespace Gartelix.Tests
         }
     }
 
-    public class EngineTests
+    /// <summary>
+    /// These move the application data folder (XDG_CONFIG_HOME), as the Obveto tests do, so they
+    /// run in that collection, one at a time.
+    /// </summary>
+    [Collection("Obveto")]
+    public class EngineTests : IDisposable
     {
         /// <summary>
         /// Application data in a temp folder, this assembly registered as the plug-in of
         /// provider "Gartelix.FolderTest", and one plan of it backing up to a folder store.
         /// </summary>
+        private readonly string mOldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mOldConfigHome);
+            File.Delete(ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml"));
+        }
+
         private static Guid MakePlan(string root, string dest)
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
@@ -111,6 +124,39 @@ namespace Gartelix.Tests
                 Assert.False(hud.IsPaused());
                 engine.Stop();
             }
+        }
+
+        [Fact]
+        public void WatchedChangeIsRoutedByTheRulesToItsPlan()
+        {
+            // The temp folder is on the blacklist, so the watched folder is in the home folder.
+            string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "gtx-watch-" + Guid.NewGuid().ToString("N"));
+            string docs = Path.Combine(root, "Docs");
+            Directory.CreateDirectory(docs);
+            Guid plan = Guid.NewGuid();
+            ProcessingRules rules = new ProcessingRules();
+            ProcessingRulesHelper.AddRuleWithFilters(rules, Guid.NewGuid(), true, false, "Backup", "Docs", "Include", plan,
+                new PathSpec(docs, true, "Docs", new string[] { "*.txt" }, new string[0]));
+            ProcessingRulesManager.PathToRules = Path.Combine(root, "BackupRules.xml");
+            rules.WriteXml(ProcessingRulesManager.PathToRules, System.Data.XmlWriteMode.IgnoreSchema);
+            ProcessingRulesManager.Instance.LoadRules();
+
+            ArrayList changes = ArrayList.Synchronized(new ArrayList());
+            using (ChangeManager watcher = FSWatcherChangeManagerFactory.Instance.GetChangeManager())
+            {
+                watcher.NotifyDelay = 200;
+                watcher.Notify += delegate(object sender, ChangeManagerEventArgs e) { changes.Add(e.ChangeMessage.Path); };
+                watcher.PathsToWatch = ProcessingRulesHelper.PathsForRules(ProcessingRulesManager.Instance.Rules, false);
+                watcher.Start();
+                File.WriteAllText(Path.Combine(docs, "a.txt"), "x");
+                Assert.True(WaitFor(() => changes.Contains(Path.Combine(docs, "a.txt"))));
+                watcher.Stop();
+            }
+
+            Assert.Equal(new Guid[] { plan }, EngineControllerHelper.Instance.GetProviderIDsForFile(Path.Combine(docs, "a.txt")));
+            Assert.Empty(EngineControllerHelper.Instance.GetProviderIDsForFile(Path.Combine(docs, "a.doc")));
+            Assert.Empty(EngineControllerHelper.Instance.GetProviderIDsForFile(Path.Combine(root, "a.txt")));
+            Directory.Delete(root, true);
         }
 
         [Fact]

@@ -132,7 +132,9 @@ namespace Galvilix.EvriMex.Utility
             string ext = Path.GetExtension(path);
 
             // Blacklist anything under the Windows system root.
-            if (pathWithOutCase.StartsWith(Environment.GetEnvironmentVariable("SystemRoot").ToUpper()))
+            // Without a Windows system root (under Mono) there is no such folder to leave out.
+            string systemRoot = Environment.GetEnvironmentVariable("SystemRoot");
+            if (systemRoot != null && pathWithOutCase.StartsWith(systemRoot.ToUpper()))
             {
                 // Ignore anything which falls below the \Windows folder.
                 shouldNotBackup = true;
@@ -152,7 +154,7 @@ namespace Galvilix.EvriMex.Utility
             }
             // Temporary internet files is far too chatty to keep.  We already backup 
             // the history, which is the only file we *truly* want in that directory.
-            else if (pathWithOutCase.StartsWith(mTempInternetFolder))
+            else if (mTempInternetFolder != string.Empty && pathWithOutCase.StartsWith(mTempInternetFolder))
             {
                 DBG.VERBOSE(path + " is blacklisted because it contains the temporary internet files folder.");
                 shouldNotBackup = true;

@@ -301,10 +301,12 @@ namespace Galvilix.EvriMex.Utility
 				}
 
 				// A null parent means the path is a root such as C:\, which is then watched
-				// directly.
+				// directly. So is an existing folder, whose own files are the changes to report
+				// (a watcher filtered to the folder's name sees no change inside it under Mono).
+				bool direct = parentDir == null || System.IO.Directory.Exists(path);
 				w = new FSWatcher(
-					parentDir == null? path : parentDir, 
-					System.IO.Path.GetFileName(path), 
+					direct ? path : parentDir, 
+					direct ? String.Empty : System.IO.Path.GetFileName(path), 
 					includeSubdirs, 
 					System.IO.NotifyFilters.FileName | System.IO.NotifyFilters.DirectoryName | System.IO.NotifyFilters.LastWrite, 
 					bufferSize);
