@@ -81,9 +81,13 @@ namespace Gartelix.Tests
         /// <summary>
         /// A folder outside the system temp folder, which the blacklist hides from the browsers.
         /// </summary>
+        /// <summary>
+        /// In the home folder: the browser and the tally leave out the temp folder (Blacklist),
+        /// where a checkout, and so the bin folder, may lie.
+        /// </summary>
         static string NewFolderTree()
         {
-            string dir = Path.Combine(Tools.BinDir, "dialogs-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "dialogs-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(dir, "Photos"));
             Directory.CreateDirectory(Path.Combine(dir, "Music"));
             return dir;

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Windows.Forms;
 using Galvilix.Utility;
+using XMLSettings;
 using Galvilix.EvriMex.UI;
 using Galvilix.EvriMex.Providers;
 using System.Collections;
