@@ -28,12 +28,26 @@ namespace Galvilix.EvriMex
         private MessageQueue.Message mMsg;
 
 		/// <summary>
+		/// The send transfers' form, with the bytes moved so far; they are not kept.
+		/// </summary>
+		public ProcessingProgressEventArgs(String file, int progress, ulong bytesProcessed) : this(file, progress)
+		{
+		}
+
+		/// <summary>
 		/// Result and Msg keep their default values with this overload.
 		/// </summary>
 		public ProcessingProgressEventArgs(String file, int progress)
 		{
 			mFile = file;
 			mProgress = progress;
+		}
+
+		/// <summary>
+		/// As the stores report a transfer; the size of the file is not kept.
+		/// </summary>
+		public ProcessingProgressEventArgs(String file, long size, int progress) : this(file, progress)
+		{
 		}
 
 		public ProcessingProgressEventArgs(ActionTypes action, String file, ResultCode result, int progress)

@@ -18,8 +18,9 @@ namespace Galvilix.Utility
 				MD_UNKNOWNDRIVE = Default, Unknown = Default, DRIVE_UNKNOWN = Default,
 				Fixed = HardDisk, FIXED = HardDisk, Local = HardDisk,
 				Removable = USB, REMOVABLE = USB,
-				NETWORK = Network, Remote = Network, RemoteNetDrive = Network,
-				MD_FTPDRIVE = FTP
+				NETWORK = Network, Remote = Network,
+				// FTPFileStoreSync's name for the FTP side
+				MD_FTPDRIVE = FTP, RemoteNetDrive = FTP
 		}
 
 		public enum ShareType
@@ -70,7 +71,9 @@ namespace Galvilix.Utility
 				WM = 2,
 				OFFICE = 3,
 				IMAGE = 4,
-				UNAVAILABLE = 5
+				Image = IMAGE,
+				UNAVAILABLE = 5,
+				GARTELIX_TAGGING = 6
 		}
 
 		/// <summary>
@@ -81,6 +84,7 @@ namespace Galvilix.Utility
 		public enum CopyFileOptions
 		{
 				None = 0x0,
+				Overwrite = None,
 				FailIfDestinationExists = 0x1,
 				Restartable = 0x2,
 				AllowDecryptedDestination = 0x8,

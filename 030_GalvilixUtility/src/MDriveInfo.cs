@@ -175,11 +175,17 @@ namespace Galvilix.Utility
         public enum DeviceType : int
         {
             DRIVE_UNKNOWN = 0,
+            // The names DriveFolderBrowser gives the kinds GetDriveType reports (Network: with the stores' names).
+            HardDiskDrive = DRIVE_FIXED, CDRom = DRIVE_CDROM, Removable = DRIVE_REMOVABLE,
             DRIVE_NO_ROOT = 1,
             DRIVE_REMOVABLE = 2,
             DRIVE_FIXED = 3,
             DRIVE_REMOTE = 4,
             DRIVE_CDROM = 5,
+            // the names the stores, the engine and the configuration use
+            Network = DRIVE_REMOTE, NetworkDrive = DRIVE_REMOTE, RemoteNetDrive = DRIVE_REMOTE,
+            Unknown = DRIVE_UNKNOWN, USB = DRIVE_REMOVABLE, Fixed = DRIVE_FIXED, Hard = DRIVE_FIXED,
+            GartelixCloud = 7, Other = 8, SDCard = 9,
 
         }
         /// <summary>
@@ -205,7 +211,7 @@ namespace Galvilix.Utility
 
             string rootDirectory = rootDir;
             // The Win32 volume calls need a trailing backslash, for example "C:" becomes "C:\".
-            if (!rootDirectory.EndsWith("\\"))
+            if (!rootDirectory.EndsWith("\\") && !rootDirectory.EndsWith("/"))
             {
                 rootDirectory += Path.DirectorySeparatorChar;
             }
@@ -269,6 +275,19 @@ namespace Galvilix.Utility
         /// Searches for and returns all logical drives except A: and remote drives
         /// </summary>
         /// <returns>IEnumerable object with each object being an MDriveInfo object</returns>
+        /// <summary>
+        /// The drives on physical disk index; the disk of a drive is not known here, so every
+        /// fixed drive is given.
+        /// </summary>
+        public static string[] GetLogicalDiskToPartition(string index)
+        {
+            ArrayList names = new ArrayList();
+            foreach (MDriveInfo drive in GetAllDrives())
+                if (drive.DriveType == DeviceType.Fixed)
+                    names.Add(drive.Name);
+            return (string[])names.ToArray(typeof(string));
+        }
+
         public static IEnumerable GetAllDrives()
         {
             string[] sDrives;
