@@ -126,9 +126,9 @@ namespace Gartelix.Tests
         /// <summary>Clicks the point (x, y) of the window with this title laid out as width x height, scaled to the size it has.</summary>
         static void Click(string title, int x, int y, int width, int height)
         {
-            // The window is found by its title before it is shown and laid out.
-            Thread.Sleep(2000);
-            string window = Xdotool("search --name \"^" + title + "$\"").Split('\n')[0];
+            // The window is found by its title before it is shown and laid out: wait until it is visible.
+            string window = Xdotool("search --sync --onlyvisible --name \"^" + title + "$\"").Split('\n')[0];
+            Thread.Sleep(1000);
             string shell = Xdotool("getwindowgeometry --shell " + window);
             int actualWidth = int.Parse(shell.Split(new string[] { "WIDTH=" }, StringSplitOptions.None)[1].Split('\n')[0]);
             int actualHeight = int.Parse(shell.Split(new string[] { "HEIGHT=" }, StringSplitOptions.None)[1].Split('\n')[0]);
