@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 
+// The tests share one X display, the registry and the servers: one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Gartelix.Tests
 {
     /// <summary>Paths the tests share.</summary>
