@@ -320,6 +320,18 @@ namespace Galvilix.BMU.Providers
         }
 
         /// <summary>
+        /// Names of the backup plans already kept in the store at storeRoot.
+        /// </summary>
+        public static string[] GetExistingStoreInstanceNames(string storeRoot)
+        {
+            JobInfo[] jobs = GetExistingJobList(storeRoot);
+            string[] names = new string[jobs.Length];
+            for (int i = 0; i < jobs.Length; i++)
+                names[i] = jobs[i].Name;
+            return names;
+        }
+
+        /// <summary>
         /// Returns null when the store has no rules metadata or when anything fails; errors are
         /// logged and never thrown.
         /// </summary>
@@ -367,7 +379,7 @@ namespace Galvilix.BMU.Providers
 			// is returned.
 			if(!System.IO.Directory.Exists(drive)) return new SpaceInfo(ProviderDestinationStatus.InvalidSpace, false, 0, 0, 0);
 
-			Galvilix.Utility.DriveInfo info = new Galvilix.Utility.DriveInfo(drive);
+			Galvilix.Interop.DriveInfo info = new Galvilix.Interop.DriveInfo(drive);
 			return new SpaceInfo(ProviderDestinationStatus.Valid, true, info.FreeSpace, info.Capacity-info.FreeSpace, 0);
 		}
 

@@ -19,7 +19,6 @@ using Galvilix.Utility;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.UI;
 using Galvilix.EvriMex.Providers;
-using Galvilix.EvriMex.Rules;
 using Galvilix.EvriMex.Utility;
 using Galvilix.EvriMex.DataAccess;
 

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Windows.Forms;
 using Galvilix.Utility;
 using Galvilix.EvriMex.Providers;
-using Galvilix.EvriMex.Threads;
 using Galvilix.EvriMex.Utility;
 
 namespace Galvilix.BMU.Providers 
@@ -28,7 +27,7 @@ namespace Galvilix.BMU.Providers
 		private string	mBackupDestination;
 		private System.Windows.Forms.FolderBrowserDialog mFolderBrowserDialog;
 
-		private Galvilix.XMLSettings.Settings mInitialSettings;
+		private XMLSettings.Settings mInitialSettings;
 		private string mOriginalDestinationValue = System.String.Empty;
 		private string mOriginalName				 = System.String.Empty;
 		
@@ -134,7 +133,7 @@ namespace Galvilix.BMU.Providers
 			}
 		}
 
-		public Galvilix.XMLSettings.Settings SerializeSettings()
+		public XMLSettings.Settings SerializeSettings()
 		{
 			if ( this.IsDisposed )
 				throw new System.ObjectDisposedException( "Object Disposed" );
@@ -148,7 +147,7 @@ namespace Galvilix.BMU.Providers
 			else
 				File.Copy( mInitialSettings.XMLFileName, tempFilePath, true );
 
-            Galvilix.XMLSettings.Settings settings = new Galvilix.XMLSettings.Settings("", tempFilePath);
+            XMLSettings.Settings settings = new XMLSettings.Settings("", tempFilePath);
 
             settings.SaveSettingStr("ProviderSettings", "dest", this.mBackupDestination);
 			settings.SaveSettingStr( "ProviderSettings", "usermachine", this.mJobName );
@@ -158,7 +157,7 @@ namespace Galvilix.BMU.Providers
 			// Determine whether we will set the 'proxy' setting.  We can either gather this info from the existing
 			// configuration or we can look at the backup directory to determine whether it is a local or network path.
 			
-			Galvilix.XMLSettings.Settings evriMexConfig = new Galvilix.XMLSettings.Settings( "Config", ConfigManager.Instance.PathToConfig( "config\\BackMeUp.xml" ) );
+			XMLSettings.Settings evriMexConfig = new XMLSettings.Settings( "Config", ConfigManager.Instance.PathToConfig( "config\\BackMeUp.xml" ) );
 			// This is an exact string compare, so only the text "True" turns the forced proxy copy
 			// on.
 			if ( evriMexConfig.GetSettingStr("Behavior", "EnableValteVio", bool.FalseString) == bool.TrueString)
@@ -169,7 +168,7 @@ namespace Galvilix.BMU.Providers
 			{
 				// Check the info for the path first
 				Galvilix.Interop.DriveInfo info = new Galvilix.Interop.DriveInfo( Path.GetPathRoot( mBackupDestination ) );
-				if ( info.DriveType == Galvilix.Interop.DriveInfo.DeviceType.Remote )
+				if ( info.DriveType == Galvilix.Interop.DriveInfo.DeviceType.DRIVE_REMOTE )
 				{
 					DBG.INFO( "Backup Destination is a remote volume." );
 					settings.SaveSettingStr("ProviderSettings", "proxy_filecopy", bool.TrueString);
@@ -311,7 +310,7 @@ namespace Galvilix.BMU.Providers
 				}
 			return true;
 			}
-			catch( Galvilix.Utility.VersionMismatchException )
+			catch( Galvilix.EvriMex.VersionMismatchException )
 			{
 				MessageBox.Show( "We're sorry, but the selected destination can not be used because it is was created by an earlier version of Gartelix.  Please delete the folder: "
 									+ this.mBackupDestination, 
@@ -320,7 +319,7 @@ namespace Galvilix.BMU.Providers
 									MessageBoxIcon.Error );
 				return false;				
 			}
-			catch( Galvilix.Utility.OwnershipException )
+			catch( Galvilix.EvriMex.OwnershipException )
 			{
 				MessageBox.Show( "The selected destination can not be used because it was created by a different registered copy of Gartelix.  Please select a different folder.",
 									"Ownership Mismatch",
@@ -338,7 +337,7 @@ namespace Galvilix.BMU.Providers
 			}
 		}
 		
-		public bool CommitConfiguration(Galvilix.XMLSettings.Settings settings)
+		public bool CommitConfiguration(XMLSettings.Settings settings)
 		{
 			if ( this.IsDisposed )
 				throw new System.ObjectDisposedException( "Object Disposed" );
@@ -358,7 +357,7 @@ namespace Galvilix.BMU.Providers
 						htConfig[configSettings[i,0]] = configSettings[i,1];
 				}
 				
-				FileCopyBackupProvider2.CommitConfiguration( htConfig );
+				FileCopyBackupProvider2.CommitConfiguration( htConfig, false );
 			}
 			catch( System.Exception e )
 			{

@@ -16,6 +16,7 @@ using Galvilix.EvriMex.DataAccess;
 
 using Galvilix.Interop;
 using Galvilix.Utility;
+using DriveInfo = Galvilix.Interop.DriveInfo;
 
 namespace Galvilix.BMU.Providers
 {
@@ -125,7 +126,7 @@ namespace Galvilix.BMU.Providers
 				{
 					// don't want floppy drive selection
 					if( 0 != String.Compare( drive.Name, "A:\\", true )
-						&& drive.DriveType == DriveInfo.DeviceType.HardwareRemovable
+						&& drive.DriveType == DriveInfo.DeviceType.DRIVE_REMOVABLE
 						&& OLUtility.IsIPod( drive.Name ) )
 						this.mDestHardwareDriveLetterComboBox.Items.Add( drive );
 				}
@@ -377,7 +378,7 @@ namespace Galvilix.BMU.Providers
 							prov[ settArr[ i, 0 ] ] = settArr[ i, 1 ];
 						}
 					}
-					FileCopyBackupProvider2.CommitConfiguration( prov );
+					FileCopyBackupProvider2.CommitConfiguration( prov, false );
 				}
 				catch( Exception e )
 				{
@@ -612,7 +613,7 @@ namespace Galvilix.BMU.Providers
 				DriveInfo info = new DriveInfo( name.ToString() );
 				// The same removable-and-iPod test as in Initialize. The floppy check is not
 				// repeated here.
-				if( info.DriveType == DriveInfo.DeviceType.HardwareRemovable
+				if( info.DriveType == DriveInfo.DeviceType.DRIVE_REMOVABLE
 					&& OLUtility.IsIPod( info.Name ) )
 				{
 					this.mDetectedDrive = info;

@@ -122,7 +122,7 @@ namespace Galvilix.BMU.Providers
 			foreach ( DriveInfo configInfo in allDrives ) {
 				// A:\ is excluded by name, ignoring case. Only generic-hardware drives are listed.
 				if ( ( string.Compare( configInfo.Name, @"A:\", true ) != 0 ) &&
-					( configInfo.DriveType == DriveInfo.DeviceType.DEVICE_TYPE_GENERIC_HARDWARE ) ) {
+					( configInfo.DriveType == DriveInfo.DeviceType.DRIVE_REMOVABLE ) ) {
 
 					mDestHardwareDriveLetterComboBox.Items.Add( configInfo );
 				}
@@ -397,7 +397,7 @@ namespace Galvilix.BMU.Providers
 					for ( int i = 0; i < settingList.GetLength( 0 ); i++ )
 						configuration[settingList[i,0]] = settingList[i,1];
 				}
-				FileCopyBackupProvider2.CommitConfiguration( configuration );
+				FileCopyBackupProvider2.CommitConfiguration( configuration, false );
 			} catch ( Exception error ) {
 				DBG.ERROR( error.ToString() );
 				success = false;
@@ -613,7 +613,7 @@ namespace Galvilix.BMU.Providers
 				sb.AppendFormat("{0}:\\", a.DriveLetter);
 
 				DriveInfo info = new DriveInfo(sb.ToString());
-				if (info.DriveType == DriveInfo.DeviceType.DEVICE_TYPE_GENERIC_HARDWARE)
+				if (info.DriveType == DriveInfo.DeviceType.DRIVE_REMOVABLE)
 				{
 					// Only generic-hardware arrivals are selected; other device types are ignored.
 					this.mDetectedDrive = info;

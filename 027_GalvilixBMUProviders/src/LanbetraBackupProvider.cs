@@ -11,7 +11,6 @@ using Galvilix.Utility;
 
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
-using Galvilix.EvriMex.Signals;
 using Galvilix.EvriMex.Utility;
 using Galvilix.EvriMex.Providers;
 
@@ -27,7 +26,7 @@ namespace Galvilix.BMU.Providers
 		private string mJobName = string.Empty;
 		private string mUserName = string.Empty;
 		private string mPassword = string.Empty;
-		private string mServer = "http://up1.lanbetra.com";
+		private string mServer = ConfigManager.Instance.GetSettingStr(ConfigManager.ConfigFile.BackMeUpXML, "Lanbetra", "URL", "http://up1.lanbetra.com");
 		private string mAuthToken = string.Empty;
 
 		private static string[] sAllowedFormats = new string[] {"jpg", "jpeg"};
