@@ -327,5 +327,16 @@ namespace Galvilix.BMU.Providers
 
 			return true;
 		}
+
+		#region IProviderConfigPanel forms the other callers use
+		public void Initialize(Settings settings, bool creating, string driveLetter) { Initialize(settings); }
+		public void Initialize(Settings settings, bool creating, Hashtable ruleConfig) { Initialize(settings); }
+		public bool CommitConfiguration(Settings settings, RuleTask task, bool bCopyOneClick) { return CommitConfiguration(settings); }
+		public bool CommitConfiguration(Hashtable config) { return CommitConfiguration((Settings)config["provider_instance_settings"]); }
+		public string GetTask() { return string.Empty; }
+		public void HideOptionsPanel() { }
+		public bool IsV1Job() { return false; }
+		public bool IsPasswordValid(string jobPassword) { return true; }
+		#endregion
 	}
 }

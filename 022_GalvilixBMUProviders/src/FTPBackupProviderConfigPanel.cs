@@ -1137,5 +1137,12 @@ namespace Galvilix.BMU.Providers
 		}
 		#endregion
 
-	}	
+
+		#region IProviderConfigPanel forms the other callers use
+		public void Initialize(Settings settings, bool creating, Hashtable ruleConfig) { Initialize(settings, creating, string.Empty); }
+		public bool CommitConfiguration(Settings settings, RuleTask task, bool bCopyOneClick) { return CommitConfiguration(settings, bCopyOneClick); }
+		public bool CommitConfiguration(Hashtable config) { return CommitConfiguration((Settings)config["provider_instance_settings"], false); }
+		public string GetTask() { return string.Empty; }
+		#endregion
+	}
 }

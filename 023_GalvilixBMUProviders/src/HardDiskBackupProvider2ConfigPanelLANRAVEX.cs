@@ -591,5 +591,16 @@ namespace Galvilix.BMU.Providers
 		{
 
 		}
+
+		#region IProviderConfigPanel forms the other callers use
+		public void Initialize(XMLSettings.Settings settings, bool creating, string driveLetter) { Initialize(settings, creating); }
+		public void Initialize(XMLSettings.Settings settings, bool creating, Hashtable ruleConfig) { Initialize(settings, creating); }
+		public bool CommitConfiguration(XMLSettings.Settings settings, RuleTask task, bool bCopyOneClick) { return CommitConfiguration(settings); }
+		public bool CommitConfiguration(Hashtable config) { return CommitConfiguration((XMLSettings.Settings)config["provider_instance_settings"]); }
+		public string GetTask() { return string.Empty; }
+		public void HideOptionsPanel() { }
+		public bool IsV1Job() { return FileCopyBackupProvider2.IsV1Job(mBackupDestination, mJobName); }
+		public bool IsPasswordValid(string jobPassword) { return FileCopyBackupProvider2.IsPasswordValid(mBackupDestination, mJobName, jobPassword); }
+		#endregion
 	}
 }

@@ -260,5 +260,12 @@ namespace Galvilix.BMU.Providers
 		}
 
 		#endregion
+
+		#region IProviderConfigPanel forms the other callers use
+		public void Initialize(Settings settings, bool creating, string driveLetter) { Initialize(creating ? RuleTask.NEWPROVIDER : RuleTask.CHANGESETTINGS, settings, driveLetter); }
+		public void Initialize(Settings settings, bool creating, Hashtable ruleConfig) { Initialize(settings, creating, string.Empty); }
+		public bool CommitConfiguration(Hashtable config) { return CommitConfiguration((Settings)config["provider_instance_settings"], RuleTask.NEWPROVIDER, false); }
+		public string GetTask() { return string.Empty; }
+		#endregion
 	}
 }

@@ -657,5 +657,16 @@ namespace Galvilix.BMU.Providers
 			return FileCopyBackupProvider2.GetSpaceInformation( config );
 		}
 		#endregion GetSpaceInformation
+
+		#region IProviderConfigPanel forms the other callers use
+		public void Initialize(Settings settings, bool creating, string driveLetter) { Initialize(settings, creating); }
+		public void Initialize(Settings settings, bool creating, Hashtable ruleConfig) { Initialize(settings, creating); }
+		public bool CommitConfiguration(Settings settings, RuleTask task, bool bCopyOneClick) { return CommitConfiguration(settings); }
+		public bool CommitConfiguration(Hashtable config) { return CommitConfiguration((Settings)config["provider_instance_settings"]); }
+		public string GetTask() { return string.Empty; }
+		public void HideOptionsPanel() { }
+		public bool IsV1Job() { return FileCopyBackupProvider2.IsV1Job(((DriveInfo)mDestHardwareDriveLetterComboBox.SelectedItem).Name, mJobName); }
+		public bool IsPasswordValid(string jobPassword) { return FileCopyBackupProvider2.IsPasswordValid(((DriveInfo)mDestHardwareDriveLetterComboBox.SelectedItem).Name, mJobName, jobPassword); }
+		#endregion
 	}
 }
