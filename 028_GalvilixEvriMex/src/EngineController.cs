@@ -15,6 +15,7 @@ using Microsoft.Win32;
 
 using Galvilix.Interop;
 using Galvilix.Utility;
+using XMLSettings;
 
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.Utility;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 
 using Galvilix.EvriMex.MessageQueue;
+using Galvilix.Interop;
 using Galvilix.EvriMex.Utility;
 
 namespace Galvilix.EvriMex

@@ -480,7 +480,7 @@ namespace Galvilix.EvriMex
                 {
                     // Only directory entries recurse. Everything else, including reparse points
                     // that are not directories, goes through the file branch.
-                    if ((data.dwFileAttributes & Interop.FileAttributes.Directory ) == Interop.FileAttributes.Directory)
+                    if ((data.dwFileAttributes & (int)System.IO.FileAttributes.Directory ) == (int)System.IO.FileAttributes.Directory)
                     {
                         if (!data.cFileName.Equals(".") && !data.cFileName.Equals(".."))  
                         {
@@ -634,10 +634,10 @@ namespace Galvilix.EvriMex
                 if (file) {
                     // File mode keeps every entry that is not a directory. Directory mode also
                     // removes "." and "..".
-                    includeThis = 0==(data.dwFileAttributes & Galvilix.Interop.FileAttributes.Directory);
+                    includeThis = 0==(data.dwFileAttributes & (int)System.IO.FileAttributes.Directory);
                 }
                 else {
-                    includeThis = (data.dwFileAttributes & Galvilix.Interop.FileAttributes.Directory) == Galvilix.Interop.FileAttributes.Directory;
+                    includeThis = (data.dwFileAttributes & (int)System.IO.FileAttributes.Directory) == (int)System.IO.FileAttributes.Directory;
                     if (includeThis) {
                         if (data.cFileName.Equals(".") || data.cFileName.Equals(".."))
                             includeThis = false;
@@ -679,7 +679,7 @@ namespace Galvilix.EvriMex
 
 			// data holds the last entry returned. In directory mode a single match returns that
 			// entry's name directly.
-			if (!file && numEntries == 1 && (data.dwFileAttributes & Galvilix.Interop.FileAttributes.Directory) != 0)
+			if (!file && numEntries == 1 && (data.dwFileAttributes & (int)System.IO.FileAttributes.Directory) != 0)
             {
                 String[] dacl = new String[1];
                 dacl[0] = data.cFileName;

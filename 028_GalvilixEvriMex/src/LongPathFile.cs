@@ -276,7 +276,7 @@ namespace Galvilix.EvriMex
         /// </summary>
         /// <param name="path"></param>
         /// <param name="attributes"></param>
-        public static void SetAttributes(string path, FileAttributes attributes)
+        public static void SetAttributes(string path, System.IO.FileAttributes attributes)
         {
             // falls back to original function
             if (path.Length < LongPathFile.MAX_PATH)
@@ -308,7 +308,7 @@ namespace Galvilix.EvriMex
         /// </summary>
         /// <param name="path"></param>
         /// <returns></returns>
-        public static FileAttributes GetAttributes(string path)
+        public static System.IO.FileAttributes GetAttributes(string path)
         {
             // falls back to original function
             if (path.Length < LongPathFile.MAX_PATH)

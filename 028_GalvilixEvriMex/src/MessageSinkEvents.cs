@@ -44,11 +44,3 @@ namespace Galvilix.EvriMex
 		}
 	}
 }
-
-namespace Galvilix.EvriMex.MessageQueue
-{
-	/// <summary>
-	/// Raised by a message queue when an element comes or goes.
-	/// </summary>
-	public delegate void EventArrivedHandler(MessageQueueEventArgs msg);
-}

@@ -1110,7 +1110,7 @@ namespace Galvilix.EvriMex
 						// A full sync is reported as one whole-plan event built from
 						// FileCopySyncInfo with no attached object. Other sync types are reported
 						// per file.
-						if (a.SyncType == FileCopySyncEventArgs.SyncTypes.Full)
+						if (a.SyncType == FileCopySyncInfo.FCS_SyncTypes.Full)
 						{
 							e(
 							 new ProviderInstanceProcessingEventArgs(
@@ -1187,7 +1187,7 @@ namespace Galvilix.EvriMex
 					try
 					{
 						e =(ProviderInstanceEventArrivedHandler)d;
-						if (a.SyncType == FileCopySyncEventArgs.SyncTypes.Full)
+						if (a.SyncType == FileCopySyncInfo.FCS_SyncTypes.Full)
 						{
 							e(
 								new ProviderInstanceProcessingEventArgs(

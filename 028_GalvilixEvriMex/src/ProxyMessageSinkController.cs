@@ -1208,7 +1208,7 @@ namespace Galvilix.EvriMex
 
                                         // Copy syncs are forwarded with their attachment. Other
                                         // sync kinds are reported as a plain file event.
-                                        if (attachInfo.SyncType == FileCopySyncInfo.SyncTypes.Copy)
+                                        if (attachInfo.SyncType == FileCopySyncInfo.FCS_SyncTypes.Full)
                                         {
                                             remote.Invoke(this, new ProcessingEventArgs(ProcessingEventArgs.ActionTypes.Sync, attachObj));
                                         }
@@ -1625,9 +1625,9 @@ namespace Galvilix.EvriMex
 
             // At 100%, only ReindexEnd clears the progress text. A 100% report of another type
             // keeps the last message shown.
-            if (progressArgs.Progress == 100)
+            if (progressArgs.Percent == 100)
             {
-                if (progressArgs.Type == ProgressEventArgs.ProgressType.ReindexEnd)
+                if (progressArgs.Type == ProgressEventArgs.EventType.ReindexEnd)
                 {
                     mCurrentProgress = String.Empty;
                 }

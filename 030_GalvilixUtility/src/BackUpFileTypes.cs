@@ -16,7 +16,8 @@ namespace Galvilix.Utility
     /// </summary>
     public class BackUpFileTypes
     {
-		public enum FileType { Office, Photos, Songs, Videos, Others, Bookmarks, FinancialFiles, Emails };
+		public enum FileType { Office, Photos, Songs, Videos, Others, Bookmarks, FinancialFiles, Emails,
+			Document = Office, Image = Photos, Music = Songs, Movie = Videos, Video = Videos, Bookmark = Bookmarks, Financial = FinancialFiles, Email = Emails };
 
         public BackUpFileTypes() 
         {

@@ -38,7 +38,7 @@ namespace Galvilix.Utility
             }
         }
 
-        private bool IsBackedOff()
+        public bool IsBackedOff()
         {
             try
             {

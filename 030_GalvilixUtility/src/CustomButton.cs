@@ -1104,7 +1104,7 @@ namespace Galvilix.Utility
 		/// <summary>
 		/// This class defines the different styles that the CustomButton can represent.
 		/// </summary>
-		public enum ButtonStyle { Regular, Action, Bold, Wizard}
+		public enum ButtonStyle { Regular, Action, Bold, Wizard, OkStyle = Action }
 		#endregion
 	}
 }

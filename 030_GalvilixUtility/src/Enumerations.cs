@@ -59,7 +59,8 @@ namespace Galvilix.Utility
 				WM = 2,
 				OFFICE = 3,
 				IMAGE = 4,
-				UNAVAILABLE = 5
+				UNAVAILABLE = 5,
+				GARTELIX_TAGGING = 6
 		}
 
 		/// <summary>

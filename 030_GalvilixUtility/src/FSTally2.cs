@@ -18,6 +18,13 @@ namespace Galvilix.Utility
             set { mBlacklist = value; }
         }
 
+        /// <summary>
+        /// As the engine's scanner builds it; the flag is not used.
+        /// </summary>
+        public FSTally2(bool unused) : this()
+        {
+        }
+
         public FSTally2()
         {            
             try

@@ -158,6 +158,26 @@ namespace Galvilix.Utility
         /// <summary>
         /// With this overload the rating stays at 0.
         /// </summary>
+        /// <summary>
+        /// As the engine's scanner builds it: every file under paths, folders in excludedPaths
+        /// and blacklisted paths left out.
+        /// </summary>
+        public FSTally2Command( System.ComponentModel.ISynchronizeInvoke isi,
+                                    FSTally2 tally,
+                                    String[] paths,
+                                    Boolean recursive,
+                                    String[] includePatterns,
+                                    String excludePattern,
+                                    PathSpec[] excludedPaths,
+                                    IBlacklist blacklist,
+                                    Boolean skipBackupChecks,
+                                    Boolean strongTyping
+                                    )
+            : this( isi, tally, paths, recursive, true, includePatterns, excludedPaths )
+        {
+            tally.Blacklist = blacklist;
+        }
+
         public FSTally2Command( System.ComponentModel.ISynchronizeInvoke isi,
                                     FSTally2 tally,
                                     String[] paths,

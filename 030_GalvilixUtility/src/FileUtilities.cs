@@ -225,6 +225,23 @@ namespace Galvilix.Utility
 			return FileUtilities.Encrypt(clearFile, Encryptor.GetPrebakedKey(), Encryptor.GetPrebakedSalt());
 		}
 
+		public static void Encrypt(Stream clearStream, string encryptedFile, string password)
+		{
+			string tempFile = FileUtilities.GetTempFile();
+			try
+			{
+				using (Stream tempOutStream = File.OpenWrite(tempFile))
+				{
+					FileUtilities.CopyStream(clearStream, tempOutStream);
+				}
+				FileUtilities.Encrypt(tempFile, encryptedFile, password);
+			}
+			finally
+			{
+				FileUtilities.ReleaseTempFile(tempFile);
+			}
+		}
+
 		public static void Encrypt(string clearFile, string encryptedFile, string password)
 		{
 			byte[] key, salt;

@@ -180,6 +180,10 @@ namespace Galvilix.Utility
             DRIVE_FIXED = 3,
             DRIVE_REMOTE = 4,
             DRIVE_CDROM = 5,
+            // the names the engine and the configuration use
+            Unknown = DRIVE_UNKNOWN, Removable = DRIVE_REMOVABLE, USB = DRIVE_REMOVABLE,
+            Fixed = DRIVE_FIXED, Hard = DRIVE_FIXED, HardDiskDrive = DRIVE_FIXED,
+            Network = DRIVE_REMOTE, CDRom = DRIVE_CDROM, GartelixCloud = 7, Other = 8, SDCard = 9,
 
         }
         /// <summary>
@@ -269,6 +273,19 @@ namespace Galvilix.Utility
         /// Searches for and returns all logical drives except A: and remote drives
         /// </summary>
         /// <returns>IEnumerable object with each object being an MDriveInfo object</returns>
+        /// <summary>
+        /// The drives on physical disk index; the disk of a drive is not known here, so every
+        /// fixed drive is given.
+        /// </summary>
+        public static string[] GetLogicalDiskToPartition(string index)
+        {
+            ArrayList names = new ArrayList();
+            foreach (MDriveInfo drive in GetAllDrives())
+                if (drive.DriveType == DeviceType.Fixed)
+                    names.Add(drive.Name);
+            return (string[])names.ToArray(typeof(string));
+        }
+
         public static IEnumerable GetAllDrives()
         {
             string[] sDrives;

@@ -68,6 +68,8 @@ namespace Galvilix.Utility
 			get { return mPath; }
 		}
 
+		public bool AutoPublish { get; set; }
+
 		public bool SubFolders
 		{
 			get { return mSubFolders; }

@@ -15,6 +15,7 @@ namespace Galvilix.Utility
 			Cancel = 3,
 			Restore = 4,
 			Progress = 5,
+			ReindexEnd = 6,
 		}
 
 		public const EventType PROGRESS_EVENT_TYPE_MESSAGE = EventType.Message;

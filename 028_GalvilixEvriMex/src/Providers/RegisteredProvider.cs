@@ -6,6 +6,7 @@ namespace Galvilix.EvriMex.Providers
 	using System.Runtime.Remoting;
 	using System.IO;
 	using Galvilix.Utility;
+	using XMLSettings;
 
 	/// <summary>
 	/// Code that links to this class, and any subclass, must hold the FullTrust permission set.

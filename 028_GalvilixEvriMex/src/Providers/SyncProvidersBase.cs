@@ -9,6 +9,7 @@ using System.Security.Principal;
 using System.Runtime.Remoting;
 
 using Galvilix.Utility;
+using XMLSettings;
 using Galvilix.EvriMex.Utility;
 using Galvilix.EvriMex.MessageQueue;
 

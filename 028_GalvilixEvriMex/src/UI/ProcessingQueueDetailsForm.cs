@@ -285,7 +285,7 @@ namespace Galvilix.EvriMex.UI
 					if(File.Exists(m.Path))
 					{
 						FileInfo fi = new FileInfo(m.Path);
-						mSizeLabel.Text = Formatter.BytesToKBMBGB((ulong)fi.Length);
+						mSizeLabel.Text = Formatter.Instance.BytesToKBMBGB((ulong)fi.Length);
 						this.mPictureBox.Image = ExtractIcon.GetIcon(m.Path, false).ToBitmap();
 					}
 					else 

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Security.Permissions;
 
 using Galvilix.Utility;
+using XMLSettings;
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.Utility;
 

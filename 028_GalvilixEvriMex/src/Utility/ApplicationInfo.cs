@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Specialized;
 using System.Xml;
 
 namespace Galvilix.EvriMex.Utility
@@ -12,7 +11,7 @@ namespace Galvilix.EvriMex.Utility
 	public class ApplicationInfo
 	{
 		private Guid mID;
-		private StringCollection mFileTypes = new StringCollection();
+		private ArrayList mFileTypes = new ArrayList();
 
 		protected ApplicationInfo(XmlElement element)
 		{
@@ -29,7 +28,7 @@ namespace Galvilix.EvriMex.Utility
 			get { return mID; }
 		}
 
-		public StringCollection FileTypes
+		public ArrayList FileTypes
 		{
 			get { return mFileTypes; }
 		}

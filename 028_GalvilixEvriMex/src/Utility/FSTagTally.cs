@@ -354,7 +354,7 @@ namespace Galvilix.EvriMex.Utility
 
 
 	[PermissionSet(SecurityAction.LinkDemand, Name="FullTrust"), PermissionSet(SecurityAction.InheritanceDemand, Name="FullTrust")]
-	public class FSTagTallyCommand : AsyncOperation
+	public class FSTagTallyCommand : Galvilix.Utility.AsyncOperation
 	{
 		protected Hashtable mTally;
 		protected Hashtable mTallyInfo;

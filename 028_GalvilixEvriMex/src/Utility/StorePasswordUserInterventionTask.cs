@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Windows.Forms;
 using Galvilix.Utility;
+using XMLSettings;
 using Galvilix.EvriMex.UI;
 using Galvilix.EvriMex.Providers;
 using System.Collections;
@@ -33,7 +34,7 @@ namespace Galvilix.EvriMex.Utility
         /// Builds the provider configuration from every ProviderSettings entry. "Job Name" is then
         /// overwritten with the Instance user name, or "&lt;unknown&gt;" if there is none.
         /// </summary>
-        private void RunConfig(IProvider provider, Galvilix.Utility.Settings settings)
+        private void RunConfig(IProvider provider, XMLSettings.Settings settings)
         {
             Hashtable settingsHash = new Hashtable();
 
@@ -59,7 +60,7 @@ namespace Galvilix.EvriMex.Utility
             // the next line throws.
             IMessageSinkController msc = context as IMessageSinkController;
             IProvider provider =  msc.GetProvider();
-            Galvilix.Utility.Settings settings = new Galvilix.Utility.Settings(string.Empty, msc.PathToSettings());
+            XMLSettings.Settings settings = new XMLSettings.Settings(string.Empty, msc.PathToSettings());
 
             string pass = settings.GetSettingStr("ProviderSettings", "encryption_password", string.Empty);
             // An empty stored value means no password has been set yet. In that case a new one is
