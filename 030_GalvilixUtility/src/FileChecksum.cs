@@ -6,110 +6,71 @@ using System.Text;
 namespace Galvilix.Utility
 {
 	/// <summary>
-	/// The checksum of a file's content (MD5, as lower-case hex), which names the file's copy in
-	/// a store.
+	/// The checksum that names a file's content in the stores: the SHA-1 of its bytes as 40
+	/// lower-case hex digits. In a store it is kept under a path of two-digit folders taken from
+	/// its start.
 	/// </summary>
 	public class FileChecksum
 	{
 		public static string Calculate(string path)
 		{
-			using (Stream s = File.OpenRead(path))
+			using (FileStream stream = File.OpenRead(path))
 			{
-				return Calculate(s);
+				return Calculate(stream);
 			}
 		}
 
-		public static string Calculate(Stream s)
+		public static string Calculate(Stream stream)
 		{
-			using (MD5 md5 = MD5.Create())
+			using (SHA1 sha = SHA1.Create())
 			{
-				return GetHashString(md5.ComputeHash(s));
+				return GetHashString(sha.ComputeHash(stream));
 			}
 		}
 
 		/// <summary>
-		/// A stream that hashes what is read through it; the hash is in hashAlg once it is read
-		/// to the end and closed.
+		/// A stream reading through inputStream that hashes what passes; hashAlg.Hash holds the
+		/// checksum once the stream is read to its end and closed.
 		/// </summary>
-		public static Stream GetCryptoStreamFromStream(Stream input, out HashAlgorithm hashAlg)
+		public static Stream GetCryptoStreamFromStream(Stream inputStream, out HashAlgorithm hashAlg)
 		{
-			hashAlg = MD5.Create();
-			return new CryptoStream(input, hashAlg, CryptoStreamMode.Read);
+			hashAlg = SHA1.Create();
+			return new CryptoStream(inputStream, hashAlg, CryptoStreamMode.Read);
 		}
 
 		public static string GetHashString(byte[] hash)
 		{
-			StringBuilder sb = new StringBuilder(hash.Length * 2);
+			StringBuilder hex = new StringBuilder(hash.Length * 2);
 			foreach (byte b in hash)
-				sb.Append(b.ToString("x2"));
-			return sb.ToString();
+				hex.Append(b.ToString("x2"));
+			return hex.ToString();
 		}
 
 		/// <summary>
-		/// The relative path of a checksum in a store: levels folders of two characters each,
-		/// then the checksum itself ("d4\1d\...\d41d8cd98f...").
+		/// "a1b2c3d4..." with 3 levels gives "a1\b2\c3\d4...".
 		/// </summary>
 		public static string ToPathString(string checksum, int levels)
 		{
-			StringBuilder sb = new StringBuilder();
-			for (int i = 0; i < levels && (i + 1) * 2 <= checksum.Length; i++)
-			{
-				sb.Append(checksum, i * 2, 2);
-				sb.Append('\\');
-			}
-			sb.Append(checksum);
-			return sb.ToString();
+			StringBuilder path = new StringBuilder();
+			int i = 0;
+			for (; i < levels && i * 2 + 2 < checksum.Length; i++)
+				path.Append(checksum, i * 2, 2).Append('\\');
+			path.Append(checksum.Substring(i * 2));
+			return path.ToString();
 		}
-	}
 
-	public class HexToByteArray
-	{
-		public class HexEncoding
-		{
-			public static string ToString(byte[] bytes)
-			{
-				return FileChecksum.GetHashString(bytes).ToUpper();
-			}
-		}
-	}
-
-	public class FileRoutines
-	{
 		/// <summary>
-		/// Copies source to destination in blocks, asking callback after each block whether to go
-		/// on (it may cancel, which removes the partial copy, or stop).
+		/// The checksum a stored file's path stands for (the inverse of ToPathString under root).
 		/// </summary>
-		public static void CopyFile(FileInfo source, FileInfo destination, FileInfo display, CopyFileOptions options, CopyFileCallback callback)
+		public static string FromPathString(string path, string root)
 		{
-			FileMode mode = (options & CopyFileOptions.FailIfDestinationExists) != 0 ? FileMode.CreateNew : FileMode.Create;
-			bool cancelled = false;
-			using (Stream input = source.OpenRead())
-			using (Stream output = new FileStream(destination.FullName, mode, FileAccess.Write))
-			{
-				byte[] buffer = new byte[65536];
-				long total = input.Length;
-				long done = 0;
-				int read;
-				while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
-				{
-					output.Write(buffer, 0, read);
-					done += read;
-					CopyFileCallbackAction action = callback == null ? CopyFileCallbackAction.Continue
-						: callback(display, destination, null, total, done);
-					if (action == CopyFileCallbackAction.Cancel)
-					{
-						cancelled = true;
-						break;
-					}
-					if (action == CopyFileCallbackAction.Stop)
-						break;
-				}
-			}
-			if (cancelled)
-			{
-				destination.Delete();
-				throw new OperationCanceledException("Copy of " + source.FullName + " cancelled");
-			}
+			string relative = path.Substring(root.Length);
+			return relative.Replace("\\", string.Empty).Replace("/", string.Empty);
+		}
+
+		public static string ChecksumToFileName(string checksum)
+		{
+			return checksum + ".tmp";
 		}
 	}
 }

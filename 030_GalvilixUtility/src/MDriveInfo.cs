@@ -184,6 +184,8 @@ namespace Galvilix.Utility
             Unknown = DRIVE_UNKNOWN, Removable = DRIVE_REMOVABLE, USB = DRIVE_REMOVABLE,
             Fixed = DRIVE_FIXED, Hard = DRIVE_FIXED, HardDiskDrive = DRIVE_FIXED,
             Network = DRIVE_REMOTE, CDRom = DRIVE_CDROM, GartelixCloud = 7, Other = 8, SDCard = 9,
+            NetworkDrive = DRIVE_REMOTE,
+            RemoteNetDrive = DRIVE_REMOTE,
 
         }
         /// <summary>
@@ -209,7 +211,7 @@ namespace Galvilix.Utility
 
             string rootDirectory = rootDir;
             // The Win32 volume calls need a trailing backslash, for example "C:" becomes "C:\".
-            if (!rootDirectory.EndsWith("\\"))
+            if (!rootDirectory.EndsWith("\\") && !rootDirectory.EndsWith("/"))
             {
                 rootDirectory += Path.DirectorySeparatorChar;
             }
