@@ -51,6 +51,7 @@ namespace Galvilix.Utility
 		DOWNLOAD,
 		evrimex_download,
 		DataPersonal,
-		FILE
+		FILE,
+		Subscription
 	}
 }

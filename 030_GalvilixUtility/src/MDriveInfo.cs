@@ -175,8 +175,6 @@ namespace Galvilix.Utility
         public enum DeviceType : int
         {
             DRIVE_UNKNOWN = 0,
-            // The names DriveFolderBrowser gives the kinds GetDriveType reports (Network: with the stores' names).
-            HardDiskDrive = DRIVE_FIXED, CDRom = DRIVE_CDROM, Removable = DRIVE_REMOVABLE,
             DRIVE_NO_ROOT = 1,
             DRIVE_REMOVABLE = 2,
             DRIVE_FIXED = 3,
