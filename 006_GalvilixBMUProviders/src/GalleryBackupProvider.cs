@@ -115,7 +115,7 @@ namespace Galvilix.BMU.Providers
 		/// <param name="inst">The instance to be backed up</param> 
 		protected override bool BackupAFile(string tempFile, FileInstance inst)
 		{
-			mStore.PutInstance(inst, tempFile, false);
+			mStore.PutInstance(new StoreFileInstance(inst), tempFile, false, false, false);
 			return true;
 		}
 

@@ -56,8 +56,8 @@ namespace Galvilix.BMU.Providers
 		{
 		}
 
-        void 
-        IFileStore2.PutInstance(FileInstance instance, string sourceFile, 
+        public void 
+        PutInstance(FileInstance instance, string sourceFile, 
                                 bool encrypt)
         {
             // The gallery assumes the extension of a file is the content type. So for now add an extension to the file.
@@ -177,7 +177,7 @@ namespace Galvilix.BMU.Providers
 			}
 		} // Connect
 
-		bool IFileStore2.Connect()
+		public bool Connect()
 		{
 			return false;
 		}
@@ -253,6 +253,53 @@ namespace Galvilix.BMU.Providers
             return null;
         }
 
+
+        #region IFileStore2 forms of the newer stores
+
+        /// <summary>
+        /// Logs in to the gallery; the job password does not apply to a web album.
+        /// </summary>
+        public bool Connect(string userToken, string password)
+        {
+            return Connect(userToken);
+        }
+
+        public StoreFileInstance PutInstance(StoreFileInstance instance, string sourceFile, bool encrypted, bool previousBackupExists, bool fileExistsAtDest)
+        {
+            PutInstance((FileInstance)instance, sourceFile, encrypted);
+            return instance;
+        }
+
+        void IFileStore2.StoreMetaData(string name, Stream data)
+        {
+            StoreMetaData(name, data);
+        }
+
+        /// <summary>
+        /// The album keeps no versions, no job files and no encryption: nothing to check or read back.
+        /// </summary>
+        public StoreFileInstance GetInstanceInfo(FileInstance fi) { return null; }
+        public StoreFileInstance GetLatestInstanceInfo(FileInstance fi) { return null; }
+        public bool IsFileBackedUp(FileInstance instance, string sourceFile) { return false; }
+        public ResultCode Restore(string filePath, FileInstance fInstance, string restoreFilePath, ArrayList encryptionKeys) { return ResultCode.GeneralError; }
+        public bool IsPasswordValid(string password) { return true; }
+        public bool IsEncrypted() { return false; }
+        public bool IsV1Job() { return false; }
+        public bool IsV1JobEncrypted(string jobName) { return false; }
+        public string GetEncryptionKey() { return string.Empty; }
+        public string GetEncryptionKey(string password) { return string.Empty; }
+        public bool ValidStoreDestination(string instanceID) { return true; }
+        public void CheckDCMFolder(string instanceID) { }
+        public DateTime GetLastBackupTime() { return DateTime.MinValue; }
+        public void PutLastBackupTimeFile() { }
+        public string GetDefaultOLFile() { return string.Empty; }
+        public void RemoveBackupDestination(string destPath) { }
+        public bool StoreIdentifierFile(string jobId) { return false; }
+        public bool GetManifestFromStore(string jobId) { return false; }
+        public string[] EnumAllFiles(string dirPath) { return new string[0]; }
+        public SpaceInfo GetSpaceInfo() { return new SpaceInfo(ProviderDestinationStatus.Valid, false, GetAvailableSpace(), GetUsedSpace(), 0); }
+
+        #endregion
 
         #endregion // IFileStore Implementation
 

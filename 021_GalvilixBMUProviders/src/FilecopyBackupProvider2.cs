@@ -411,7 +411,7 @@ namespace Galvilix.BMU.Providers
 						throw new ConfigurationException("No encryption key!");
 
                     FileUtilities.Encrypt(fileToBackup, temp, key);
-					mStore.PutInstance(inst, temp, true);
+					mStore.PutInstance(new StoreFileInstance(inst), temp, true, false, false);
 				}
 				finally
 				{
@@ -419,8 +419,8 @@ namespace Galvilix.BMU.Providers
                 }
             }
             else
-                mStore.PutInstance(inst,
-                    fileToBackup, false);
+                mStore.PutInstance(new StoreFileInstance(inst),
+                    fileToBackup, false, false, false);
             return (true);
         }
 
@@ -436,7 +436,7 @@ namespace Galvilix.BMU.Providers
 
             // get store instance:
             StoreFileInstance sinst =
-                mStore.GetInstanceInfo(inst.Name, inst.Checksum);
+                mStore.GetInstanceInfo(inst);
             if (sinst == null)
                 throw new GalvilixException(
                     "failed to find store instance for " + inst.ToString());

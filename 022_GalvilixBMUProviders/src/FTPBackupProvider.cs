@@ -611,7 +611,7 @@ namespace Galvilix.BMU.Providers
 				try
 				{
 					FileUtilities.Encrypt(fileToBackup, tempFile, mEncryptionPassword);
-					mStore.PutInstance(inst, tempFile, true);
+					mStore.PutInstance(new StoreFileInstance(inst), tempFile, true, false, false);
 				}
 				finally
 				{
@@ -620,7 +620,7 @@ namespace Galvilix.BMU.Providers
 			}
 			else
 			{
-				mStore.PutInstance(inst, fileToBackup, false);
+				mStore.PutInstance(new StoreFileInstance(inst), fileToBackup, false, false, false);
 			}
 
 			return true;
@@ -631,7 +631,7 @@ namespace Galvilix.BMU.Providers
 		{
 			// The instance is looked up by name and checksum; if it is missing, restore fails here
 			// instead of writing an empty file.
-			StoreFileInstance instInfo = mStore.GetInstanceInfo(inst.Name, inst.Checksum);
+			StoreFileInstance instInfo = mStore.GetInstanceInfo(inst);
 			if (instInfo == null)
 			{
 				throw new GalvilixException("failed to find store instance for " +

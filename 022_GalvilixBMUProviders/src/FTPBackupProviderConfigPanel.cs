@@ -565,7 +565,7 @@ namespace Galvilix.BMU.Providers
 				MessageBox.Show(this, resources.GetString("ServiceNotRespondingException.Text", this.ci), resources.GetString("ServiceNotRespondingExceptionWindowTitle.Text", this.ci), MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return false;
 			}
-			catch (ConfigurationException cfgex)
+			catch (Galvilix.Utility.ConfigurationException cfgex)
 			{
 				// The ownership message is shown only when the inner exception is an
 				// OwnershipException. The exception is always rethrown to the caller.

@@ -384,6 +384,11 @@ namespace Galvilix.BMU.Providers
 		public void ChangePassword(string oldPassword, string newPassword)
 		{
 		}
+
+		public bool RestoreFileToManifest(Message msg)
+		{
+			return true;
+		}
 		#endregion
 
 		#region IDisposable Members

@@ -49,6 +49,21 @@ namespace Galvilix.EvriMex
 			Thread.CurrentThread.CurrentUICulture = ci;
 		}
 
+		public FSFileStore2(string baseDir, string userDir) : this(baseDir, userDir, string.Empty)
+		{
+		}
+
+		/// <summary>
+		/// Puts the restore launcher beside the backups, so that they can be restored on a computer
+		/// without the product.
+		/// </summary>
+		public void PutOneClickRestoreExe()
+		{
+			string launcher = ConfigManager.Instance.PathToConfig("GartelixRestoreLauncher.exe");
+			if (File.Exists(launcher))
+				File.Copy(launcher, Path.Combine(mBaseDir, Path.GetFileName(launcher)), true);
+		}
+
 		protected override void DoConnect()
 		{
 			try

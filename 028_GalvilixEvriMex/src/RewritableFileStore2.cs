@@ -1443,6 +1443,10 @@ namespace Galvilix.EvriMex
         /// </summary>
         /// <param name="hashProductKey"></param>
         /// <param name="createDCM"></param>
+        public void InitJob(string hashProductKey, string password, string productKey) {
+            InitJob(hashProductKey, password, productKey, false);
+        }
+
         public void InitJob(string hashProductKey, string password, string productKey, bool createDCM) {
             // Set before the ReadMe is written, because PutReadMe stores mOwnerToken as the
             // OwnerToken element.

@@ -30,17 +30,6 @@ namespace Galvilix.Utility
 	}
 
 	/// <summary>
-	/// A service the program talks to (the backup service, the web API) did not answer.
-	/// </summary>
-	[Serializable]
-	public class ServiceNotRespondingException : GalvilixException
-	{
-		public ServiceNotRespondingException() { }
-		public ServiceNotRespondingException(string message) : base(message) { }
-		public ServiceNotRespondingException(string message, Exception innerException) : base(message, innerException) { }
-	}
-
-	/// <summary>
 	/// A setting or configuration file that is missing or wrong.
 	/// </summary>
 	[Serializable]

@@ -36,6 +36,11 @@ namespace Galvilix.EvriMex.Providers
 		/// </summary>
 		protected bool bMakeATempFile = true;
 
+		/// <summary>
+		/// The key the plan's files are encrypted with, as the connected store gives it.
+		/// </summary>
+		protected string mEncryptionPassword { get { return mStore.GetEncryptionKey(); } }
+
 		private IManifest mManifest = null;
 		private bool IsDisposed = false;
 

@@ -23,7 +23,10 @@ namespace Galvilix.EvriMex.Providers
 		OutOfDestinationSpaceError,
 		DestNotAvail,
 		PathTooLong,
-		SizeExceedsDriveFormat
+		SizeExceedsDriveFormat,
+		// the names the backup providers give two of the codes above
+		InvalidParameters = ConfigurationError,
+		ErrorPasswordInvalid = InvalidPasswordError
 	}
 
 	public delegate void ProviderEventHandler(object o, ProviderEventArgs a);

@@ -15,6 +15,9 @@ namespace Galvilix.EvriMex.Providers
 		REATTACH,
 		REATTACH_AND_RESTORE,
 		CHANGEWHAT,
-		CHANGESETTINGS
+		CHANGESETTINGS,
+		// the FTP panel's tasks: share an existing plan, or reattach one to restore from it
+		Share,
+		Restore
 	}
 }

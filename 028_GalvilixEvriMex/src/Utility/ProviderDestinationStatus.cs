@@ -8,6 +8,8 @@ namespace Galvilix.EvriMex.Utility
 	public enum ProviderDestinationStatus
 	{
 		Available,
-		Unavailable
+		Unavailable,
+		// the names the backup providers give the same two answers
+		Valid = Available, Ok = Available, InvalidSpace = Unavailable, Fail = Unavailable
 	}
 }

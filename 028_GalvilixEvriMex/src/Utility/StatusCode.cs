@@ -29,7 +29,10 @@ namespace Galvilix.EvriMex.Utility
 		/// <summary>
 		/// 0x380 is Waiting 0x80 | Warning 0x100 | UserInterventionRequired 0x200.
 		/// </summary>
-		ExtendedStatus	= 0x00000380
+		ExtendedStatus	= 0x00000380,
+
+		// a sync destination that is not there (NOOPBackupProviderNoManifest.ReadyToSyncProcess)
+		DestNotExists	= 0x00000400
 
 	}
 }
