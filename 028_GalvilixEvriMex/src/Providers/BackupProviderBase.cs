@@ -181,9 +181,16 @@ namespace Galvilix.EvriMex.Providers
 
 			DoNotify(new BackupStartedEventArgs(path, "Backup Started"));
 			ResultCode result = ResultCode.GeneralError;
+			// Unless the provider says otherwise it is handed a temporary copy, which it may change.
+			string source = path;
+			if (bMakeATempFile)
+			{
+				source = FileUtilities.GetTempFile();
+				File.Copy(path, source, true);
+			}
 			try
 			{
-				if (BackupAFile(path, ref inst, false, path, latest != null))
+				if (BackupAFile(source, ref inst, false, path, latest != null))
 				{
 					Manifest.AddFileInstance(Path.GetDirectoryName(path), new FileInstance(info.Name, inst.Checksum,
 						inst.Attributes, inst.CreationTimeUtc, inst.LastWriteTimeUtc, inst.Length, inst.InstanceID));
@@ -196,6 +203,10 @@ namespace Galvilix.EvriMex.Providers
 			}
 			finally
 			{
+				if (source != path)
+				{
+					FileUtilities.ReleaseTempFile(source);
+				}
 				DoNotify(new BackupCompletedEventArgs(path, result, "Backup Completed"));
 			}
 			return result;
