@@ -173,8 +173,8 @@ namespace Galvilix.EvriMex.Providers
 			FileInfo info = new FileInfo(path);
 			StoreFileInstance inst = new StoreFileInstance(path, FileChecksum.Calculate(path), info.Attributes,
 				info.CreationTimeUtc, info.LastWriteTimeUtc, info.Length, 0);
-			StoreFileInstance latest = mStore.GetLatestInstanceInfo(inst);
-			if (latest != null && latest.Checksum == inst.Checksum)
+			// A version with this content is already in the store.
+			if (mStore.IsFileBackedUp(inst, path) && mStore.GetInstanceInfo(inst) != null)
 			{
 				return ResultCode.NothingToDo;
 			}
@@ -228,7 +228,7 @@ namespace Galvilix.EvriMex.Providers
 
 		protected virtual bool BackupAFile(string fileToBackup, FileInstance inst)
 		{
-			mStore.PutInstance(new StoreFileInstance(inst), fileToBackup, mSecure, false, false);
+			mStore.PutInstance(new StoreFileInstance(inst), fileToBackup, mSecure, mStore.IsFileBackedUp(inst, fileToBackup), false);
 			return true;
 		}
 
