@@ -190,7 +190,7 @@ namespace Galvilix.EvriMex.Providers
 			}
 			try
 			{
-				if (BackupAFile(source, ref inst, false, path, latest != null))
+				if (BackupAFile(source, ref inst, false, path, false))
 				{
 					Manifest.AddFileInstance(Path.GetDirectoryName(path), new FileInstance(info.Name, inst.Checksum,
 						inst.Attributes, inst.CreationTimeUtc, inst.LastWriteTimeUtc, inst.Length, inst.InstanceID));
