@@ -411,7 +411,8 @@ namespace Galvilix.BMU.Providers
 						throw new ConfigurationException("No encryption key!");
 
                     FileUtilities.Encrypt(fileToBackup, temp, key);
-					mStore.PutInstance(new StoreFileInstance(inst), temp, true, false, false);
+                    // previousBackupExists: the store keeps the version it holds, if any, as an older one.
+					mStore.PutInstance(new StoreFileInstance(inst), temp, true, true, false);
 				}
 				finally
 				{
@@ -420,7 +421,7 @@ namespace Galvilix.BMU.Providers
             }
             else
                 mStore.PutInstance(new StoreFileInstance(inst),
-                    fileToBackup, false, false, false);
+                    fileToBackup, false, true, false);
             return (true);
         }
 

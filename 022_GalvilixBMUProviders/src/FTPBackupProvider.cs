@@ -611,7 +611,8 @@ namespace Galvilix.BMU.Providers
 				try
 				{
 					FileUtilities.Encrypt(fileToBackup, tempFile, mEncryptionPassword);
-					mStore.PutInstance(new StoreFileInstance(inst), tempFile, true, false, false);
+					// previousBackupExists: the store keeps the version it holds, if any, as an older one.
+					mStore.PutInstance(new StoreFileInstance(inst), tempFile, true, true, false);
 				}
 				finally
 				{
@@ -620,7 +621,7 @@ namespace Galvilix.BMU.Providers
 			}
 			else
 			{
-				mStore.PutInstance(new StoreFileInstance(inst), fileToBackup, false, false, false);
+				mStore.PutInstance(new StoreFileInstance(inst), fileToBackup, false, true, false);
 			}
 
 			return true;

@@ -141,6 +141,8 @@ namespace Galvilix.BMU.Providers
             webrequest.ContentType = "multipart/form-data; boundary=" + boundary;
             webrequest.Method = "POST";
             webrequest.UserAgent = "Gartelix/1.50";
+            // Set before the request starts; it cannot be changed once the body is being written.
+            webrequest.Expect = null;
 
 
             // Use a StringBuilder to build the query string synchonously.
@@ -188,7 +190,6 @@ namespace Galvilix.BMU.Providers
                     requestStream.Write(postbytes, 0, postbytes.Length);
 
                     // Look for a response
-                    webrequest.Expect = null;
                     try
                     {
                         WebResponse responseStream = webrequest.GetResponse();

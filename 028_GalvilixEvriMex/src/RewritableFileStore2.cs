@@ -2739,7 +2739,7 @@ namespace Galvilix.EvriMex
                 }
 
                 bool metaDestFolderCreated = false;
-                if (this.bDcmFolderExists) {
+                { // the metadata folder, whether or not the store keeps a DCM folder
                     oldDCMDirName = GetDirectoryName(storeMetaDataPath);
                     if (!mExistingDirectoryDictionary.ContainsKey(oldDCMDirName)) {
                         EnsurePathExists(oldDCMDirName);

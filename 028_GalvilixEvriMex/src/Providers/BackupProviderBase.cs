@@ -161,11 +161,13 @@ namespace Galvilix.EvriMex.Providers
 			{
 				return ResultCode.FileNotFoundError;
 			}
-			if (!IsFileTypeSupported(Path.GetExtension(path)))
+			if (!IsFileTypeSupported(Path.GetExtension(path).TrimStart('.')))
 			{
 				return ResultCode.NothingToDo;
 			}
-			if (!Connect())
+			// A provider with no store of its own (CreateFileStore gives null: NOOP, the photo site)
+			// only has to be ready.
+			if (!ReadyToProcess(true) || (!Connect() && mStore != null))
 			{
 				throw new NotReadyException("Store not available");
 			}
@@ -174,7 +176,7 @@ namespace Galvilix.EvriMex.Providers
 			StoreFileInstance inst = new StoreFileInstance(path, FileChecksum.Calculate(path), info.Attributes,
 				info.CreationTimeUtc, info.LastWriteTimeUtc, info.Length, 0);
 			// A version with this content is already in the store.
-			if (mStore.IsFileBackedUp(inst, path) && mStore.GetInstanceInfo(inst) != null)
+			if (mStore != null && mStore.IsFileBackedUp(inst, path) && mStore.GetInstanceInfo(inst) != null)
 			{
 				return ResultCode.NothingToDo;
 			}
@@ -194,7 +196,7 @@ namespace Galvilix.EvriMex.Providers
 				{
 					Manifest.AddFileInstance(Path.GetDirectoryName(path), new FileInstance(info.Name, inst.Checksum,
 						inst.Attributes, inst.CreationTimeUtc, inst.LastWriteTimeUtc, inst.Length, inst.InstanceID));
-					if (mRevisions > 0)
+					if (mRevisions > 0 && mStore != null)
 					{
 						mStore.DeleteOldestInstance(path, mRevisions);
 					}
