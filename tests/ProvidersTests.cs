@@ -276,7 +276,7 @@ namespace Gartelix.Tests
         /// ValidateSettings; the caption of the message box it shows (closed at once), or null when
         /// it accepts the settings.
         /// </summary>
-        static string Validate(IProviderConfigPanel panel, Hashtable ruleConfig)
+        static string Validate(IProviderConfigPanel panel, Hashtable ruleConfig, bool byType = false)
         {
             string caption = "(refused with no message)";
             Form host = ((UserControl)panel).FindForm();
@@ -287,7 +287,7 @@ namespace Gartelix.Tests
                 foreach (Form form in Application.OpenForms)
                     if (form != host && form.Visible && form.Modal)
                     {
-                        caption = form.Text;
+                        caption = byType ? form.GetType().Name : form.Text;
                         form.DialogResult = DialogResult.Cancel;
                         return;
                     }
@@ -349,6 +349,12 @@ namespace Gartelix.Tests
             Assert.Equal("False", settings.GetSettingStr("ProviderSettings", "proxy_filecopy", null));
             Assert.True(hardDisk.CommitConfiguration(settings, RuleTask.NEWPROVIDER, false));
             Assert.Equal(new[] { "Docs" }, FileCopyBackupProvider2.GetExistingStoreInstanceNames(disk));
+            // A destination that holds backups asks which one to continue; cancelling keeps the panel open.
+            IProviderConfigPanel again = Panel("Galvilix.HardDisk");
+            again.Initialize(null, true, string.Empty);
+            again.GetType().GetField("mBackupDestination", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(again, disk);
+            Field<TextBox>(again, "mVersionCountTextBox").Text = "4";
+            Assert.Equal(typeof(Galvilix.EvriMex.UI.SelectStoreJobForm).Name, Validate(again, Rules("Galvilix.HardDisk"), true));
 
             foreach (string provider in new[] { "Galvilix.RemovableStorage", "Galvilix.iPod" })
             {
