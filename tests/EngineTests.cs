@@ -39,11 +39,17 @@ namespace Gartelix.Tests
         /// provider "Gartelix.FolderTest", and one plan of it backing up to a folder store.
         /// </summary>
         private readonly string mOldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        private static readonly string sRegistry = ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml");
+        private readonly string mOldRegistry = File.Exists(sRegistry) ? File.ReadAllText(sRegistry) : null;
 
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mOldConfigHome);
-            File.Delete(ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml"));
+            // The shipped registry (the real plug-ins) comes back as it was.
+            if (mOldRegistry == null)
+                File.Delete(sRegistry);
+            else
+                File.WriteAllText(sRegistry, mOldRegistry);
         }
 
         private static Guid MakePlan(string root, string dest)

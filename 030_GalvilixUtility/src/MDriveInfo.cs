@@ -186,7 +186,6 @@ namespace Galvilix.Utility
             Network = DRIVE_REMOTE, NetworkDrive = DRIVE_REMOTE, RemoteNetDrive = DRIVE_REMOTE,
             Unknown = DRIVE_UNKNOWN, USB = DRIVE_REMOVABLE, Fixed = DRIVE_FIXED, Hard = DRIVE_FIXED,
             GartelixCloud = 7, Other = 8, SDCard = 9,
-            Removable = DRIVE_REMOVABLE, HardDiskDrive = DRIVE_FIXED, CDRom = DRIVE_CDROM,
 
         }
         /// <summary>
