@@ -611,7 +611,8 @@ namespace Galvilix.BMU.Providers
 				try
 				{
 					FileUtilities.Encrypt(fileToBackup, tempFile, mEncryptionPassword);
-					mStore.PutInstance(inst, tempFile, true);
+					// previousBackupExists: the store keeps the version it holds, if any, as an older one.
+					mStore.PutInstance(new StoreFileInstance(inst), tempFile, true, true, false);
 				}
 				finally
 				{
@@ -620,7 +621,7 @@ namespace Galvilix.BMU.Providers
 			}
 			else
 			{
-				mStore.PutInstance(inst, fileToBackup, false);
+				mStore.PutInstance(new StoreFileInstance(inst), fileToBackup, false, true, false);
 			}
 
 			return true;
@@ -631,7 +632,7 @@ namespace Galvilix.BMU.Providers
 		{
 			// The instance is looked up by name and checksum; if it is missing, restore fails here
 			// instead of writing an empty file.
-			StoreFileInstance instInfo = mStore.GetInstanceInfo(inst.Name, inst.Checksum);
+			StoreFileInstance instInfo = mStore.GetInstanceInfo(inst);
 			if (instInfo == null)
 			{
 				throw new GalvilixException("failed to find store instance for " +

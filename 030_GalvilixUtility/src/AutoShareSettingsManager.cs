@@ -52,6 +52,7 @@ namespace Galvilix.Utility
 		evrimex_download,
 		DataPersonal,
 		FILE,
+		// the task of a plan's settings while the configuration edits a subscription plan
 		Subscription
 	}
 }

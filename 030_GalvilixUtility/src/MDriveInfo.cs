@@ -175,17 +175,17 @@ namespace Galvilix.Utility
         public enum DeviceType : int
         {
             DRIVE_UNKNOWN = 0,
+            // The names DriveFolderBrowser gives the kinds GetDriveType reports (Network: with the stores' names).
+            HardDiskDrive = DRIVE_FIXED, CDRom = DRIVE_CDROM, Removable = DRIVE_REMOVABLE,
             DRIVE_NO_ROOT = 1,
             DRIVE_REMOVABLE = 2,
             DRIVE_FIXED = 3,
             DRIVE_REMOTE = 4,
             DRIVE_CDROM = 5,
-            // the names the engine and the configuration use
-            Unknown = DRIVE_UNKNOWN, Removable = DRIVE_REMOVABLE, USB = DRIVE_REMOVABLE,
-            Fixed = DRIVE_FIXED, Hard = DRIVE_FIXED, HardDiskDrive = DRIVE_FIXED,
-            Network = DRIVE_REMOTE, CDRom = DRIVE_CDROM, GartelixCloud = 7, Other = 8, SDCard = 9,
-            NetworkDrive = DRIVE_REMOTE,
-            RemoteNetDrive = DRIVE_REMOTE,
+            // the names the stores, the engine and the configuration use
+            Network = DRIVE_REMOTE, NetworkDrive = DRIVE_REMOTE, RemoteNetDrive = DRIVE_REMOTE,
+            Unknown = DRIVE_UNKNOWN, USB = DRIVE_REMOVABLE, Fixed = DRIVE_FIXED, Hard = DRIVE_FIXED,
+            GartelixCloud = 7, Other = 8, SDCard = 9,
             // the sync panels' names
             CD = DRIVE_CDROM, CDROM = DRIVE_CDROM,
 

@@ -14,6 +14,8 @@ id gtxftp >/dev/null 2>&1 || useradd -M -s /bin/sh gtxftp
 echo 'gtxftp:gtxftp-pass' | chpasswd
 usermod -d "$data/ftp" gtxftp
 chown gtxftp "$data/ftp"
+# vsftpd enters the home as the user: a mktemp -d data folder (mode 700) must let it pass.
+chmod o+x "$data"
 # The internet disk of the FTP sync logs in as domain\user: the same account under that name.
 id 'corp.example\gtxftp' >/dev/null 2>&1 || useradd -M --badname -o -u "$(id -u gtxftp)" -g "$(id -g gtxftp)" -s /bin/sh 'corp.example\gtxftp'
 echo 'corp.example\gtxftp:gtxftp-pass' | chpasswd

@@ -36,6 +36,11 @@ namespace Galvilix.EvriMex.Providers
 		/// </summary>
 		protected bool bMakeATempFile = true;
 
+		/// <summary>
+		/// The key the plan's files are encrypted with, as the connected store gives it.
+		/// </summary>
+		protected string mEncryptionPassword { get { return mStore.GetEncryptionKey(); } }
+
 		private IManifest mManifest = null;
 		private bool IsDisposed = false;
 
@@ -156,11 +161,13 @@ namespace Galvilix.EvriMex.Providers
 			{
 				return ResultCode.FileNotFoundError;
 			}
-			if (!IsFileTypeSupported(Path.GetExtension(path)))
+			if (!IsFileTypeSupported(Path.GetExtension(path).TrimStart('.')))
 			{
 				return ResultCode.NothingToDo;
 			}
-			if (!Connect())
+			// A provider with no store of its own (CreateFileStore gives null: NOOP, the photo site)
+			// only has to be ready.
+			if (!ReadyToProcess(true) || (!Connect() && mStore != null))
 			{
 				throw new NotReadyException("Store not available");
 			}
@@ -169,20 +176,27 @@ namespace Galvilix.EvriMex.Providers
 			StoreFileInstance inst = new StoreFileInstance(path, FileChecksum.Calculate(path), info.Attributes,
 				info.CreationTimeUtc, info.LastWriteTimeUtc, info.Length, 0);
 			// A version with this content is already in the store.
-			if (mStore.IsFileBackedUp(inst, path) && mStore.GetInstanceInfo(inst) != null)
+			if (mStore != null && mStore.IsFileBackedUp(inst, path) && mStore.GetInstanceInfo(inst) != null)
 			{
 				return ResultCode.NothingToDo;
 			}
 
 			DoNotify(new BackupStartedEventArgs(path, "Backup Started"));
 			ResultCode result = ResultCode.GeneralError;
+			// Unless the provider says otherwise it is handed a temporary copy, which it may change.
+			string source = path;
+			if (bMakeATempFile)
+			{
+				source = FileUtilities.GetTempFile();
+				File.Copy(path, source, true);
+			}
 			try
 			{
-				if (BackupAFile(path, ref inst, false, path, false))
+				if (BackupAFile(source, ref inst, false, path, false))
 				{
 					Manifest.AddFileInstance(Path.GetDirectoryName(path), new FileInstance(info.Name, inst.Checksum,
 						inst.Attributes, inst.CreationTimeUtc, inst.LastWriteTimeUtc, inst.Length, inst.InstanceID));
-					if (mRevisions > 0)
+					if (mRevisions > 0 && mStore != null)
 					{
 						mStore.DeleteOldestInstance(path, mRevisions);
 					}
@@ -191,6 +205,10 @@ namespace Galvilix.EvriMex.Providers
 			}
 			finally
 			{
+				if (source != path)
+				{
+					FileUtilities.ReleaseTempFile(source);
+				}
 				DoNotify(new BackupCompletedEventArgs(path, result, "Backup Completed"));
 			}
 			return result;

@@ -24,6 +24,9 @@ namespace Galvilix.EvriMex.Providers
 		DestNotAvail,
 		PathTooLong,
 		SizeExceedsDriveFormat,
+		// the names the backup providers give two of the codes above
+		InvalidParameters = ConfigurationError,
+		ErrorPasswordInvalid = InvalidPasswordError,
 		// the names the sync providers give the codes above
 		NONE = Success, SUCCESS = Success, Success_No_Sync_Status = NothingToDo, BACKUP_NOT_NECESSARY = NothingToDo,
 		UNABLE_TO_CONNECT = DestNotAvail, INVALID_DESTINATION = DestNotAvail, Login_Failed = AccountError,

@@ -16,6 +16,9 @@ namespace Galvilix.EvriMex.Providers
 		REATTACH_AND_RESTORE,
 		CHANGEWHAT,
 		CHANGESETTINGS,
+		// the FTP panel's tasks: share an existing plan, or reattach one to restore from it
+		Share,
+		Restore,
 		// the online panel's names: reattach a stored plan (it asks for one), reattach to restore,
 		// change the settings; and the tasks of another wizard, which nothing here sets
 		kCreate = REATTACH, kSwitch = REATTACH, kRestore = REATTACH_AND_RESTORE, kExpert = CHANGESETTINGS,
