@@ -16,6 +16,7 @@ using DevComponents.DotNetBar;
 using DevComponents.DotNetBar.Rendering;
 using Microsoft.Win32;
 using Microsoft.Windows.Forms.Navigation;
+using NavigateEventArgs = Microsoft.Windows.Forms.Navigation.NavigateEventArgs;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.Utility;

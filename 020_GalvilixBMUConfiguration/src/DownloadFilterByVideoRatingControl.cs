@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Galvilix.BMU.Utility;
 
 namespace Galvilix.BMU.Configuration
 {

@@ -8,6 +8,7 @@ using System.IO;
 using System.Collections;
 using System.Configuration;
 using Microsoft.Windows.Forms.Navigation;
+using LinkLabel = System.Windows.Forms.LinkLabel;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.UI;

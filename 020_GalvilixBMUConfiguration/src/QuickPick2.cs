@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Text;
 using System.Windows.Forms; 
 using Microsoft.Windows.Forms.Navigation;
+using LinkLabel = System.Windows.Forms.LinkLabel;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.UI;
 using Galvilix.Interop;

@@ -180,7 +180,10 @@ namespace Galvilix.Utility
             DRIVE_FIXED = 3,
             DRIVE_REMOTE = 4,
             DRIVE_CDROM = 5,
-
+            // The names the configuration pages use (020 SelectShareFiles, SelectFolderShareDlg).
+            FIXED = DRIVE_FIXED,
+            LocalDisk = DRIVE_FIXED,
+            NETWORK = DRIVE_REMOTE,
         }
         /// <summary>
         /// Class Constructor.  Called with a device path, will call the internal methods
