@@ -11,8 +11,10 @@ namespace Galvilix.EvriMex
 {
 	/// <summary>
 	/// A backup destination: a folder (FSFileStore2, NetworkFileStore2, the disk image and iPod
-	/// stores, all RewritableFileStore2) or the online store (S3HttpFileStore). It keeps every
-	/// instance (version) of a file with its metadata, and the plan's manifest.
+	/// stores, all RewritableFileStore2), an FTP site (FTPFileStore2), the online store
+	/// (S3HttpFileStore) or the share upload store (HttpFileStore). It keeps every instance
+	/// (version) of a file with its metadata, and the plan's manifest. Every member here is
+	/// called through this type by the engine, the providers or the configuration screens.
 	/// </summary>
 	[CLSCompliant(false)]
 	public interface IFileStore2
@@ -23,15 +25,27 @@ namespace Galvilix.EvriMex
 		bool				Connect(string userToken, string password);
 		bool				Ping();
 		string				GetOwnerToken();
-		string				GetEncryptionKey();
+		bool				IsPasswordValid(string password);
 		bool				IsEncrypted();
+		bool				IsV1Job();
+		bool				IsV1JobEncrypted(string jobName);
+		string				GetEncryptionKey();
+		string				GetEncryptionKey(string password);
+		bool				ValidStoreDestination(string instanceID);
 		void				CheckDCMFolder(string instanceID);
+		DateTime			GetLastBackupTime();
+		void				PutLastBackupTimeFile();
+		string				GetDefaultOLFile();
+		void				RemoveBackupDestination(string destPath);
 
 		bool				StoreIdentifierFile(string jobId);
+		bool				GetManifestFromStore(string jobId);
 		void				StoreMetaData(string name, Stream data);
 		Stream				GetMetaData(string name);
 
 		void				CreateDirectory(string dirPath);
+		void				DeleteDirectory(string dirPath);
+		void				MoveDirectory(string sourceDir, string destDir);
 		string[]			EnumDirectories(string dirPath);
 		string[]			EnumFiles(string dirPath);
 		string[]			EnumAllFiles(string dirPath);
@@ -41,7 +55,9 @@ namespace Galvilix.EvriMex
 		bool				IsFileBackedUp(FileInstance instance, string sourceFile);
 		StoreFileInstance	GetInstanceInfo(FileInstance fi);
 		StoreFileInstance	GetLatestInstanceInfo(FileInstance fi);
+		void				GetInstance(FileInstance instance, Stream outputStream);
 		void				GetInstance(FileInstance instance, string destFile);
+		void				DeleteInstance(FileInstance instance);
 		FileInstance		DeleteOldestInstance(string filePath, int minInstances);
 		ResultCode			Restore(string filePath, FileInstance fInstance, string restoreFilePath, ArrayList encryptionKeys);
 

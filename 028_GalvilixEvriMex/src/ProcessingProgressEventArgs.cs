@@ -28,6 +28,13 @@ namespace Galvilix.EvriMex
         private MessageQueue.Message mMsg;
 
 		/// <summary>
+		/// The send transfers' form, with the bytes moved so far; they are not kept.
+		/// </summary>
+		public ProcessingProgressEventArgs(String file, int progress, ulong bytesProcessed) : this(file, progress)
+		{
+		}
+
+		/// <summary>
 		/// Result and Msg keep their default values with this overload.
 		/// </summary>
 		public ProcessingProgressEventArgs(String file, int progress)

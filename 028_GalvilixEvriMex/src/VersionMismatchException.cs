@@ -1,26 +1,30 @@
 using System;
 using System.Runtime.Serialization;
-using System.Security.Permissions;
+using Galvilix.Utility;
 
 namespace Galvilix.EvriMex
 {
-	/// <summary>
-	/// The store was written by another version of the product.
-	/// </summary>
-	[PermissionSet( SecurityAction.LinkDemand, Name="FullTrust" )]
-	[PermissionSet( SecurityAction.InheritanceDemand, Name="FullTrust" )]
-	[Serializable()]
-	public class VersionMismatchException : FileStoreException
-	{
-		public VersionMismatchException() : base() { }
+    /// <summary>
+    /// The store was made by a version of the product whose store layout this one cannot use.
+    /// </summary>
+    [Serializable]
+    public class VersionMismatchException : FileStoreException
+    {
+        public VersionMismatchException() : base() { }
+        public VersionMismatchException(string message) : base(message) { }
+        public VersionMismatchException(string message, string logEntry) : base(message, logEntry) { }
+        public VersionMismatchException(string message, Exception inner) : base(message, inner) { }
+        protected VersionMismatchException(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
-		public VersionMismatchException(string message) : base(message) { }
+        private Version mExpected;
+        private Version mFound;
+        public Version Expected { get { return mExpected; } }
+        public Version Found { get { return mFound; } }
 
-		public VersionMismatchException(string message, Exception inner) : base(message, inner) { }
-
-		public VersionMismatchException(string message, Version storeVersion, Version foundVersion)
-			: base(message + " (" + foundVersion + ", not " + storeVersion + ")") { }
-
-		public VersionMismatchException(SerializationInfo info, StreamingContext context) : base(info, context) { }
-	}
+        public VersionMismatchException(string message, Version expected, Version found) : base(message)
+        {
+            mExpected = expected;
+            mFound = found;
+        }
+    }
 }

@@ -70,6 +70,7 @@ namespace Galvilix.Utility
 				WM = 2,
 				OFFICE = 3,
 				IMAGE = 4,
+				Image = IMAGE,
 				UNAVAILABLE = 5,
 				GARTELIX_TAGGING = 6
 		}
@@ -82,6 +83,7 @@ namespace Galvilix.Utility
 		public enum CopyFileOptions
 		{
 				None = 0x0,
+				Overwrite = None,
 				FailIfDestinationExists = 0x1,
 				Restartable = 0x2,
 				AllowDecryptedDestination = 0x8,
