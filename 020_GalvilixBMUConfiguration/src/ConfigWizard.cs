@@ -1105,7 +1105,7 @@ namespace Galvilix.BMU.Configuration
 		private void RemoveBackupDestination()
 		{
 			Hashtable hashtable = (Hashtable)this.mFrame.Tag;
-			Galvilix.Utility.Settings instanceSettings = (Galvilix.Utility.Settings)hashtable["provider_instance_settings"];
+			XMLSettings.Settings instanceSettings = (XMLSettings.Settings)hashtable["provider_instance_settings"];
 
 			// With no instance settings, there is nothing to remove.
 			if (instanceSettings == null)

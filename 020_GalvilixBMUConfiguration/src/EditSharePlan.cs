@@ -13,6 +13,7 @@ using Microsoft.Win32;
 using Microsoft.Windows.Forms.Navigation;
 
 using Galvilix.Utility;
+using XMLSettings;
 
 using DevComponents.DotNetBar;
 using Galvilix.EvriMex;

@@ -669,7 +669,7 @@ namespace Galvilix.BMU.Configuration
 			}
 
 			Hashtable wizardOptions = (Hashtable) ((Microsoft.Windows.Forms.Navigation.WizardControl)this.Frame).Tag;
-			Galvilix.Utility.Settings prePool = null;
+			XMLSettings.Settings prePool = null;
 
 			// "preconfig" is only set when the file exists; otherwise any earlier value is left as
 			// it was.

@@ -13,6 +13,7 @@ using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.UI;
 using Galvilix.EvriMex.Utility;
 using Galvilix.Utility;
+using XMLSettings;
 using Galvilix.BMU;
 using Galvilix.BMU.Providers;
 using Galvilix.Interop;

@@ -41,13 +41,4 @@ namespace Galvilix.EvriMex
             CurrneProgress = progress;
         }
     }
-
-    /// <summary>
-    /// Travels with a provider event about a downloaded item; the events carry it as it was
-    /// handed to them.
-    /// </summary>
-    [Serializable]
-    public class DownloadNotifyParam
-    {
-    }
 }

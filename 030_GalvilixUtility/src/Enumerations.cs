@@ -101,4 +101,15 @@ namespace Galvilix.Utility
 				Stop = 2,
 				Quiet = 3
 		}
+
+		/// <summary>
+		/// What the configuration wizard sets up: the "destinationType" of its state.
+		/// </summary>
+		public enum DestinationType
+		{
+				Backup,
+				PhotoShare,
+				Sync,
+				AutoShare
+		}
 }

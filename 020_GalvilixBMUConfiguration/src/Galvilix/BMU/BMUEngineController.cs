@@ -10,6 +10,7 @@ using Galvilix.EvriMex;
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.BMU.BusinessLogic;
+using MessageQueue = Galvilix.EvriMex.MessageQueue;
 
 #pragma warning disable 618
 

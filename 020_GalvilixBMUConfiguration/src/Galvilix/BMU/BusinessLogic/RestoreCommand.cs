@@ -6,6 +6,7 @@ using System.Resources;
 using System.Threading;
 
 using Galvilix.EvriMex;
+using Galvilix.EvriMex.Providers;
 using Galvilix.Utility;
 
 namespace Galvilix.BMU.BusinessLogic
@@ -63,7 +64,7 @@ namespace Galvilix.BMU.BusinessLogic
 				catch (Exception e)
 				{
 					DBG.ERROR("RestoreCommand - " + item.Path + ": " + e.ToString());
-					result = ResultCode.Failed;
+					result = ResultCode.GeneralError;
 					message = e.Message;
 				}
 				done++;

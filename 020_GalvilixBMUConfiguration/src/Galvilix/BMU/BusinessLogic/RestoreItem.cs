@@ -1,6 +1,7 @@
 using System;
 
 using Galvilix.EvriMex;
+using Galvilix.EvriMex.DataAccess;
 
 namespace Galvilix.BMU.BusinessLogic
 {

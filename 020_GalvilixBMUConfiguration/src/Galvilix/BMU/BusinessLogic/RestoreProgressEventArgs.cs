@@ -1,5 +1,6 @@
 using System;
 
+using Galvilix.EvriMex.Providers;
 using Galvilix.Utility;
 
 namespace Galvilix.BMU.BusinessLogic
