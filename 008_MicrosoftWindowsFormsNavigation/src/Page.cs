@@ -45,6 +45,15 @@ namespace Microsoft.Windows.Forms.Navigation
 		}
 
 		/// <summary>
+		/// Whether the page scrolls when its content is larger than the frame (None: it does not).
+		/// </summary>
+		public ScrollBars ScrollBars
+		{
+			get { return AutoScroll ? ScrollBars.Both : ScrollBars.None; }
+			set { AutoScroll = value != ScrollBars.None; }
+		}
+
+		/// <summary>
 		/// Goes to the frame's page of this type, made on first use.
 		/// </summary>
 		public void Go(Type pageType)

@@ -125,6 +125,7 @@ namespace Galvilix.BMU.Configuration
 				new System.Globalization.CultureInfo(ConfigurationManager.AppSettings["CurrentUICulture"]);
 
 			InitializeComponent();
+			mDoReactivateDelegate = new DoReactivateDelegate(DoReactivate);
 
 			this.SetStyle(
 				ControlStyles.Opaque |
@@ -1062,6 +1063,28 @@ namespace Galvilix.BMU.Configuration
 		/// Fires when a provider has been created, either on cancellation or completion.
 		/// </summary>
 		public event ConfigWizardProviderCreatedEventHandler OnProviderCreated;
+
+		/// <summary>
+		/// Called by ReattachRestoreConfirm with the wizard's state once a detached plan is active
+		/// again; reports the plan to the listeners of OnProviderCreated.
+		/// </summary>
+		public DoReactivateDelegate mDoReactivateDelegate;
+		public delegate void DoReactivateDelegate(Hashtable ruleConfig);
+
+		private void DoReactivate(Hashtable ruleConfig)
+		{
+			ProviderCreated((string)ruleConfig["provider_instance_id"]);
+		}
+
+		public void SetButton2Text(string text)
+		{
+			mButton2.Text = text;
+		}
+
+		public void SetPageTitle()
+		{
+			mPageTitle.Text = mFrame.CurrentPage.Title;
+		}
 
 		/// <summary>
 		/// Set new step number for banner image graphic.

@@ -42,7 +42,7 @@ namespace Galvilix.BMU.Configuration
 
         private bool mLoadingForm = false;
         private string mFeedUrl = string.Empty;        
-        private RssFeed mRssFeed = null;
+        private RssFeed mRssFeed;
         private long mTotalVideos = 0;
         private long mTotalPhotos = 0;
         private long mTotalPhotosSize = 0;

@@ -19,6 +19,7 @@ using Galvilix.BMU.Configuration;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.Providers;
+using XMLSettings;
 using Galvilix.Utility;
 using Microsoft.Windows.Forms.Navigation;
 

@@ -513,7 +513,7 @@ namespace Galvilix.BMU.Configuration
 
                     // The hard-drive provider receives only the drive root, for example "E:". The
                     // network provider receives the full location.
-                    PCPC.SetProvider(providerType, string.Format("{0}:", mExternalDevice.Location[0]));
+                    PCPC.SetProvider(providerType, mRuleConfig);
                     ProcessingRulesHelper.AddDrivesToRule((ProcessingRules)mRuleConfig["rules"],
                                                        providerType.ToString(), false,
                                                        ConfigurationManager.AppSettings["RuleType"]);
@@ -525,7 +525,7 @@ namespace Galvilix.BMU.Configuration
 
                     mRuleConfig["provider_name"] = "Galvilix.FileCopy";
 
-                    PCPC.SetProvider(providerType, mExternalDevice.Location);
+                    PCPC.SetProvider(providerType, mRuleConfig);
                     ProcessingRulesHelper.AddDrivesToRule((ProcessingRules)mRuleConfig["rules"],
                                                        providerType.ToString(), false,
                                                        ConfigurationManager.AppSettings["RuleType"]);
@@ -576,7 +576,7 @@ namespace Galvilix.BMU.Configuration
 
         private void mCustomizeBackupButton_Click(object sender, EventArgs e)
         {
-            Go(typeof(Welcome2));
+            Go(ConfigWizard.GetWelcomePage((Hashtable)Frame.Tag));
             if (Parent.Parent.Parent is ConfigWizard)
             {
                 ConfigWizard wizard = (ConfigWizard)this.Parent.Parent.Parent;
@@ -747,7 +747,7 @@ namespace Galvilix.BMU.Configuration
         }
         private void mCustomizeBackupLinkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            Go(typeof(Welcome2));
+            Go(ConfigWizard.GetWelcomePage((Hashtable)Frame.Tag));
             if (Parent.Parent.Parent is ConfigWizard)
             {
                 ConfigWizard wizard = (ConfigWizard)this.Parent.Parent.Parent;

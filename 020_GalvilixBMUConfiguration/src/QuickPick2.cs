@@ -9,6 +9,8 @@ using LinkLabel = System.Windows.Forms.LinkLabel;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.UI;
 using Galvilix.Interop;
+using Galvilix.EvriMex.Providers;
+using Galvilix.Utility;
 
 namespace Galvilix.BMU.Configuration
 {   
@@ -1582,14 +1584,14 @@ namespace Galvilix.BMU.Configuration
 					// {1}.
 					sb.AppendFormat (string.Format (this.mRM.GetString("TallyFiles.Text"), 
 						this.mTallyCommand.TallyInfo.TotalFiles,
-						Utility.Formatter.BytesToKBMBGB ((ulong)this.mTallyCommand.TallyInfo.TotalBytes)));
+						Utility.Formatter.Instance.BytesToKBMBGB ((ulong)this.mTallyCommand.TallyInfo.TotalBytes)));
 				}
 				else
 				{
                     this.mAvailableSpaceBar.Value = (ulong)this.mQuickPickListView.TotalSelectedTallyInfo.TotalBytes;
 					sb.AppendFormat (string.Format (this.mRM.GetString("TallyFiles.Text"), 
 						this.mQuickPickListView.TotalSelectedTallyInfo.TotalFiles,
-						Utility.Formatter.BytesToKBMBGB ((ulong)this.mQuickPickListView.TotalSelectedTallyInfo.TotalBytes)));
+						Utility.Formatter.Instance.BytesToKBMBGB ((ulong)this.mQuickPickListView.TotalSelectedTallyInfo.TotalBytes)));
 				}
 				this.mTallyLabel.Text = sb.ToString(); 			
 			}

@@ -480,7 +480,7 @@ namespace Galvilix.BMU.Configuration
                         {
                             using (WebClientManager wc = new WebClientManager())
                             {
-                                verifyResponse = wc.DoVerifyUsername("POST", userName, password, requestToken, mAutoLogin, 3);
+                                verifyResponse = wc.DoVerifyUsername("POST", userName, password, requestToken, 3, mAutoLogin);
                             }
                         }
                         ResponseParser parser2 = new ResponseParser(verifyResponse);
@@ -589,7 +589,7 @@ namespace Galvilix.BMU.Configuration
                             // mAutoLogin is passed as it is, so a sign-up started after a failed
                             // auto-login runs in manual mode, because Login has already cleared
                             // the flag.
-                            verifyResponse = wc.DoVerifyUsername("POST", userName, password, token, mAutoLogin, 3);
+                            verifyResponse = wc.DoVerifyUsername("POST", userName, password, token, 3, mAutoLogin);
                         }
                         ResponseParser parser = new ResponseParser(verifyResponse);
                         if (parser != null)
@@ -659,7 +659,7 @@ namespace Galvilix.BMU.Configuration
                     {
                         // The stored access token takes the place of a request token here, and no
                         // token exchange follows.
-                        verifyResponse = wc.DoVerifyUsername("POST", userName, password, ConfigManager.Instance.AccessToken, mAutoLogin, 3);
+                        verifyResponse = wc.DoVerifyUsername("POST", userName, password, ConfigManager.Instance.AccessToken, 3, mAutoLogin);
                     }
                     ResponseParser parser = new ResponseParser(verifyResponse);
                     if (parser != null && parser.isValidStatus())

@@ -2084,7 +2084,7 @@ namespace Galvilix.EvriMex
 		protected ChangeManager mChangeManager;
 
 		private Boolean IsDisposed = false;
-		protected enum ControllerStatus { RUNNING, STOPPED, SUSPENDED };
+		protected enum ControllerStatus { RUNNING, STOPPED, SUSPENDED, Running = RUNNING };
 
 		private bool mNeedToVerify = false;
 

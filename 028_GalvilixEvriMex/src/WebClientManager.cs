@@ -477,6 +477,15 @@ namespace Galvilix.EvriMex
         }
 
         /// <summary>
+        /// Signs a new user up with the e-mail address as the user name (RegisterUser) and returns
+        /// the raw reply, which names the user.
+        /// </summary>
+        public string DoSignupUser(string firstName, string lastName, string email, string password, int maxRetries)
+        {
+            return DoCreateNewUser(email, firstName, lastName, email, password, true, maxRetries);
+        }
+
+        /// <summary>
         /// Fetches the server's data for userName and returns the raw reply.
         /// </summary>
         public string DoGetUserInformationFromServer(string userName, int maxRetries)

@@ -39,6 +39,14 @@ namespace Galvilix.Utility
 		{
 			get { return ConfigManager.Instance.GetSettingInt(ConfigManager.ConfigFile.BackMeUpXML, Section, "WebClientTimeout", 100000); }
 		}
+
+		/// <summary>
+		/// The page where a user who forgot the password gets a new one (the sign-in form opens it).
+		/// </summary>
+		public string ForgetPasswordUrl
+		{
+			get { return ConfigManager.Instance.GetSettingStr(ConfigManager.ConfigFile.BackMeUpXML, Section, "ForgetPasswordUrl", string.Empty); }
+		}
 	}
 
 	/// <summary>
@@ -52,6 +60,13 @@ namespace Galvilix.Utility
 		evrimex_download,
 		DataPersonal,
 		FILE,
-		Subscription
+		Subscription,
+		// what the configuration wizard is opened for: publish or join a Sharing Circle, a sync plan
+		Publisher,
+		Subscriber,
+		CreateCircle,
+		JoinCircle,
+		Sync,
+		SUBSCRIBE
 	}
 }

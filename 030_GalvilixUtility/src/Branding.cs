@@ -286,21 +286,25 @@ namespace Galvilix.Utility
 				SetBackColor(panel, colorType);
 		}
 
-		public void SetPanelImage(Control panel)
+		/// <summary>
+		/// True when the panel got an image (the caller then picks a text colour that reads on it).
+		/// </summary>
+		public bool SetPanelImage(Control panel)
 		{
-			SetPanelImage(panel, ImageType.TopPanelImage, null);
+			return SetPanelImage(panel, ImageType.TopPanelImage, null);
 		}
 
-		public void SetPanelImage(Control panel, ImageType type)
+		public bool SetPanelImage(Control panel, ImageType type)
 		{
-			SetPanelImage(panel, type, null);
+			return SetPanelImage(panel, type, null);
 		}
 
-		public void SetPanelImage(Control panel, ImageType type, Image defaultImage)
+		public bool SetPanelImage(Control panel, ImageType type, Image defaultImage)
 		{
 			Image image = GetImage(type) ?? defaultImage;
 			if (image != null)
 				panel.BackgroundImage = image;
+			return image != null;
 		}
 
 		public void SetImage(Control control)

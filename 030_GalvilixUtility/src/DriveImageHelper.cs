@@ -270,5 +270,84 @@ namespace Galvilix.Utility
 			}
 			return theImageIndex;
 		}
+	
+		/// <summary>
+		/// A name for the drive that holds path, the same each time that drive is plugged in:
+		/// its volume serial number.
+		/// </summary>
+		public string GetDriveSignature(string path)
+		{
+			return new MDriveInfo(Path.GetPathRoot(path)).VolumeSerialNumber;
+		}
+
+		/// <summary>
+		/// Copies the icon a drive names in its autorun.inf ("icon=file[,index]") into cachePath,
+		/// as it is and in grey. False when the drive names no icon that can be read.
+		/// </summary>
+		public bool ExtractIcons(string path, string cachePath, out string imagePath, out string grayImagePath)
+		{
+			imagePath = Path.Combine(cachePath, "drive.png");
+			grayImagePath = Path.Combine(cachePath, "drive_gray.png");
+			try
+			{
+				string root = Path.GetPathRoot(path);
+				string autorun = Path.Combine(root, "autorun.inf");
+				if (!File.Exists(autorun))
+					return false;
+				foreach (string line in File.ReadAllLines(autorun))
+				{
+					if (!line.Trim().ToLower().StartsWith("icon="))
+						continue;
+					string iconFile = Path.Combine(root, line.Trim().Substring(5).Split(',')[0].Trim());
+					using (Bitmap image = iconFile.ToLower().EndsWith(".ico") ? new Icon(iconFile).ToBitmap() : new Bitmap(iconFile))
+					{
+						image.Save(imagePath, System.Drawing.Imaging.ImageFormat.Png);
+						using (Bitmap gray = new Bitmap(image.Width, image.Height))
+						{
+							for (int x = 0; x < image.Width; x++)
+								for (int y = 0; y < image.Height; y++)
+								{
+									Color c = image.GetPixel(x, y);
+									int level = (c.R * 30 + c.G * 59 + c.B * 11) / 100;
+									gray.SetPixel(x, y, Color.FromArgb(c.A, level, level, level));
+								}
+							gray.Save(grayImagePath, System.Drawing.Imaging.ImageFormat.Png);
+						}
+					}
+					return true;
+				}
+			}
+			catch (Exception e)
+			{
+				DBG.WARNING("DriveImageHelper::ExtractIcons() - " + e.Message);
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// The icon recorded for id in the image cache file (SyncPlan elements with ID, ColorfulPath
+		/// and GrayscalePath), or null when there is none.
+		/// </summary>
+		public Image GetEmbeddedImageFromCache(string cacheFile, string id, bool gray)
+		{
+			try
+			{
+				System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+				doc.Load(cacheFile);
+				foreach (System.Xml.XmlNode plan in doc.DocumentElement.SelectNodes("SyncPlan"))
+				{
+					if (plan["ID"] != null && plan["ID"].InnerText == id)
+					{
+						string file = plan[gray ? "GrayscalePath" : "ColorfulPath"].InnerText;
+						return File.Exists(file) ? Image.FromFile(file) : null;
+					}
+				}
+			}
+			catch (Exception e)
+			{
+				DBG.WARNING("DriveImageHelper::GetEmbeddedImageFromCache() - " + e.Message);
+			}
+			return null;
+		}
 	}
 }

@@ -25,7 +25,27 @@ namespace Galvilix.Utility
 		public enum ShareType
 		{
 				PRIVATE = 0,
-				PUBLIC = 1
+				PUBLIC = 1,
+				SHARING_CIRCLE = 2
+		}
+
+		/// <summary>
+		/// State of a member of a Sharing Circle.
+		/// </summary>
+		public enum Invitestates
+		{
+				INVITED = 0,
+				ACTIVE = 1
+		}
+
+		/// <summary>
+		/// Kind of a shared item in the download filters: the same numbers as the older filter's
+		/// video (6) and photo (7) types.
+		/// </summary>
+		public enum FilterType
+		{
+				VIDEO = 6,
+				JPG = 7
 		}
 
 		/// <summary>

@@ -178,6 +178,23 @@ namespace Galvilix.Utility
             tally.Blacklist = blacklist;
         }
 
+        /// <summary>
+        /// As the sync confirm page builds it (ConfirmSelectionsSync): without type checks.
+        /// </summary>
+        public FSTally2Command( System.ComponentModel.ISynchronizeInvoke isi,
+                                    FSTally2 tally,
+                                    String[] paths,
+                                    Boolean recursive,
+                                    String[] includePatterns,
+                                    String excludePattern,
+                                    PathSpec[] excludedPaths,
+                                    IBlacklist blacklist,
+                                    Boolean skipBackupChecks
+                                    )
+            : this( isi, tally, paths, recursive, includePatterns, excludePattern, excludedPaths, blacklist, skipBackupChecks, false )
+        {
+        }
+
         public FSTally2Command( System.ComponentModel.ISynchronizeInvoke isi,
                                     FSTally2 tally,
                                     String[] paths,

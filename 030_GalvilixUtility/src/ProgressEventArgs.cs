@@ -16,6 +16,9 @@ namespace Galvilix.Utility
 			Restore = 4,
 			Progress = 5,
 			ReindexEnd = 6,
+			// a verify found a file of a plan (Context: the RuleMatch[]), or a plan's folder is back
+			Match = 7,
+			ErrorCleared = 8,
 		}
 
 		public const EventType PROGRESS_EVENT_TYPE_MESSAGE = EventType.Message;
@@ -26,6 +29,7 @@ namespace Galvilix.Utility
 		private string mMessage;
 		private int mPercent;
 		private EventType mType;
+		private object mContext;
 
 		public ProgressEventArgs(string message, int percent, int type)
 		{
@@ -52,6 +56,15 @@ namespace Galvilix.Utility
 		public EventType Type
 		{
 			get { return mType; }
+		}
+
+		/// <summary>
+		/// What the event is about beyond its message, e.g. the rules a verified file matches.
+		/// </summary>
+		public object Context
+		{
+			get { return mContext; }
+			set { mContext = value; }
 		}
 	}
 }

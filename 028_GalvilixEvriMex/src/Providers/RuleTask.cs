@@ -15,6 +15,15 @@ namespace Galvilix.EvriMex.Providers
 		REATTACH,
 		REATTACH_AND_RESTORE,
 		CHANGEWHAT,
-		CHANGESETTINGS
+		CHANGESETTINGS,
+		// the FTP panel's tasks: share an existing plan, or reattach one to restore from it
+		Share,
+		Restore,
+		// the tasks of the configuration wizard (020); RunQuickPick3, the quick pick page opened on
+		// an existing plan, is CHANGEWHAT under its newer name
+		None, ConfigureProvider, CheckProcessState, Backup, BareMetalRecovery, RestoreInactive, RestoreAndReactivate,
+		EmailPhotos, EmailPhotosToPhotoShare, GetRestoreFiles, ListAndConfigure, ModifyMembership, SelectRulesAppend,
+		SelectRulesSelectOnly, modify,
+		RunQuickPick3 = CHANGEWHAT
 	}
 }

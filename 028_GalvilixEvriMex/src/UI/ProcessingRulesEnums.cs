@@ -19,7 +19,9 @@ namespace Galvilix.EvriMex.UI
 	public enum ProcessingRulesAction
 	{
 		Include,
-		Exclude
+		Exclude,
+		// the one-click backup rule: everything on the drive that changed
+		Delta
 	}
 
 	/// <summary>

@@ -316,6 +316,14 @@ namespace Galvilix.EvriMex.UI
             return ret;
         }
 	
+        /// <summary>
+        /// The form the confirm pages call: a plan committed without copying a one-click restore.
+        /// </summary>
+        public bool CommitConfiguration(Settings settings, RuleTask task)
+        {
+            return CommitConfiguration(settings, task, false);
+        }
+
         public bool CommitConfiguration(Hashtable config)
         {
             if (this.IsDisposed)

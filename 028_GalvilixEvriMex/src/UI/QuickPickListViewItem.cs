@@ -35,6 +35,15 @@ namespace Galvilix.EvriMex.UI
 		}
 
 		/// <summary>
+		/// Whether the pick's rule is on (QuickPick2 turns it off when the user declines a pick).
+		/// </summary>
+		public bool Enabled
+		{
+			get { return mRow.Enabled; }
+			set { mRow.Enabled = value; }
+		}
+
+		/// <summary>
 		/// True while the files of this pick are being counted.
 		/// </summary>
 		public bool Tallying

@@ -8,6 +8,10 @@ namespace Galvilix.EvriMex.Utility
 	public enum ProviderDestinationStatus
 	{
 		Available,
-		Unavailable
+		Unavailable,
+		// the destination's space cannot be asked (QuickPick2), or it holds a plan that does not
+		// fit the one being set up (SelectProviderType2: the provider has told the user)
+		Unknown = 2,
+		Incongruent = 3
 	}
 }

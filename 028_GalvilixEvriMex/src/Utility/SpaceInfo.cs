@@ -32,6 +32,14 @@ namespace Galvilix.EvriMex.Utility
             mBackedUpFileCount = backedUpFileCount;
         }
 
+        /// <summary>
+        /// A destination whose space is not known.
+        /// </summary>
+        public SpaceInfo(ProviderDestinationStatus destinationStatus)
+            : this(destinationStatus, false, 0, 0, 0)
+        {
+        }
+
         //
         // Public properties
         //

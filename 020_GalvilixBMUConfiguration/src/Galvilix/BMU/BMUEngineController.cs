@@ -11,6 +11,7 @@ using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.BMU.BusinessLogic;
 using MessageQueue = Galvilix.EvriMex.MessageQueue;
+using ProgressType = Galvilix.Utility.ProgressEventArgs.EventType;
 
 #pragma warning disable 618
 

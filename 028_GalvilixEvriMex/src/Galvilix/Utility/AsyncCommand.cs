@@ -62,6 +62,14 @@ namespace Galvilix.Utility
 			mCancelled = true;
 		}
 
+		/// <summary>
+		/// Where a long command lets itself be held between items (BackupLogic). Nothing pauses a
+		/// command, so it goes straight on.
+		/// </summary>
+		public void WaitOnPause()
+		{
+		}
+
 		public void ReportProgress(string message, int progress, int type)
 		{
 			ReportProgress(new ProgressEventArgs(message, progress, type));
