@@ -1144,8 +1144,8 @@ namespace Galvilix.BMU.Configuration
 		private void QuickPick_Load(object sender, System.EventArgs e)
 		{
            while (this.mExcludeQuickPickListView.Columns.Count > 1 ) this.mExcludeQuickPickListView.Columns.RemoveAt(1);
-		   this.mExcludeQuickPickListView.Columns[0].Text = this.mRM.GetString("ExclPickList.Text");  
-           this.mExcludeQuickPickListView.Columns[0].Width =  - 2;
+		   this.mExcludeQuickPickListView.BackupItemsColumnText = this.mRM.GetString("ExclPickList.Text");  
+           this.mExcludeQuickPickListView.BackupItemsColumnWidth =  - 2;
 			mProcessItemCheck=true ; 
 		}
 		public override bool GoNextPage()
