@@ -740,7 +740,7 @@ namespace Galvilix.EvriMex
             bool isMoved = false;
 
             try {
-                MDriveInfo driveInfo = new MDriveInfo(restoreFilePath);
+                MDriveInfo driveInfo = new MDriveInfo(Path.GetDirectoryName(restoreFilePath));
                 if (null != driveInfo) {
                     long storeRemainingBytes = (long)driveInfo.FreeSpace;
                     // The whole instance length must fit in the free space of the restore target's
@@ -1443,6 +1443,10 @@ namespace Galvilix.EvriMex
         /// </summary>
         /// <param name="hashProductKey"></param>
         /// <param name="createDCM"></param>
+        public void InitJob(string hashProductKey, string password, string productKey) {
+            InitJob(hashProductKey, password, productKey, false);
+        }
+
         public void InitJob(string hashProductKey, string password, string productKey, bool createDCM) {
             // Set before the ReadMe is written, because PutReadMe stores mOwnerToken as the
             // OwnerToken element.

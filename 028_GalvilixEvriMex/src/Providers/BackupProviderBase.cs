@@ -36,6 +36,11 @@ namespace Galvilix.EvriMex.Providers
 		/// </summary>
 		protected bool bMakeATempFile = true;
 
+		/// <summary>
+		/// The key the plan's files are encrypted with, as the connected store gives it.
+		/// </summary>
+		protected string mEncryptionPassword { get { return mStore.GetEncryptionKey(); } }
+
 		private IManifest mManifest = null;
 		private bool IsDisposed = false;
 
@@ -168,17 +173,24 @@ namespace Galvilix.EvriMex.Providers
 			FileInfo info = new FileInfo(path);
 			StoreFileInstance inst = new StoreFileInstance(path, FileChecksum.Calculate(path), info.Attributes,
 				info.CreationTimeUtc, info.LastWriteTimeUtc, info.Length, 0);
-			StoreFileInstance latest = mStore.GetLatestInstanceInfo(inst);
-			if (latest != null && latest.Checksum == inst.Checksum)
+			// A version with this content is already in the store.
+			if (mStore.IsFileBackedUp(inst, path) && mStore.GetInstanceInfo(inst) != null)
 			{
 				return ResultCode.NothingToDo;
 			}
 
 			DoNotify(new BackupStartedEventArgs(path, "Backup Started"));
 			ResultCode result = ResultCode.GeneralError;
+			// Unless the provider says otherwise it is handed a temporary copy, which it may change.
+			string source = path;
+			if (bMakeATempFile)
+			{
+				source = FileUtilities.GetTempFile();
+				File.Copy(path, source, true);
+			}
 			try
 			{
-				if (BackupAFile(path, ref inst, false, path, latest != null))
+				if (BackupAFile(source, ref inst, false, path, false))
 				{
 					Manifest.AddFileInstance(Path.GetDirectoryName(path), new FileInstance(info.Name, inst.Checksum,
 						inst.Attributes, inst.CreationTimeUtc, inst.LastWriteTimeUtc, inst.Length, inst.InstanceID));
@@ -191,6 +203,10 @@ namespace Galvilix.EvriMex.Providers
 			}
 			finally
 			{
+				if (source != path)
+				{
+					FileUtilities.ReleaseTempFile(source);
+				}
 				DoNotify(new BackupCompletedEventArgs(path, result, "Backup Completed"));
 			}
 			return result;
@@ -212,7 +228,7 @@ namespace Galvilix.EvriMex.Providers
 
 		protected virtual bool BackupAFile(string fileToBackup, FileInstance inst)
 		{
-			mStore.PutInstance(new StoreFileInstance(inst), fileToBackup, mSecure, false, false);
+			mStore.PutInstance(new StoreFileInstance(inst), fileToBackup, mSecure, mStore.IsFileBackedUp(inst, fileToBackup), false);
 			return true;
 		}
 

@@ -9,6 +9,8 @@ namespace Galvilix.EvriMex.Utility
 	{
 		Available,
 		Unavailable,
+		// the names the backup providers give the same two answers
+		Valid = Available, Ok = Available, InvalidSpace = Unavailable, Fail = Unavailable,
 		// the destination's space cannot be asked (QuickPick2), or it holds a plan that does not
 		// fit the one being set up (SelectProviderType2: the provider has told the user)
 		Unknown = 2,
