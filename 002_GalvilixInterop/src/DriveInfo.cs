@@ -211,7 +211,7 @@ namespace Galvilix.Interop
 			// GetDriveType and GetVolumeInformation take a root path that ends in a backslash, so
 			// "C:" becomes "C:\" here.
 			string name = rootDir;
-			if( !name.EndsWith( @"\" ) )
+			if( !name.EndsWith( @"\" ) && !name.EndsWith( Path.DirectorySeparatorChar.ToString() ) )
 				name += Path.DirectorySeparatorChar;
 			DirectoryInfo dirInfo = new DirectoryInfo(name);
 

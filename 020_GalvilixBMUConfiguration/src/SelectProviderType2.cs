@@ -112,6 +112,8 @@ namespace Galvilix.BMU.Configuration
         {
             // For example, 'D' becomes "D:\".
             mConfigureDriveLetter = driveLetter + ":\\";
+            // The drive's plan is set up on the pages that follow.
+            mIsLastPage = false;
         }
 
         /// <summary>
@@ -513,8 +515,16 @@ namespace Galvilix.BMU.Configuration
                     }
 
                     // Passing null here shows the "select a provider" prompt instead of a config
-                    // form.
-                    SetSelectedProviderButton(controller);
+                    // form. A provider chosen here counts as picked, as a click on it does (a lone
+                    // provider's button is hidden, so it cannot be clicked).
+                    if (controller != null)
+                    {
+                        ProviderSelectionButton_Click(controller, EventArgs.Empty);
+                    }
+                    else
+                    {
+                        SetSelectedProviderButton(controller);
+                    }
                 }
 
                 // With a single provider there is nothing to choose, so its button and the divider
@@ -800,6 +810,19 @@ namespace Galvilix.BMU.Configuration
                             return true;
                         }
                     }
+                }
+                else if (!mIsLastPage)
+                {
+                    // A drive being configured: its destination is checked, then the user picks
+                    // what to back up.
+                    progressWnd = new ProgressWindow(Branding.NameType.ProductName);
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(DoValidateProc), progressWnd);
+                    progressWnd.ShowDialog(this);
+                    if (bNotValidated)
+                    {
+                        return false;
+                    }
+                    Go(typeof(QuickPick3));
                 }
 
                 return true;

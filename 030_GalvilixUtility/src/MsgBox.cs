@@ -38,7 +38,8 @@ namespace Galvilix.Utility
             Warning,
             Error,
             Hand,
-            None
+            None,
+            Exclamation = Warning
         }
 
         #endregion

@@ -19,11 +19,14 @@ namespace Galvilix.EvriMex.Providers
 		// the FTP panel's tasks: share an existing plan, or reattach one to restore from it
 		Share,
 		Restore,
-		// the tasks of the configuration wizard (020); RunQuickPick3, the quick pick page opened on
-		// an existing plan, is CHANGEWHAT under its newer name
-		None, ConfigureProvider, CheckProcessState, Backup, BareMetalRecovery, RestoreInactive, RestoreAndReactivate,
+		// the tasks of the configuration wizard (020); three are older tasks under their newer
+		// names: a new backup plan set up on a drive (ConfigureProvider, Backup: NEWPROVIDER) and the
+		// quick pick page opened on an existing plan (RunQuickPick3: CHANGEWHAT)
+		None, CheckProcessState, BareMetalRecovery, RestoreInactive, RestoreAndReactivate,
 		EmailPhotos, EmailPhotosToPhotoShare, GetRestoreFiles, ListAndConfigure, ModifyMembership, SelectRulesAppend,
 		SelectRulesSelectOnly, modify,
+		ConfigureProvider = NEWPROVIDER,
+		Backup = NEWPROVIDER,
 		RunQuickPick3 = CHANGEWHAT
 	}
 }

@@ -1,0 +1,295 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Galvilix.BMU;
+using Galvilix.BMU.Configuration;
+using Galvilix.EvriMex;
+using Galvilix.EvriMex.DataAccess;
+using Galvilix.EvriMex.Providers;
+using Galvilix.EvriMex.UI;
+using Galvilix.Utility;
+using Microsoft.Windows.Forms.Navigation;
+using Xunit;
+using Settings = XMLSettings.Settings;
+using Timer = System.Windows.Forms.Timer;
+
+namespace Gartelix.Tests
+{
+    /// <summary>
+    /// The configuration wizard (020) as the tray monitor opens it (ConfigWizard.RunConfigWizard),
+    /// driven through its pages and dialogs by a script of steps, each run once the screen it
+    /// needs is open. Needs a display (xvfb-run) and MONO_IOMAP=all.
+    /// </summary>
+    public class ConfigurationTests
+    {
+        /// <summary>
+        /// Steps run in order on the UI thread, each as soon as its condition holds (a modal
+        /// dialog a step opens does not stop the next steps). Messages shown are answered OK and
+        /// kept.
+        /// </summary>
+        class Script
+        {
+            private Timer mTimer = new Timer();
+            private ArrayList mSteps = new ArrayList();
+            private int mNext = 0;
+            public ArrayList Messages = new ArrayList();
+
+            public Script()
+            {
+                mTimer.Interval = 150;
+                mTimer.Tick += delegate
+                {
+                    foreach (Form form in Application.OpenForms)
+                    {
+                        if (form.GetType().FullName.StartsWith("System.Windows.Forms.MessageBox") && form.Visible)
+                        {
+                            Messages.Add(Label(form));
+                            Console.WriteLine("DEBUG message " + Label(form));
+                            form.BeginInvoke(new MethodInvoker(delegate { form.DialogResult = DialogResult.OK; }));
+                            return;
+                        }
+                    }
+                    if (mNext < mSteps.Count)
+                    {
+                        object[] step = (object[])mSteps[mNext];
+                        if (((Func<bool>)step[0])())
+                        {
+                            Console.WriteLine("DEBUG step " + mNext + " page " + Page());
+                            mNext++;
+                            mTimer.Stop();
+                            Form owner = Application.OpenForms[Application.OpenForms.Count - 1];
+                            owner.BeginInvoke(new MethodInvoker(delegate { mTimer.Start(); ((Action)step[1])(); }));
+                        }
+                    }
+                };
+            }
+
+            public Script When(Func<bool> ready, Action act)
+            {
+                mSteps.Add(new object[] { ready, act });
+                return this;
+            }
+
+            public Script OnPage<T>(Action<T> act) where T : Page
+            {
+                return When(() => Page() is T, () => act((T)Page()));
+            }
+
+            public Script OnDialog<T>(Action<T> act) where T : Form
+            {
+                return When(() => Open<T>() != null, () => act(Open<T>()));
+            }
+
+            public bool Done
+            {
+                get { return mNext == mSteps.Count; }
+            }
+
+            public void Start()
+            {
+                mTimer.Start();
+            }
+
+            public void Stop()
+            {
+                mTimer.Stop();
+            }
+
+            private static string Label(Control form)
+            {
+                foreach (Control c in form.Controls)
+                    if (c is Label && c.Text.Length > 0)
+                        return c.Text;
+                return form.Text;
+            }
+        }
+
+        static T Open<T>() where T : Form
+        {
+            foreach (Form form in Application.OpenForms)
+                if (form is T && form.Visible)
+                    return (T)form;
+            return null;
+        }
+
+        static ConfigWizard Wizard()
+        {
+            return Open<ConfigWizard>();
+        }
+
+        static Page Page()
+        {
+            ConfigWizard wizard = Wizard();
+            return wizard == null ? null : Field<Frame>(wizard, "mFrame").CurrentPage;
+        }
+
+        static T Field<T>(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                    return (T)field.GetValue(owner);
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        static void SetField(object owner, string name, object value)
+        {
+            owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(owner, value);
+        }
+
+        /// <summary>
+        /// Runs a handler of the page or dialog as its control would (link clicks, list events).
+        /// </summary>
+        static void Handler(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                MethodInfo method = type.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic);
+                if (method != null)
+                {
+                    method.Invoke(owner, new object[] { owner, null });
+                    return;
+                }
+            }
+        }
+
+        static void Next()
+        {
+            Wizard().mButton2.PerformClick();
+        }
+
+        /// <summary>
+        /// Runs the wizard with the script; a wizard still open after a minute is closed so the
+        /// test fails instead of hanging.
+        /// </summary>
+        static bool Run(Script script, Func<bool> wizard)
+        {
+            Timer guard = new Timer();
+            guard.Interval = 60000;
+            guard.Tick += delegate
+            {
+                guard.Stop();
+                for (int i = Application.OpenForms.Count - 1; i >= 0; i--)
+                    Application.OpenForms[i].Close();
+            };
+            guard.Start();
+            script.Start();
+            bool result = wizard();
+            script.Stop();
+            guard.Stop();
+            return result;
+        }
+
+        /// <summary>
+        /// Application data, plans and rules in a temp folder, as the monitor's user would have them.
+        /// </summary>
+        static string NewUser()
+        {
+            if (Environment.GetEnvironmentVariable("GTX_DEBUG") != null && System.Diagnostics.Trace.Listeners.Count < 3) { System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener()); DBG.Level = System.Diagnostics.TraceLevel.Verbose; }
+            string root = Tools.NewTempDir();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
+            Directory.CreateDirectory(ConfigManager.Instance.AppDataPath(string.Empty));
+            ProcessingRulesManager.PathToRules = Path.Combine(root, "BackupRules.xml");
+            ProcessingRulesManager.Instance.LoadRules();
+            return root;
+        }
+
+        static Hashtable NewPlanState(string providerName)
+        {
+            Hashtable state = new Hashtable();
+            state["task"] = RuleTask.ConfigureProvider;
+            state["configure_drive"] = 'C';
+            state["provider_name"] = providerName;
+            state["AutoShareTask"] = AutoShareTask.DataPersonal;
+            return state;
+        }
+
+        /// <summary>
+        /// What the monitor does with a plan the wizard made: the plan's settings go to the
+        /// instance folder and its rules, under the plan's id, to the rules of all plans.
+        /// </summary>
+        static Guid SavePlan(Hashtable state, ProcessingRules rules)
+        {
+            Settings made = (Settings)state["provider_instance_settings"];
+            Guid id = new Guid(made.GetSettingStr("ProviderSettings", "InstanceID", string.Empty));
+            string path = ConfigManager.Instance.PathToInstanceSettings(id.ToString());
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.Copy(made.XMLFileName, path, true);
+            Settings plan = new Settings(string.Empty, path);
+            plan.SaveSettingStr("Instance", "ID", id.ToString());
+            plan.SaveSettingStr("Instance", "Name", (string)state["provider_name"]);
+            plan.SaveSettingStr("Instance", "User Name", (string)state["provider_instance_name"]);
+            ProcessingRulesHelper.ReplaceProviderID(rules, Guid.Empty.ToString(), id.ToString());
+            ProcessingRulesHelper.AddRules(ProcessingRulesManager.Instance.Rules, rules);
+            ProcessingRulesManager.Instance.Rules.WriteXml(ProcessingRulesManager.PathToRules);
+            return id;
+        }
+
+        static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 150 && !condition(); i++)
+                Thread.Sleep(100);
+            return condition();
+        }
+
+        [Fact]
+        public void CreateBackupPlanAndTheEngineBacksItUp()
+        {
+            string root = NewUser();
+            string source = Path.Combine(root, "letters");
+            string dest = Path.Combine(root, "backup");
+            Directory.CreateDirectory(source);
+            Directory.CreateDirectory(dest);
+            File.WriteAllText(Path.Combine(source, "aunt.txt"), "Dear aunt");
+            File.WriteAllText(Path.Combine(source, "scan.bmp"), "not a letter");
+
+            Hashtable state = NewPlanState("Galvilix.FileCopy");
+            state["provider_instance_name"] = "Letters";
+            ProcessingRules rules = new ProcessingRules();
+            Script script = new Script()
+                .OnPage<SelectProviderType2>(page =>
+                {
+                    object panel = Field<ProviderConfigPanelContainer>(page, "mProviderConfigPanelContainer").GetConfigPanel();
+                    SetField(panel, "mBackupDestination", dest);
+                    Field<RadioButton>(panel, "mAccessibleRadioButton").Checked = true;
+                    Next();
+                })
+                .OnPage<QuickPick3>(page =>
+                {
+                    Handler(page, "selectNoneLabel_LinkClicked");
+                    Handler(page, "mAddFolderLink_LinkClicked");
+                })
+                .OnDialog<AddFolderRuleDlg>(dlg =>
+                {
+                    Field<TextBox>(dlg, "mFolderLocationTxtBox").Text = source;
+                    Field<CheckBox>(dlg, "mFilterCheckBox").Checked = true;
+                    Field<TextBox>(dlg, "mFileExtensionTextBox").Text = "*.txt";
+                    Field<Button>(dlg, "mOkBtn").PerformClick();
+                })
+                .When(() => Open<AddFolderRuleDlg>() == null && Page() is QuickPick3, Next)
+                .OnPage<Confirm>(page => Next());
+
+            Assert.True(Run(script, () => ConfigWizard.RunConfigWizard(rules, state, true, false, null)), string.Join("; ", (string[])script.Messages.ToArray(typeof(string))));
+            Settings made = (Settings)state["provider_instance_settings"];
+            Assert.Equal(dest, made.GetSettingStr("ProviderSettings", "dest", string.Empty));
+
+            Guid id = SavePlan(state, rules);
+            using (BMUEngineController engine = new BMUEngineController(Path.Combine(root, "BackMeUp.xml")))
+            {
+                engine.ChangeManager = FSWatcherChangeManagerFactory.Instance.GetChangeManager();
+                engine.Start();
+                IProviderInstanceHUD hud = engine.GetProviderInstanceHUD(id);
+                engine.VerifyMessageSink(id, true);
+                Assert.True(WaitFor(() => hud.GetBackedUpCount() == 1));
+                IBackupProvider provider = (IBackupProvider)hud.GetProvider();
+                Assert.Single(provider.EnumerateInstances(Path.Combine(source, "aunt.txt"), false));
+                engine.Stop();
+            }
+        }
+    }
+}
