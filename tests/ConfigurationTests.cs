@@ -59,9 +59,10 @@ namespace Gartelix.Tests
                         {
                             Console.WriteLine("DEBUG step " + mNext + " page " + Page());
                             mNext++;
-                            mTimer.Stop();
+                            // On the thread of the form shown last (a dialog of a worker thread
+                            // runs on that thread).
                             Form owner = Application.OpenForms[Application.OpenForms.Count - 1];
-                            owner.BeginInvoke(new MethodInvoker(delegate { mTimer.Start(); ((Action)step[1])(); }));
+                            owner.BeginInvoke((Action)step[1]);
                         }
                     }
                 };
@@ -174,6 +175,7 @@ namespace Gartelix.Tests
             guard.Tick += delegate
             {
                 guard.Stop();
+                foreach (Form f in Application.OpenForms) Console.WriteLine("DEBUG open " + f.GetType().Name + " '" + f.Text + "' " + f.Visible + " page " + Page());
                 for (int i = Application.OpenForms.Count - 1; i >= 0; i--)
                     Application.OpenForms[i].Close();
             };
@@ -237,6 +239,55 @@ namespace Gartelix.Tests
             return condition();
         }
 
+        /// <summary>
+        /// A new plan named name on the provider's page, backing up source (only *.txt) to dest;
+        /// choose answers the provider's question about the backups already at dest.
+        /// </summary>
+        static Hashtable NewPlan(ProcessingRules rules, string provider, string dest, string source, string name, Action<SelectStoreJobForm> choose)
+        {
+            Hashtable state = NewPlanState(provider);
+            state["provider_instance_name"] = name;
+            Script script = new Script()
+                .OnPage<SelectProviderType2>(page =>
+                {
+                    object panel = Field<ProviderConfigPanelContainer>(page, "mProviderConfigPanelContainer").GetConfigPanel();
+                    SetField(panel, "mBackupDestination", dest);
+                    Field<RadioButton>(panel, "mAccessibleRadioButton").Checked = true;
+                    Next();
+                });
+            if (choose != null)
+                script.OnDialog<SelectStoreJobForm>(choose);
+            script.OnPage<QuickPick3>(page =>
+                {
+                    if (source == null)
+                        return;
+                    Handler(page, "selectNoneLabel_LinkClicked");
+                    Handler(page, "mAddFolderLink_LinkClicked");
+                })
+                .When(() => source == null || Open<AddFolderRuleDlg>() != null, () =>
+                {
+                    AddFolderRuleDlg dlg = Open<AddFolderRuleDlg>();
+                    if (dlg == null)
+                        return;
+                    Field<TextBox>(dlg, "mFolderLocationTxtBox").Text = source;
+                    Field<CheckBox>(dlg, "mFilterCheckBox").Checked = true;
+                    Field<TextBox>(dlg, "mFileExtensionTextBox").Text = "*.txt";
+                    Field<Button>(dlg, "mOkBtn").PerformClick();
+                })
+                .When(() => Open<AddFolderRuleDlg>() == null && Page() is QuickPick3, Next)
+                .OnPage<Confirm>(page => Next());
+            Assert.True(Run(script, () => ConfigWizard.RunConfigWizard(rules, state, true, false, null)), string.Join("; ", (string[])script.Messages.ToArray(typeof(string))));
+            return state;
+        }
+
+        static BMUEngineController StartEngine(string root)
+        {
+            BMUEngineController engine = new BMUEngineController(Path.Combine(root, "BackMeUp.xml"));
+            engine.ChangeManager = FSWatcherChangeManagerFactory.Instance.GetChangeManager();
+            engine.Start();
+            return engine;
+        }
+
         [Fact]
         public void CreateBackupPlanAndTheEngineBacksItUp()
         {
@@ -248,47 +299,90 @@ namespace Gartelix.Tests
             File.WriteAllText(Path.Combine(source, "aunt.txt"), "Dear aunt");
             File.WriteAllText(Path.Combine(source, "scan.bmp"), "not a letter");
 
-            Hashtable state = NewPlanState("Galvilix.FileCopy");
-            state["provider_instance_name"] = "Letters";
             ProcessingRules rules = new ProcessingRules();
-            Script script = new Script()
-                .OnPage<SelectProviderType2>(page =>
-                {
-                    object panel = Field<ProviderConfigPanelContainer>(page, "mProviderConfigPanelContainer").GetConfigPanel();
-                    SetField(panel, "mBackupDestination", dest);
-                    Field<RadioButton>(panel, "mAccessibleRadioButton").Checked = true;
-                    Next();
-                })
-                .OnPage<QuickPick3>(page =>
-                {
-                    Handler(page, "selectNoneLabel_LinkClicked");
-                    Handler(page, "mAddFolderLink_LinkClicked");
-                })
-                .OnDialog<AddFolderRuleDlg>(dlg =>
-                {
-                    Field<TextBox>(dlg, "mFolderLocationTxtBox").Text = source;
-                    Field<CheckBox>(dlg, "mFilterCheckBox").Checked = true;
-                    Field<TextBox>(dlg, "mFileExtensionTextBox").Text = "*.txt";
-                    Field<Button>(dlg, "mOkBtn").PerformClick();
-                })
-                .When(() => Open<AddFolderRuleDlg>() == null && Page() is QuickPick3, Next)
-                .OnPage<Confirm>(page => Next());
-
-            Assert.True(Run(script, () => ConfigWizard.RunConfigWizard(rules, state, true, false, null)), string.Join("; ", (string[])script.Messages.ToArray(typeof(string))));
+            Hashtable state = NewPlan(rules, "Galvilix.FileCopy", dest, source, "Letters", null);
             Settings made = (Settings)state["provider_instance_settings"];
             Assert.Equal(dest, made.GetSettingStr("ProviderSettings", "dest", string.Empty));
+            Assert.Equal("Letters", made.GetSettingStr("ProviderSettings", "usermachine", string.Empty));
 
-            Guid id = SavePlan(state, rules);
-            using (BMUEngineController engine = new BMUEngineController(Path.Combine(root, "BackMeUp.xml")))
+            using (BMUEngineController engine = StartEngine(root))
             {
-                engine.ChangeManager = FSWatcherChangeManagerFactory.Instance.GetChangeManager();
-                engine.Start();
-                IProviderInstanceHUD hud = engine.GetProviderInstanceHUD(id);
-                engine.VerifyMessageSink(id, true);
-                Assert.True(WaitFor(() => hud.GetBackedUpCount() == 1));
-                IBackupProvider provider = (IBackupProvider)hud.GetProvider();
+                Guid id = SavePlan(state, rules);
+                engine.ProviderInstanceChanged(id, true);
+                Assert.True(WaitFor(() => engine.GetProviderInstanceHUD(id) != null && engine.GetProviderInstanceHUD(id).GetBackedUpCount() == 1));
+                IBackupProvider provider = (IBackupProvider)engine.GetProviderInstanceHUD(id).GetProvider();
                 Assert.Single(provider.EnumerateInstances(Path.Combine(source, "aunt.txt"), false));
                 engine.Stop();
+            }
+        }
+
+        [Fact]
+        public void ReattachADetachedPlanFromItsDestination()
+        {
+            string root = NewUser();
+            string source = Path.Combine(root, "letters");
+            string dest = Path.Combine(root, "drive");
+            Directory.CreateDirectory(source);
+            Directory.CreateDirectory(dest);
+            ProcessingRules rules = new ProcessingRules();
+            Hashtable made = NewPlan(rules, "Galvilix.HardDisk", dest, source, "Letters", null);
+            using (BMUEngineController engine = StartEngine(root))
+            {
+                Guid id = SavePlan(made, rules);
+                // The engine keeps the plan's rules with its backups.
+                engine.ProviderInstanceChanged(id, false);
+                Assert.True(WaitFor(() => File.Exists(Path.Combine(dest, "Gartelix", "Letters", "EvriMex.ProcessingRules.mda"))));
+                engine.Stop();
+            }
+
+            // On another computer (new application data) the same drive offers the plan again,
+            // and its rules come back with it.
+            NewUser();
+            ProcessingRules reattached = new ProcessingRules();
+            Hashtable state = NewPlan(reattached, "Galvilix.HardDisk", dest, null, "New plan", dlg =>
+            {
+                ListBox jobs = Field<ListBox>(dlg, "mJobsListBox");
+                Assert.Equal("Letters", jobs.Items[1]);
+                jobs.SelectedIndex = 1;
+                Field<Button>(dlg, "mOKButton").PerformClick();
+            });
+            Assert.Equal("Letters", ((Settings)state["provider_instance_settings"]).GetSettingStr("ProviderSettings", "usermachine", string.Empty));
+            Assert.Contains(PathSpec(reattached), p => p == source);
+        }
+
+        static string[] PathSpec(ProcessingRules rules)
+        {
+            ArrayList paths = new ArrayList();
+            foreach (PathSpec spec in ProcessingRulesHelper.PathsForRules(rules, true))
+                paths.Add(spec.Path);
+            return (string[])paths.ToArray(typeof(string));
+        }
+
+        [Fact]
+        public void ChangeWhatAPlanBacksUpOnTheQuickPickPage()
+        {
+            NewUser();
+            ProcessingRules rules = new ProcessingRules();
+            rules.ReadXml(ConfigManager.Instance.PathToConfig(@"config\DefaultRules.xml"));
+            Guid id = Guid.NewGuid();
+            ProcessingRulesHelper.ReplaceProviderID(rules, Guid.Empty.ToString(), id.ToString());
+            Hashtable state = new Hashtable();
+            state["task"] = RuleTask.RunQuickPick3;
+            state["provider_instance_id"] = id.ToString();
+            state["provider_name"] = "Galvilix.FileCopy";
+            state["AutoShareTask"] = AutoShareTask.DataPersonal;
+            Script script = new Script().OnPage<QuickPick3>(page =>
+            {
+                QuickPickListView list = Field<QuickPickListView>(page, "mQuickPickListView");
+                foreach (QuickPickListViewItem item in list.Items)
+                    item.Checked = item.Text == "Desktop";
+                Next();
+            });
+            Assert.True(Run(script, () => ConfigWizard.RunConfigWizard(rules, state, false, false, null)));
+            foreach (ProcessingRules.ProcessingRuleRow row in rules.ProcessingRule)
+            {
+                if (row.Action == "Include" && !row.Hidden)
+                    Assert.Equal(row.Description == "Desktop", row.Enabled);
             }
         }
     }

@@ -942,7 +942,9 @@ namespace Galvilix.BMU.Configuration
 
             // On a settings failure the progress is ended and bNotValidated keeps its current
             // value.
-            if (mProviderConfigPanelContainer.ValidateSettings(nextInstanceID, String.Empty, ruleConfig) == false)
+            // The plan's name, when the wizard was given one, is the job name the provider
+            // checks against the backups already at the destination.
+            if (mProviderConfigPanelContainer.ValidateSettings(nextInstanceID, (ruleConfig["provider_instance_name"] as string) ?? String.Empty, ruleConfig) == false)
             {
                 if ((object)progressCallback != null)
                 {

@@ -401,6 +401,10 @@ namespace Galvilix.Utility
                 {
                     if ( CancelRequested )
                         break;
+                    // A linked folder (a junction, a symbolic link such as /proc/self/root) is
+                    // the folder it points to: following it counts files twice or walks in a circle.
+                    if ( ( File.GetAttributes( d ) & FileAttributes.ReparsePoint ) != 0 )
+                        continue;
                     // GetDirectories returns full paths, and Path.Combine returns the second
                     // argument when it is rooted, so d is passed through unchanged.
                     DoTally( Path.Combine( path, d ), runningTally );
@@ -499,6 +503,8 @@ namespace Galvilix.Utility
                 {
                     if ( CancelRequested )
                         break;
+                    if ( ( File.GetAttributes( d ) & FileAttributes.ReparsePoint ) != 0 )
+                        continue;
                     // This passes mCountall, which is the same value the top-level call passes in
                     // as countall.
                     DoTally( Path.Combine( path, d ), tallyCollection, mCountall );
