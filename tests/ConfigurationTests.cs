@@ -11,6 +11,7 @@ using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.UI;
 using Galvilix.Utility;
+using Microsoft.Win32;
 using Microsoft.Windows.Forms.Navigation;
 using Xunit;
 using Settings = XMLSettings.Settings;
@@ -23,6 +24,12 @@ namespace Gartelix.Tests
     /// driven through its pages and dialogs by a script of steps, each run once the screen it
     /// needs is open. Needs a display (xvfb-run) and MONO_IOMAP=all.
     /// </summary>
+    [CollectionDefinition("Configuration", DisableParallelization = true)]
+    public class ConfigurationCollection
+    {
+    }
+
+    [Collection("Configuration")]
     public class ConfigurationTests
     {
         /// <summary>
@@ -47,7 +54,6 @@ namespace Gartelix.Tests
                         if (form.GetType().FullName.StartsWith("System.Windows.Forms.MessageBox") && form.Visible)
                         {
                             Messages.Add(Label(form));
-                            Console.WriteLine("DEBUG message " + Label(form));
                             form.BeginInvoke(new MethodInvoker(delegate { form.DialogResult = DialogResult.OK; }));
                             return;
                         }
@@ -57,7 +63,6 @@ namespace Gartelix.Tests
                         object[] step = (object[])mSteps[mNext];
                         if (((Func<bool>)step[0])())
                         {
-                            Console.WriteLine("DEBUG step " + mNext + " page " + Page());
                             mNext++;
                             // On the thread of the form shown last (a dialog of a worker thread
                             // runs on that thread).
@@ -175,7 +180,6 @@ namespace Gartelix.Tests
             guard.Tick += delegate
             {
                 guard.Stop();
-                foreach (Form f in Application.OpenForms) Console.WriteLine("DEBUG open " + f.GetType().Name + " '" + f.Text + "' " + f.Visible + " page " + Page());
                 for (int i = Application.OpenForms.Count - 1; i >= 0; i--)
                     Application.OpenForms[i].Close();
             };
@@ -192,7 +196,6 @@ namespace Gartelix.Tests
         /// </summary>
         static string NewUser()
         {
-            if (Environment.GetEnvironmentVariable("GTX_DEBUG") != null && System.Diagnostics.Trace.Listeners.Count < 3) { System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener()); DBG.Level = System.Diagnostics.TraceLevel.Verbose; }
             string root = Tools.NewTempDir();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
             Directory.CreateDirectory(ConfigManager.Instance.AppDataPath(string.Empty));
@@ -384,6 +387,84 @@ namespace Gartelix.Tests
                 if (row.Action == "Include" && !row.Hidden)
                     Assert.Equal(row.Description == "Desktop", row.Enabled);
             }
+        }
+
+        /// <summary>
+        /// A user of the online service signs up and signs in through the form AutoShareEnticePage
+        /// opens (RegisterUser), against the service's stand-in; a wrong password gets the
+        /// service's answer in the sign-in failure form.
+        /// </summary>
+        [Fact]
+        public void RegisterAUserAndSignIn()
+        {
+            NewUser();
+            // The sign-in is kept in the registry: the user's values come back afterwards (a key
+            // is opened afresh each time, as Mono's registry handles go stale).
+            const string path = @"Software\Gartelix\AutoBackup\CurrentVersion";
+            Hashtable saved = new Hashtable();
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(path))
+                foreach (string name in key.GetValueNames())
+                    saved[name] = key.GetValue(name);
+            try
+            {
+                RegisterAndSignIn();
+            }
+            finally
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(path))
+                {
+                    foreach (string name in key.GetValueNames())
+                        if (!saved.ContainsKey(name))
+                            key.DeleteValue(name, false);
+                    foreach (DictionaryEntry value in saved)
+                        key.SetValue((string)value.Key, value.Value);
+                }
+            }
+        }
+
+        static void RegisterAndSignIn()
+        {
+            ConfigManager config = ConfigManager.Instance;
+            config.AccessToken = config.AccessTokenSecret = config.ConsumerKey = config.ConsumerSecret = null;
+            string email = "ann" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.org";
+
+            Script signUp = new Script().OnDialog<RegisterUser>(dlg =>
+            {
+                Field<TextBox>(dlg, "mUserNameTextBox").Text = email;
+                Field<TextBox>(dlg, "mPasswordTextBox").Text = "secret1";
+                Field<TextBox>(dlg, "mVerifyPasswordTextBox").Text = "secret1";
+                Field<TextBox>(dlg, "mFirstNameTextBox").Text = "Ann";
+                Field<TextBox>(dlg, "mLastNameTextBox").Text = "Tester";
+                Field<Button>(dlg, "mSubmitButton").PerformClick();
+            });
+            Assert.True(Run(signUp, () => new RegisterUser().ShowDialog() == DialogResult.OK), string.Join("; ", (string[])signUp.Messages.ToArray(typeof(string))));
+            Assert.Equal(email, config.UserName);
+            Assert.False(string.IsNullOrEmpty(config.AccessToken));
+
+            string failure = null;
+            config.AccessToken = config.AccessTokenSecret = null;
+            Script wrong = new Script()
+                .OnDialog<RegisterUser>(dlg => SignIn(dlg, email, "wrong1"))
+                .OnDialog<LoginFailedForm>(dlg =>
+                {
+                    failure = Field<Label>(dlg, "mMessageLabel").Text;
+                    dlg.DialogResult = DialogResult.Cancel;
+                })
+                .When(() => failure != null, () => Open<RegisterUser>().Close());
+            Assert.False(Run(wrong, () => new RegisterUser().ShowDialog() == DialogResult.OK));
+            Assert.StartsWith("Incorrect user name or password", failure);
+
+            Script signIn = new Script().OnDialog<RegisterUser>(dlg => SignIn(dlg, email, "secret1"));
+            Assert.True(Run(signIn, () => new RegisterUser().ShowDialog() == DialogResult.OK));
+            Assert.Equal(email, config.ClientEmail);
+            Assert.Equal("Ann", config.FirstName);
+        }
+
+        static void SignIn(RegisterUser dlg, string email, string password)
+        {
+            Field<TextBox>(dlg, "mExEmailTextBox").Text = email;
+            Field<TextBox>(dlg, "mExPasswordTextBox").Text = password;
+            Field<Button>(dlg, "mExistingButton").PerformClick();
         }
     }
 }

@@ -77,7 +77,7 @@ namespace Galvilix.BMU.Configuration
         {
             // An empty access token means the user is unregistered, so they must register before
             // moving on.
-            if (!(Galvilix.Utility.ConfigManager.Instance.AccessToken != string.Empty))
+            if (string.IsNullOrEmpty(Galvilix.Utility.ConfigManager.Instance.AccessToken))
             {
                 RegisterUser registerUser = new RegisterUser();
                 DialogResult result = registerUser.ShowDialog(this);

@@ -13,8 +13,8 @@ namespace Galvilix.BMU.Configuration
     public partial class RegisterUser : Form
     {
         /// <summary>
-        /// Raised on the UI thread after a sign-in or sign-up succeeds. The form sets
-        /// DialogResult.OK and closes only when at least one handler is attached.
+        /// Raised on the UI thread after a sign-in or sign-up succeeds; the form then sets
+        /// DialogResult.OK and closes.
         /// </summary>
         public event EventHandler LoginOrSignUpOK;
 
@@ -857,13 +857,14 @@ namespace Galvilix.BMU.Configuration
                         // Saved only after a successful sign-in, so a failed attempt leaves the
                         // earlier setting unchanged.
                         ConfigManager.Instance.KeepUserLoggedIn = chkKeepLoggedIn.Checked;
-                        if (LoginOrSignUpOK != null)
+                        // The dialog closes with OK whether or not its opener listens.
                         {
                             EnableControls();
                             this.Invoke(
                                 (MethodInvoker)delegate()
                                 {
-                                    LoginOrSignUpOK(this, EventArgs.Empty);
+                                    if (LoginOrSignUpOK != null)
+                                        LoginOrSignUpOK(this, EventArgs.Empty);
                                     this.DialogResult = DialogResult.OK;
                                     this.Close();
                                 }
@@ -969,13 +970,14 @@ namespace Galvilix.BMU.Configuration
                     ConfigManager.Instance.FirstName = mFirstNameTextBox.Text;
                     ConfigManager.Instance.LastName = mLastNameTextBox.Text;
                     ConfigManager.Instance.KeepUserLoggedIn = chkKeepLoggedIn.Checked;
-                    if (LoginOrSignUpOK != null)
+                    // The dialog closes with OK whether or not its opener listens.
                     {
                         EnableControls();
                         this.Invoke(
                             (MethodInvoker)delegate()
                             {
-                                LoginOrSignUpOK(this, EventArgs.Empty);
+                                if (LoginOrSignUpOK != null)
+                                    LoginOrSignUpOK(this, EventArgs.Empty);
                                 this.DialogResult = DialogResult.OK;
                                 this.Close();
                             }

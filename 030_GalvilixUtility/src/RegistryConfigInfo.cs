@@ -375,10 +375,13 @@ namespace Galvilix.Utility
         {
             try
             {
-                // A missing value returns defaultValue. If mCurrentUser is null, the
-                // NullReferenceException is caught and defaultValue is returned as well.
-                object value = mCurrentUser.GetValue(key, defaultValue);
-                return value;
+                // A missing value returns defaultValue. The key is opened afresh, as SetValue
+                // opens it: Mono's registry does not show a value written through one handle to
+                // another handle opened earlier.
+                using (RegistryKey currentUser = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(mRegistryBase))
+                {
+                    return currentUser.GetValue(key, defaultValue);
+                }
             }
             catch (Exception exp)
             {

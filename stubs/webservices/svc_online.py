@@ -243,8 +243,8 @@ def create_user(request):
     if signature_ok(request, state, None) is None:
         return not_signed()
     name, email = request.arg('user_name', ''), request.arg('email', '')
-    if not re.fullmatch(r'[A-Za-z0-9_.-]{4,255}', name):
-        return fail(217, ''.join(sorted(set(re.sub(r'[A-Za-z0-9_.-]', '', name)))) or 'too short')
+    if not re.fullmatch(r'[A-Za-z0-9_.@-]{4,255}', name):
+        return fail(217, ''.join(sorted(set(re.sub(r'[A-Za-z0-9_.@-]', '', name)))) or 'too short')
     if name in state['users']:
         return fail(204, 'User name not available', suggested_name=name + str(len(state['users'])))
     if any(u['email'].lower() == email.lower() for u in state['users'].values()):
