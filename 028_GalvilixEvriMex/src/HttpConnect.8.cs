@@ -23,6 +23,16 @@ namespace Galvilix.EvriMex
         public const int MAX_RETRIES = 3;
 
         /// <summary>
+        /// HttpUtility's encoders would otherwise start System.Web's HttpRuntime, which under Mono
+        /// puts the web configuration in place of the program's: in an application domain of its
+        /// own (the service under mono-service) the appSettings are gone from then on.
+        /// </summary>
+        static HttpConnect()
+        {
+            System.Web.Util.HttpEncoder.Current = System.Web.Util.HttpEncoder.Default;
+        }
+
+        /// <summary>
         /// Talks to the service named by the AutoShare settings.
         /// </summary>
         public HttpConnect() : this(AutoShareSettingsManager.Instance.ServerUrl)

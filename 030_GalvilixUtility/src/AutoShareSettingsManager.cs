@@ -60,6 +60,7 @@ namespace Galvilix.Utility
 		evrimex_download,
 		DataPersonal,
 		FILE,
+		// the task of a plan's settings while the configuration edits a subscription plan
 		Subscription,
 		// what the configuration wizard is opened for: publish or join a Sharing Circle, a sync plan
 		Publisher,

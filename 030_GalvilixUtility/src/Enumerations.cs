@@ -18,8 +18,9 @@ namespace Galvilix.Utility
 				MD_UNKNOWNDRIVE = Default, Unknown = Default, DRIVE_UNKNOWN = Default,
 				Fixed = HardDisk, FIXED = HardDisk, Local = HardDisk,
 				Removable = USB, REMOVABLE = USB,
-				NETWORK = Network, Remote = Network, RemoteNetDrive = Network,
-				MD_FTPDRIVE = FTP
+				NETWORK = Network, Remote = Network,
+				// FTPFileStoreSync's name for the FTP side
+				MD_FTPDRIVE = FTP, RemoteNetDrive = FTP
 		}
 
 		public enum ShareType
