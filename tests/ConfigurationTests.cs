@@ -106,6 +106,10 @@ namespace Gartelix.Tests
 
             private static string Label(Control form)
             {
+                // Mono's message box paints its text itself.
+                FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                if (text != null)
+                    return (string)text.GetValue(form);
                 foreach (Control c in form.Controls)
                     if (c is Label && c.Text.Length > 0)
                         return c.Text;
@@ -387,6 +391,61 @@ namespace Gartelix.Tests
                 if (row.Action == "Include" && !row.Hidden)
                     Assert.Equal(row.Description == "Desktop", row.Enabled);
             }
+        }
+
+        /// <summary>
+        /// The quick pick page checks what is added to a plan and gives the code's messages: a
+        /// file type without its type, dot or description, a folder rule without a folder or with
+        /// a missing one. The plan is then given up.
+        /// </summary>
+        [Fact]
+        public void TheQuickPickPageChecksWhatIsAdded()
+        {
+            string root = NewUser();
+            string dest = Path.Combine(root, "backup");
+            Directory.CreateDirectory(dest);
+            string missing = Path.Combine(root, "missing");
+            Hashtable state = NewPlanState("Galvilix.FileCopy");
+            state["provider_instance_name"] = "Letters";
+            Script script = new Script();
+            Func<int, bool> answered = n => script.Messages.Count == n;
+            script.OnPage<SelectProviderType2>(page =>
+                {
+                    object panel = Field<ProviderConfigPanelContainer>(page, "mProviderConfigPanelContainer").GetConfigPanel();
+                    SetField(panel, "mBackupDestination", dest);
+                    Field<RadioButton>(panel, "mAccessibleRadioButton").Checked = true;
+                    Next();
+                })
+                .OnPage<QuickPick3>(page => Handler(page, "mAddApplicationLink_LinkClicked"))
+                .OnDialog<CustomQuickPick>(dlg => Field<Button>(dlg, "mOKButton").PerformClick())
+                .When(() => answered(1), () =>
+                {
+                    Field<TextBox>(Open<CustomQuickPick>(), "mFileExtensionTextBox").Text = "doc";
+                    Field<Button>(Open<CustomQuickPick>(), "mOKButton").PerformClick();
+                })
+                .When(() => answered(2), () =>
+                {
+                    Field<TextBox>(Open<CustomQuickPick>(), "mFileExtensionTextBox").Text = ".doc";
+                    Field<Button>(Open<CustomQuickPick>(), "mOKButton").PerformClick();
+                })
+                .When(() => answered(3), () => Field<Button>(Open<CustomQuickPick>(), "mCancelButton").PerformClick())
+                .When(() => Open<CustomQuickPick>() == null, () => Handler(Page(), "mAddFolderLink_LinkClicked"))
+                .OnDialog<AddFolderRuleDlg>(dlg => Field<Button>(dlg, "mOkBtn").PerformClick())
+                .When(() => answered(4), () =>
+                {
+                    Field<TextBox>(Open<AddFolderRuleDlg>(), "mFolderLocationTxtBox").Text = missing;
+                    Field<Button>(Open<AddFolderRuleDlg>(), "mOkBtn").PerformClick();
+                })
+                .When(() => answered(5), () => Field<Button>(Open<AddFolderRuleDlg>(), "mCancelBtn").PerformClick())
+                .When(() => Open<AddFolderRuleDlg>() == null, () => Wizard().mButton1.PerformClick())
+                .OnPage<SelectProviderType2>(page => Wizard().mButton1.PerformClick());
+            Assert.False(Run(script, () => ConfigWizard.RunConfigWizard(new ProcessingRules(), state, true, false, null)));
+            Assert.Equal(new string[] {
+                "Please enter a file type.",
+                "A file type must begin with a period, as in .doc.",
+                "Please enter a description for these files.",
+                "Please choose a folder.",
+                "The folder " + missing + " does not exist." }, script.Messages.ToArray(typeof(string)));
         }
 
         /// <summary>
