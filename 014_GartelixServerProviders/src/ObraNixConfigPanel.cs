@@ -17,7 +17,7 @@ using Galvilix.EvriMex.DataAccess;
 using Microsoft.Samples.DPAPI;
 
 namespace Gartelix.Server.Providers {
-    public partial class ObraNixConfigPanel : System.Windows.Forms.UserControl, Galvilix.EvriMex.Providers.IProviderConfigPanel {
+    public partial class ObraNixConfigPanel : ProviderConfigPanelForms, Galvilix.EvriMex.Providers.IProviderConfigPanel {
         ResourceManager resources = new ResourceManager("Gartelix.Server.Providers.FormStrings", System.Reflection.Assembly.GetExecutingAssembly());
         /// <summary>
         /// The culture name is read from the application's config file once, when the control is
@@ -203,7 +203,7 @@ namespace Gartelix.Server.Providers {
         /// With earlier settings, the fields are filled from them. Without them, the given drive
         /// letter starts as the local folder and focus goes to the user name.
         /// </summary>
-        public void Initialize(Galvilix.EvriMex.Providers.RuleTask task, XMLSettings.Settings settings, string driveLetter) {
+        public override void Initialize(Galvilix.EvriMex.Providers.RuleTask task, XMLSettings.Settings settings, string driveLetter) {
             if (IsDisposed) {
                 throw new ObjectDisposedException("Object Disposed");
             }
@@ -374,7 +374,7 @@ namespace Gartelix.Server.Providers {
             return settings;
         }
 
-        public bool CommitConfiguration(XMLSettings.Settings settings, Galvilix.EvriMex.Providers.RuleTask task) {
+        public override bool CommitConfiguration(XMLSettings.Settings settings, Galvilix.EvriMex.Providers.RuleTask task) {
             if (IsDisposed) {
                 throw new ObjectDisposedException("Object Disposed");
             }
@@ -411,7 +411,7 @@ namespace Gartelix.Server.Providers {
                 return false;
             }
             catch (Galvilix.Utility.ConfigurationException configException) {
-                if (configException.InnerException is Galvilix.Utility.OwnershipException) {
+                if (configException.InnerException is Galvilix.EvriMex.OwnershipException) {
                     MessageBox.Show(this, string.Format(resources.GetString("OwnershipException.Text", ci), mProductName), resources.GetString("OwnershipExceptionWindowTitle.Text", ci), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 bRetVal = false;
@@ -751,6 +751,5 @@ namespace Gartelix.Server.Providers {
         private void mMyBrowseButtonItem_Click(object sender, EventArgs e) {
             ShowLeftBrowse();
         }
-
     }
 }

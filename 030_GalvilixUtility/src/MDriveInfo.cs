@@ -188,6 +188,8 @@ namespace Galvilix.Utility
             GartelixCloud = 7, Other = 8, SDCard = 9,
             // The names the configuration pages use (020 SelectShareFiles, SelectFolderShareDlg).
             FIXED = DRIVE_FIXED, LocalDisk = DRIVE_FIXED, NETWORK = DRIVE_REMOTE,
+            // the sync panels' names
+            CD = DRIVE_CDROM, CDROM = DRIVE_CDROM,
 
         }
         /// <summary>

@@ -375,9 +375,9 @@ namespace Galvilix.Utility
         {
             try
             {
-                // A missing value returns defaultValue. The key is opened afresh, as SetValue
-                // opens it: Mono's registry does not show a value written through one handle to
-                // another handle opened earlier.
+                // A missing value returns defaultValue. The key is opened for each read, as
+                // SetValue opens it for each write: a handle kept open does not see later writes
+                // (Mono's registry), and a missing key gives defaultValue through the catch below.
                 using (RegistryKey currentUser = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(mRegistryBase))
                 {
                     return currentUser.GetValue(key, defaultValue);

@@ -27,6 +27,12 @@ namespace Galvilix.EvriMex.Providers
 		SelectRulesSelectOnly, modify,
 		ConfigureProvider = NEWPROVIDER,
 		Backup = NEWPROVIDER,
-		RunQuickPick3 = CHANGEWHAT
+		RunQuickPick3 = CHANGEWHAT,
+		// the online panel's names: reattach a stored plan (it asks for one), reattach to restore,
+		// change the settings; and the tasks of another wizard, which nothing here sets
+		kCreate = REATTACH, kSwitch = REATTACH, kRestore = REATTACH_AND_RESTORE, kExpert = CHANGESETTINGS,
+		kApplyName = 100, kUnassign = 101,
+		// the internet-disk panel's: change only the local folder
+		Sync = CHANGEWHAT
 	}
 }
