@@ -203,6 +203,8 @@ namespace Gartelix.Tests
             string root = Tools.NewTempDir();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
             Directory.CreateDirectory(ConfigManager.Instance.AppDataPath(string.Empty));
+            // The plans' folder, as the install leaves it (the engine lists it on start).
+            Directory.CreateDirectory(ConfigManager.Instance.InstanceDir);
             ProcessingRulesManager.PathToRules = Path.Combine(root, "BackupRules.xml");
             ProcessingRulesManager.Instance.LoadRules();
             return root;
@@ -390,6 +392,72 @@ namespace Gartelix.Tests
             {
                 if (row.Action == "Include" && !row.Hidden)
                     Assert.Equal(row.Description == "Desktop", row.Enabled);
+            }
+        }
+
+        /// <summary>
+        /// A sync plan made from a folder picked in Explorer (RunSyncConfigWizardWithPath): the
+        /// folder is the plan's left folder; no right folder, or one inside the left folder, gives
+        /// the panel's message; with a folder of its own the plan is committed, and the engine
+        /// copies the left folder's file across.
+        /// </summary>
+        [Fact]
+        public void CreateASyncPlanFromAPath()
+        {
+            string root = NewUser();
+            string left = Path.Combine(root, "docs");
+            string inside = Path.Combine(left, "inner");
+            string right = Path.Combine(root, "copy");
+            Directory.CreateDirectory(inside);
+            Directory.CreateDirectory(right);
+            File.WriteAllText(Path.Combine(left, "plan.txt"), "sync me");
+            Hashtable state = new Hashtable();
+            state["task"] = RuleTask.Backup;
+            state["provider_name"] = "Gartelix.FileCopySync";
+            state["AutoShareTask"] = AutoShareTask.Sync;
+            string picked = null;
+            Script script = new Script();
+            Func<Control> panel = () => (Control)Field<ProviderConfigPanelContainer>(Page(), "mProviderConfigPanelContainer").GetConfigPanel();
+            // The folder sync panel answers the page's question for the plan's name with a
+            // message of its own ("GetJobName: To be implemented") on each Next.
+            Func<string[]> said = () => Array.FindAll((string[])script.Messages.ToArray(typeof(string)), m => !m.StartsWith("GetJobName"));
+            script.OnPage<SelectProviderType2>(page =>
+                {
+                    picked = panel().Controls["mLeftFolderTextBox"].Text;
+                    Next();
+                })
+                .When(() => said().Length == 1, () =>
+                {
+                    panel().Controls["mRightFolderTextBox"].Text = inside;
+                    Next();
+                })
+                .When(() => said().Length == 2, () =>
+                {
+                    panel().Controls["mRightFolderTextBox"].Text = right;
+                    Next();
+                });
+            ProcessingRules rules = new ProcessingRules();
+            Assert.True(Run(script, () => ConfigWizard.RunSyncConfigWizardWithPath(rules, state, left, false, null)), string.Join("; ", (string[])script.Messages.ToArray(typeof(string))));
+            Assert.Equal(left, picked);
+            Assert.Equal(new string[] {
+                "Please choose both folders.",
+                "The folder " + inside + " is inside the folder " + left + ".\r\nPlease choose two separate folders." }, said());
+            Assert.Contains(PathSpec(rules), p => p == right);
+
+            using (BMUEngineController engine = StartEngine(root))
+            {
+                Guid id = SavePlan(state, rules);
+                try
+                {
+                    engine.ProviderInstanceChanged(id, true);
+                    Assert.True(WaitFor(() => File.Exists(Path.Combine(right, "plan.txt"))));
+                    engine.Stop();
+                }
+                finally
+                {
+                    // The plan's marker at the root of the left folder's volume.
+                    File.Delete(Path.Combine(Path.Combine(Path.Combine(Path.GetPathRoot(left), "_Gartelix"), "AutoSync"), id.ToString().ToUpper() + ".jim"));
+                }
             }
         }
 

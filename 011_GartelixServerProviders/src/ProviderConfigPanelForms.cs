@@ -16,7 +16,8 @@ namespace Gartelix.Server.Providers
 		public abstract bool CommitConfiguration(Settings settings, RuleTask task);
 
 		public void Initialize(Settings settings, bool creating, string driveLetter) { Initialize(creating ? RuleTask.NEWPROVIDER : RuleTask.CHANGESETTINGS, settings, driveLetter); }
-		public void Initialize(Settings settings, bool creating, Hashtable ruleConfig) { Initialize(ruleConfig["task"] is RuleTask ? (RuleTask)ruleConfig["task"] : RuleTask.CHANGESETTINGS, settings, string.Empty); }
+		// The folder the user picked in Explorer for a new sync plan (ConfigWizard.RunSyncConfigWizardWithPath) is the left folder.
+		public void Initialize(Settings settings, bool creating, Hashtable ruleConfig) { Initialize(ruleConfig["task"] is RuleTask ? (RuleTask)ruleConfig["task"] : RuleTask.CHANGESETTINGS, settings, ruleConfig["UserSelectedPath"] as string ?? string.Empty); }
 		public bool CommitConfiguration(Settings settings, RuleTask task, bool bCopyOneClick) { return CommitConfiguration(settings, task); }
 		public bool CommitConfiguration(Hashtable config) { return CommitConfiguration((Settings)config["provider_instance_settings"], (RuleTask)config["task"]); }
 		public string GetTask() { return string.Empty; }

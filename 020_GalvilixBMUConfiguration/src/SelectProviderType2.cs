@@ -811,6 +811,14 @@ namespace Galvilix.BMU.Configuration
                         }
                     }
                 }
+                else if (destinationType == DestinationType.Sync)
+                {
+                    // A sync plan is set up on this page alone: its folders are checked, then
+                    // committed.
+                    bNotValidated = true;
+                    ValidatePlan();
+                    return !bNotValidated && mProviderConfigPanelContainer.CommitConfiguration(ruleConfig);
+                }
                 else if (!mIsLastPage)
                 {
                     // A drive being configured: its destination is checked, then the user picks
