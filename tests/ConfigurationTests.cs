@@ -462,6 +462,117 @@ namespace Gartelix.Tests
         }
 
         /// <summary>
+        /// The download filters of a share (FilteringOptionsDlg, as the monitor opens it for a
+        /// share the user receives) read the share's feed from the share site's stand-in and count
+        /// the photos that tags, star rating and age select, and the videos that tags and size
+        /// select (only items of their own type); the choices go into the plan's settings.
+        /// </summary>
+        [Fact]
+        public void DownloadFiltersSelectTheRightPhotosAndVideos()
+        {
+            NewUser();
+            string owner = "ann" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.org";
+            // The share site's address comes with the service's configuration.
+            using (HttpConnect connect = new HttpConnect())
+                Assert.True(connect.ConfigureServerUrls(connect.GetServerUrls()));
+            string[][] items = {
+                new[] { "a.jpg", "image/jpeg", "2097152", "family,beach", "5", "2" },
+                new[] { "b.jpg", "image/jpeg", "1048576", "work", "2", "1" },
+                new[] { "c.jpg", "image/jpeg", "3145728", "family", "3", "40" },
+                new[] { "d.mov", "video/quicktime", "9437184", "family", "5", "1" },
+                new[] { "e.png", "image/png", "1048576", "", "4", "10" },
+                new[] { "v2.avi", "video/x-msvideo", "31457280", "work", "2", "10" },
+                new[] { "v3.mp4", "video/mp4", "4194304", "family", "4", "3" } };
+            foreach (string[] item in items)
+            {
+                System.Collections.Specialized.NameValueCollection values = new System.Collections.Specialized.NameValueCollection();
+                values["owner"] = owner;
+                values["share"] = "Holiday";
+                values["name"] = item[0];
+                values["type"] = item[1];
+                values["length"] = item[2];
+                values["tags"] = item[3];
+                values["ratings"] = item[4];
+                values["uploaddate"] = DateTime.Now.AddDays(-int.Parse(item[5])).ToString("s");
+                new System.Net.WebClient().UploadValues(ConfigManager.Instance.Gallery_Base_Url + "/item", values);
+            }
+            ShareSummary share = new ShareSummary();
+            share.user_name = owner;
+            share.share_name = "Holiday";
+            share.is_public = "1";
+            share.image_count = "4";
+            share.image_size = "7340032";
+            share.video_count = "1";
+            share.video_size = "9437184";
+
+            ArrayList counts = new ArrayList();
+            Func<DownladPhotoFilterDlg> photos = Open<DownladPhotoFilterDlg>;
+            Func<DownloadPhotoFilterControl> filter = () => Field<DownloadPhotoFilterControl>(photos(), "downloadPhotoFilterControl");
+            Func<DownladVideoFilterDlg> videos = Open<DownladVideoFilterDlg>;
+            Func<DownloadVideoFilterControl> videoFilter = () => Field<DownloadVideoFilterControl>(videos(), "downloadVideoFilterControl");
+            FilteringOptionsDlg options = null;
+            Script script = new Script()
+                .OnDialog<FilteringOptionsDlg>(dlg => Handler(dlg, "linkLabel1_LinkClicked"))
+                // The feed is read and its tags listed.
+                .When(() => photos() != null && filter().GetTagListView().Items.Count == 3 && Field<Button>(photos(), "mSelectButton").Enabled, () =>
+                {
+                    counts.Add(photos().mSelectedPhotos);
+                    OnlyTag(filter().GetFilterByTag(), filter().GetTagListView(), "family");
+                    counts.Add(photos().mSelectedPhotos);
+                    StarRatingControl stars = filter().GetDownloadFilterByRatingControl().GetStarRatingControl();
+                    stars.SelectedStar = 4;
+                    Handler(filter().GetDownloadFilterByRatingControl(), "mStarRatingControl_Click");
+                    counts.Add(photos().mSelectedPhotos);
+                    filter().GetFilterByTag().Checked = false;
+                    counts.Add(photos().mSelectedPhotos);
+                    filter().GetDownloadFilterByRatingDayCountTextBox().Text = "7";
+                    filter().GetDownloadFilterByRatingDayCountCheckBox().Checked = true;
+                    counts.Add(photos().mSelectedPhotos);
+                    Field<Button>(photos(), "mSelectButton").PerformClick();
+                })
+                .When(() => photos() == null, () => Handler(Open<FilteringOptionsDlg>(), "linkLabel2_LinkClicked"))
+                .When(() => videos() != null && videoFilter().GetTagListView().Items.Count == 2 && Field<Button>(videos(), "mSelectButton").Enabled, () =>
+                {
+                    counts.Add(videos().mSelectedVideo);
+                    OnlyTag(videoFilter().GetFilterByTag(), videoFilter().GetTagListView(), "family");
+                    counts.Add(videos().mSelectedVideo);
+                    videoFilter().GetDownloadFilterByVideoSizeTextBox().Text = "5";
+                    videoFilter().GetDownloadFilterByVideoSizeCheckBox().Checked = true;
+                    counts.Add(videos().mSelectedVideo);
+                    videoFilter().GetFilterByTag().Checked = false;
+                    videoFilter().GetDownloadFilterByVideoSizeTextBox().Text = "10";
+                    counts.Add(videos().mSelectedVideo);
+                    Field<Button>(videos(), "mSelectButton").PerformClick();
+                })
+                .When(() => videos() == null, () =>
+                {
+                    options = Open<FilteringOptionsDlg>();
+                    options.mButton1.PerformClick();
+                });
+            Assert.True(Run(script, () => new FilteringOptionsDlg(share).ShowDialog() == DialogResult.OK));
+            // All four photos (not the video), the two of the family, the one of those with four
+            // stars or more, both such photos, the one of those from the last week.
+            // Then all three videos, the two of the family, the one of those of 5 MB or less, the
+            // two videos of 10 MB or less.
+            Assert.Equal(new object[] { 4L, 2L, 1L, 2L, 1L, 3L, 2L, 1L, 2L }, counts.ToArray());
+            Assert.Equal("True", options.mRuleConfig["PhotoStarRatingEnable"]);
+            Assert.Equal("4", options.mRuleConfig["PhotoStarRating"]);
+            Assert.Equal("True", options.mRuleConfig["PhotoAgeEnable"]);
+            Assert.Equal("7", options.mRuleConfig["PhotoAge"]);
+            Assert.Equal("False", options.mRuleConfig["PhotoTagsEnable"]);
+            Assert.Equal("True", options.mRuleConfig["VideoFileSizeEnable"]);
+            Assert.Equal("10", options.mRuleConfig["VideoFileSize"]);
+            Assert.Equal("False", options.mRuleConfig["VideoTagsEnable"]);
+        }
+
+        static void OnlyTag(CheckBox filter, ListView tags, string only)
+        {
+            filter.Checked = true;
+            foreach (ListViewItem tag in tags.Items)
+                tag.Checked = tag.Text == only;
+        }
+
+        /// <summary>
         /// The quick pick page checks what is added to a plan and gives the code's messages: a
         /// file type without its type, dot or description, a folder rule without a folder or with
         /// a missing one. The plan is then given up.
@@ -525,19 +636,25 @@ namespace Gartelix.Tests
         public void RegisterAUserAndSignIn()
         {
             NewUser();
-            // The sign-in is kept in the registry: the user's values come back afterwards (a key
-            // is opened afresh each time, as Mono's registry handles go stale).
+            // The sign-in is kept in the registry and in ConfigManager: the values from before come
+            // back afterwards (a key is opened afresh each time, as Mono's registry handles go stale).
             const string path = @"Software\Gartelix\AutoBackup\CurrentVersion";
             Hashtable saved = new Hashtable();
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(path))
                 foreach (string name in key.GetValueNames())
                     saved[name] = key.GetValue(name);
+            ConfigManager config = ConfigManager.Instance;
+            string[] tokens = { config.AccessToken, config.AccessTokenSecret, config.ConsumerKey, config.ConsumerSecret };
             try
             {
                 RegisterAndSignIn();
             }
             finally
             {
+                config.AccessToken = tokens[0];
+                config.AccessTokenSecret = tokens[1];
+                config.ConsumerKey = tokens[2];
+                config.ConsumerSecret = tokens[3];
                 using (RegistryKey key = Registry.CurrentUser.CreateSubKey(path))
                 {
                     foreach (string name in key.GetValueNames())

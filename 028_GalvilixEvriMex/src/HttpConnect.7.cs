@@ -715,8 +715,9 @@ namespace Galvilix.EvriMex
                     foreach (string token in tokens)
                     {
                         // An empty segment, such as the one produced by "a//b", stays empty, so
-                        // doubled slashes are kept.
-                        urlEncode += HttpUtility.UrlEncode(token);
+                        // doubled slashes are kept. The host after the scheme is kept as it is, so a
+                        // port (127.0.0.1:8750) keeps its colon.
+                        urlEncode += (index == 0 && urlEncode != null) ? token : HttpUtility.UrlEncode(token);
                         index++;
                         if (index < tokens.Length)
                         {

@@ -278,7 +278,8 @@ def get_conf(request):
     host = 'http://%s' % request.headers.get('Host')
     return ok(conf=[{'name': 'api_base_url', 'value': host + '/api'},
                     {'name': 'file_upload_url', 'value': WEBDAV_URL},
-                    {'name': 'web_domain', 'value': host}])
+                    {'name': 'web_domain', 'value': host},
+                    {'name': 'gallery_base_url', 'value': host + '/share'}])
 
 
 @route('*', API + '/account')

@@ -84,6 +84,11 @@ namespace Galvilix.EvriMex.Utility
 						long.TryParse(enclosure.GetAttribute("length"), out length);
 						item.Enclosure.Length = length;
 					}
+					// The share site's own elements: tags (comma separated), star rating, upload date, thumbnail.
+					item.Tags = Text(node, "tags", ns);
+					item.Ratings = Text(node, "ratings", ns);
+					item.UpdloadDate = Text(node, "uploaddate", ns);
+					item.PreThumb = Text(node, "prethumb", ns);
 					feed.Items.Add(item);
 				}
 			}
