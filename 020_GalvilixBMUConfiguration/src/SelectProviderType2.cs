@@ -13,6 +13,7 @@ using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.UI;
 using Galvilix.EvriMex.Utility;
 using Galvilix.Utility;
+using XMLSettings;
 using Galvilix.BMU;
 using Galvilix.BMU.Providers;
 using Galvilix.Interop;
@@ -111,6 +112,8 @@ namespace Galvilix.BMU.Configuration
         {
             // For example, 'D' becomes "D:\".
             mConfigureDriveLetter = driveLetter + ":\\";
+            // The drive's plan is set up on the pages that follow.
+            mIsLastPage = false;
         }
 
         /// <summary>
@@ -512,8 +515,16 @@ namespace Galvilix.BMU.Configuration
                     }
 
                     // Passing null here shows the "select a provider" prompt instead of a config
-                    // form.
-                    SetSelectedProviderButton(controller);
+                    // form. A provider chosen here counts as picked, as a click on it does (a lone
+                    // provider's button is hidden, so it cannot be clicked).
+                    if (controller != null)
+                    {
+                        ProviderSelectionButton_Click(controller, EventArgs.Empty);
+                    }
+                    else
+                    {
+                        SetSelectedProviderButton(controller);
+                    }
                 }
 
                 // With a single provider there is nothing to choose, so its button and the divider
@@ -800,6 +811,27 @@ namespace Galvilix.BMU.Configuration
                         }
                     }
                 }
+                else if (destinationType == DestinationType.Sync)
+                {
+                    // A sync plan is set up on this page alone: its folders are checked, then
+                    // committed.
+                    bNotValidated = true;
+                    ValidatePlan();
+                    return !bNotValidated && mProviderConfigPanelContainer.CommitConfiguration(ruleConfig);
+                }
+                else if (!mIsLastPage)
+                {
+                    // A drive being configured: its destination is checked, then the user picks
+                    // what to back up.
+                    progressWnd = new ProgressWindow(Branding.NameType.ProductName);
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(DoValidateProc), progressWnd);
+                    progressWnd.ShowDialog(this);
+                    if (bNotValidated)
+                    {
+                        return false;
+                    }
+                    Go(typeof(QuickPick3));
+                }
 
                 return true;
             }
@@ -918,7 +950,9 @@ namespace Galvilix.BMU.Configuration
 
             // On a settings failure the progress is ended and bNotValidated keeps its current
             // value.
-            if (mProviderConfigPanelContainer.ValidateSettings(nextInstanceID, String.Empty, ruleConfig) == false)
+            // The plan's name, when the wizard was given one, is the job name the provider
+            // checks against the backups already at the destination.
+            if (mProviderConfigPanelContainer.ValidateSettings(nextInstanceID, (ruleConfig["provider_instance_name"] as string) ?? String.Empty, ruleConfig) == false)
             {
                 if ((object)progressCallback != null)
                 {

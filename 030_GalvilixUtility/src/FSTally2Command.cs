@@ -178,6 +178,23 @@ namespace Galvilix.Utility
             tally.Blacklist = blacklist;
         }
 
+        /// <summary>
+        /// As the sync confirm page builds it (ConfirmSelectionsSync): without type checks.
+        /// </summary>
+        public FSTally2Command( System.ComponentModel.ISynchronizeInvoke isi,
+                                    FSTally2 tally,
+                                    String[] paths,
+                                    Boolean recursive,
+                                    String[] includePatterns,
+                                    String excludePattern,
+                                    PathSpec[] excludedPaths,
+                                    IBlacklist blacklist,
+                                    Boolean skipBackupChecks
+                                    )
+            : this( isi, tally, paths, recursive, includePatterns, excludePattern, excludedPaths, blacklist, skipBackupChecks, false )
+        {
+        }
+
         public FSTally2Command( System.ComponentModel.ISynchronizeInvoke isi,
                                     FSTally2 tally,
                                     String[] paths,
@@ -384,6 +401,10 @@ namespace Galvilix.Utility
                 {
                     if ( CancelRequested )
                         break;
+                    // A linked folder (a junction, a symbolic link such as /proc/self/root) is
+                    // the folder it points to: following it counts files twice or walks in a circle.
+                    if ( ( File.GetAttributes( d ) & FileAttributes.ReparsePoint ) != 0 )
+                        continue;
                     // GetDirectories returns full paths, and Path.Combine returns the second
                     // argument when it is rooted, so d is passed through unchanged.
                     DoTally( Path.Combine( path, d ), runningTally );
@@ -482,6 +503,8 @@ namespace Galvilix.Utility
                 {
                     if ( CancelRequested )
                         break;
+                    if ( ( File.GetAttributes( d ) & FileAttributes.ReparsePoint ) != 0 )
+                        continue;
                     // This passes mCountall, which is the same value the top-level call passes in
                     // as countall.
                     DoTally( Path.Combine( path, d ), tallyCollection, mCountall );
