@@ -271,10 +271,14 @@ namespace Gartelix.Tests
             Timer poll = new Timer();
             poll.Interval = 100;
             DateTime start = DateTime.Now;
+            // Forms already open (left by an earlier test) are not the one the code shows next.
+            ArrayList before = new ArrayList(Application.OpenForms);
             poll.Tick += delegate
             {
                 foreach (Form form in Application.OpenForms)
                 {
+                    if (before.Contains(form))
+                        continue;
                     if (form.Visible && (form is T || DateTime.Now - start > TimeSpan.FromSeconds(30)))
                     {
                         poll.Stop();
