@@ -48,7 +48,7 @@ namespace Gartelix.Server
 				throw new ConfigurationException("No entry for RegistryBase");
        
 			string path = Path.Combine(RegistryConfigInfo.Instance.UsersRegistryBase, name);
-			RegistryConfigInfo.Instance.DeleteValue(path);
+			RegistryConfigInfo.Instance.DeleteValue(path, "ServiceRunning");
 		}
 
 		/// <summary>
@@ -62,7 +62,8 @@ namespace Gartelix.Server
 			if (!RegistryConfigInfo.Instance.RegistryExists())
 				throw new ConfigurationException("No entry for RegistryBase");
        
-			int state = (int)RegistryConfigInfo.Instance.GetValue("ServiceRunning", 0);
+			string path = Path.Combine(RegistryConfigInfo.Instance.UsersRegistryBase, name);
+			int state = (int)RegistryConfigInfo.Instance.GetValue(path, "ServiceRunning", 0);
 			// Only a stored value of exactly 1 counts. A missing value reads as the default 0,
 			// which gives false.
 			return state == 1;

@@ -4,6 +4,7 @@ using Galvilix.EvriMex;
 using System.ServiceProcess;
 using System.IO;
 using System.Windows.Forms;
+using Gartelix.Server;
 
 namespace Galvilix.BMU
 {
@@ -14,12 +15,12 @@ namespace Galvilix.BMU
 	public class BMUServiceApp
 	{
 		#region Private Member Variables
-		private BMUService mBMUService = null;
+		private EvteVik mBMUService = null;
 		#endregion
 
 		/// <summary>
-		/// The rules path is set before BMUService is created, so it is already in place when the
-		/// service is built.
+		/// The rules path is set before the service is created, so it is already in place when the
+		/// service is built. EvteVik reads its name, Gartelix.Server.ServiceInternalName, itself.
 		/// </summary>
 		public BMUServiceApp()
 		{
@@ -33,7 +34,7 @@ namespace Galvilix.BMU
 			//to initialize the filters.
 			ProcessingRulesManager.PathToRules = ConfigManager.Instance.AppDataPath(@"BackupRules.xml");
 
-			mBMUService = new BMUService(System.Configuration.ConfigurationSettings.AppSettings.Get("Gartelix.Server.ServiceInternalName"));
+			mBMUService = new EvteVik();
 		}
 
 		private void Run()
