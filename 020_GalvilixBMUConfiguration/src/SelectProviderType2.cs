@@ -13,13 +13,13 @@ using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.UI;
 using Galvilix.EvriMex.Utility;
 using Galvilix.Utility;
+using XMLSettings;
 using Galvilix.BMU;
 using Galvilix.BMU.Providers;
 using Galvilix.Interop;
 using Microsoft.Samples.DPAPI;
 using Microsoft.Win32;
 using System.Security.Permissions;
-using Galvilix.EvriMex.UserSetup;
 using Galvilix.EvriMex.DataAccess;
 using Microsoft.Windows.Forms.Navigation;
 

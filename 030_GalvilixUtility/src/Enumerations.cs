@@ -25,7 +25,27 @@ namespace Galvilix.Utility
 		public enum ShareType
 		{
 				PRIVATE = 0,
-				PUBLIC = 1
+				PUBLIC = 1,
+				SHARING_CIRCLE = 2
+		}
+
+		/// <summary>
+		/// State of a member of a Sharing Circle.
+		/// </summary>
+		public enum Invitestates
+		{
+				INVITED = 0,
+				ACTIVE = 1
+		}
+
+		/// <summary>
+		/// Kind of a shared item in the download filters: the same numbers as the older filter's
+		/// video (6) and photo (7) types.
+		/// </summary>
+		public enum FilterType
+		{
+				VIDEO = 6,
+				JPG = 7
 		}
 
 		/// <summary>
@@ -70,6 +90,7 @@ namespace Galvilix.Utility
 				WM = 2,
 				OFFICE = 3,
 				IMAGE = 4,
+				Image = IMAGE,
 				UNAVAILABLE = 5,
 				GARTELIX_TAGGING = 6
 		}
@@ -82,6 +103,7 @@ namespace Galvilix.Utility
 		public enum CopyFileOptions
 		{
 				None = 0x0,
+				Overwrite = None,
 				FailIfDestinationExists = 0x1,
 				Restartable = 0x2,
 				AllowDecryptedDestination = 0x8,
@@ -98,5 +120,16 @@ namespace Galvilix.Utility
 				Cancel = 1,
 				Stop = 2,
 				Quiet = 3
+		}
+
+		/// <summary>
+		/// What the configuration wizard sets up: the "destinationType" of its state.
+		/// </summary>
+		public enum DestinationType
+		{
+				Backup,
+				PhotoShare,
+				Sync,
+				AutoShare
 		}
 }

@@ -184,7 +184,12 @@ namespace Galvilix.Utility
             Unknown = DRIVE_UNKNOWN, Removable = DRIVE_REMOVABLE, USB = DRIVE_REMOVABLE,
             Fixed = DRIVE_FIXED, Hard = DRIVE_FIXED, HardDiskDrive = DRIVE_FIXED,
             Network = DRIVE_REMOTE, CDRom = DRIVE_CDROM, GartelixCloud = 7, Other = 8, SDCard = 9,
-
+            NetworkDrive = DRIVE_REMOTE,
+            RemoteNetDrive = DRIVE_REMOTE,
+            // The names the configuration pages use (020 SelectShareFiles, SelectFolderShareDlg).
+            FIXED = DRIVE_FIXED,
+            LocalDisk = DRIVE_FIXED,
+            NETWORK = DRIVE_REMOTE,
         }
         /// <summary>
         /// Class Constructor.  Called with a device path, will call the internal methods

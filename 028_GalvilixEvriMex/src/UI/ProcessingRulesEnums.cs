@@ -9,7 +9,8 @@ namespace Galvilix.EvriMex.UI
 	{
 		AllRules,
 		DefaultRules,
-		UserAddedRules
+		UserAddedRules,
+		Yes = UserAddedRules
 	}
 
 	/// <summary>
@@ -18,7 +19,9 @@ namespace Galvilix.EvriMex.UI
 	public enum ProcessingRulesAction
 	{
 		Include,
-		Exclude
+		Exclude,
+		// the one-click backup rule: everything on the drive that changed
+		Delta
 	}
 
 	/// <summary>
@@ -28,7 +31,9 @@ namespace Galvilix.EvriMex.UI
 	{
 		All,
 		Selected,
-		Unselected
+		Unselected,
+		SelectedOnly = Selected,
+		Configured = Selected
 	}
 
 	/// <summary>

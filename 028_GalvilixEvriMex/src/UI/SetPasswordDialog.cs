@@ -1,60 +1,54 @@
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace Galvilix.EvriMex.UI
 {
 	/// <summary>
-	/// Asks for a new password for a plan's encrypted store, twice; OK is possible only when
-	/// both entries are the same and not empty. The caller reads Password.Text.
+	/// AskPassword with a second box: the new encryption password is typed twice. The caller
+	/// reads the public Password box after the dialog returns OK.
 	/// </summary>
-	public class SetPasswordDialog : Form
+	public class SetPasswordDialog : AskPassword
 	{
-		public TextBox Password = new TextBox();
-		private TextBox mConfirm = new TextBox();
-		private Button mOk = new Button();
+		private System.Windows.Forms.TextBox mConfirmTextBox;
 
 		public SetPasswordDialog()
 		{
-			this.Text = "Set Password";
-			this.FormBorderStyle = FormBorderStyle.FixedDialog;
-			this.MaximizeBox = false;
-			this.MinimizeBox = false;
-			this.StartPosition = FormStartPosition.CenterScreen;
-			this.ClientSize = new Size(300, 130);
-
-			Label passwordLabel = new Label();
-			passwordLabel.Text = "Password:";
-			passwordLabel.SetBounds(12, 15, 90, 20);
-			Password.UseSystemPasswordChar = true;
-			Password.SetBounds(110, 12, 178, 20);
-
-			Label confirmLabel = new Label();
-			confirmLabel.Text = "Confirm:";
-			confirmLabel.SetBounds(12, 47, 90, 20);
-			mConfirm.UseSystemPasswordChar = true;
-			mConfirm.SetBounds(110, 44, 178, 20);
-
-			mOk.Text = "OK";
-			mOk.DialogResult = DialogResult.OK;
-			mOk.Enabled = false;
-			mOk.SetBounds(132, 92, 75, 25);
-			Button cancel = new Button();
-			cancel.Text = "Cancel";
-			cancel.DialogResult = DialogResult.Cancel;
-			cancel.SetBounds(213, 92, 75, 25);
-
-			Password.TextChanged += new EventHandler(Entry_TextChanged);
-			mConfirm.TextChanged += new EventHandler(Entry_TextChanged);
-
-			this.Controls.AddRange(new Control[] { passwordLabel, Password, confirmLabel, mConfirm, mOk, cancel });
-			this.AcceptButton = mOk;
-			this.CancelButton = cancel;
+			// The confirmation box goes under the password box; the buttons and the form move
+			// down by one row.
+			int row = 28;
+			mConfirmTextBox = new System.Windows.Forms.TextBox();
+			mConfirmTextBox.Location = new System.Drawing.Point(Password.Left, Password.Top + row);
+			mConfirmTextBox.Size = Password.Size;
+			mConfirmTextBox.PasswordChar = Password.PasswordChar;
+			mConfirmTextBox.Name = "mConfirmTextBox";
+			foreach (Control control in Controls)
+			{
+				if (control is Button)
+				{
+					control.Top += row;
+				}
+			}
+			Controls.Add(mConfirmTextBox);
+			mConfirmTextBox.TabIndex = Password.TabIndex + 1;
+			ClientSize = new System.Drawing.Size(ClientSize.Width, ClientSize.Height + row);
+			Text = "Set Password";
+			label2.Text = "Choose the password that encrypts this backup, and type it again below. You need it to restore your files.";
+			((Button)AcceptButton).Click += new EventHandler(this.ConfirmPassword);
 		}
 
-		private void Entry_TextChanged(object sender, EventArgs e)
+		/// <summary>
+		/// Runs after AskPassword's check, which keeps the dialog open for a password shorter
+		/// than four characters; two different entries keep it open too.
+		/// </summary>
+		private void ConfirmPassword(object sender, EventArgs e)
 		{
-			mOk.Enabled = Password.Text.Length > 0 && Password.Text == mConfirm.Text;
+			if (this.DialogResult == DialogResult.None || Password.Text == mConfirmTextBox.Text)
+			{
+				return;
+			}
+			MessageBox.Show(this, "The two passwords are not the same. Please type them again.", Text,
+				MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			this.DialogResult = DialogResult.None;
 		}
 	}
 }

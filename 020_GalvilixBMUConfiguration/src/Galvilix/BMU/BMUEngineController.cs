@@ -10,6 +10,8 @@ using Galvilix.EvriMex;
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.BMU.BusinessLogic;
+using MessageQueue = Galvilix.EvriMex.MessageQueue;
+using ProgressType = Galvilix.Utility.ProgressEventArgs.EventType;
 
 #pragma warning disable 618
 
