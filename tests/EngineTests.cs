@@ -46,7 +46,7 @@ namespace Gartelix.Tests
             File.Delete(ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml"));
         }
 
-        private static Guid MakePlan(string root, string dest)
+        internal static Guid MakePlan(string root, string dest)
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
             Directory.CreateDirectory(ConfigManager.Instance.AppDataPath(string.Empty));

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Configuration;
 using Galvilix.Utility;
+using ConfigurationException = Galvilix.Utility.ConfigurationException;
 
 namespace Gartelix.Server
 {

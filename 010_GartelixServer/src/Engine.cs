@@ -18,6 +18,10 @@ namespace Gartelix.Server
 
 		private Galvilix.BMU.BMUEngineController mBMUController;
 		/// <summary>
+		/// The file watcher whose changes the controller routes to the plans.
+		/// </summary>
+		private Galvilix.EvriMex.ChangeManager mChangeManager;
+		/// <summary>
 		/// The object that represents an "ObjRef" surrogate to the (pipe channel based) 
 		/// remoting-registered BMUEngineController instance.
 		/// </summary>
@@ -49,6 +53,8 @@ namespace Gartelix.Server
 		{
 			string filename = ConfigManager.Instance.PathToConfig("config\\BackMeUp.xml");
 		    	mBMUController = new Galvilix.BMU.BMUEngineController(filename);
+			mChangeManager = Galvilix.EvriMex.FSWatcherChangeManagerFactory.Instance.GetChangeManager();
+			mBMUController.ChangeManager = mChangeManager;
 		}
 
 		#endregion
@@ -66,6 +72,7 @@ namespace Gartelix.Server
 			// still reads Running.
 			mState = EngineState.Running;
 			mBMUController.Start();
+			mChangeManager.Start();
 			// The returned ObjRef is kept so that Stop unregisters the same published object.
 			mRegisteredControllerObject = PipeChannelRemotingRegistrar.Instance.RegisterObject(mBMUController, ConfigurationManager.AppSettings["Gartelix.Client.GartelixEngineName"]);
 			DBG.VERBOSE("Leaving Engine.Start");
@@ -79,6 +86,7 @@ namespace Gartelix.Server
             DBG.VERBOSE("Entering Engine.Stop");
 
 			mState = EngineState.Stopped;
+			mChangeManager.Stop();
 			mBMUController.Stop();
 			// This uses the ObjRef saved by Start.
 			PipeChannelRemotingRegistrar.Instance.UnregisterObject(mRegisteredControllerObject);

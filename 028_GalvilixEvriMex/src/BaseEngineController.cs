@@ -20,6 +20,7 @@ namespace Galvilix.EvriMex
 	/// <summary>
 	/// Status changed event args.
 	/// </summary>
+	[Serializable]
 	public class EngineControllerStatusChangedEventArgs : EventArgs
 	{
 		/// <summary>
@@ -48,6 +49,7 @@ namespace Galvilix.EvriMex
 	/// <summary>
 	/// Message Sink changed event args.
 	/// </summary>
+	[Serializable]
 	public class MessageSinksChangedEventArgs : EventArgs
 	{
 		/// <summary>

@@ -5,6 +5,7 @@ namespace Galvilix.Utility
 	/// <summary>
 	/// A step of a long operation: a message, how far it has come in percent and what happened.
 	/// </summary>
+	[Serializable]
 	public class ProgressEventArgs : EventArgs
 	{
 		public enum EventType
