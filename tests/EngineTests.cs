@@ -52,7 +52,7 @@ namespace Gartelix.Tests
                 File.WriteAllText(sRegistry, mOldRegistry);
         }
 
-        private static Guid MakePlan(string root, string dest)
+        internal static Guid MakePlan(string root, string dest)
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
             Directory.CreateDirectory(ConfigManager.Instance.AppDataPath(string.Empty));
