@@ -27,6 +27,8 @@ namespace Gartelix.Tests
         readonly string mOldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         // The temp folder is on the blacklist, so the plan's folder is in the home folder.
         readonly string mRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "gtx-svc-" + Guid.NewGuid().ToString("N"));
+        static readonly string sRegistry = ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml");
+        readonly string mOldRegistry = File.ReadAllText(sRegistry);
         int mPid;
 
         static ServiceTests()
@@ -39,8 +41,8 @@ namespace Gartelix.Tests
             if (mPid != 0)
                 Stop("-9");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mOldConfigHome);
-            if (File.Exists(ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml")))
-                File.Delete(ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml"));
+            // The shipped registry (the real plug-ins) comes back as it was.
+            File.WriteAllText(sRegistry, mOldRegistry);
             Directory.Delete(mRoot, true);
         }
 
