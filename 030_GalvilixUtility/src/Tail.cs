@@ -88,7 +88,7 @@ namespace Galvilix.Utility
 				}
 				else
 				{
-					window.Invoke(one, new object[] { this, text });
+					window.BeginInvoke(one, new object[] { this, text });
 				}
 			}
 		}
