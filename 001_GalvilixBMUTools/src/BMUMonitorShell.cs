@@ -9,6 +9,7 @@ using System.Security.Permissions;
 using Galvilix.Utility;
 using Galvilix.Interop;
 using Galvilix.EvriMex;
+using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.Utility;
 using Gartelix.Client.UI;
@@ -752,7 +753,7 @@ namespace Galvilix.BMU.Tools
                 }
             }
                 
-            if (blowUp)
+            if (!timebombElapsed || blowUp)
             {
                 // This flag decides the outcome. When it is false, a fresh trial is created with
                 // the saved period, or the branding value with a default of 31 days when the
@@ -853,7 +854,7 @@ namespace Galvilix.BMU.Tools
                 Thread.CurrentThread.CurrentUICulture = this.ci;
 
                 IMessageSinkController controller = (IMessageSinkController)sender;
-                if (args.Result == Galvilix.EvriMex.Providers.ResultCodes.ResultCode.SUCCESS)
+                if ((Galvilix.EvriMex.Providers.ResultCodes.ResultCode)args.Result == Galvilix.EvriMex.Providers.ResultCodes.ResultCode.SUCCESS)
                 {
                     StringBuilder sb = new StringBuilder();
                     sb.Append(string.Format(resourcesFormStrings.GetString("SentTo.Text"), Path.GetFileName(args.File), controller.GetName()));
@@ -863,7 +864,7 @@ namespace Galvilix.BMU.Tools
                     // engine thread.
                     this.BeginInvoke(this.mDelegateFileStatusMessage, target);
                 }
-                else if (args.Result == Galvilix.EvriMex.Providers.ResultCodes.ResultCode.NOTHING_TO_DO)
+                else if ((Galvilix.EvriMex.Providers.ResultCodes.ResultCode)args.Result == Galvilix.EvriMex.Providers.ResultCodes.ResultCode.NOTHING_TO_DO)
                 {
                     // A NOTHING_TO_DO result is logged but shows no status message. Every result
                     // other than SUCCESS is shown as a failure.

@@ -12,7 +12,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using ProcessingRules = global::ProcessingRules;
+using ProcessingRules = Galvilix.EvriMex.DataAccess.ProcessingRules;
 using XMLSettings;
 using Galvilix.Utility;
 using Galvilix.EvriMex;

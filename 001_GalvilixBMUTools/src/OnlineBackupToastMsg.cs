@@ -9,6 +9,7 @@ using System.Globalization;
 using System.Reflection;
 
 using Galvilix.EvriMex;
+using Galvilix.EvriMex.DataAccess;
 using Galvilix.Utility;
 
 namespace Galvilix.BMU.Tools

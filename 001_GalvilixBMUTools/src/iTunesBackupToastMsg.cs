@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Galvilix.BMU;
 using Galvilix.EvriMex;
+using Galvilix.EvriMex.DataAccess;
 using Galvilix.Utility;
 
 namespace Galvilix.BMU.Tools

@@ -1453,6 +1453,29 @@ namespace Galvilix.EvriMex
 			return retVal;
 		}
 
+        /// <summary>
+        /// True when a rule of the plan carries the attribute (a marker such as "[iTunesPurchased]"
+        /// kept among the rule's exceptions).
+        /// </summary>
+        public static bool ProviderRuleMatchesAttribute(ProcessingRules rules, string providerID, string attribute)
+        {
+            foreach (ProcessingRules.ProcessingRuleRow rule in rules.ProcessingRule)
+            {
+                if (string.Compare(rule.ProviderID, providerID, true) != 0)
+                {
+                    continue;
+                }
+                foreach (ProcessingRules.ExceptionRow exception in rule.GetExceptionRows())
+                {
+                    if (exception.Exception_Column == attribute)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
         public static ProcessingRules.ProcessingRuleRow GetRuleByRuleId(ProcessingRules Rules, RuleMatch match )
         {
             foreach (ProcessingRules.ProcessingRuleRow sRow in Rules.ProcessingRule)

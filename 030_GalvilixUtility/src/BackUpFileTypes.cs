@@ -17,7 +17,8 @@ namespace Galvilix.Utility
     public class BackUpFileTypes
     {
 		public enum FileType { Office, Photos, Songs, Videos, Others, Bookmarks, FinancialFiles, Emails,
-			Document = Office, Image = Photos, Music = Songs, Movie = Videos, Video = Videos, Bookmark = Bookmarks, Financial = FinancialFiles, Email = Emails };
+			Document = Office, Image = Photos, Music = Songs, Movie = Videos, Video = Videos, Bookmark = Bookmarks, Financial = FinancialFiles, Email = Emails,
+			Photo = Photos, MessageBox = Emails, Blueprint, MyMusic };
 
         public BackUpFileTypes() 
         {

@@ -1104,7 +1104,9 @@ namespace Galvilix.Utility
 		/// <summary>
 		/// This class defines the different styles that the CustomButton can represent.
 		/// </summary>
-		public enum ButtonStyle { Regular, Action, Bold, Wizard, OkStyle = Action }
+		public enum ButtonStyle { Regular, Action, Bold, Wizard, OkStyle = Action,
+			// The names the monitor's windows use.
+			OK = Action, ArcRight = Action, OsBlue = Regular, StandardBox = Regular, Galvilix = Regular }
 		#endregion
 	}
 }

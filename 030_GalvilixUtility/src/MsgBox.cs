@@ -28,7 +28,10 @@ namespace Galvilix.Utility
             No,
             OK,
             Cancel,
-            None
+            None,
+            // Pairs: both buttons of the pair; a button given beside a pair names the default one.
+            OKCancel,
+            YesNo
         }
 
         public enum MsgIcons
@@ -38,7 +41,11 @@ namespace Galvilix.Utility
             Warning,
             Error,
             Hand,
-            None
+            None,
+            INFO = Info,
+            Information = Info,
+            // The clock (please wait) icon: the information art here.
+            CLOCK = Info
         }
 
         #endregion

@@ -37,6 +37,10 @@ namespace Galvilix.EvriMex.Providers
 			DestNotAvail,
 			PathTooLong,			// [ticket #1277]
 			SizeExceedsDriveFormat,
+
+			// The names the monitor reads.
+			SUCCESS = Success,
+			NOTHING_TO_DO = NothingToDo,
 		}
 
 		/// <summary>

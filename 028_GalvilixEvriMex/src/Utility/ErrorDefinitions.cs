@@ -56,6 +56,14 @@ namespace Galvilix.EvriMex.Utility
 		/// Default file name for the xml file.
 		/// </summary>
 		private const string FILENAME = "ErrorDescriptions.xml";
+
+		/// <summary>
+		/// Columns of a definition: ErrorID, Severity (1 an error, else a warning), the index of its
+		/// image in the error lists, a short and a long description ({0} the file).
+		/// </summary>
+		public const string ColumnImage = "Image";
+		public const string ColumnDesc = "Desc";
+		public const string ColumnLongDesc = "LongDesc";
 		private static DataSet ds;
 		private static DataView dv;
 
@@ -135,6 +143,16 @@ namespace Galvilix.EvriMex.Utility
 			}
 
 			return retRow;
+		}
+
+		public string GetLongDescription(FileErrorResultCode code, string fileName)
+		{
+			DataRow row = Select(((int)code).ToString());
+			if (row == null || row[ColumnLongDesc] == DBNull.Value)
+			{
+				return string.Empty;
+			}
+			return string.Format(row[ColumnLongDesc].ToString(), fileName);
 		}
 
 		public DataView GetDataView()

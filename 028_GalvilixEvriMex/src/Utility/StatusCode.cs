@@ -29,7 +29,32 @@ namespace Galvilix.EvriMex.Utility
 		/// <summary>
 		/// 0x380 is Waiting 0x80 | Warning 0x100 | UserInterventionRequired 0x200.
 		/// </summary>
-		ExtendedStatus	= 0x00000380
+		ExtendedStatus	= 0x00000380,
+
+		// The names the monitor's plan panels and tray read: a plan's state as a category of its
+		// base status (status & CategoryMask), and the engine-wide states.
+		CategoryMask	= BaseStatus,
+		COMPLETED		= Idle,
+		PROCESSING		= Pending,
+		BUSY			= Running,
+		PAUSED			= Suspended,
+		VERIFYING		= Rebuilding,
+		SCANNING		= Initializing,
+		USERINTERVENTION = UserInterventionRequired,
+		CompletedMask	= ExtendedStatus,
+		ACTIONREQUIRED	= UserInterventionRequired,
+		ENGINEBUSY		= Waiting,
+		_Error			= Stopped,
+
+		// The states the plan information the monitor sends names (status & StateFilter); the
+		// last three are states this engine does not have.
+		StateFilter		= BaseStatus,
+		Error			= Stopped,
+		Active			= Running,
+		PausedUser		= Suspended,
+		NotConnected	= 0x00000400,
+		Cancelled		= 0x00000800,
+		PausedError		= 0x00001000
 
 	}
 }
