@@ -403,8 +403,9 @@ namespace Galvilix.Utility
             }
             set
             {
-                // Kept in mButtonText, which is what DrawButtonText draws.
-                mButtonText = value;
+                // Kept in mButtonText, which is what DrawButtonText draws. Null reads back as empty,
+                // as a control's text does (the window system takes it for the window's title).
+                mButtonText = value == null ? string.Empty : value;
                 Invalidate();
             }
         }

@@ -283,6 +283,8 @@ int RegisterWindowMessage(const char *message)
     for (const char *p = message; p && *p; p++) h = h * 33 + (unsigned char)*p;
     return 0xC000 + (int)(h % 0x4000);
 }
+/* SetForegroundWindow: the Windows Forms window raised itself (Activate) before it asks; success. */
+int SetForegroundWindow(void *hWnd) { return 1; }
 
 typedef struct { wchar16 *netname; int type; wchar16 *remark; } SHARE_INFO_1;
 
