@@ -46,7 +46,7 @@ namespace Gartelix.Tests
             File.Delete(ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml"));
         }
 
-        private static Guid MakePlan(string root, string dest)
+        internal static Guid MakePlan(string root, string dest)
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
             Directory.CreateDirectory(ConfigManager.Instance.AppDataPath(string.Empty));
@@ -77,7 +77,7 @@ namespace Gartelix.Tests
             return id;
         }
 
-        private static bool WaitFor(Func<bool> condition)
+        internal static bool WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 100 && !condition(); i++)
                 Thread.Sleep(100);

@@ -120,6 +120,10 @@ namespace Galvilix.BMU.Tools
                 {
                     mNotifyIcon.Visible = false;
                 }
+                if (mEngineController is IDisposable)
+                {
+                    ((IDisposable)mEngineController).Dispose();
+                }
                 if (components != null)
                 {
                     components.Dispose();

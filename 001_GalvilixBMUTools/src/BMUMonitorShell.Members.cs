@@ -161,7 +161,11 @@ namespace Galvilix.BMU.Tools
             properties["name"] = "BMUMonitorShell";
             properties["portName"] = "BMUMonitorShell." + Process.GetCurrentProcess().Id;
             properties["exclusiveAddressUse"] = false;
-            ChannelServices.RegisterChannel(new IpcChannel(properties, clientProvider, serverProvider), false);
+            // The process keeps its channel: a shell made again in it uses the one it has.
+            if (ChannelServices.GetChannel("BMUMonitorShell") == null)
+            {
+                ChannelServices.RegisterChannel(new IpcChannel(properties, clientProvider, serverProvider), false);
+            }
 
             string controllerUrl = ConfigurationManager.AppSettings["Gartelix.Client.GartelixEngineUrl"];
             DBG.INFO("BMUMonitorShell::InitializeRemoting() - Engine at " + controllerUrl);

@@ -73,7 +73,8 @@ namespace Galvilix.EvriMex
 			mOutputQueue = new SQLiteMessageQueue(Path.Combine(instanceDir, "outputq.db3"));
 			mRetryQueue = new SQLiteMessageQueue(Path.Combine(instanceDir, "retryq.db3"));
 
-			mErrorDB = new SQLiteFileError(ErrorDefinitions.Instance.GetErrorDBPath(mID.ToString()));
+			// The plan's file errors beside its settings too, where the monitor's error log reads them.
+			mErrorDB = new SQLiteFileError(Path.Combine(instanceDir, mID + "-errors.db3"));
 
 			if (mProvider is ISyncProvider)
 			{

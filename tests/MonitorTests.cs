@@ -1,0 +1,340 @@
+using System;
+using System.Collections;
+using System.Collections.Specialized;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
+using System.Threading;
+using System.Windows.Forms;
+using Galvilix.BMU.Tools;
+using Galvilix.EvriMex;
+using Galvilix.EvriMex.MessageQueue;
+using Galvilix.EvriMex.Utility;
+using Galvilix.Interop;
+using Galvilix.Utility;
+using Xunit;
+using Message = Galvilix.EvriMex.MessageQueue.Message;
+
+namespace Gartelix.Tests
+{
+    /// <summary>
+    /// The service's part for the tray monitor: an engine with one folder plan ("Docs"), published
+    /// as the service publishes it, at the address GartelixBackup.exe.config names
+    /// (ipc://EvteVik/GartelixEngineController).
+    /// </summary>
+    public class MonitorEngine : IDisposable
+    {
+        public readonly string Root = Tools.NewTempDir();
+        public EngineController Engine;
+        public Guid Plan;
+        IpcChannel mChannel;
+
+        readonly string mOldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+
+        public MonitorEngine()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+        }
+
+        /// <summary>The plan and the engine, published.</summary>
+        public void Start()
+        {
+            Directory.CreateDirectory(Path.Combine(Root, "store"));
+            Plan = EngineTests.MakePlan(Root, Path.Combine(Root, "store"));
+            mChannel = new IpcChannel("EvteVik");
+            ChannelServices.RegisterChannel(mChannel, false);
+            Engine = new EngineController(Path.Combine(Root, "BackMeUp.xml"));
+            Engine.ChangeManager = FSWatcherChangeManagerFactory.Instance.GetChangeManager();
+            Engine.Start();
+            RemotingServices.Marshal(Engine, "GartelixEngineController");
+        }
+
+        public void Dispose()
+        {
+            RemotingServices.Disconnect(Engine);
+            Engine.Stop();
+            Engine.Dispose();
+            ChannelServices.UnregisterChannel(mChannel);
+            File.Delete(ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mOldConfigHome);
+        }
+
+        /// <summary>A second plan, as the wizard leaves one: its settings, then the engine is told.</summary>
+        public Guid AddPlan()
+        {
+            Guid id = EngineTests.MakePlan(Root, Path.Combine(Root, "store"));
+            Engine.ProviderInstanceChanged(id, false);
+            return id;
+        }
+    }
+
+    /// <summary>
+    /// The tray monitor's jobs: the program started from bin/ as a process, and its shell driven in
+    /// this process as BMUMonitorApp drives it, attached to the engine over IPC. Dialogs are
+    /// answered by a timer on the test's thread.
+    /// </summary>
+    [Collection("Obveto")]
+    public class MonitorTests : IDisposable
+    {
+        const string Web = "http://127.0.0.1:8750/";
+        readonly MonitorEngine service = new MonitorEngine();
+        BMUMonitorShell shell;
+
+        public MonitorTests()
+        {
+            // The shell is made before the plan exists: a new install, whose trial the shell creates.
+            HybridDictionary options = new HybridDictionary(true);
+            options["no_ui"] = true;
+            shell = new BMUMonitorShell(options);
+            service.Start();
+        }
+
+        public void Dispose()
+        {
+            foreach (System.Windows.Forms.Timer timer in answers)
+                timer.Stop();
+            foreach (Form form in new ArrayList(Application.OpenForms))
+                if (form != shell)
+                    form.Dispose();
+            shell.Dispose();
+            service.Dispose();
+        }
+
+        /// <summary>The shell started as BMUMonitorApp.DoMain starts it, without the splash window.</summary>
+        BMUMonitorShell Shell()
+        {
+            shell.Show();
+            shell.Hide();
+            return shell;
+        }
+
+        static T Open<T>() where T : Form
+        {
+            foreach (Form form in Application.OpenForms)
+                if (form is T)
+                    return (T)form;
+            return null;
+        }
+
+        static bool Pump(Func<bool> condition, int seconds = 10)
+        {
+            for (int i = 0; i < seconds * 10 && !condition(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(100);
+            }
+            return condition();
+        }
+
+        /// <summary>Once a window of type T opens, hands it to answer (on the UI thread).</summary>
+        readonly ArrayList answers = new ArrayList();
+
+        void Answer<T>(Action<T> answer) where T : Form
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            answers.Add(timer);
+            timer.Interval = 200;
+            timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form is T && form.Visible)
+                    {
+                        timer.Stop();
+                        answer((T)form);
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+        }
+
+        static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        static void Click(Control control)
+        {
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+        }
+
+        [Fact]
+        public void ProgramStartsInAFreshTrialOnceAndQuitsOnTheLaunchersMessage()
+        {
+            string home = Tools.NewTempDir();
+            Func<string, Process> start = delegate(string args)
+            {
+                ProcessStartInfo info = new ProcessStartInfo("mono", "GartelixBackup.exe " + args);
+                info.UseShellExecute = false;
+                info.WorkingDirectory = Tools.BinDir;
+                info.EnvironmentVariables["HOME"] = home;
+                // A new install: no plan settings and no trial yet (the machine's registry is its own).
+                info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
+                info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(home, "registry");
+                info.EnvironmentVariables["MONO_IOMAP"] = "all";
+                // The single-instance lock lives in the temp folder.
+                info.EnvironmentVariables["TMPDIR"] = home;
+                return Process.Start(info);
+            };
+            Process monitor = start("--no_ui");
+            try
+            {
+                Assert.True(Pump(() => User32.FindWindow(null, "BMUMonitorShell") != 0, 60));
+                Process second = start("--no_ui");
+                bool secondEnded = second.WaitForExit(60000);
+                if (!secondEnded)
+                    second.Kill();
+                Assert.True(secondEnded);
+                Assert.False(monitor.HasExited);
+
+                User32.SendMessage(User32.FindWindow(null, "BMUMonitorShell"), User32.RegisterWindowMessage("QuitGartelixAutoBackup"), 0, 0);
+                Assert.True(monitor.WaitForExit(60000));
+            }
+            finally
+            {
+                if (!monitor.HasExited)
+                    monitor.Kill();
+            }
+            string log = File.ReadAllText(Directory.GetFiles(Path.Combine(home, ".config/Gartelix/AutoBackup/logs"), "GartelixBackup.exe.log*")[0]);
+            Assert.Contains("CheckTimeBomb() - No TimeBomb found, no backup plans found, set to expire in 31 days", log);
+            Assert.Contains("Quit message received", log);
+            // The plan information reached the product's web service (the stand-in on 127.0.0.1:8750).
+            Assert.Contains("LogPlanInformation() - Plan information sent", log);
+            Assert.Contains("name=\"Expiration\"", File.ReadAllText(Path.Combine(home, "registry/Users/.default/software/gartelix/autobackup/currentversion/values.xml")));
+        }
+        [Fact]
+        public void TrayMenuPausesAndResumesAllAndKeepsItsOptions()
+        {
+            BMUMonitorShell s = Shell();
+            MenuItem pause = Field<MenuItem>(s, "mSuspendBackupsMenuItem");
+            Field<MenuItem>(s, "mResumeManuallyMenuItem").PerformClick();
+            Assert.True(Pump(() => service.Engine.GetStatus() == StatusCode.Suspended));
+            Assert.Equal(0, pause.MenuItems.Count);
+            pause.PerformClick();
+            Assert.True(Pump(() => service.Engine.GetStatus() != StatusCode.Suspended));
+            Field<MenuItem>(s, "mSystemIdleMenuItem").PerformClick();
+            Assert.True(Pump(() => service.Engine.GetStatus() == StatusCode.Suspended));
+            Assert.True(Field<System.Windows.Forms.Timer>(s, "mSystemIdleTimer").Enabled);
+            pause.PerformClick();
+            Assert.True(Pump(() => service.Engine.GetStatus() != StatusCode.Suspended));
+
+            MenuItem summary = Field<MenuItem>(s, "mShowDailySummaryMenuItem");
+            bool shown = summary.Checked;
+            summary.PerformClick();
+            Assert.Equal((!shown).ToString(), ConfigManager.Instance.GetSettingStr(ConfigManager.ConfigFile.User, "Behavior", "ShowDailySummary", ""));
+            MenuItem autoDelete = Field<MenuItem>(s, "mAutoDeleteMenuItem");
+            Answer<MsgBox>(box => box.DialogResult = DialogResult.Cancel);
+            autoDelete.PerformClick();
+            Assert.False(autoDelete.Checked);
+            Answer<MsgBox>(box => box.DialogResult = DialogResult.OK);
+            autoDelete.PerformClick();
+            Assert.Equal(bool.TrueString, ConfigManager.Instance.GetSettingStr(ConfigManager.ConfigFile.User, "Behavior", "AutoDelete", ""));
+
+            Field<MenuItem>(s, "mSendLogFilesMenuItem").PerformClick();
+            Assert.Contains("Log files of " + Environment.MachineName, new WebClient().DownloadString(Web + "errors/cases"));
+            Answer<MsgBox>(box => box.DialogResult = DialogResult.Cancel);
+            Field<MenuItem>(s, "mExitMenuItem").PerformClick();
+            Assert.False(s.ShuttingDown);
+        }
+
+        [Fact]
+        public void ManagerWindowShowsThePlanItsLogAndOnlyTheOptionsOfThisEdition()
+        {
+            BMUMonitorShell s = Shell();
+            s.ShowBackupMonitor();
+            GartelixMain main = Open<GartelixMain>();
+            BackupDestinationActivityPanel panel = (BackupDestinationActivityPanel)Assert.Single(Field<FlowLayoutPanel>(main, "mPlansPanel").Controls);
+            Assert.Equal("Docs", panel.DestinationName);
+            // Verify and pause are the Pro edition's: this product level hides them.
+            Assert.False(Field<PictureBox>(panel, "mVerifyOption").Visible);
+            Assert.False(Field<PictureBox>(panel, "mPauseScheduleOption").Visible);
+            panel.Select();
+            Assert.True(Pump(() => main.SelectedBackupPlan == panel));
+
+            bool hide = Convert.ToBoolean(ConfigManager.Instance.GetSettingStr(ConfigManager.ConfigFile.Monitor, "Behavior", "HideTransientErrors", bool.TrueString));
+            Answer<ErrorLogDlg>(dialog =>
+            {
+                // Hiding them warns first.
+                if (!hide)
+                    Answer<MsgBox>(box => box.DialogResult = DialogResult.OK);
+                Field<CheckBox>(dialog, "mHideTransientCheckBox").Checked = !hide;
+                Click(Field<Control>(dialog, "mCloseButton"));
+            });
+            Click(Field<PictureBox>(panel, "mShowLogOption"));
+            Assert.Equal((!hide).ToString(), ConfigManager.Instance.GetSettingStr(ConfigManager.ConfigFile.Monitor, "Behavior", "HideTransientErrors", ""));
+        }
+
+        [Fact]
+        public void EngineEventsShowAPlanAddedAFileSentAndAPlanRemoved()
+        {
+            BMUMonitorShell s = Shell();
+            s.ShowBackupMonitor();
+            GartelixMain main = Open<GartelixMain>();
+            Control.ControlCollection plans = Field<FlowLayoutPanel>(main, "mPlansPanel").Controls;
+            Guid added = service.AddPlan();
+            Assert.True(Pump(() => plans.Count == 2, 30), "plan added");
+
+            string file = Path.Combine(service.Root, "report.txt");
+            File.WriteAllText(file, "quarterly figures");
+            Message msg = new Message();
+            msg.Path = file;
+            msg.Name = "report.txt";
+            msg.Type = Message.MessageTypes.Created;
+            service.Engine.DragAndDrop(service.Plan, new ArrayList(new object[] { msg }));
+            Assert.True(Pump(() => Field<Label>(main, "mActivityLabel").Text == "report.txt sent to Docs", 30), "file sent: " + Field<Label>(main, "mActivityLabel").Text);
+
+            BackupDestinationActivityPanel second = null;
+            foreach (BackupDestinationActivityPanel panel in plans)
+                if (panel.MessageSinkController.GetMessageSinkId() == added)
+                    second = panel;
+            second.Select();
+            Assert.True(Pump(() => main.SelectedBackupPlan == second), "selected");
+            Answer<MsgBox>(box => box.DialogResult = DialogResult.Yes);
+            Click(Field<PictureBox>(second, "mRemoveBackupOption"));
+            Assert.True(Pump(() => plans.Count == 1, 30), "plan removed");
+            Assert.False(File.Exists(ConfigManager.Instance.PathToInstanceSettings(added.ToString())));
+        }
+
+        [Fact]
+        public void TrialFormsShowTheDaysLeftAndPurchaseStaysUnpaid()
+        {
+            BMUMonitorShell s = Shell();
+            string days = null;
+            Answer<EvalForm>(form =>
+            {
+                days = Field<Label>(form, "mEvaluationVersionLabel").Text;
+                Answer<MsgBox>(box => box.DialogResult = DialogResult.OK);
+                Field<Button>(form, "mBuyNowBtn").PerformClick();
+                form.Close();
+            });
+            s.ShowEvalForm();
+            Assert.Contains("left in your evaluation period", days);
+            Assert.False(s.IsRegistered());
+            Assert.Equal(string.Empty, ConfigManager.Instance.ProductKey);
+        }
+
+        [Fact]
+        public void UpdateAlertWelcomePageAboutBoxAndOnlineOfferOpen()
+        {
+            BMUMonitorShell s = Shell();
+            s.ShowUpdateAlert("Faster backups", Web + "download", "1.2.0.0");
+            Assert.True(Pump(() => Open<UpdateAlertForm>() != null && Open<UpdateAlertForm>().Visible));
+            Assert.Equal("1.2.0.0", Open<UpdateAlertForm>().Version);
+            s.ShowBMUWelcomePage();
+            Assert.True(Pump(() => Open<BMUWelcomePage>() != null && Open<BMUWelcomePage>().Visible));
+            Answer<AboutBox>(about => about.Close());
+            s.DoAbout();
+
+            OnlineBackupToastMsg offer = new OnlineBackupToastMsg(s);
+            offer.Display();
+            Field<CheckBox>(offer, "mShowAtStartUpCheckBox").Checked = false;
+            offer.Close();
+            Assert.Equal(bool.FalseString, ConfigManager.Instance.GetSettingStr(ConfigManager.ConfigFile.UserSettingsXml, "Behavior", "ShowOnlineBackupTips", ""));
+        }
+    }
+}
