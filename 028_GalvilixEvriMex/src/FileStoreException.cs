@@ -1,25 +1,32 @@
 using System;
 using System.Runtime.Serialization;
-using System.Security.Permissions;
+using Galvilix.Utility;
 
 namespace Galvilix.EvriMex
 {
-	/// <summary>
-	/// A store could not do what was asked of it; the message is for the user, the log entry for the plan's log.
-	/// </summary>
-	[PermissionSet( SecurityAction.LinkDemand, Name="FullTrust" )]
-	[PermissionSet( SecurityAction.InheritanceDemand, Name="FullTrust" )]
-	[Serializable()]
-	public class FileStoreException : Galvilix.EvriMex.Providers.ProviderException
-	{
-		public FileStoreException() : base() { }
+    /// <summary>
+    /// Base of the errors a file store raises; the stores map IO and FTP failures onto it and
+    /// its subclasses. LogEntry carries text meant for the log rather than the user.
+    /// </summary>
+    [Serializable]
+    public class FileStoreException : GalvilixException
+    {
+        private string mLogEntry;
+        public string LogEntry { get { return mLogEntry; } }
 
-		public FileStoreException(string message) : base(message) { }
+        public FileStoreException() : base() { }
+        public FileStoreException(string message) : base(message) { }
+        public FileStoreException(string message, string logEntry) : base(message) { mLogEntry = logEntry; }
+        public FileStoreException(string message, Exception inner) : base(message, inner) { }
+        protected FileStoreException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+            mLogEntry = info.GetString("LogEntry");
+        }
 
-		public FileStoreException(string message, string logEntry) : base(message, logEntry) { }
-
-		public FileStoreException(string message, Exception inner) : base(message, inner) { }
-
-		public FileStoreException(SerializationInfo info, StreamingContext context) : base(info, context) { }
-	}
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            info.AddValue("LogEntry", mLogEntry, typeof(string));
+            base.GetObjectData(info, context);
+        }
+    }
 }

@@ -1443,6 +1443,10 @@ namespace Galvilix.EvriMex
         /// </summary>
         /// <param name="hashProductKey"></param>
         /// <param name="createDCM"></param>
+        public void InitJob(string hashProductKey, string password, string productKey) {
+            InitJob(hashProductKey, password, productKey, false);
+        }
+
         public void InitJob(string hashProductKey, string password, string productKey, bool createDCM) {
             // Set before the ReadMe is written, because PutReadMe stores mOwnerToken as the
             // OwnerToken element.
@@ -2735,7 +2739,7 @@ namespace Galvilix.EvriMex
                 }
 
                 bool metaDestFolderCreated = false;
-                if (this.bDcmFolderExists) {
+                { // the metadata folder, whether or not the store keeps a DCM folder
                     oldDCMDirName = GetDirectoryName(storeMetaDataPath);
                     if (!mExistingDirectoryDictionary.ContainsKey(oldDCMDirName)) {
                         EnsurePathExists(oldDCMDirName);

@@ -42,6 +42,7 @@ namespace Galvilix.Utility
             Error,
             Hand,
             None,
+            Exclamation = Warning,
             INFO = Info,
             Information = Info,
             // The clock (please wait) icon: the information art here.

@@ -132,9 +132,7 @@ namespace Galvilix.EvriMex.Utility
             string ext = Path.GetExtension(path);
 
             // Blacklist anything under the Windows system root.
-            // Without a Windows system root (under Mono) there is no such folder to leave out.
-            string systemRoot = Environment.GetEnvironmentVariable("SystemRoot");
-            if (systemRoot != null && pathWithOutCase.StartsWith(systemRoot.ToUpper()))
+            if (Environment.GetEnvironmentVariable("SystemRoot") != null && pathWithOutCase.StartsWith(Environment.GetEnvironmentVariable("SystemRoot").ToUpper()))
             {
                 // Ignore anything which falls below the \Windows folder.
                 shouldNotBackup = true;

@@ -31,6 +31,9 @@ namespace Galvilix.EvriMex.Utility
 		/// </summary>
 		ExtendedStatus	= 0x00000380,
 
+		// a sync destination that is not there (NOOPBackupProviderNoManifest.ReadyToSyncProcess)
+		DestNotExists	= 0x00000400,
+
 		// The names the monitor's plan panels and tray read: a plan's state as a category of its
 		// base status (status & CategoryMask), and the engine-wide states.
 		CategoryMask	= BaseStatus,
@@ -47,12 +50,12 @@ namespace Galvilix.EvriMex.Utility
 		_Error			= Stopped,
 
 		// The states the plan information the monitor sends names (status & StateFilter); the
-		// last three are states this engine does not have.
+		// last two are states this engine does not have.
 		StateFilter		= BaseStatus,
 		Error			= Stopped,
 		Active			= Running,
 		PausedUser		= Suspended,
-		NotConnected	= 0x00000400,
+		NotConnected	= DestNotExists,
 		Cancelled		= 0x00000800,
 		PausedError		= 0x00001000
 
