@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
+using Galvilix.BMU.Tools;
 using Galvilix.EvriMex.Utility;
 using Galvilix.Utility;
 using Xunit;
