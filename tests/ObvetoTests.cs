@@ -198,7 +198,7 @@ namespace Gartelix.Tests
         [Fact]
         public void RestoringAFileVersionHandsARequestToTheMonitor()
         {
-            using (Monitor("Gartelix.AutoBackupPro.BMUMonitorShell"))
+            using (Monitor("BMUMonitorShell"))
             {
                 ExplorerHost host = Menu(h => h.Select(data.Report));
                 int restore = host.Items.FindIndex(e => e.Text == "Restore from My Plan1");
@@ -212,7 +212,7 @@ namespace Gartelix.Tests
         public void AddingAFolderToABackupPlanAndASharePlan()
         {
             string docs = ExplorerHost.ShellPath(data.Docs);
-            using (Monitor("Gartelix.AutoBackupPro.BMUMonitorShell"))
+            using (Monitor("BMUMonitorShell"))
             {
                 ExplorerHost host = Menu(h => h.Select(data.Docs));
                 host.Invoke("Add to My Plan1");
@@ -225,7 +225,7 @@ namespace Gartelix.Tests
         [Fact]
         public void RestoringAFolderHandsItsIdAndDeletionDate()
         {
-            using (Monitor("Gartelix.AutoBackupPro.BMUMonitorShell"))
+            using (Monitor("BMUMonitorShell"))
                 Menu(h => h.Select(data.Docs)).Invoke("Back In Time...");
             string request = ReadRequest(RequestKey, "Request");
             int dirs = ExplorerHost.ShellPath(data.Docs).Split('\\').Length;
@@ -235,7 +235,7 @@ namespace Gartelix.Tests
         [Fact]
         public void AddingAFolderToANewAutoSyncPlan()
         {
-            using (Monitor("Gartelix.AutoSync.BMUMonitorShell"))
+            using (Monitor("AutoSyncMonitorShell"))
                 Menu(h => h.OpenFolder(data.Docs)).Invoke("Add to a New Sync Plan...");
             Assert.Equal(ExplorerHost.ShellPath(data.Docs), ReadRequest(SyncKey, "UserSelectedPath"));
         }

@@ -287,8 +287,8 @@ namespace Galvilix.BMU.Tools
         }
 
         /// <summary>
-        /// Requests the shell extension leaves for the monitor (RegistryConfigInfo.ShellExtKey,
-        /// value Request) are taken when the monitor comes to the front.
+        /// The request the shell extension leaves for the monitor (RegistryConfigInfo.ShellExtKey,
+        /// value Request: addb, addp, rstf, rstd).
         /// </summary>
         private void MonitorRegistry()
         {
@@ -512,7 +512,6 @@ namespace Galvilix.BMU.Tools
             }
             mGartelixMain.Activate();
             UpdateStatus();
-            MonitorRegistry();
         }
 
         private void GartelixMain_FormClosed(object sender, FormClosedEventArgs e)

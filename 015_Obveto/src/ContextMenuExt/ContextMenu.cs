@@ -262,8 +262,8 @@ namespace Obveto.ContextMenuExt
 
             // Checked on every menu build so clicks can show the "not running" dialog instead of
             // writing a request nobody will read.
-            bAutoBackupRunning = ProductInfo.IsGartelixAppRunning( "Gartelix.AutoBackupPro.BMUMonitorShell" );
-            bAutoSyncRunning = ProductInfo.IsGartelixAppRunning( "Gartelix.AutoSync.BMUMonitorShell" );
+            bAutoBackupRunning = ProductInfo.IsGartelixAppRunning( "BMUMonitorShell" );
+            bAutoSyncRunning = ProductInfo.IsGartelixAppRunning( "AutoSyncMonitorShell" );
 
             // idCmd counts every item added, including separators and the root popup. It is
             // returned to the shell as the number of command ids used.
