@@ -12,6 +12,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Galvilix.Utility;
 using Galvilix.Interop;
+using Galvilix.BMU.Configuration;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.Providers;
