@@ -163,29 +163,37 @@ namespace Gartelix.Tests
             typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
         }
 
+        /// <summary>GartelixBackup.exe from bin/, in a home (and machine registry) of its own.</summary>
+        static Process Start(string home, string args)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "GartelixBackup.exe " + args);
+            info.UseShellExecute = false;
+            info.WorkingDirectory = Tools.BinDir;
+            info.EnvironmentVariables["HOME"] = home;
+            info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
+            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(home, "registry");
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            // The single-instance lock lives in the temp folder.
+            info.EnvironmentVariables["TMPDIR"] = home;
+            return Process.Start(info);
+        }
+
+        static string Log(string home)
+        {
+            return File.ReadAllText(Directory.GetFiles(Path.Combine(home, ".config/Gartelix/AutoBackup/logs"), "GartelixBackup.exe.log*")[0]);
+        }
+
         [Fact]
         public void ProgramStartsInAFreshTrialOnceAndQuitsOnTheLaunchersMessage()
         {
+            // A new install: no plan settings and no trial yet.
             string home = Tools.NewTempDir();
-            Func<string, Process> start = delegate(string args)
-            {
-                ProcessStartInfo info = new ProcessStartInfo("mono", "GartelixBackup.exe " + args);
-                info.UseShellExecute = false;
-                info.WorkingDirectory = Tools.BinDir;
-                info.EnvironmentVariables["HOME"] = home;
-                // A new install: no plan settings and no trial yet (the machine's registry is its own).
-                info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
-                info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(home, "registry");
-                info.EnvironmentVariables["MONO_IOMAP"] = "all";
-                // The single-instance lock lives in the temp folder.
-                info.EnvironmentVariables["TMPDIR"] = home;
-                return Process.Start(info);
-            };
-            Process monitor = start("--no_ui");
+            // As the launcher starts it when an update is out.
+            Process monitor = Start(home, "--no_ui -Update=True -url=" + Web + "download -ver=1.2.0.0 -Desc=Faster");
             try
             {
                 Assert.True(Pump(() => User32.FindWindow(null, "BMUMonitorShell") != 0, 60));
-                Process second = start("--no_ui");
+                Process second = Start(home, "--no_ui");
                 bool secondEnded = second.WaitForExit(60000);
                 if (!secondEnded)
                     second.Kill();
@@ -200,13 +208,36 @@ namespace Gartelix.Tests
                 if (!monitor.HasExited)
                     monitor.Kill();
             }
-            string log = File.ReadAllText(Directory.GetFiles(Path.Combine(home, ".config/Gartelix/AutoBackup/logs"), "GartelixBackup.exe.log*")[0]);
+            string log = Log(home);
             Assert.Contains("CheckTimeBomb() - No TimeBomb found, no backup plans found, set to expire in 31 days", log);
             Assert.Contains("Quit message received", log);
+            Assert.Contains("DoMain() - Update is available: " + Web + "download", log);
             // The plan information reached the product's web service (the stand-in on 127.0.0.1:8750).
             Assert.Contains("LogPlanInformation() - Plan information sent", log);
             Assert.Contains("name=\"Expiration\"", File.ReadAllText(Path.Combine(home, "registry/Users/.default/software/gartelix/autobackup/currentversion/values.xml")));
         }
+        [Fact]
+        public void PlansWithoutATrialExpireTheProgramWhichShowsTheEvaluationForm()
+        {
+            // An install with a plan whose trial was removed.
+            string home = Tools.NewTempDir();
+            string plan = Path.Combine(home, ".config/Gartelix/AutoBackup/instances", service.Plan.ToString());
+            Directory.CreateDirectory(plan);
+            File.Copy(ConfigManager.Instance.PathToInstanceSettings(service.Plan.ToString()), Path.Combine(plan, service.Plan + ".xml"));
+            Process monitor = Start(home, "--no_ui");
+            try
+            {
+                Assert.True(Pump(() => User32.FindWindow(null, "Gartelix AutoBackup Monitor evaluation") != 0, 60));
+            }
+            finally
+            {
+                monitor.Kill();
+            }
+            string log = Log(home);
+            Assert.Contains("CheckTimeBomb() - No TimeBomb found, someone tinkered with it, expire the software", log);
+            Assert.Contains("NotifyIfExpired() - Software expired", log);
+        }
+
         [Fact]
         public void TrayMenuPausesAndResumesAllAndKeepsItsOptions()
         {
