@@ -173,8 +173,6 @@ namespace Gartelix.Tests
             info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
             info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(home, "registry");
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
-            // The single-instance lock lives in the temp folder.
-            info.EnvironmentVariables["TMPDIR"] = home;
             return Process.Start(info);
         }
 
@@ -211,6 +209,7 @@ namespace Gartelix.Tests
             string log = Log(home);
             Assert.Contains("CheckTimeBomb() - No TimeBomb found, no backup plans found, set to expire in 31 days", log);
             Assert.Contains("Quit message received", log);
+            Assert.Contains("CheckBackupPlans() - 1 backup plans", log);
             Assert.Contains("DoMain() - Update is available: " + Web + "download", log);
             // The plan information reached the product's web service (the stand-in on 127.0.0.1:8750).
             Assert.Contains("LogPlanInformation() - Plan information sent", log);
