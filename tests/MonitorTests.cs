@@ -238,6 +238,23 @@ namespace Gartelix.Tests
         }
 
         [Fact]
+        public void WithoutPlansTheConfigurationWizardOpens()
+        {
+            BMUMonitorShell s = Shell();
+            File.Delete(ConfigManager.Instance.PathToInstanceSettings(service.Plan.ToString()));
+            service.Engine.ProviderInstanceChanged(service.Plan, false);
+            Assert.True(Pump(() => s.EngineController.EnumMessageSinkControllers().Length == 0, 30));
+            string title = null;
+            Answer<Galvilix.BMU.Configuration.ConfigWizard>(wizard =>
+            {
+                title = wizard.Text;
+                wizard.Close();
+            });
+            s.ConfigureIfNecessary();
+            Assert.False(string.IsNullOrEmpty(title));
+        }
+
+        [Fact]
         public void TrayMenuPausesAndResumesAllAndKeepsItsOptions()
         {
             BMUMonitorShell s = Shell();

@@ -823,14 +823,29 @@ namespace Galvilix.BMU.Tools
         private string mCreatedInstanceId;
 
         /// <summary>
-        /// Runs the configuration wizard on the rules; once it ends with OK the rules are saved
+        /// Runs the configuration wizard on the rules. Once it ends with OK a plan it made gets its
+        /// settings file in the instance folder and its rules under its id; the rules are saved
         /// and the engine takes the plan it made or changed.
         /// </summary>
         private bool RunConfigWizard(Hashtable config, bool firstTime)
         {
             mCreatedInstanceId = (string)config["provider_instance_id"];
+            config["AutoShareTask"] = AutoShareTask.DataPersonal;
             ProcessingRules rules = ProcessingRulesManager.Instance.Rules;
             bool ok = ConfigWizard.RunConfigWizard(rules, config, firstTime, true, new ConfigWizardProviderCreatedEventHandler(ConfigWizard_OnProviderCreated));
+            XMLSettings.Settings made = config["provider_instance_settings"] as XMLSettings.Settings;
+            if (ok && mCreatedInstanceId == null && made != null && config["provider_name"] != null)
+            {
+                mCreatedInstanceId = made.GetSettingStr("ProviderSettings", "InstanceID", string.Empty);
+                string path = ConfigManager.Instance.PathToInstanceSettings(mCreatedInstanceId);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.Copy(made.XMLFileName, path, true);
+                XMLSettings.Settings plan = new XMLSettings.Settings(string.Empty, path);
+                plan.SaveSettingStr("Instance", "ID", mCreatedInstanceId);
+                plan.SaveSettingStr("Instance", "Name", (string)config["provider_name"]);
+                plan.SaveSettingStr("Instance", "User Name", (string)config["provider_instance_name"]);
+                ProcessingRulesHelper.ReplaceProviderID(rules, Guid.Empty.ToString(), mCreatedInstanceId);
+            }
             if (ok)
             {
                 SafeSave.Save(rules, ProcessingRulesManager.PathToRules);

@@ -56,8 +56,8 @@ namespace Galvilix.EvriMex.Utility
 		Active			= Running,
 		PausedUser		= Suspended,
 		NotConnected	= DestNotExists,
-		Cancelled		= 0x00000800,
-		PausedError		= 0x00001000
+		Cancelled		= 0x00008000,
+		PausedError		= 0x00010000
 
 	}
 }
