@@ -10,7 +10,6 @@ namespace Galvilix.Utility
 				iPod = 3,
 				Network = 4,
 				FTP = 5,
-				ONLINE = 6,
 				BMQ = 7,
 				VST = 8,
 
@@ -19,8 +18,8 @@ namespace Galvilix.Utility
 				Fixed = HardDisk, FIXED = HardDisk, Local = HardDisk,
 				Removable = USB, REMOVABLE = USB,
 				NETWORK = Network, Remote = Network,
-				// FTPFileStoreSync's name for the FTP side
-				MD_FTPDRIVE = FTP, RemoteNetDrive = FTP
+				// The internet disk of the FTP sync: the stores name it a remote drive, its panel an online one.
+				MD_FTPDRIVE = FTP, RemoteNetDrive = FTP, ONLINE = FTP
 		}
 
 		public enum ShareType

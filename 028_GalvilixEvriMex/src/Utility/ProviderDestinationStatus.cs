@@ -10,6 +10,8 @@ namespace Galvilix.EvriMex.Utility
 		Available,
 		Unavailable,
 		// the names the backup providers give the same two answers
-		Valid = Available, Ok = Available, InvalidSpace = Unavailable, Fail = Unavailable
+		Valid = Available, Ok = Available, InvalidSpace = Unavailable, Fail = Unavailable,
+		// and the sync and online providers
+		OK = Available, CONNECTED = Available, Valid_Destination = Available, DISCONNECTED = Unavailable, DestinationUnavailable = Unavailable
 	}
 }
