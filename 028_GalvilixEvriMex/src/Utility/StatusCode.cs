@@ -33,7 +33,6 @@ namespace Galvilix.EvriMex.Utility
 
 		// a sync destination that is not there (NOOPBackupProviderNoManifest.ReadyToSyncProcess)
 		DestNotExists	= 0x00000400,
-
 		// what a sync provider's ReadyToSyncProcess reports (ObraNix's names, then FileCopySyncProvider's)
 		Unknown = 0, Ready = 0x00000800, LeftSyncDriveBad = 0x00001000, RightSyncDriveBad = 0x00002000,
 		RightSyncDriveConnectFailed = 0x00004000,
