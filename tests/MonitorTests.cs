@@ -24,7 +24,7 @@ namespace Gartelix.Tests
     /// <summary>
     /// The service's part for the tray monitor: an engine with one folder plan ("Docs"), published
     /// as the service publishes it, at the address GartelixBackup.exe.config names
-    /// (ipc://EvteVik/GartelixEngineController).
+    /// (ipc://GartelixServer/GartelixEngine).
     /// </summary>
     public class MonitorEngine : IDisposable
     {
@@ -34,6 +34,8 @@ namespace Gartelix.Tests
         IpcChannel mChannel;
 
         readonly string mOldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        static readonly string sRegistry = ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml");
+        readonly string mOldRegistry = File.ReadAllText(sRegistry);
 
         public MonitorEngine()
         {
@@ -45,12 +47,12 @@ namespace Gartelix.Tests
         {
             Directory.CreateDirectory(Path.Combine(Root, "store"));
             Plan = EngineTests.MakePlan(Root, Path.Combine(Root, "store"));
-            mChannel = new IpcChannel("EvteVik");
+            mChannel = new IpcChannel("GartelixServer");
             ChannelServices.RegisterChannel(mChannel, false);
             Engine = new EngineController(Path.Combine(Root, "BackMeUp.xml"));
             Engine.ChangeManager = FSWatcherChangeManagerFactory.Instance.GetChangeManager();
             Engine.Start();
-            RemotingServices.Marshal(Engine, "GartelixEngineController");
+            RemotingServices.Marshal(Engine, "GartelixEngine");
         }
 
         public void Dispose()
@@ -59,7 +61,7 @@ namespace Gartelix.Tests
             Engine.Stop();
             Engine.Dispose();
             ChannelServices.UnregisterChannel(mChannel);
-            File.Delete(ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml"));
+            File.WriteAllText(sRegistry, mOldRegistry);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mOldConfigHome);
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.Resources;
+using System.Runtime.Remoting;
 using System.Threading;
 using System.Windows.Forms;
 using Galvilix.Utility;
@@ -45,6 +46,8 @@ namespace Galvilix.BMU.Tools
         private HybridDictionary mArgs;
         private RegistryConfigInfo mRegistry = RegistryConfigInfo.Instance;
         private IEngineController mEngineController;
+        private FSStore2ProxyRegistrar mUserProxy;
+        private FSFileStore2Factory mUserStoreFactory;
         private GartelixMain mGartelixMain;
         private BMUWelcomePage mWelcomePage;
         private DailySummaryAlert mShowDailySummaryAlert;
@@ -123,6 +126,11 @@ namespace Galvilix.BMU.Tools
                 if (mEngineController is IDisposable)
                 {
                     ((IDisposable)mEngineController).Dispose();
+                }
+                if (mUserProxy != null)
+                {
+                    RemotingServices.Disconnect(mUserStoreFactory);
+                    mUserProxy.Dispose();
                 }
                 if (components != null)
                 {

@@ -5,9 +5,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Channels.Ipc;
-using System.Runtime.Serialization.Formatters;
+using System.Runtime.Remoting;
 using System.Threading;
 using System.Windows.Forms;
 using Galvilix.Utility;
@@ -149,24 +147,16 @@ namespace Galvilix.BMU.Tools
         }
 
         /// <summary>
-        /// The channel the engine's events come back on; the engine itself is at the address the
-        /// service publishes it (Gartelix.Client.GartelixEngineUrl).
+        /// The user's proxy (FSStore2ProxyRegistrar's channel) serves the service's file-copy provider
+        /// the folders of this user at pipe://EvriMex_FS2Proxy/EvriMex_FSFileStore2Factory, and takes
+        /// the engine's events; the engine itself is at the address the service publishes it
+        /// (Gartelix.Client.GartelixEngineUrl).
         /// </summary>
         private void InitializeRemoting()
         {
-            BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
-            serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
-            BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
-
-            IDictionary properties = new Hashtable();
-            properties["name"] = "BMUMonitorShell";
-            properties["portName"] = "BMUMonitorShell." + Process.GetCurrentProcess().Id;
-            properties["exclusiveAddressUse"] = false;
-            // The process keeps its channel: a shell made again in it uses the one it has.
-            if (ChannelServices.GetChannel("BMUMonitorShell") == null)
-            {
-                ChannelServices.RegisterChannel(new IpcChannel(properties, clientProvider, serverProvider), false);
-            }
+            mUserProxy = new FSStore2ProxyRegistrar();
+            mUserStoreFactory = new FSFileStore2Factory();
+            RemotingServices.Marshal(mUserStoreFactory, "EvriMex_FSFileStore2Factory");
 
             string controllerUrl = ConfigurationManager.AppSettings["Gartelix.Client.GartelixEngineUrl"];
             DBG.INFO("BMUMonitorShell::InitializeRemoting() - Engine at " + controllerUrl);
