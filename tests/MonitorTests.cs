@@ -57,10 +57,13 @@ namespace Gartelix.Tests
 
         public void Dispose()
         {
-            RemotingServices.Disconnect(Engine);
-            Engine.Stop();
-            Engine.Dispose();
-            ChannelServices.UnregisterChannel(mChannel);
+            if (Engine != null)
+            {
+                RemotingServices.Disconnect(Engine);
+                Engine.Stop();
+                Engine.Dispose();
+                ChannelServices.UnregisterChannel(mChannel);
+            }
             File.WriteAllText(sRegistry, mOldRegistry);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mOldConfigHome);
         }
@@ -92,7 +95,6 @@ namespace Gartelix.Tests
             HybridDictionary options = new HybridDictionary(true);
             options["no_ui"] = true;
             shell = new BMUMonitorShell(options);
-            service.Start();
         }
 
         public void Dispose()
@@ -109,6 +111,7 @@ namespace Gartelix.Tests
         /// <summary>The shell started as BMUMonitorApp.DoMain starts it, without the splash window.</summary>
         BMUMonitorShell Shell()
         {
+            service.Start();
             shell.Show();
             shell.Hide();
             return shell;
@@ -186,6 +189,10 @@ namespace Gartelix.Tests
         [Fact]
         public void ProgramStartsInAFreshTrialOnceAndQuitsOnTheLaunchersMessage()
         {
+            // The backup service, started as the README starts it, with one plan.
+            Directory.CreateDirectory(Path.Combine(service.Root, "store"));
+            EngineTests.MakePlan(service.Root, Path.Combine(service.Root, "store"));
+            int pid = ServiceTests.StartService(service.Root);
             // A new install: no plan settings and no trial yet.
             string home = Tools.NewTempDir();
             // As the launcher starts it when an update is out.
@@ -199,6 +206,9 @@ namespace Gartelix.Tests
                     second.Kill();
                 Assert.True(secondEnded);
                 Assert.False(monitor.HasExited);
+                // It serves the user's folders to the service's file-copy provider, at the address the provider dials.
+                FSFileStore2Factory factory = (FSFileStore2Factory)Activator.GetObject(typeof(FSFileStore2Factory), "pipe://EvriMex_FS2Proxy/EvriMex_FSFileStore2Factory");
+                Assert.True(Pump(() => { try { return factory.GetFileStore(Path.Combine(service.Root, "store"), "user.machine") != null; } catch (IOException) { return false; } }, 60));
 
                 User32.SendMessage(User32.FindWindow(null, "BMUMonitorShell"), User32.RegisterWindowMessage("QuitGartelixAutoBackup"), 0, 0);
                 Assert.True(monitor.WaitForExit(60000));
@@ -207,6 +217,8 @@ namespace Gartelix.Tests
             {
                 if (!monitor.HasExited)
                     monitor.Kill();
+                Process.Start("kill", pid.ToString()).WaitForExit();
+                Assert.True(Pump(() => !Directory.Exists("/proc/" + pid), 30));
             }
             string log = Log(home);
             Assert.Contains("CheckTimeBomb() - No TimeBomb found, no backup plans found, set to expire in 31 days", log);
@@ -221,6 +233,7 @@ namespace Gartelix.Tests
         public void PlansWithoutATrialExpireTheProgramWhichShowsTheEvaluationForm()
         {
             // An install with a plan whose trial was removed.
+            service.Start();
             string home = Tools.NewTempDir();
             string plan = Path.Combine(home, ".config/Gartelix/AutoBackup/instances", service.Plan.ToString());
             Directory.CreateDirectory(plan);

@@ -53,19 +53,24 @@ namespace Gartelix.Tests
             return condition();
         }
 
-        /// <summary>mono-service -l:lock -d:bin EvteVik.exe, then waits until the engine answers.</summary>
         void Start()
         {
-            string lockFile = Path.Combine(mRoot, "lock");
+            mPid = StartService(mRoot);
+        }
+
+        /// <summary>mono-service -l:lock -d:bin EvteVik.exe, then waits until the engine answers; the service's pid.</summary>
+        internal static int StartService(string root)
+        {
+            string lockFile = Path.Combine(root, "lock");
             File.Delete(lockFile);
             ProcessStartInfo info = new ProcessStartInfo("mono-service", "-l:" + lockFile + " -d:" + Path.GetDirectoryName(typeof(ServiceTests).Assembly.Location) + " EvteVik.exe");
             info.UseShellExecute = false;
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             Process.Start(info).WaitForExit();
             Assert.True(WaitFor(() => File.Exists(lockFile) && File.ReadAllText(lockFile).Trim().Length > 0));
-            mPid = int.Parse(File.ReadAllText(lockFile).Trim());
             EngineController engine = (EngineController)Activator.GetObject(typeof(EngineController), EngineUrl);
             Assert.True(WaitFor(() => { try { return engine.GetStatus() != StatusCode.Stopped; } catch (RemotingException) { return false; } }));
+            return int.Parse(File.ReadAllText(lockFile).Trim());
         }
 
         /// <summary>kill (the service stops) or kill -9 (it dies), as the README stops it.</summary>

@@ -342,7 +342,8 @@ namespace Galvilix.Utility
         public static ArrayList GetAllNonSystemDrives()
         {
             ArrayList drives = new ArrayList();
-            string systemRoot = Path.GetPathRoot(Environment.SystemDirectory);
+            // The separator keeps the path legal where the system folder is empty (Mono: root "/").
+            string systemRoot = Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar);
             foreach (MDriveInfo drive in GetAllDrives())
             {
                 if (String.Compare(drive.Name, systemRoot, true) != 0 && drive.DriveType != DeviceType.DRIVE_CDROM)
