@@ -360,12 +360,12 @@ namespace Galvilix.BMU.Tools
 				}
 				else
 				{
-					Stream strm = p.GetImageStream();
+					Stream strm = LocalCopy(p.GetImageStream());
 					if (strm != null)
                     {
                     	mDestinationPic.Image = mAvailImage = Image.FromStream(strm);
                     }
-					strm = p.GetGrayImageStream();
+					strm = LocalCopy(p.GetGrayImageStream());
 					if (strm != null)
 					{
 						mUnavailImage = Image.FromStream(strm);
@@ -415,6 +415,21 @@ namespace Galvilix.BMU.Tools
 			}
 		}
 		
+		/// <summary>
+		/// The provider's picture, which lives in the service, read byte by byte: Mono's remoting
+		/// hands back no bytes that a Read call fills in.
+		/// </summary>
+		private static Stream LocalCopy(Stream remote)
+		{
+			if (remote == null)
+				return null;
+			MemoryStream copy = new MemoryStream();
+			for (int b = remote.ReadByte(); b >= 0; b = remote.ReadByte())
+				copy.WriteByte((byte)b);
+			copy.Position = 0;
+			return copy;
+		}
+
 		/// <summary>
 		/// Clean up any resources being used.
 		/// </summary>
