@@ -83,7 +83,7 @@ namespace Gartelix.Tests
             return id;
         }
 
-        private static bool WaitFor(Func<bool> condition)
+        internal static bool WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 100 && !condition(); i++)
                 Thread.Sleep(100);

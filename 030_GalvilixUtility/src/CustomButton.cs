@@ -403,8 +403,9 @@ namespace Galvilix.Utility
             }
             set
             {
-                // Kept in mButtonText, which is what DrawButtonText draws.
-                mButtonText = value;
+                // Kept in mButtonText, which is what DrawButtonText draws. Null reads back as empty,
+                // as a control's text does (the window system takes it for the window's title).
+                mButtonText = value == null ? string.Empty : value;
                 Invalidate();
             }
         }
@@ -1104,7 +1105,9 @@ namespace Galvilix.Utility
 		/// <summary>
 		/// This class defines the different styles that the CustomButton can represent.
 		/// </summary>
-		public enum ButtonStyle { Regular, Action, Bold, Wizard, OkStyle = Action }
+		public enum ButtonStyle { Regular, Action, Bold, Wizard, OkStyle = Action,
+			// The names the monitor's windows use.
+			OK = Action, ArcRight = Action, OsBlue = Regular, StandardBox = Regular, Galvilix = Regular }
 		#endregion
 	}
 }

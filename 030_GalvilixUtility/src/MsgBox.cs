@@ -28,7 +28,10 @@ namespace Galvilix.Utility
             No,
             OK,
             Cancel,
-            None
+            None,
+            // Pairs: both buttons of the pair; a button given beside a pair names the default one.
+            OKCancel,
+            YesNo
         }
 
         public enum MsgIcons
@@ -39,7 +42,11 @@ namespace Galvilix.Utility
             Error,
             Hand,
             None,
-            Exclamation = Warning
+            Exclamation = Warning,
+            INFO = Info,
+            Information = Info,
+            // The clock (please wait) icon: the information art here.
+            CLOCK = Info
         }
 
         #endregion

@@ -37,7 +37,32 @@ namespace Galvilix.EvriMex.Utility
 		Unknown = 0, Ready = 0x00000800, LeftSyncDriveBad = 0x00001000, RightSyncDriveBad = 0x00002000,
 		RightSyncDriveConnectFailed = 0x00004000,
 		JOB_NOT_READY = Unknown, JOB_READY = Ready, JOB_NEED_MOUNT_LEFT_DRIVE = LeftSyncDriveBad,
-		JOB_NEED_MOUNT_RIGHT_DRIVE = RightSyncDriveBad, JOB_CONNECTION_FAILED = RightSyncDriveConnectFailed
+		JOB_NEED_MOUNT_RIGHT_DRIVE = RightSyncDriveBad, JOB_CONNECTION_FAILED = RightSyncDriveConnectFailed,
+
+		// The names the monitor's plan panels and tray read: a plan's state as a category of its
+		// base status (status & CategoryMask), and the engine-wide states.
+		CategoryMask	= BaseStatus,
+		COMPLETED		= Idle,
+		PROCESSING		= Pending,
+		BUSY			= Running,
+		PAUSED			= Suspended,
+		VERIFYING		= Rebuilding,
+		SCANNING		= Initializing,
+		USERINTERVENTION = UserInterventionRequired,
+		CompletedMask	= ExtendedStatus,
+		ACTIONREQUIRED	= UserInterventionRequired,
+		ENGINEBUSY		= Waiting,
+		_Error			= Stopped,
+
+		// The states the plan information the monitor sends names (status & StateFilter); the
+		// last two are states this engine does not have.
+		StateFilter		= BaseStatus,
+		Error			= Stopped,
+		Active			= Running,
+		PausedUser		= Suspended,
+		NotConnected	= DestNotExists,
+		Cancelled		= 0x00008000,
+		PausedError		= 0x00010000
 
 	}
 }
