@@ -269,6 +269,22 @@ namespace Gartelix.Tests
             Assert.False(string.IsNullOrEmpty(title));
         }
 
+        /// <summary>
+        /// The shell extension's request (a Pro install watches for it): add a folder to a plan. The monitor
+        /// adds it to the plan's rules and takes the request away.
+        /// </summary>
+        [Fact]
+        public void ShellExtensionRequestAddsAFolderToThePlan()
+        {
+            typeof(BMUMonitorShell).GetField("mProductLevel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shell, "33E4843A-9FFD-4696-B776-17479D844DC4");
+            BMUMonitorShell s = Shell();
+            string folder = Path.Combine(service.Root, "Photos");
+            RegistryConfigInfo registry = RegistryConfigInfo.Instance;
+            registry.SetValue(registry.ShellExtKey, RegistryConfigInfo.ABShellExtRequest, "<?xml version=\"1.0\"?><addb plan=\"" + service.Plan + ".xml\" path=\"" + folder + "\" />");
+            Assert.True(Pump(() => Array.Exists(ProcessingRulesHelper.GetPathsForInstance(ProcessingRulesManager.Instance.Rules, service.Plan), p => p.Path == folder + "\\")));
+            Assert.Equal(string.Empty, registry.GetValue(registry.ShellExtKey, RegistryConfigInfo.ABShellExtRequest, string.Empty));
+        }
+
         [Fact]
         public void TrayMenuPausesAndResumesAllAndKeepsItsOptions()
         {

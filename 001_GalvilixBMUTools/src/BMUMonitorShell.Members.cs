@@ -277,16 +277,41 @@ namespace Galvilix.BMU.Tools
             }
         }
 
+        private System.Windows.Forms.Timer mRegistryTimer;
+
         /// <summary>
         /// The request the shell extension leaves for the monitor (RegistryConfigInfo.ShellExtKey,
-        /// value Request: addb, addp, rstf, rstd).
+        /// value Request), looked at every second: addb and addp add the path to the plan's rules,
+        /// rstf and rstd open the restore program on the plan. The plan is named "&lt;id&gt;.xml".
         /// </summary>
         private void MonitorRegistry()
         {
-            string request = (string)mRegistry.GetValue(mRegistry.ShellExtKey, RegistryConfigInfo.ABShellExtRequest, string.Empty);
-            if (request.Length > 0)
+            if (mRegistryTimer == null)
             {
-                DBG.INFO("BMUMonitorShell::MonitorRegistry() - Shell extension request: " + request);
+                mRegistryTimer = new System.Windows.Forms.Timer();
+                mRegistryTimer.Interval = 1000;
+                mRegistryTimer.Tick += delegate { MonitorRegistry(); };
+                mRegistryTimer.Start();
+            }
+            string request = (string)mRegistry.GetValue(mRegistry.ShellExtKey, RegistryConfigInfo.ABShellExtRequest, string.Empty);
+            if (request.Length == 0)
+                return;
+            DBG.INFO("BMUMonitorShell::MonitorRegistry() - Shell extension request: " + request);
+            mRegistry.DeleteValue(mRegistry.ShellExtKey, RegistryConfigInfo.ABShellExtRequest);
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.LoadXml(request);
+            string planId = Path.GetFileNameWithoutExtension(doc.DocumentElement.GetAttribute("plan"));
+            string path = doc.DocumentElement.GetAttribute("path");
+            if (doc.DocumentElement.Name == "addb" || doc.DocumentElement.Name == "addp")
+            {
+                ProcessingRulesHelper.AddRuleWithFilters(ProcessingRulesManager.Instance.Rules, Guid.NewGuid(), true, false, ConfigurationManager.AppSettings["RuleType"],
+                    Path.GetFileName(path), ProcessingRulesAction.Include.ToString(), new Guid(planId), new PathSpec(path, true, Path.GetFileName(path)));
+                SafeSave.Save(ProcessingRulesManager.Instance.Rules, ProcessingRulesManager.PathToRules);
+                mEngineController.ConfigMessageSink(new Guid(planId));
+            }
+            else
+            {
+                DoRestore(planId);
             }
         }
 
