@@ -13,6 +13,7 @@ using System.Runtime.Remoting.Channels;                     //Need in Framework 
 using System.Runtime.Remoting.Channels.Ipc;                 //Need in Framework 2.0 for shared-memory READ/WRITE by EXPLORER
 using System.Runtime.Serialization.Formatters;              //Need in Framework 2.0 for shared-memory READ/WRITE by EXPLORER
 using Microsoft.Windows.Forms.Navigation;
+using LinkLabel = System.Windows.Forms.LinkLabel;
 using IO = System.IO;
 using Galvilix.Interop;
 using Galvilix.Utility;

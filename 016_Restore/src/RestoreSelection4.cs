@@ -1,4 +1,4 @@
-namespace Restore2 {
+namespace Restore {
   using System;
   using System.IO;
   using System.Text;
@@ -24,14 +24,13 @@ namespace Restore2 {
   using Microsoft.Windows.Forms.Navigation;
   using System.Collections.Generic;
   using Galvilix.BMU.BusinessLogic;
-  using Galvilix.BMU.Tools;
   using Galvilix.BMU;
   using Galvilix.Utility;
 
   /// <summary>
   /// Summary description for RestoreSelection.
   /// </summary>
-  public class RestoreSelection3 : Microsoft.Windows.Forms.Navigation.Page
+  public class RestoreSelection4 : Microsoft.Windows.Forms.Navigation.Page
   {
     /// <summary>
     /// This rule's enabled flag switches the page into single-rule mode. Rule IDs are compared
@@ -52,11 +51,12 @@ namespace Restore2 {
     private string mUserSelectedRestorePath = null;
     private bool mbSelectAll = false;
     private RestoreCommand mRestoreCommand = null;
-    private RestoreProgressWindow mRestoreProgress = null;
-    private Galvilix.BMU.Tools.ProgressWindow progressWnd = null;
+    private RestoreProgress mRestoreProgress = null;
+    private ProgressWindow progressWnd = null;
     private Galvilix.Utility.ListViewColumnSorter lvwColumnSorter = null;
     private Galvilix.EvriMex.Providers.ProviderEventHandler mNotifyHandler = null;
     private System.Collections.ArrayList mRestoreErrors = new System.Collections.ArrayList();
+    private int mRestoreCount = 0;
     private System.Collections.ArrayList mRecoverableFiles = new System.Collections.ArrayList();
     private ComboBox mFileTypeComboBox = null;
     private Hashtable mhtPath = new Hashtable();
@@ -89,6 +89,11 @@ namespace Restore2 {
     private System.Windows.Forms.TextBox mFileNameTextBox;
     private DevComponents.DotNetBar.ExplorerBar explorerBar1;
     private System.Windows.Forms.Button mSearchButton;
+    private System.Windows.Forms.LinkLabel mTagSearchLink;
+    /// <summary>
+    /// The files TagsListForm matched; while set, only these are listed. A name search clears it.
+    /// </summary>
+    private ArrayList mTaggedFiles = null;
     private System.Windows.Forms.ListView mFileListView;
     private System.Windows.Forms.ColumnHeader mNameColumn;
     private System.Windows.Forms.ColumnHeader mLocationColumn;
@@ -122,9 +127,9 @@ namespace Restore2 {
     private System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo( 
     ConfigurationSettings.AppSettings["CurrentCulture"], false );
 
-    public RestoreSelection3()
+    public RestoreSelection4()
     {
-      resources = new System.Resources.ResourceManager("Restore2.FormStrings", Assembly.GetExecutingAssembly());
+      resources = new System.Resources.ResourceManager("Restore.FormStrings", Assembly.GetExecutingAssembly());
       // This is set before InitializeComponent so that the designer's resource lookups load this
       // culture's strings.
       Thread.CurrentThread.CurrentUICulture = ci;
@@ -161,7 +166,7 @@ namespace Restore2 {
     /// </summary>
     public override bool GoNextPage()
     {
-      resources = new System.Resources.ResourceManager("Restore2.FormStrings", Assembly.GetExecutingAssembly());
+      resources = new System.Resources.ResourceManager("Restore.FormStrings", Assembly.GetExecutingAssembly());
       if( this.mFileListView.SelectedItems.Count == 0 )
       {
         MessageBox.Show(this.Parent, resources.GetString("SelectedItemsMessage.Text", ci),
@@ -226,25 +231,28 @@ namespace Restore2 {
           return false;
         }
 
-        wizardData["destination_folder"] = sPathDesktopRestore;
+        wizardData["restore_folder"] = sPathDesktopRestore;
       }
       else if( this.mOriginalRadioBtn.Checked )
       {
         // An empty string is the marker DoRestore uses to restore to the original location.
-        wizardData["destination_folder"] = string.Empty;
+        wizardData["restore_folder"] = string.Empty;
       }
       else
       {
         // Holds the last folder confirmed in DoSelectFolder.
-        wizardData["destination_folder"] = this.mUserSelectedRestorePath;
+        wizardData["restore_folder"] = this.mUserSelectedRestorePath;
       }
       
       // Errors are collected afresh for each restore and passed to the completion page.
       mRestoreErrors.Clear();
+      mRestoreCount = 0;
       if (DoRestore())
       {
         wizardData["restore_errors"] = mRestoreErrors;
-        this.Go(typeof(Restore2.RestoreComplete));
+        wizardData["restore_count"] = mRestoreCount;
+        wizardData["user_cancelled"] = false;
+        this.Go(typeof(RestoreComplete));
       }
       else
       {
@@ -274,7 +282,7 @@ namespace Restore2 {
     /// </summary>
     private void InitializeComponent()
     {
-      System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(RestoreSelection3));
+      System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(RestoreSelection4));
       this.mLeftPanel = new DevComponents.DotNetBar.PanelEx();
       this.mCheckBoxShowAll = new System.Windows.Forms.CheckBox();
       this.label3 = new System.Windows.Forms.Label();
@@ -288,6 +296,7 @@ namespace Restore2 {
       this.label2 = new System.Windows.Forms.Label();
       this.mFileNameTextBox = new System.Windows.Forms.TextBox();
       this.mSearchButton = new System.Windows.Forms.Button();
+      this.mTagSearchLink = new System.Windows.Forms.LinkLabel();
       this.explorerBar1 = new DevComponents.DotNetBar.ExplorerBar();
       this.label4 = new System.Windows.Forms.Label();
       this.mJobs = new Galvilix.Utility.ImageCombo();
@@ -324,6 +333,7 @@ namespace Restore2 {
       this.mLeftPanel.Controls.Add(this.label2);
       this.mLeftPanel.Controls.Add(this.mFileNameTextBox);
       this.mLeftPanel.Controls.Add(this.mSearchButton);
+      this.mLeftPanel.Controls.Add(this.mTagSearchLink);
       this.mLeftPanel.Controls.Add(this.explorerBar1);
       this.mLeftPanel.Dock = ((System.Windows.Forms.DockStyle)(resources.GetObject("mLeftPanel.Dock")));
       this.mLeftPanel.Enabled = ((bool)(resources.GetObject("mLeftPanel.Enabled")));
@@ -645,6 +655,17 @@ namespace Restore2 {
       this.mSearchButton.Visible = ((bool)(resources.GetObject("mSearchButton.Visible")));
       this.mSearchButton.Click += new System.EventHandler(this.mSearchButton_Click);
       // 
+      // mTagSearchLink
+      // 
+      this.mTagSearchLink.BackColor = System.Drawing.Color.Transparent;
+      this.mTagSearchLink.LinkColor = System.Drawing.Color.WhiteSmoke;
+      this.mTagSearchLink.Location = ((System.Drawing.Point)(resources.GetObject("mTagSearchLink.Location")));
+      this.mTagSearchLink.Name = "mTagSearchLink";
+      this.mTagSearchLink.Size = ((System.Drawing.Size)(resources.GetObject("mTagSearchLink.Size")));
+      this.mTagSearchLink.TabStop = true;
+      this.mTagSearchLink.Text = resources.GetString("mTagSearchLink.Text");
+      this.mTagSearchLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.mTagSearchLink_LinkClicked);
+      // 
       // explorerBar1
       // 
       this.explorerBar1.AccessibleDescription = resources.GetString("explorerBar1.AccessibleDescription");
@@ -706,7 +727,6 @@ namespace Restore2 {
       this.mJobs.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("mJobs.BackgroundImage")));
       this.mJobs.Dock = ((System.Windows.Forms.DockStyle)(resources.GetObject("mJobs.Dock")));
       this.mJobs.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawVariable;
-      this.mJobs.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
       this.mJobs.Enabled = ((bool)(resources.GetObject("mJobs.Enabled")));
       this.mJobs.Font = ((System.Drawing.Font)(resources.GetObject("mJobs.Font")));
       this.mJobs.ForeColor = System.Drawing.Color.RoyalBlue;
@@ -714,8 +734,6 @@ namespace Restore2 {
       this.mJobs.IntegralHeight = ((bool)(resources.GetObject("mJobs.IntegralHeight")));
       this.mJobs.ItemHeight = ((int)(resources.GetObject("mJobs.ItemHeight")));
       this.mJobs.Location = ((System.Drawing.Point)(resources.GetObject("mJobs.Location")));
-      this.mJobs.MaxDropDownItems = ((int)(resources.GetObject("mJobs.MaxDropDownItems")));
-      this.mJobs.MaxLength = ((int)(resources.GetObject("mJobs.MaxLength")));
       this.mJobs.Name = "mJobs";
       this.mJobs.RightToLeft = ((System.Windows.Forms.RightToLeft)(resources.GetObject("mJobs.RightToLeft")));
       this.mJobs.Size = ((System.Drawing.Size)(resources.GetObject("mJobs.Size")));
@@ -924,7 +942,7 @@ namespace Restore2 {
       this.mShowDeletedFilesCheckbox.Visible = ((bool)(resources.GetObject("mShowDeletedFilesCheckbox.Visible")));
       this.mShowDeletedFilesCheckbox.CheckedChanged += new System.EventHandler(this.mShowDeletedFilesCheckbox_CheckedChanged);
       // 
-      // RestoreSelection3
+      // RestoreSelection4
       // 
       this.AccessibleDescription = resources.GetString("$this.AccessibleDescription");
       this.AccessibleName = resources.GetString("$this.AccessibleName");
@@ -943,7 +961,7 @@ namespace Restore2 {
       this.Font = ((System.Drawing.Font)(resources.GetObject("$this.Font")));
       this.ImeMode = ((System.Windows.Forms.ImeMode)(resources.GetObject("$this.ImeMode")));
       this.Location = ((System.Drawing.Point)(resources.GetObject("$this.Location")));
-      this.Name = "RestoreSelection3";
+      this.Name = "RestoreSelection4";
       this.RightToLeft = ((System.Windows.Forms.RightToLeft)(resources.GetObject("$this.RightToLeft")));
       this.Size = ((System.Drawing.Size)(resources.GetObject("$this.Size")));
       this.Text = resources.GetString("$this.Text");
@@ -986,7 +1004,7 @@ namespace Restore2 {
     /// </summary>
     void DoSearch()
     {
-      progressWnd = new Galvilix.BMU.Tools.ProgressWindow();
+      progressWnd = new ProgressWindow(Branding.NameType.RestoreApp);
       this.progressWnd.Text = resources.GetString("progressWnd.Text", ci );
         
       ThreadPool.QueueUserWorkItem(new WaitCallback(
@@ -1005,8 +1023,8 @@ namespace Restore2 {
       // any item is tested.
       RefreshSelectedFilter();
         
-      Galvilix.BMU.Tools.IProgressCallback progCB = status as
-        Galvilix.BMU.Tools.IProgressCallback;
+      IProgressCallback progCB = status as
+        IProgressCallback;
 
       ArrayList foundMatching = new ArrayList();
       int nSofar = 0;
@@ -1296,7 +1314,8 @@ namespace Restore2 {
       string fileName = item.SubItems[0].Text;
       string szFileSize = item.SubItems[1].Text;
 
-      bResult = FilterByMatchString( fileName ) && FilterByQuickPickList( restoreItem.Path, fileName ) ;
+      bResult = FilterByMatchString( fileName ) && FilterByQuickPickList( restoreItem.Path, fileName ) &&
+        ( mTaggedFiles == null || mTaggedFiles.Contains( restoreItem.Path ) );
             
 
       return bResult;
@@ -1770,11 +1789,32 @@ namespace Restore2 {
     /// </summary>
     private void mSearchButton_Click(object sender, System.EventArgs e)
     {
+      mTaggedFiles = null;
       if( mFileListView.ListViewItemSorter != null )
         mFileListView.ListViewItemSorter = null;
       DoSearch();
       if (mFileListView.ListViewItemSorter == null)
       {
+        mFileListView.ListViewItemSorter = lvwColumnSorter;
+      }
+    }
+
+    /// <summary>
+    /// Lists the files that carry the tags chosen in TagsListForm; Cancel keeps the list as it is.
+    /// </summary>
+    private void mTagSearchLink_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
+    {
+      ImageComboItem imageComboItem = (ImageComboItem)this.mJobs.SelectedItem;
+      if( imageComboItem == null || mProvider == null )
+        return;
+      JobListItem jobItem = (JobListItem)imageComboItem.Tag;
+      TagsListForm tagsForm = new TagsListForm( mProvider,
+        mRules.ProcessingRule.Select( "ProviderID = '" + jobItem.InstanceId + "'" ) );
+      if( tagsForm.ShowDialog( this ) == DialogResult.OK )
+      {
+        mTaggedFiles = tagsForm.MatchedFiles;
+        mFileListView.ListViewItemSorter = null;
+        DoSearch();
         mFileListView.ListViewItemSorter = lvwColumnSorter;
       }
     }
@@ -2105,7 +2145,7 @@ namespace Restore2 {
     private bool DoRestore()
     {
       Hashtable wizardData = (Hashtable)Frame.Tag;
-      string destinationFolder = (string) wizardData["destination_folder"];
+      string destinationFolder = (string) wizardData["restore_folder"];
       RestoreItem[] items = (RestoreItem[]) wizardData["restore_item_list"];
       Galvilix.EvriMex.Providers.IBackupProvider provider = ( Galvilix.EvriMex.Providers.IBackupProvider )wizardData["provider"];
     
@@ -2185,9 +2225,27 @@ namespace Restore2 {
       }
       else 
       {
+        // A file that is there already is overwritten only if the user says so (OverwriteFileDlg);
+        // "No" keeps it and leaves the backed up version out of the restore.
+        string overwriteAll = null;
+        foreach( string key in new ArrayList( uniqueItems.Keys ) )
+        {
+          if( !File.Exists( ((RestoreItem)uniqueItems[key]).Path ) )
+            continue;
+          string answer = overwriteAll;
+          if( answer == null )
+          {
+            Galvilix.EvriMex.UI.OverwriteFileDlg overwriteDlg = new Galvilix.EvriMex.UI.OverwriteFileDlg( ((RestoreItem)uniqueItems[key]).Path );
+            answer = ( overwriteDlg.ShowDialog( this ) == DialogResult.Cancel ) ? "NoToAll" : overwriteDlg.result;
+            if( answer == "YesToAll" || answer == "NoToAll" )
+              overwriteAll = answer;
+          }
+          if( answer == "No" || answer == "NoToAll" )
+            uniqueItems.Remove( key );
+        }
         mRestoreCommand = new RestoreCommand(uniqueItems.Values, provider);
         mRestoreCommand.Notify += new ProgressEventHandler(mRestoreCommand_Notify);
-        mRestoreProgress = new RestoreProgressWindow(mRestoreCommand);
+        mRestoreProgress = new RestoreProgress(mRestoreCommand);
         // The command is started before ShowDialog. mRestoreCommand_Notify closes the window when
         // the command completes or is cancelled.
         mRestoreCommand.Run();
@@ -2221,6 +2279,10 @@ namespace Restore2 {
       {
         // Invoke runs Close on the page's UI thread, whichever thread raised the notification.
         this.Invoke(new System.Windows.Forms.MethodInvoker(mRestoreProgress.Close));
+      }
+      if( args.Type == ProgressEventArgs.EventType.Restore )
+      {
+        mRestoreCount++;
       }
       if( args.Type == ProgressEventArgs.PROGRESS_EVENT_TYPE_ERROR )
       {      
