@@ -1736,7 +1736,7 @@ namespace Restore {
               items[1] = string.Format(resources.GetString("fields1Text2.Text", ci), tmpInstanceCount);  
           }
 
-          items[2] = Formatter.BytesToKBMBGB((ulong) fi.Length);
+          items[2] = Formatter.Instance.BytesToKBMBGB((ulong) fi.Length);
           items[3] = fi.LastWriteTimeUtc.ToLocalTime().ToString();
 
           ListViewItem item = new ListViewItem( items );
@@ -2036,10 +2036,10 @@ namespace Restore {
       // A count above 1 uses FileCount1Text. A count of 0 or 1 uses FileCount2Text.
       if( tally > 1 )
         mFileSummary.Text = string.Format(resources.GetString
-        ("FileCount1Text.Text",ci), tally.ToString(), Formatter.BytesToKBMBGB( ( UInt64 )totalLength ) );
+        ("FileCount1Text.Text",ci), tally.ToString(), Formatter.Instance.BytesToKBMBGB( ( UInt64 )totalLength ) );
       else
         mFileSummary.Text = string.Format(resources.GetString
-          ("FileCount2Text.Text",ci), tally.ToString(), Formatter.BytesToKBMBGB( ( UInt64 )totalLength ) );
+          ("FileCount2Text.Text",ci), tally.ToString(), Formatter.Instance.BytesToKBMBGB( ( UInt64 )totalLength ) );
     }
 
     private void mSelectNoneLinkLabel_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
@@ -2069,10 +2069,10 @@ namespace Restore {
 
       if( tally > 1 )
         this.mFileSummary.Text = string.Format(resources.GetString
-          ("FileCount1Text.Text",ci), tally.ToString(), Formatter.BytesToKBMBGB( ( UInt64 )totalLength ) );
+          ("FileCount1Text.Text",ci), tally.ToString(), Formatter.Instance.BytesToKBMBGB( ( UInt64 )totalLength ) );
       else
         this.mFileSummary.Text = string.Format(resources.GetString
-          ("FileCount2Text.Text",ci), tally.ToString(), Formatter.BytesToKBMBGB( ( UInt64 )totalLength ) );
+          ("FileCount2Text.Text",ci), tally.ToString(), Formatter.Instance.BytesToKBMBGB( ( UInt64 )totalLength ) );
     }
 
     /// <summary>

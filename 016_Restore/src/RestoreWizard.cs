@@ -285,7 +285,7 @@ namespace Restore
 
 			try 
 			{
-				int state = mEngineController.GetStatus() & 127;
+				int state = (int)mEngineController.GetStatus() & 127;
 
 				if (state == 1)
 					return false;
