@@ -1659,7 +1659,9 @@ namespace Restore {
         string[] filterKeys = null;
         if( mProvider != null)
         {
-          RecursiveEnumFiles(mProvider, string.Empty, filterKeys);
+          // The manifest's top folders are drives ("C:") on Windows; a Unix root has no folder
+          // of its own, so the walk starts at "/" there and the paths come out absolute.
+          RecursiveEnumFiles(mProvider, (Path.DirectorySeparatorChar == '/') ? "/" : string.Empty, filterKeys);
         }
       }
       finally
