@@ -51,6 +51,8 @@ namespace Galvilix.Utility
 		DOWNLOAD,
 		evrimex_download,
 		DataPersonal,
-		FILE
+		FILE,
+		// the task of a plan's settings while the configuration edits a subscription plan
+		Subscription
 	}
 }

@@ -17,7 +17,7 @@ namespace Galvilix.Utility
     public class BackUpFileTypes
     {
 		public enum FileType { Office, Photos, Songs, Videos, Others, Bookmarks, FinancialFiles, Emails,
-			Image = Photos, Music = Songs, Video = Videos, Email = Emails, Financial = FinancialFiles, Bookmark = Bookmarks };
+			Document = Office, Image = Photos, Music = Songs, Movie = Videos, Video = Videos, Bookmark = Bookmarks, Financial = FinancialFiles, Email = Emails };
 
         public BackUpFileTypes() 
         {

@@ -14,6 +14,8 @@ id gtxftp >/dev/null 2>&1 || useradd -M -s /bin/sh gtxftp
 echo 'gtxftp:gtxftp-pass' | chpasswd
 usermod -d "$data/ftp" gtxftp
 chown gtxftp "$data/ftp"
+# vsftpd enters the home as the user: a mktemp -d data folder (mode 700) must let it pass.
+chmod o+x "$data"
 cat > "$data/vsftpd.conf" <<CONF
 listen=YES
 listen_address=127.0.0.1
