@@ -15,9 +15,9 @@ using Microsoft.Win32;
 
 using Galvilix.Interop;
 using Galvilix.Utility;
+using XMLSettings;
 
 using Galvilix.EvriMex.Providers;
-using Galvilix.EvriMex.Rules;
 using Galvilix.EvriMex.Utility;
 using Galvilix.EvriMex.DataAccess;
 
