@@ -1,0 +1,314 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Threading;
+using System.Windows.Forms;
+using Galvilix.EvriMex;
+using Galvilix.EvriMex.DataAccess;
+using Galvilix.EvriMex.Providers;
+using Galvilix.EvriMex.UI;
+using Galvilix.Utility;
+using Restore;
+using Xunit;
+
+namespace Gartelix.Tests
+{
+    /// <summary>
+    /// The restore wizard (GartelixRestore.exe) on the engine of the backup service (EvteVik.exe under
+    /// mono-service, from tests/bin where EngineTests' folder provider is registered). The plan has
+    /// backed up the test's folder Docs: report.txt in two versions and holiday.jpg, tagged "holiday".
+    /// The wizard runs in this process and is driven through its pages' own controls and handlers.
+    /// </summary>
+    [Collection("Obveto")]
+    public class RestoreTests : IDisposable
+    {
+        const string EngineUrl = "ipc://GartelixServer/GartelixEngine";
+        readonly string mOldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        // The temp folder is on the blacklist, so the backed up folder is in the home folder.
+        readonly string mRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "gtx-restore-" + Guid.NewGuid().ToString("N"));
+        readonly string mDocs, mReport;
+        int mPid;
+
+        public RestoreTests()
+        {
+            mDocs = Path.Combine(mRoot, "Docs");
+            mReport = Path.Combine(mDocs, "report.txt");
+            Directory.CreateDirectory(mDocs);
+            Directory.CreateDirectory(Path.Combine(mRoot, "store"));
+            Guid id = EngineTests.MakePlan(mRoot, Path.Combine(mRoot, "store"));
+            ProcessingRules rules = new ProcessingRules();
+            ProcessingRulesHelper.AddRuleWithFilters(rules, Guid.NewGuid(), true, false, "Backup", "Docs", "Include", id,
+                new PathSpec(mDocs, true, "Docs", new string[] { "*.*" }, new string[] { "holiday" }, new string[0]));
+            rules.WriteXml(ConfigManager.Instance.AppDataPath("BackupRules.xml"), System.Data.XmlWriteMode.IgnoreSchema);
+            TaggingDB.Instance.DbPath = ConfigManager.Instance.AppDataPath("tags.db3");
+            TaggingDB.Instance.initializeDb();
+            TaggingDB.Instance.InsertTags(new string[] { "holiday", "Keywords" }, Path.Combine(mDocs, "holiday.jpg"));
+            File.WriteAllText(mReport, "version one");
+            File.WriteAllText(Path.Combine(mDocs, "holiday.jpg"), "a photo");
+
+            string lockFile = Path.Combine(mRoot, "lock");
+            ProcessStartInfo info = new ProcessStartInfo("mono-service", "-l:" + lockFile + " -d:" + Path.GetDirectoryName(typeof(RestoreTests).Assembly.Location) + " EvteVik.exe");
+            info.UseShellExecute = false;
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            Process.Start(info).WaitForExit();
+            Assert.True(WaitFor(() => File.Exists(lockFile) && File.ReadAllText(lockFile).Trim().Length > 0));
+            mPid = int.Parse(File.ReadAllText(lockFile).Trim());
+            using (ProxyEngineController engine = new ProxyEngineController(EngineUrl))
+            {
+                Assert.True(WaitFor(() => engine.GetStatus() != StatusCode.Stopped && engine.EnumMessageSinkControllers().Length == 1));
+                IMessageSinkController plan = engine.EnumMessageSinkControllers()[0];
+                engine.VerifyMessageSink(id, true);
+                Assert.True(WaitFor(() => plan.GetBackedUpCount() == 2));
+                File.WriteAllText(mReport, "version two, longer");
+                File.SetLastWriteTimeUtc(mReport, DateTime.UtcNow.AddMinutes(1));
+                IBackupProvider provider = (IBackupProvider)plan.GetProvider();
+                Assert.True(WaitFor(() => provider.EnumerateInstances(mReport, false).Length == 2));
+            }
+        }
+
+        public void Dispose()
+        {
+            Process.Start("kill", mPid.ToString()).WaitForExit();
+            WaitFor(() => !Directory.Exists("/proc/" + mPid));
+            IChannel channel = ChannelServices.GetChannel("BriroZo");
+            if (channel != null)
+                ChannelServices.UnregisterChannel(channel);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mOldConfigHome);
+            File.Delete(ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml"));
+            Directory.Delete(mRoot, true);
+        }
+
+        static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && !condition(); i++)
+                Thread.Sleep(100);
+            return condition();
+        }
+
+        static T Field<T>(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                    return (T)field.GetValue(owner);
+            }
+            throw new MissingFieldException(name);
+        }
+
+        /// <summary>Runs a page's handler as its control raises it.</summary>
+        static void Raise(object owner, string handler, EventArgs e)
+        {
+            owner.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(owner, new object[] { null, e });
+        }
+
+        /// <summary>Runs drive on the next form that matches, once it is on screen (a modal dialog the wizard opens).</summary>
+        static void WhenOpen(Func<Form, bool> match, Action<Form> drive)
+        {
+            System.Windows.Forms.Timer poll = new System.Windows.Forms.Timer();
+            poll.Interval = 100;
+            poll.Tick += delegate
+            {
+                foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
+                {
+                    if (form.Visible && match(form))
+                    {
+                        poll.Stop();
+                        drive(form);
+                        return;
+                    }
+                }
+            };
+            poll.Start();
+        }
+
+        static string MessageText(Form box)
+        {
+            return (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+        }
+
+        /// <summary>
+        /// Starts the wizard as RestoreWizard.Main does and runs drive on its home page once it is shown;
+        /// a wizard still open after a minute is closed so the test fails instead of hanging.
+        /// </summary>
+        static RestoreWizard Run(Action<RestoreWizard, RestoreSelection4> drive)
+        {
+            RestoreWizard wizard = new RestoreWizard(new ArgumentsParser(new string[0]));
+            System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer();
+            guard.Interval = 60000;
+            guard.Tick += delegate { guard.Stop(); wizard.Close(); };
+            wizard.Shown += delegate
+            {
+                guard.Start();
+                drive(wizard, (RestoreSelection4)wizard.HomePage);
+                if (!wizard.IsDisposed)
+                    wizard.Close();
+            };
+            Application.Run(wizard);
+            guard.Stop();
+            return wizard;
+        }
+
+        /// <summary>The listed files as "name in location".</summary>
+        static string[] Listed(RestoreSelection4 page)
+        {
+            System.Collections.Generic.List<string> listed = new System.Collections.Generic.List<string>();
+            foreach (ListViewItem item in Field<ListView>(page, "mFileListView").Items)
+                listed.Add(item.Text + " in " + item.SubItems[1].Text);
+            listed.Sort(StringComparer.Ordinal);
+            return listed.ToArray();
+        }
+
+        /// <summary>Selects the listed files given as "name in location" and only those.</summary>
+        static void Select(RestoreSelection4 page, params string[] files)
+        {
+            foreach (ListViewItem item in Field<ListView>(page, "mFileListView").Items)
+                item.Selected = Array.IndexOf(files, item.Text + " in " + item.SubItems[1].Text) >= 0;
+        }
+
+        [Fact]
+        public void ListsTheJobsAndBrowsesTheFilesAndTheirVersions()
+        {
+            Run((wizard, page) =>
+            {
+                ImageCombo jobs = Field<ImageCombo>(page, "mJobs");
+                Assert.Equal(1, jobs.Items.Count);
+                Assert.Equal("Docs", jobs.Items[0].ToString());
+                Assert.Equal(new string[] { "holiday.jpg in " + mDocs, "report.txt in " + mDocs, "report.txt in 1 version earlier" }, Listed(page));
+                foreach (ListViewItem item in Field<ListView>(page, "mFileListView").Items)
+                    if (item.SubItems[1].Text == "1 version earlier")
+                        Assert.Equal("11 bytes", item.SubItems[2].Text);
+            });
+        }
+
+        [Fact]
+        public void SearchesTheFilesByNameAndByTag()
+        {
+            Run((wizard, page) =>
+            {
+                Field<TextBox>(page, "mFileNameTextBox").Text = "REP";
+                Field<Button>(page, "mSearchButton").PerformClick();
+                Assert.Equal(new string[] { "report.txt in " + mDocs, "report.txt in 1 version earlier" }, Listed(page));
+
+                Field<TextBox>(page, "mFileNameTextBox").Text = string.Empty;
+                WhenOpen(f => f is TagsListForm && Field<ListView>(f, "mTagsListView").Items.Count > 0, f =>
+                {
+                    Field<ListView>(f, "mTagsListView").Items[0].Checked = true;
+                    Field<Button>(f, "mSearchButton").PerformClick();
+                });
+                Raise(page, "mTagSearchLink_LinkClicked", new LinkLabelLinkClickedEventArgs(null));
+                Assert.Equal(new string[] { "holiday.jpg in " + mDocs }, Listed(page));
+            });
+        }
+
+        [Fact]
+        public void RestoresChosenFilesAndAnOlderVersionToAnotherFolder()
+        {
+            string target = Path.Combine(mRoot, "restored");
+            Directory.CreateDirectory(target);
+            Run((wizard, page) =>
+            {
+                Select(page, "holiday.jpg in " + mDocs, "report.txt in 1 version earlier");
+                Field<FolderBrowserDialog>(page, "mFolderBrowserDialog").SelectedPath = target;
+                WhenOpen(f => f.Text == "Browse For Folder", f => Array.Find(Controls(f), c => c is Button && c.Text == "OK").PerformClick());
+                Raise(page, "mThisFolderLink_LinkClicked", new LinkLabelLinkClickedEventArgs(null));
+                Assert.True(Field<RadioButton>(page, "mUserSelectRadioBtn").Checked);
+
+                Field<Button>(wizard, "button3").PerformClick();
+                RestoreComplete complete = (RestoreComplete)wizard.HomePage.Frame.CurrentPage;
+                Assert.Equal("RESTORE COMPLETE", Field<Label>(complete, "mRestoreStatus").Text);
+                Assert.Equal("2 files restored to " + target, Field<LinkLabel>(complete, "mRestoreLocation").Text);
+            });
+            string restored = Path.Combine(target, mDocs.TrimStart('/'));
+            Assert.Equal("version one", File.ReadAllText(Path.Combine(restored, "report.txt")));
+            Assert.Equal("a photo", File.ReadAllText(Path.Combine(restored, "holiday.jpg")));
+        }
+
+        static Control[] Controls(Control parent)
+        {
+            System.Collections.Generic.List<Control> all = new System.Collections.Generic.List<Control>();
+            foreach (Control child in parent.Controls)
+            {
+                all.Add(child);
+                all.AddRange(Controls(child));
+            }
+            return all.ToArray();
+        }
+
+        [Fact]
+        public void RestoresToTheOriginalPlaceAskingWhetherToOverwriteAndGoesBackAndExits()
+        {
+            File.WriteAllText(mReport, "changed here");
+            RestoreWizard closed = Run((wizard, page) =>
+            {
+                Field<RadioButton>(page, "mOriginalRadioBtn").Checked = true;
+                Select(page, "report.txt in " + mDocs);
+                WhenOpen(f => f is OverwriteFileDlg, f => Field<Button>(f, "mNoButton").PerformClick());
+                Field<Button>(wizard, "button3").PerformClick();
+                Assert.Equal("changed here", File.ReadAllText(mReport));
+                RestoreComplete complete = (RestoreComplete)wizard.HomePage.Frame.CurrentPage;
+                Assert.Equal("0 files restored to their original location.", Field<LinkLabel>(complete, "mRestoreLocation").Text);
+                Assert.Equal("Back to Restore", Field<Button>(wizard, "button1").Text);
+
+                Field<Button>(wizard, "button1").PerformClick();
+                Assert.Same(page, wizard.HomePage.Frame.CurrentPage);
+                Select(page, "report.txt in " + mDocs);
+                WhenOpen(f => f is OverwriteFileDlg, f => Field<Button>(f, "mYesButton").PerformClick());
+                Field<Button>(wizard, "button3").PerformClick();
+                Assert.Equal("version two, longer", File.ReadAllText(mReport));
+                complete = (RestoreComplete)wizard.HomePage.Frame.CurrentPage;
+                Assert.Equal("1 file restored to their original location.", Field<LinkLabel>(complete, "mRestoreLocation").Text);
+                Assert.Equal("Exit", Field<Button>(wizard, "button3").Text);
+                Field<Button>(wizard, "button3").PerformClick();
+            });
+            Assert.True(closed.IsDisposed || !closed.Visible);
+        }
+
+        [Fact]
+        public void AJobWhoseStoreIsOfflineGivesTheMessage()
+        {
+            Run((wizard, page) =>
+            {
+                Directory.Move(Path.Combine(mRoot, "store"), Path.Combine(mRoot, "store.offline"));
+                Select(page, "holiday.jpg in " + mDocs);
+                string message = null;
+                WhenOpen(f => f.GetType().Name == "MessageBoxForm", f => { message = MessageText(f); f.Close(); });
+                Field<Button>(wizard, "button3").PerformClick();
+                Assert.Equal("The backup destination of this job is not available.\nConnect it and try again.", message);
+                Assert.Same(page, wizard.HomePage.Frame.CurrentPage);
+            });
+        }
+
+        [Fact]
+        public void ASecondStartIsRefused()
+        {
+            string log = ConfigManager.Instance.AppDataPath(Path.Combine("logs", RollingTextWriterTraceListener.CurrentLogFileName("GartelixRestore.exe.log", DateTime.Now)));
+            Process first = StartWizard(), second = null;
+            try
+            {
+                Assert.True(WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("InitializeRemoting")));
+                second = StartWizard();
+                Assert.True(WaitFor(() => File.ReadAllText(log).Contains("Another instance of the Restore Wizard is already running")));
+                Assert.Single(File.ReadAllLines(log), line => line.Contains("InitializeRemoting"));
+            }
+            finally
+            {
+                first.Kill();
+                if (second != null && !second.HasExited)
+                    second.Kill();
+            }
+        }
+
+        Process StartWizard()
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "GartelixRestore.exe");
+            info.UseShellExecute = false;
+            info.WorkingDirectory = Tools.BinDir;
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return Process.Start(info);
+        }
+    }
+}
