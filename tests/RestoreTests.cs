@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -8,11 +9,13 @@ using System.Threading;
 using System.Windows.Forms;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
+using Galvilix.EvriMex.MessageQueue;
 using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.UI;
 using Galvilix.Utility;
 using Restore;
 using Xunit;
+using Message = Galvilix.EvriMex.MessageQueue.Message;
 
 namespace Gartelix.Tests
 {
@@ -31,6 +34,16 @@ namespace Gartelix.Tests
         readonly string mRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "gtx-restore-" + Guid.NewGuid().ToString("N"));
         readonly string mDocs, mReport;
         int mPid;
+
+        static RestoreTests()
+        {
+            // The engine calls back (plan list, status) over a port of this process, as it does the wizard's.
+            Hashtable properties = new Hashtable();
+            properties["name"] = properties["portName"] = "RestoreTests-" + Process.GetCurrentProcess().Id;
+            BinaryServerFormatterSinkProvider server = new BinaryServerFormatterSinkProvider();
+            server.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
+            ChannelServices.RegisterChannel(new System.Runtime.Remoting.Channels.Ipc.IpcChannel(properties, new BinaryClientFormatterSinkProvider(), server), false);
+        }
 
         public RestoreTests()
         {
@@ -56,22 +69,38 @@ namespace Gartelix.Tests
             Process.Start(info).WaitForExit();
             Assert.True(WaitFor(() => File.Exists(lockFile) && File.ReadAllText(lockFile).Trim().Length > 0));
             mPid = int.Parse(File.ReadAllText(lockFile).Trim());
-            using (ProxyEngineController engine = new ProxyEngineController(EngineUrl))
+            try
             {
-                Assert.True(WaitFor(() => engine.GetStatus() != StatusCode.Stopped && engine.EnumMessageSinkControllers().Length == 1));
-                IMessageSinkController plan = engine.EnumMessageSinkControllers()[0];
-                engine.VerifyMessageSink(id, true);
-                Assert.True(WaitFor(() => plan.GetBackedUpCount() == 2));
+                // The files are handed to the plan as the tray monitor's drag and drop does.
+                IEngineController engine = ProxyEngineControllerFactory.Instance.GetEngineController(EngineUrl);
+                Assert.True(WaitFor(() => engine.EnumMessageSinkControllers().Length == 1));
+                IBackupProvider provider = (IBackupProvider)engine.EnumMessageSinkControllers()[0].GetProvider();
+                engine.DragAndDrop(id, new ArrayList(new object[] { Dropped(mReport), Dropped(Path.Combine(mDocs, "holiday.jpg")) }));
+                Assert.True(WaitFor(() => provider.FileExists(mReport) && provider.FileExists(Path.Combine(mDocs, "holiday.jpg"))));
                 File.WriteAllText(mReport, "version two, longer");
                 File.SetLastWriteTimeUtc(mReport, DateTime.UtcNow.AddMinutes(1));
-                IBackupProvider provider = (IBackupProvider)plan.GetProvider();
+                engine.DragAndDrop(id, new ArrayList(new object[] { Dropped(mReport) }));
                 Assert.True(WaitFor(() => provider.EnumerateInstances(mReport, false).Length == 2));
             }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        static Message Dropped(string path)
+        {
+            Message msg = new Message();
+            msg.Path = path;
+            msg.Name = Path.GetFileName(path);
+            msg.Type = Message.MessageTypes.Created;
+            return msg;
         }
 
         public void Dispose()
         {
-            Process.Start("kill", mPid.ToString()).WaitForExit();
+            Process.Start("kill", "-9 " + mPid).WaitForExit();
             WaitFor(() => !Directory.Exists("/proc/" + mPid));
             IChannel channel = ChannelServices.GetChannel("BriroZo");
             if (channel != null)
@@ -213,7 +242,7 @@ namespace Gartelix.Tests
             {
                 Select(page, "holiday.jpg in " + mDocs, "report.txt in 1 version earlier");
                 Field<FolderBrowserDialog>(page, "mFolderBrowserDialog").SelectedPath = target;
-                WhenOpen(f => f.Text == "Browse For Folder", f => Array.Find(Controls(f), c => c is Button && c.Text == "OK").PerformClick());
+                WhenOpen(f => f.Text == "Browse For Folder", f => ((Button)Array.Find(Controls(f), c => c is Button && c.Text == "OK")).PerformClick());
                 Raise(page, "mThisFolderLink_LinkClicked", new LinkLabelLinkClickedEventArgs(null));
                 Assert.True(Field<RadioButton>(page, "mUserSelectRadioBtn").Checked);
 

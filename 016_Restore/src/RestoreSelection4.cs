@@ -91,7 +91,8 @@ namespace Restore {
     private System.Windows.Forms.Button mSearchButton;
     private System.Windows.Forms.LinkLabel mTagSearchLink;
     /// <summary>
-    /// The files TagsListForm matched; while set, only these are listed. A name search clears it.
+    /// The files TagsListForm matched (the tag database keeps paths in lower case); while set,
+    /// only these are listed. A name search clears it.
     /// </summary>
     private ArrayList mTaggedFiles = null;
     private System.Windows.Forms.ListView mFileListView;
@@ -1315,7 +1316,7 @@ namespace Restore {
       string szFileSize = item.SubItems[1].Text;
 
       bResult = FilterByMatchString( fileName ) && FilterByQuickPickList( restoreItem.Path, fileName ) &&
-        ( mTaggedFiles == null || mTaggedFiles.Contains( restoreItem.Path ) );
+        ( mTaggedFiles == null || mTaggedFiles.Contains( restoreItem.Path.ToLower() ) );
             
 
       return bResult;

@@ -275,6 +275,11 @@ namespace Galvilix.Utility
 			bool hasAccess = false;
 			string directory = Path.GetDirectoryName(fileName);
 
+			// Mono has no Windows access lists (they throw NotImplementedException); it reports a
+			// folder its owner may not write to as read-only.
+			if (Path.DirectorySeparatorChar == '/')
+				return (new DirectoryInfo(directory).Attributes & FileAttributes.ReadOnly) == 0;
+
 			WindowsIdentity identity					= WindowsIdentity.GetCurrent();
 			SecurityIdentifier userSID					= identity.User;
 			IdentityReferenceCollection groupSIDs		= identity.Groups;

@@ -296,9 +296,20 @@ namespace Galvilix.EvriMex.Providers
 			return Manifest.EnumInstancesForFile(path, includePurgeable);
 		}
 
+		/// <summary>
+		/// Whether the plan holds the file at this full path (the restore wizard's tag search asks
+		/// it of each tagged file); the manifest's InstanceExists matches names in any folder.
+		/// </summary>
 		public bool FileExists(string filename)
 		{
-			return Manifest.InstanceExists(filename);
+			try
+			{
+				return Manifest.EnumInstancesForFile(filename, false).Length > 0;
+			}
+			catch (ArgumentException)
+			{
+				return false;
+			}
 		}
 
 		public int GetBackedUpCount()
