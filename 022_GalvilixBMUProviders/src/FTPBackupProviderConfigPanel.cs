@@ -19,7 +19,6 @@ using Galvilix.Utility;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.UI;
 using Galvilix.EvriMex.Providers;
-using Galvilix.EvriMex.Rules;
 using Galvilix.EvriMex.Utility;
 using Galvilix.EvriMex.DataAccess;
 
@@ -566,7 +565,7 @@ namespace Galvilix.BMU.Providers
 				MessageBox.Show(this, resources.GetString("ServiceNotRespondingException.Text", this.ci), resources.GetString("ServiceNotRespondingExceptionWindowTitle.Text", this.ci), MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return false;
 			}
-			catch (ConfigurationException cfgex)
+			catch (Galvilix.Utility.ConfigurationException cfgex)
 			{
 				// The ownership message is shown only when the inner exception is an
 				// OwnershipException. The exception is always rethrown to the caller.
@@ -1138,5 +1137,12 @@ namespace Galvilix.BMU.Providers
 		}
 		#endregion
 
-	}	
+
+		#region IProviderConfigPanel forms the other callers use
+		public void Initialize(Settings settings, bool creating, Hashtable ruleConfig) { Initialize(settings, creating, string.Empty); }
+		public bool CommitConfiguration(Settings settings, RuleTask task, bool bCopyOneClick) { return CommitConfiguration(settings, bCopyOneClick); }
+		public bool CommitConfiguration(Hashtable config) { return CommitConfiguration((Settings)config["provider_instance_settings"], false); }
+		public string GetTask() { return string.Empty; }
+		#endregion
+	}
 }
