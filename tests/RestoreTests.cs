@@ -268,28 +268,27 @@ namespace Gartelix.Tests
         }
 
         [Fact]
-        public void RestoresToTheOriginalPlaceAskingWhetherToOverwriteAndGoesBackAndExits()
+        public void RestoresAnOlderVersionToItsPlaceAskingWhetherToOverwriteAndGoesBackAndExits()
         {
-            File.WriteAllText(mReport, "changed here");
             RestoreWizard closed = Run((wizard, page) =>
             {
                 Field<RadioButton>(page, "mOriginalRadioBtn").Checked = true;
-                Select(page, "report.txt in " + mDocs);
+                Select(page, "report.txt in 1 version earlier");
                 WhenOpen(f => f is OverwriteFileDlg, f => Field<Button>(f, "mNoButton").PerformClick());
                 Field<Button>(wizard, "button3").PerformClick();
-                Assert.Equal("changed here", File.ReadAllText(mReport));
+                Assert.Equal("version two, longer", File.ReadAllText(mReport));
                 RestoreComplete complete = (RestoreComplete)wizard.HomePage.Frame.CurrentPage;
-                Assert.Equal("0 files restored to their original location.", Field<LinkLabel>(complete, "mRestoreLocation").Text);
+                Assert.Equal("0 files restored to the original location.", Field<LinkLabel>(complete, "mRestoreLocation").Text);
                 Assert.Equal("Back to Restore", Field<Button>(wizard, "button1").Text);
 
                 Field<Button>(wizard, "button1").PerformClick();
                 Assert.Same(page, wizard.HomePage.Frame.CurrentPage);
-                Select(page, "report.txt in " + mDocs);
+                Select(page, "report.txt in 1 version earlier");
                 WhenOpen(f => f is OverwriteFileDlg, f => Field<Button>(f, "mYesButton").PerformClick());
                 Field<Button>(wizard, "button3").PerformClick();
-                Assert.Equal("version two, longer", File.ReadAllText(mReport));
+                Assert.Equal("version one", File.ReadAllText(mReport));
                 complete = (RestoreComplete)wizard.HomePage.Frame.CurrentPage;
-                Assert.Equal("1 file restored to their original location.", Field<LinkLabel>(complete, "mRestoreLocation").Text);
+                Assert.Equal("1 file restored to the original location.", Field<LinkLabel>(complete, "mRestoreLocation").Text);
                 Assert.Equal("Exit", Field<Button>(wizard, "button3").Text);
                 Field<Button>(wizard, "button3").PerformClick();
             });
@@ -302,6 +301,7 @@ namespace Gartelix.Tests
             Run((wizard, page) =>
             {
                 Directory.Move(Path.Combine(mRoot, "store"), Path.Combine(mRoot, "store.offline"));
+                Field<RadioButton>(page, "mOriginalRadioBtn").Checked = true;
                 Select(page, "holiday.jpg in " + mDocs);
                 string message = null;
                 WhenOpen(f => f.GetType().Name == "MessageBoxForm", f => { message = MessageText(f); f.Close(); });

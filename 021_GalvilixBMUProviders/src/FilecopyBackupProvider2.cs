@@ -488,7 +488,7 @@ namespace Galvilix.BMU.Providers
             else
             {
                 //just copy to restore point:
-                using (Stream ostr = File.OpenWrite(restoreFilePath))
+                using (Stream ostr = File.Create(restoreFilePath))
                 {
                     try
                     {
