@@ -33,6 +33,9 @@ namespace Gartelix.Tests
         // The temp folder is on the blacklist, so the backed up folder is in the home folder.
         readonly string mRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "gtx-restore-" + Guid.NewGuid().ToString("N"));
         readonly string mDocs, mReport;
+        // EngineTests.MakePlan registers their folder provider in the shipped registry; it comes back as it was.
+        readonly string mRegistry = ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml");
+        readonly string mOldRegistry;
         int mPid;
 
         static RestoreTests()
@@ -47,6 +50,7 @@ namespace Gartelix.Tests
 
         public RestoreTests()
         {
+            mOldRegistry = File.Exists(mRegistry) ? File.ReadAllText(mRegistry) : null;
             mDocs = Path.Combine(mRoot, "Docs");
             mReport = Path.Combine(mDocs, "report.txt");
             Directory.CreateDirectory(mDocs);
@@ -106,7 +110,10 @@ namespace Gartelix.Tests
             if (channel != null)
                 ChannelServices.UnregisterChannel(channel);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mOldConfigHome);
-            File.Delete(ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml"));
+            if (mOldRegistry == null)
+                File.Delete(mRegistry);
+            else
+                File.WriteAllText(mRegistry, mOldRegistry);
             Directory.Delete(mRoot, true);
         }
 
