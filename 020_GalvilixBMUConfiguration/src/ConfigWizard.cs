@@ -16,6 +16,7 @@ using DevComponents.DotNetBar;
 using DevComponents.DotNetBar.Rendering;
 using Microsoft.Win32;
 using Microsoft.Windows.Forms.Navigation;
+using NavigateEventArgs = Microsoft.Windows.Forms.Navigation.NavigateEventArgs;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.Utility;
@@ -124,6 +125,7 @@ namespace Galvilix.BMU.Configuration
 				new System.Globalization.CultureInfo(ConfigurationManager.AppSettings["CurrentUICulture"]);
 
 			InitializeComponent();
+			mDoReactivateDelegate = new DoReactivateDelegate(DoReactivate);
 
 			this.SetStyle(
 				ControlStyles.Opaque |
@@ -1063,6 +1065,28 @@ namespace Galvilix.BMU.Configuration
 		public event ConfigWizardProviderCreatedEventHandler OnProviderCreated;
 
 		/// <summary>
+		/// Called by ReattachRestoreConfirm with the wizard's state once a detached plan is active
+		/// again; reports the plan to the listeners of OnProviderCreated.
+		/// </summary>
+		public DoReactivateDelegate mDoReactivateDelegate;
+		public delegate void DoReactivateDelegate(Hashtable ruleConfig);
+
+		private void DoReactivate(Hashtable ruleConfig)
+		{
+			ProviderCreated((string)ruleConfig["provider_instance_id"]);
+		}
+
+		public void SetButton2Text(string text)
+		{
+			mButton2.Text = text;
+		}
+
+		public void SetPageTitle()
+		{
+			mPageTitle.Text = mFrame.CurrentPage.Title;
+		}
+
+		/// <summary>
 		/// Set new step number for banner image graphic.
 		/// </summary>
 		/// <param name="step">New step number 1, 2, or 3. 0 for none.</param>
@@ -1104,7 +1128,7 @@ namespace Galvilix.BMU.Configuration
 		private void RemoveBackupDestination()
 		{
 			Hashtable hashtable = (Hashtable)this.mFrame.Tag;
-			Galvilix.Utility.Settings instanceSettings = (Galvilix.Utility.Settings)hashtable["provider_instance_settings"];
+			XMLSettings.Settings instanceSettings = (XMLSettings.Settings)hashtable["provider_instance_settings"];
 
 			// With no instance settings, there is nothing to remove.
 			if (instanceSettings == null)

@@ -19,6 +19,7 @@ using Galvilix.BMU.Configuration;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.Providers;
+using XMLSettings;
 using Galvilix.Utility;
 using Microsoft.Windows.Forms.Navigation;
 
@@ -669,7 +670,7 @@ namespace Galvilix.BMU.Configuration
 			}
 
 			Hashtable wizardOptions = (Hashtable) ((Microsoft.Windows.Forms.Navigation.WizardControl)this.Frame).Tag;
-			Galvilix.Utility.Settings prePool = null;
+			XMLSettings.Settings prePool = null;
 
 			// "preconfig" is only set when the file exists; otherwise any earlier value is left as
 			// it was.

@@ -5,9 +5,12 @@ using System.ComponentModel;
 using System.Text;
 using System.Windows.Forms; 
 using Microsoft.Windows.Forms.Navigation;
+using LinkLabel = System.Windows.Forms.LinkLabel;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.UI;
 using Galvilix.Interop;
+using Galvilix.EvriMex.Providers;
+using Galvilix.Utility;
 
 namespace Galvilix.BMU.Configuration
 {   
@@ -1141,8 +1144,8 @@ namespace Galvilix.BMU.Configuration
 		private void QuickPick_Load(object sender, System.EventArgs e)
 		{
            while (this.mExcludeQuickPickListView.Columns.Count > 1 ) this.mExcludeQuickPickListView.Columns.RemoveAt(1);
-		   this.mExcludeQuickPickListView.Columns[0].Text = this.mRM.GetString("ExclPickList.Text");  
-           this.mExcludeQuickPickListView.Columns[0].Width =  - 2;
+		   this.mExcludeQuickPickListView.BackupItemsColumnText = this.mRM.GetString("ExclPickList.Text");  
+           this.mExcludeQuickPickListView.BackupItemsColumnWidth =  - 2;
 			mProcessItemCheck=true ; 
 		}
 		public override bool GoNextPage()
@@ -1581,14 +1584,14 @@ namespace Galvilix.BMU.Configuration
 					// {1}.
 					sb.AppendFormat (string.Format (this.mRM.GetString("TallyFiles.Text"), 
 						this.mTallyCommand.TallyInfo.TotalFiles,
-						Utility.Formatter.BytesToKBMBGB ((ulong)this.mTallyCommand.TallyInfo.TotalBytes)));
+						Utility.Formatter.Instance.BytesToKBMBGB ((ulong)this.mTallyCommand.TallyInfo.TotalBytes)));
 				}
 				else
 				{
                     this.mAvailableSpaceBar.Value = (ulong)this.mQuickPickListView.TotalSelectedTallyInfo.TotalBytes;
 					sb.AppendFormat (string.Format (this.mRM.GetString("TallyFiles.Text"), 
 						this.mQuickPickListView.TotalSelectedTallyInfo.TotalFiles,
-						Utility.Formatter.BytesToKBMBGB ((ulong)this.mQuickPickListView.TotalSelectedTallyInfo.TotalBytes)));
+						Utility.Formatter.Instance.BytesToKBMBGB ((ulong)this.mQuickPickListView.TotalSelectedTallyInfo.TotalBytes)));
 				}
 				this.mTallyLabel.Text = sb.ToString(); 			
 			}

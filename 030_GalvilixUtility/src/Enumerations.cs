@@ -10,7 +10,6 @@ namespace Galvilix.Utility
 				iPod = 3,
 				Network = 4,
 				FTP = 5,
-				ONLINE = 6,
 				BMQ = 7,
 				VST = 8,
 
@@ -19,14 +18,34 @@ namespace Galvilix.Utility
 				Fixed = HardDisk, FIXED = HardDisk, Local = HardDisk,
 				Removable = USB, REMOVABLE = USB,
 				NETWORK = Network, Remote = Network,
-				// FTPFileStoreSync's name for the FTP side
-				MD_FTPDRIVE = FTP, RemoteNetDrive = FTP
+				// The internet disk of the FTP sync: the stores name it a remote drive, its panel an online one.
+				MD_FTPDRIVE = FTP, RemoteNetDrive = FTP, ONLINE = FTP
 		}
 
 		public enum ShareType
 		{
 				PRIVATE = 0,
-				PUBLIC = 1
+				PUBLIC = 1,
+				SHARING_CIRCLE = 2
+		}
+
+		/// <summary>
+		/// State of a member of a Sharing Circle.
+		/// </summary>
+		public enum Invitestates
+		{
+				INVITED = 0,
+				ACTIVE = 1
+		}
+
+		/// <summary>
+		/// Kind of a shared item in the download filters: the same numbers as the older filter's
+		/// video (6) and photo (7) types.
+		/// </summary>
+		public enum FilterType
+		{
+				VIDEO = 6,
+				JPG = 7
 		}
 
 		/// <summary>
@@ -101,5 +120,16 @@ namespace Galvilix.Utility
 				Cancel = 1,
 				Stop = 2,
 				Quiet = 3
+		}
+
+		/// <summary>
+		/// What the configuration wizard sets up: the "destinationType" of its state.
+		/// </summary>
+		public enum DestinationType
+		{
+				Backup,
+				PhotoShare,
+				Sync,
+				AutoShare
 		}
 }

@@ -186,6 +186,10 @@ namespace Galvilix.Utility
             Network = DRIVE_REMOTE, NetworkDrive = DRIVE_REMOTE, RemoteNetDrive = DRIVE_REMOTE,
             Unknown = DRIVE_UNKNOWN, USB = DRIVE_REMOVABLE, Fixed = DRIVE_FIXED, Hard = DRIVE_FIXED,
             GartelixCloud = 7, Other = 8, SDCard = 9,
+            // The names the configuration pages use (020 SelectShareFiles, SelectFolderShareDlg).
+            FIXED = DRIVE_FIXED, LocalDisk = DRIVE_FIXED, NETWORK = DRIVE_REMOTE,
+            // the sync panels' names
+            CD = DRIVE_CDROM, CDROM = DRIVE_CDROM,
 
         }
         /// <summary>
