@@ -23,5 +23,37 @@ namespace Galvilix.Utility
 			list.Images.Add(DriveImageHelper.Instance.GetDevice16x16Image(MDriveType.HardDisk));
 			return list;
 		}
+
+		/// <summary>
+		/// The icon of a default rule in ImageIconRule's list: the pick made of rules.
+		/// </summary>
+		public int GetRuleIndex(string ruleId)
+		{
+			return 0;
+		}
+
+		/// <summary>
+		/// True for a path on a drive shown as a hard disk (not removable, iPod or network).
+		/// </summary>
+		public bool IsLocalDrive(string path)
+		{
+			return DriveImageHelper.Instance.GetDriveType(path) == MDriveType.HardDisk;
+		}
+
+		/// <summary>
+		/// The icons of a job list: 0 the default device, 1 a drive.
+		/// </summary>
+		public ImageList ImageIconProvider()
+		{
+			return ImageIconRule();
+		}
+
+		/// <summary>
+		/// The icon of a job in ImageIconProvider's list: a job's name does not tell its device, so a drive.
+		/// </summary>
+		public int GetProviderIndex(string jobName)
+		{
+			return 1;
+		}
 	}
 }

@@ -12,13 +12,15 @@ using Galvilix.Utility;
 namespace Galvilix.BMU.BusinessLogic
 {
 	/// <summary>
-	/// Restores a list of RestoreItems from their store on a thread of its own. Each file restored
-	/// is reported as Restore, each failure as Error, and the end as Done or Cancel.
+	/// Restores a list of RestoreItems from their store (or, without one, their provider) on a
+	/// thread of its own. Each file restored is reported as Restore, each failure as Error, and
+	/// the end as Done or Cancel.
 	/// </summary>
 	public class RestoreCommand : AsyncCommand
 	{
 		private ICollection mItems;
 		private IFileStore2 mStore;
+		private IBackupProvider mProvider;
 		private bool mRestoreInactive = false;
 		private ResourceManager resourcesReportProgress = new ResourceManager("Galvilix.BMU.ReportProgress", Assembly.GetExecutingAssembly());
 
@@ -26,6 +28,13 @@ namespace Galvilix.BMU.BusinessLogic
 		{
 			mItems = items;
 			mStore = store;
+			Priority = ThreadPriority.Normal;
+		}
+
+		public RestoreCommand(ICollection items, IBackupProvider provider)
+		{
+			mItems = items;
+			mProvider = provider;
 			Priority = ThreadPriority.Normal;
 		}
 
@@ -59,7 +68,15 @@ namespace Galvilix.BMU.BusinessLogic
 					{
 						Directory.CreateDirectory(folder);
 					}
-					result = store.Restore(item.Instance.Name, item.Instance, item.Path, null);
+					if (store != null)
+					{
+						result = store.Restore(item.Instance.Name, item.Instance, item.Path, null);
+					}
+					else
+					{
+						IBackupProvider provider = (item.Provider != null) ? item.Provider : mProvider;
+						result = provider.Restore(item.Instance.Name, item.Instance, item.Path, null);
+					}
 				}
 				catch (Exception e)
 				{

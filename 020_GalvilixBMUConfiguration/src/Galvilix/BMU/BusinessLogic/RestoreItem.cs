@@ -2,16 +2,18 @@ using System;
 
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
+using Galvilix.EvriMex.Providers;
 
 namespace Galvilix.BMU.BusinessLogic
 {
 	/// <summary>
-	/// One backed up file to restore: the store that holds it, the instance to take and the path
-	/// to write it to.
+	/// One backed up file to restore: the store (or the provider, as the restore wizard gives it)
+	/// that holds it, the instance to take and the path to write it to.
 	/// </summary>
 	public class RestoreItem
 	{
 		private IFileStore2 mStore;
+		private IBackupProvider mProvider;
 		private string mPath;
 		private FileInstance mInstance;
 
@@ -22,9 +24,21 @@ namespace Galvilix.BMU.BusinessLogic
 			mInstance = instance;
 		}
 
+		public RestoreItem(IBackupProvider provider, string path, FileInstance instance)
+		{
+			mProvider = provider;
+			mPath = path;
+			mInstance = instance;
+		}
+
 		public IFileStore2 Store
 		{
 			get { return mStore; }
+		}
+
+		public IBackupProvider Provider
+		{
+			get { return mProvider; }
 		}
 
 		public string Path
