@@ -347,6 +347,132 @@ namespace Gartelix.Tests
             Assert.Equal((!hide).ToString(), ConfigManager.Instance.GetSettingStr(ConfigManager.ConfigFile.Monitor, "Behavior", "HideTransientErrors", ""));
         }
 
+        /// <summary>
+        /// A Pro plan's panel: verify now, a daily schedule and back up now, cancel; change files and
+        /// settings (the wizard on the plan), change password, open the destination, clear the log.
+        /// </summary>
+        [Fact]
+        public void ProPlanPanelVerifiesSchedulesBacksUpChangesThePlanAndClearsItsLog()
+        {
+            typeof(BMUMonitorShell).GetField("mProductLevel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shell, "33E4843A-9FFD-4696-B776-17479D844DC4");
+            BMUMonitorShell s = Shell();
+            s.ShowBackupMonitor();
+            GartelixMain main = Open<GartelixMain>();
+            BackupDestinationActivityPanel panel = (BackupDestinationActivityPanel)Field<FlowLayoutPanel>(main, "mPlansPanel").Controls[0];
+            ProxyMessageSinkController msc = (ProxyMessageSinkController)panel.MessageSinkController;
+            string plan = service.Plan.ToString();
+            panel.Select();
+            Assert.True(Pump(() => main.SelectedBackupPlan == panel));
+            Assert.True(Field<PictureBox>(panel, "mVerifyOption").Visible && Field<PictureBox>(panel, "mPauseScheduleOption").Visible);
+
+            // While all is paused the verification waits to run.
+            Assert.True(Pump(() => !msc.NeedsVerification(), 30));
+            Field<MenuItem>(s, "mResumeManuallyMenuItem").PerformClick();
+            Assert.True(Pump(() => service.Engine.GetStatus() == StatusCode.Suspended));
+            Click(Field<PictureBox>(panel, "mVerifyOption"));
+            Assert.True(msc.NeedsVerification());
+            Field<MenuItem>(s, "mSuspendBackupsMenuItem").PerformClick();
+
+            // 3 PM turned into a schedule: the plan waits until then, back up now runs it and keeps the schedule.
+            Answer<MsgBox>(box => box.DialogResult = DialogResult.Yes);
+            Field<MenuItem>(panel, "m3PM").PerformClick();
+            Assert.True(msc.IsScheduled() && msc.IsPaused());
+            Assert.Equal(s.CalculateResumeTime(DateTime.Today.AddHours(15)), DateTime.Parse(InstanceManager.Instance.GetSettingStr(plan, "Instance", "PauseUntilTime", ""), System.Globalization.CultureInfo.InvariantCulture));
+            Click(Field<PictureBox>(panel, "mVerifyOption"));
+            Assert.True(Pump(() => !msc.IsPaused()) && msc.IsScheduled());
+            Field<MenuItem>(panel, "mCancelPause").PerformClick();
+            Assert.False(msc.IsScheduled());
+            Assert.Equal("", InstanceManager.Instance.GetSettingStr(plan, "Instance", "PauseUntilTime", ""));
+
+            foreach (string option in new string[] { "mChangeFilesOption", "mChangeSettingsOption" })
+            {
+                string title = null;
+                Answer<Galvilix.BMU.Configuration.ConfigWizard>(wizard =>
+                {
+                    title = wizard.Text;
+                    wizard.Close();
+                });
+                Click(Field<PictureBox>(panel, option));
+                Assert.False(string.IsNullOrEmpty(title), option);
+            }
+
+            Answer<Galvilix.EvriMex.UI.SetPasswordDialog>(dialog =>
+            {
+                dialog.Password.Text = Field<TextBox>(dialog, "mConfirmTextBox").Text = "n3w-Secret";
+                ((Button)dialog.AcceptButton).PerformClick();
+            });
+            Click(Field<PictureBox>(panel, "mEncryptedOption"));
+            Assert.Equal("n3w-Secret", Microsoft.Samples.DPAPI.DataProtection.UnprotectData(new XMLSettings.Settings(string.Empty, msc.PathToSettings()).GetSettingStr("ProviderSettings", "encryption_password", "")));
+
+            // The destination opens in the desktop's file manager (xdg-open, here one that notes what it opens).
+            string opener = Path.Combine(service.Root, "bin");
+            Directory.CreateDirectory(opener);
+            File.WriteAllText(Path.Combine(opener, "xdg-open"), "#!/bin/sh\necho \"$1\" > " + opener + "/opened\n");
+            Process.Start("chmod", "+x " + opener + "/xdg-open").WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", opener + ":" + path);
+            typeof(BackupDestinationActivityPanel).GetField("mProviderType", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(panel, "Galvilix.FileCopy");
+            Click(Field<PictureBox>(panel, "mDestinationPic"));
+            Environment.SetEnvironmentVariable("PATH", path);
+            Assert.True(Pump(() => File.Exists(opener + "/opened")));
+            Assert.Equal(Path.Combine(service.Root, "store"), File.ReadAllText(opener + "/opened").Trim());
+
+            // A file error in the plan's log, cleared from the log window.
+            SQLiteFileError errors = new SQLiteFileError(string.Format(@"{0}\instances\{1}\{1}-errors.db3", ConfigManager.Instance.AppDataPath(""), plan));
+            AutoBackupErrorItem error = new AutoBackupErrorItem();
+            error.FileName = Path.Combine(service.Root, "locked.doc");
+            error.FileTimeStamp = DateTime.Now;
+            error.ErrorID = 1;
+            errors.Add(error);
+            int listed = 0;
+            Answer<ErrorLogDlg>(dialog =>
+            {
+                listed = Field<ListView>(dialog, "mListView").Items.Count;
+                Click(Field<Control>(dialog, "mClearAllButton"));
+                Click(Field<Control>(dialog, "mCloseButton"));
+            });
+            Click(Field<PictureBox>(panel, "mShowLogOption"));
+            Assert.Equal(1, listed);
+            Assert.Empty(errors.GetAll());
+        }
+
+        static string[] Restores()
+        {
+            return Array.FindAll(Directory.GetDirectories("/proc"), d => { try { return File.ReadAllText(d + "/cmdline").Contains("GartelixRestore.exe"); } catch (IOException) { return false; } });
+        }
+
+        /// <summary>
+        /// Restore from the manager's menu starts the restore program; the iTunes offer, without an
+        /// online account, asks to sign in first and makes no plan when the user does not.
+        /// </summary>
+        [Fact]
+        public void RestoreStartsTheRestoreProgramAndTheiTunesOfferAsksToSignIn()
+        {
+            BMUMonitorShell s = Shell();
+            s.ShowBackupMonitor();
+            Field<MenuItem>(Open<GartelixMain>(), "mRestoreMenuItem").PerformClick();
+            bool started = Pump(() => Restores().Length > 0, 30);
+            foreach (string restore in Restores())
+                Process.Start("kill", Path.GetFileName(restore)).WaitForExit();
+            Assert.True(started);
+
+            iTunesBackupToastMsg offer = new iTunesBackupToastMsg(s);
+            offer.Display();
+            Field<CheckBox>(offer, "mShowAtStartUpCheckBox").Checked = false;
+            bool signIn = false;
+            Answer<Galvilix.BMU.Login.LoginWizard>(wizard =>
+            {
+                signIn = true;
+                Answer<MsgBox>(box => box.DialogResult = DialogResult.Cancel);
+                wizard.DialogResult = DialogResult.Cancel;
+            });
+            Click(Field<Control>(offer, "mBackupOnlineBtn"));
+            Assert.True(signIn);
+            Assert.True(offer.IsDisposed && !offer.CreatedBackup);
+            Assert.Single(s.EngineController.EnumMessageSinkControllers());
+            Assert.Equal(bool.FalseString, ConfigManager.Instance.GetSettingStr(ConfigManager.ConfigFile.USER, "Behavior", "ShowiTunesBackupTips", ""));
+        }
+
         [Fact]
         public void EngineEventsShowAPlanAddedAFileSentAndAPlanRemoved()
         {
