@@ -359,6 +359,36 @@ namespace Gartelix.Tests
             Assert.Contains(PathSpec(reattached), p => p == source);
         }
 
+        /// <summary>
+        /// A drive the monitor is asked to configure (ConfigDrive): the hard disk provider is
+        /// offered with the drive as the plan's destination, which is checked before the files
+        /// are picked.
+        /// </summary>
+        [Fact]
+        public void ConfigureADrive()
+        {
+            NewUser();
+            Hashtable state = new Hashtable();
+            state["task"] = RuleTask.NEWPROVIDER;
+            state["configure_drive"] = 'C';
+            state["provider_name"] = "Galvilix.HardDisk";
+            state["AutoShareTask"] = AutoShareTask.DataPersonal;
+            string shown = null;
+            Script script = new Script();
+            script.OnPage<SelectProviderType2>(page =>
+                {
+                    object panel = Field<ProviderConfigPanelContainer>(page, "mProviderConfigPanelContainer").GetConfigPanel();
+                    shown = panel.GetType().Name + " " + Field<string>(panel, "mBackupDestination");
+                    Field<RadioButton>(panel, "mAccessibleRadioButton").Checked = true;
+                    Next();
+                })
+                .When(() => script.Messages.Count == 1, () => Wizard().mButton1.PerformClick());
+            Assert.False(Run(script, () => ConfigWizard.RunConfigWizard(new ProcessingRules(), state, true, false, null)));
+            Assert.Equal("HardDiskBackupProvider2ConfigPanelLANRAVEX C:\\", shown);
+            // No drive C: on this machine: the panel's check of the destination answers.
+            Assert.Equal(new string[] { "The selected destination does not exist.  Please re-select your destination." }, script.Messages.ToArray(typeof(string)));
+        }
+
         static string[] PathSpec(ProcessingRules rules)
         {
             ArrayList paths = new ArrayList();

@@ -816,6 +816,8 @@ namespace Galvilix.BMU.Tools
             Hashtable config = new Hashtable();
             config["task"] = RuleTask.NEWPROVIDER;
             config["configure_drive"] = drive;
+            // the provider page offers the hard disk provider for a drive
+            config["provider_name"] = "Galvilix.HardDisk";
             RunConfigWizard(config, true);
         }
 

@@ -301,6 +301,13 @@ namespace Galvilix.BMU.Configuration
             {
                 sProviderName = (string)ruleConfig["provider_name"];
             }
+            // A drive being configured is the new plan's destination.
+            if (mConfigureDriveLetter.Length > 0 && !ruleConfig.ContainsKey("preconfig"))
+            {
+                Settings drive = new Settings(string.Empty, Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml"));
+                drive.SaveSettingStr("ProviderSettings", "dest", mConfigureDriveLetter);
+                ruleConfig["preconfig"] = drive;
+            }
 
             try
             {
