@@ -16,6 +16,8 @@ GARTELIX_WEBDAV_FILES, default DATA/webdav/dav) lets in the holder of an access 
 file (GARTELIX_WEBDAV_USERS, default DATA/online/webdav.users) is written here when a token is
 issued. A file put there joins a share with POST /file/metadata and is fetched back from
 /file/download/<file id>.
+Share plans (Sharing Circles): POST/PUT /shareplan creates or updates one with its invitations
+(recipients), GET /shareplan?share_name= gives its details, GET /shareplan/list_my_shares lists them.
 """
 import base64, fnmatch, hashlib, hmac, json, os, re, secrets, time
 from urllib.parse import quote
@@ -592,3 +594,40 @@ def plan_information_report(request):
     with open(os.path.join(folder, user_id + '.xml'), 'w') as f:
         f.write(report)
     return (200, 'text/plain', 'Success queries: %d' % (1 + len(re.findall(r'<Plan\b', report))))
+
+
+# ---- share plans (Sharing Circles) ---------------------------------------------------------
+# A share plan is created with its invitations (POST/PUT /shareplan: share_name, recipients,
+# share_subject, share_message); its owner lists and reads it back.
+def share_call(request):
+    state = load()
+    user = signed_user(request, state)
+    return state, user, (None if user is None else user.setdefault('shares', {}))
+
+
+@route('*', API + '/shareplan')
+def share_plan(request):
+    state, user, shares = share_call(request)
+    if user is None:
+        return not_signed()
+    name = request.arg('share_name', '')
+    if request.method == 'GET':
+        share = shares.get(name)
+        return ok(share_details=share) if share else fail(404, 'No such share')
+    if request.method not in ('POST', 'PUT') or (request.method == 'POST') == (name in shares):
+        return fail(409, 'Share exists' if name in shares else 'No such share')
+    share = shares.setdefault(name, {'recipients': []})
+    share.update({k: request.arg(k, share.get(k, '')) for k in ('share_subject', 'share_message', 'description', 'is_public', 'share_perm')})
+    share['recipients'] += [r for r in request.arg('recipients', '').split(',') if r and r not in share['recipients']]
+    save(state)
+    return ok()
+
+
+@route('GET', API + '/shareplan/list_my_shares')
+def list_my_shares(request):
+    state, user, shares = share_call(request)
+    if user is None:
+        return not_signed()
+    created = request.arg('created') == 'true'
+    return ok(shares=[{'share_name': n, 'share_owner': user['user_name']} for n in sorted(shares) if created])
+
