@@ -666,6 +666,63 @@ namespace Gartelix.Tests
         public void RegisterAUserAndSignIn()
         {
             NewUser();
+            AsOnlineUser(RegisterAndSignIn);
+        }
+
+        /// <summary>
+        /// Invitations to a Sharing Circle (EditSharePlan in its invitations-only form, as for a
+        /// circle the user publishes): members of the user's other circles are picked from the
+        /// address book of circles (ImportEmailFromSCDlg), read from the online service's
+        /// stand-in; the invitations then sent reach the circle there.
+        /// </summary>
+        [Fact]
+        public void InviteMembersOfAnotherCircle()
+        {
+            NewUser();
+            AsOnlineUser(() =>
+            {
+                string me = SignUp();
+                using (WebClientManager web = new WebClientManager())
+                {
+                    // The circles as the share provider makes them, with their first invitations.
+                    Assert.True(new ResponseParser(web.DoCreateShare(me, "Family", "", "bob@example.org,carol@example.org", "Photos", "Hi", "", "0", 0, "", "", "", true, false, 0)).isValidStatus());
+                    Assert.True(new ResponseParser(web.DoCreateShare(me, "Friends", "", "dan@example.org", "Photos", "Hi", "", "0", 0, "", "", "", true, false, 0)).isValidStatus());
+                }
+                Hashtable state = new Hashtable();
+                state["task"] = RuleTask.ModifyMembership;
+                state["AutoShareTask"] = AutoShareTask.Publisher;
+                state["rules"] = new ProcessingRules();
+                state["provider_instance_name"] = "Friends";
+                state["InviteEmailList"] = "dan@example.org";
+                Settings settings = new Settings(string.Empty, Path.Combine(Tools.NewTempDir(), "plan.xml"));
+                settings.SaveSettingStr("ProviderSettings", "AutoShareTask", "PUBLISH");
+                EditSharePlan edit = new EditSharePlan(-1, settings, new ProcessingRules(), state);
+                Func<ImportEmailFromSCDlg> circles = Open<ImportEmailFromSCDlg>;
+                Script script = new Script()
+                    .OnDialog<EditSharePlan>(dlg => Field<ComboBox>(dlg.GetInvitationList(), "mModEmailsComboBox").SelectedIndex = 3)
+                    .When(() => circles() != null && Field<ListView>(circles(), "lvPublishedPlans").Items.Count == 2,
+                        () => Field<ListView>(circles(), "lvPublishedPlans").Items[0].Checked = true)
+                    .When(() => circles() != null && Field<ListView>(circles(), "lvEmailList").CheckedItems.Count == 2,
+                        () => Field<Button>(circles(), "mButton1").PerformClick())
+                    .When(() => circles() == null, () => edit.mDoneButton.PerformClick());
+                Assert.True(Run(script, () => edit.ShowDialog() == DialogResult.OK));
+                string invited = edit.GetInvitationList().EmailList;
+                // The circle's active members are listed (none yet: dan is only invited), then the two picked.
+                string[] picked = invited.Split(',');
+                Array.Sort(picked);
+                Assert.Equal(new[] { "bob@example.org", "carol@example.org" }, picked);
+                using (WebClientManager web = new WebClientManager())
+                {
+                    web.DoCreateShare(me, "Friends", "", invited, "Photos", "Hi", "", "0", 0, "", "", "", false, false, 0);
+                    ShareDetails friends = new ResponseParser(web.DoGetShareDetails("Friends", 0)).getShareDetails();
+                    Assert.Contains("bob@example.org", friends.recipients);
+                    Assert.Contains("carol@example.org", friends.recipients);
+                }
+            });
+        }
+
+        static void AsOnlineUser(Action act)
+        {
             // The sign-in is kept in the registry and in ConfigManager: the values from before come
             // back afterwards (a key is opened afresh each time, as Mono's registry handles go stale).
             const string path = @"Software\Gartelix\AutoBackup\CurrentVersion";
@@ -677,7 +734,7 @@ namespace Gartelix.Tests
             string[] tokens = { config.AccessToken, config.AccessTokenSecret, config.ConsumerKey, config.ConsumerSecret };
             try
             {
-                RegisterAndSignIn();
+                act();
             }
             finally
             {
@@ -699,21 +756,7 @@ namespace Gartelix.Tests
         static void RegisterAndSignIn()
         {
             ConfigManager config = ConfigManager.Instance;
-            config.AccessToken = config.AccessTokenSecret = config.ConsumerKey = config.ConsumerSecret = null;
-            string email = "ann" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.org";
-
-            Script signUp = new Script().OnDialog<RegisterUser>(dlg =>
-            {
-                Field<TextBox>(dlg, "mUserNameTextBox").Text = email;
-                Field<TextBox>(dlg, "mPasswordTextBox").Text = "secret1";
-                Field<TextBox>(dlg, "mVerifyPasswordTextBox").Text = "secret1";
-                Field<TextBox>(dlg, "mFirstNameTextBox").Text = "Ann";
-                Field<TextBox>(dlg, "mLastNameTextBox").Text = "Tester";
-                Field<Button>(dlg, "mSubmitButton").PerformClick();
-            });
-            Assert.True(Run(signUp, () => new RegisterUser().ShowDialog() == DialogResult.OK), string.Join("; ", (string[])signUp.Messages.ToArray(typeof(string))));
-            Assert.Equal(email, config.UserName);
-            Assert.False(string.IsNullOrEmpty(config.AccessToken));
+            string email = SignUp();
 
             string failure = null;
             config.AccessToken = config.AccessTokenSecret = null;
@@ -732,6 +775,27 @@ namespace Gartelix.Tests
             Assert.True(Run(signIn, () => new RegisterUser().ShowDialog() == DialogResult.OK));
             Assert.Equal(email, config.ClientEmail);
             Assert.Equal("Ann", config.FirstName);
+        }
+
+        static string SignUp()
+        {
+            ConfigManager config = ConfigManager.Instance;
+            config.AccessToken = config.AccessTokenSecret = config.ConsumerKey = config.ConsumerSecret = null;
+            string email = "ann" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.org";
+
+            Script signUp = new Script().OnDialog<RegisterUser>(dlg =>
+            {
+                Field<TextBox>(dlg, "mUserNameTextBox").Text = email;
+                Field<TextBox>(dlg, "mPasswordTextBox").Text = "secret1";
+                Field<TextBox>(dlg, "mVerifyPasswordTextBox").Text = "secret1";
+                Field<TextBox>(dlg, "mFirstNameTextBox").Text = "Ann";
+                Field<TextBox>(dlg, "mLastNameTextBox").Text = "Tester";
+                Field<Button>(dlg, "mSubmitButton").PerformClick();
+            });
+            Assert.True(Run(signUp, () => new RegisterUser().ShowDialog() == DialogResult.OK), string.Join("; ", (string[])signUp.Messages.ToArray(typeof(string))));
+            Assert.Equal(email, config.UserName);
+            Assert.False(string.IsNullOrEmpty(config.AccessToken));
+            return email;
         }
 
         static void SignIn(RegisterUser dlg, string email, string password)
