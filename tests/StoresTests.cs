@@ -16,11 +16,12 @@ namespace Gartelix.Tests
     /// An account made on the online-service stand-in (127.0.0.1:8750, stubs/webservices) and
     /// signed in through the product's own sign-in, shared by the store tests.
     /// </summary>
-    public class OnlineAccount
+    public class OnlineAccount : IDisposable
     {
         public readonly string UserName = "u" + Guid.NewGuid().ToString("N").Substring(0, 12);
         public const string Password = "secret-pw";
         public readonly OnlineUserRegistrationResponse SignIn;
+        readonly string mSignedIn = ConfigManager.Instance.UserName;
 
         public OnlineAccount()
         {
@@ -28,6 +29,12 @@ namespace Gartelix.Tests
             ConfigManager.Instance.UserName = UserName;
             using (HttpConnect conn = new HttpConnect())
                 conn.ConfigureServerUrls(conn.GetServerUrls());
+        }
+
+        /// <summary>The user's sign-in (in the registry) comes back as it was.</summary>
+        public void Dispose()
+        {
+            ConfigManager.Instance.UserName = mSignedIn;
         }
     }
 
