@@ -389,6 +389,44 @@ namespace Gartelix.Tests
             Assert.Equal(new string[] { "The selected destination does not exist.  Please re-select your destination." }, script.Messages.ToArray(typeof(string)));
         }
 
+        /// <summary>
+        /// The monitor's "change settings" on a plan (DoChangeSelectedSettings): its provider's
+        /// panel opens with the plan's settings, and a new destination is saved to its settings file.
+        /// </summary>
+        [Fact]
+        public void ChangeAPlansDestination()
+        {
+            string root = NewUser();
+            string source = Path.Combine(root, "letters");
+            string dest = Path.Combine(root, "backup");
+            string moved = Path.Combine(root, "other");
+            Directory.CreateDirectory(source);
+            Directory.CreateDirectory(dest);
+            Directory.CreateDirectory(moved);
+            ProcessingRules rules = new ProcessingRules();
+            Guid id = SavePlan(NewPlan(rules, "Galvilix.HardDisk", dest, source, "Letters", null), rules);
+
+            Hashtable state = new Hashtable();
+            state["task"] = RuleTask.CHANGESETTINGS;
+            state["provider_instance_id"] = id.ToString();
+            state["AutoShareTask"] = AutoShareTask.DataPersonal;
+            string shown = null;
+            Script script = new Script().OnPage<SelectProviderType2>(page =>
+            {
+                object panel = Field<ProviderConfigPanelContainer>(page, "mProviderConfigPanelContainer").GetConfigPanel();
+                shown = Field<string>(panel, "mBackupDestination");
+                SetField(panel, "mBackupDestination", moved);
+                Next();
+            });
+            Assert.True(Run(script, () => ConfigWizard.RunConfigWizard(ProcessingRulesManager.Instance.Rules, state, false, false, null)), string.Join("; ", (string[])script.Messages.ToArray(typeof(string))));
+            Assert.Equal(dest, shown);
+            Settings plan = new Settings(string.Empty, ConfigManager.Instance.PathToInstanceSettings(id.ToString()));
+            Assert.Equal(moved, plan.GetSettingStr("ProviderSettings", "dest", string.Empty));
+            Assert.Equal("Letters", plan.GetSettingStr("ProviderSettings", "usermachine", string.Empty));
+            Assert.Equal("Letters", plan.GetSettingStr("Instance", "User Name", string.Empty));
+            Assert.Contains(PathSpec(ProcessingRulesManager.Instance.Rules), p => p == source);
+        }
+
         static string[] PathSpec(ProcessingRules rules)
         {
             ArrayList paths = new ArrayList();

@@ -937,6 +937,17 @@ namespace Galvilix.BMU.Configuration
 					}
 					break;
 
+				case RuleTask.CHANGESETTINGS:
+					// An existing plan's settings open on its provider's panel ("preconfig").
+					XMLSettings.Settings plan = new XMLSettings.Settings(string.Empty, Galvilix.Utility.ConfigManager.Instance.PathToInstanceSettings((string)state["provider_instance_id"]));
+					state["preconfig"] = plan;
+					state["provider_name"] = plan.GetSettingStr("Instance", "Name", string.Empty);
+					state["provider_instance_name"] = plan.GetSettingStr("Instance", "User Name", string.Empty);
+					// The provider page takes its rules from "<Name>_rules": the plans' own rules stay as they are.
+					state[state["provider_name"] + "_rules"] = rules;
+					homePage = new SelectProviderType2();
+					break;
+
 				case RuleTask.RunQuickPick3:
 					homePage = new QuickPick3();
 					// "castrating" the "Next" button when we go to Welcome.  Because Quick Pick3 only

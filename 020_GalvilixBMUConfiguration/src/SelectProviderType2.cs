@@ -796,6 +796,37 @@ namespace Galvilix.BMU.Configuration
                 DestinationType destinationType = (DestinationType)ruleConfig["destinationType"];
                 String buildType = (String)ruleConfig["build_type"];
 
+                if (rgTask == RuleTask.CHANGESETTINGS)
+                {
+                    // An existing plan: the panel checks its settings under the plan's own id and
+                    // job name and commits them; they then replace the plan's settings file.
+                    Settings plan = (Settings)ruleConfig["preconfig"];
+                    try
+                    {
+                        if (!mProviderConfigPanelContainer.ValidateSettings((string)ruleConfig["provider_instance_id"], mProviderConfigPanelContainer.GetJobName(), ruleConfig))
+                        {
+                            return false;
+                        }
+                        Settings changed = mProviderConfigPanelContainer.Serialize();
+                        ruleConfig["provider_instance_settings"] = changed;
+                        if (!mProviderConfigPanelContainer.CommitConfiguration(changed, rgTask))
+                        {
+                            return false;
+                        }
+                        File.Copy(changed.XMLFileName, plan.XMLFileName, true);
+                        return true;
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(this,
+                            String.Format(resourcesFormStrings.GetString("MessageBoxSettingError.Text"), mCompanyName, mTechSupportInfo),
+                            resourcesFormStrings.GetString("MessageBoxSettingErrorCaption.Text"),
+                            MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        DBG.ERROR("SelectProviderType2::PerformCommitProcess() - " + ex.ToString());
+                        return false;
+                    }
+                }
+
                 if (rgTask == RuleTask.Restore ||
                     rgTask == RuleTask.RestoreInactive)
                 {
@@ -1387,6 +1418,11 @@ namespace Galvilix.BMU.Configuration
                     mProviderConfigPanelContainer.Settings = (Settings)ruleConfig["preconfig"];
                 }
                 mProviderConfigPanelContainer.SetProvider(newProviderId, ruleConfig);
+                // An existing plan keeps its job name.
+                if ((RuleTask)ruleConfig["task"] == RuleTask.CHANGESETTINGS)
+                {
+                    mProviderConfigPanelContainer.SetJobName(((Settings)ruleConfig["preconfig"]).GetSettingStr("ProviderSettings", "usermachine", (string)ruleConfig["provider_instance_name"]));
+                }
             }
 
             // TGR-2232 the autoshare treeview has the provider description
@@ -1648,8 +1684,14 @@ namespace Galvilix.BMU.Configuration
                 Settings bsSettings;
                 String BackupSetName;
                 String StoredTask;
+                // The plan whose settings are being changed keeps its own name.
+                Settings own = ruleConfig["preconfig"] as Settings;
                 foreach (String file in files)
                 {
+                    if (own != null && String.Compare(Path.GetFullPath(file), Path.GetFullPath(own.XMLFileName), true) == 0)
+                    {
+                        continue;
+                    }
                     bsSettings = new Settings(String.Empty, file);
                     BackupSetName = bsSettings.GetSettingStr("Instance", "User Name", String.Empty);
                     StoredTask = bsSettings.GetSettingStr("ProviderSettings", "AutoShareTask", String.Empty);
