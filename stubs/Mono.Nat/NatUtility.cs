@@ -77,7 +77,10 @@ namespace Mono.Nat
                     DateTime end = DateTime.Now.AddSeconds(WaitSeconds);
                     while (DateTime.Now < end)
                     {
-                        udp.Client.ReceiveTimeout = Math.Max(1, (int)(end - DateTime.Now).TotalMilliseconds);
+                        // Poll keeps the time left when a signal interrupts the wait (Mono restarts a
+                        // blocking receive with its whole timeout).
+                        if (!udp.Client.Poll(Math.Max(1, (int)(end - DateTime.Now).TotalMilliseconds) * 1000, SelectMode.SelectRead))
+                            break;
                         IPEndPoint from = null;
                         byte[] answer;
                         try
