@@ -229,12 +229,12 @@ namespace Gartelix.Tests
             Settings made = (Settings)state["provider_instance_settings"];
             Guid id = new Guid(made.GetSettingStr("ProviderSettings", "InstanceID", string.Empty));
             string path = ConfigManager.Instance.PathToInstanceSettings(id.ToString());
+            // The plan's file is whole before it reaches the instance folder, where an engine may open it at once.
+            made.SaveSettingStr("Instance", "ID", id.ToString());
+            made.SaveSettingStr("Instance", "Name", (string)state["provider_name"]);
+            made.SaveSettingStr("Instance", "User Name", (string)state["provider_instance_name"]);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.Copy(made.XMLFileName, path, true);
-            Settings plan = new Settings(string.Empty, path);
-            plan.SaveSettingStr("Instance", "ID", id.ToString());
-            plan.SaveSettingStr("Instance", "Name", (string)state["provider_name"]);
-            plan.SaveSettingStr("Instance", "User Name", (string)state["provider_instance_name"]);
             ProcessingRulesHelper.ReplaceProviderID(rules, Guid.Empty.ToString(), id.ToString());
             ProcessingRulesHelper.AddRules(ProcessingRulesManager.Instance.Rules, rules);
             ProcessingRulesManager.Instance.Rules.WriteXml(ProcessingRulesManager.PathToRules);
