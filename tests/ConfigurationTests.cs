@@ -16,6 +16,7 @@ using Microsoft.Windows.Forms.Navigation;
 using Xunit;
 using Settings = XMLSettings.Settings;
 using Timer = System.Windows.Forms.Timer;
+using static Gartelix.Tests.Tools;
 
 namespace Gartelix.Tests
 {
@@ -134,17 +135,6 @@ namespace Gartelix.Tests
         {
             ConfigWizard wizard = Wizard();
             return wizard == null ? null : Field<Frame>(wizard, "mFrame").CurrentPage;
-        }
-
-        static T Field<T>(object owner, string name)
-        {
-            for (Type type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (field != null)
-                    return (T)field.GetValue(owner);
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
         }
 
         static void SetField(object owner, string name, object value)

@@ -11,6 +11,7 @@ using Galvilix.Utility;
 using Xunit;
 using Message = Galvilix.EvriMex.MessageQueue.Message;
 using Settings = XMLSettings.Settings;
+using static Gartelix.Tests.Tools;
 
 namespace Gartelix.Tests
 {
@@ -55,14 +56,6 @@ namespace Gartelix.Tests
                 }
             };
             poll.Start();
-        }
-
-        static T Field<T>(object owner, string name)
-        {
-            Type type = owner.GetType();
-            while (type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) == null)
-                type = type.BaseType;
-            return (T)type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
         }
 
         static void After(int milliseconds, Action action)

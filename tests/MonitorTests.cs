@@ -18,6 +18,7 @@ using Galvilix.Interop;
 using Galvilix.Utility;
 using Xunit;
 using Message = Galvilix.EvriMex.MessageQueue.Message;
+using static Gartelix.Tests.Tools;
 
 namespace Gartelix.Tests
 {
@@ -156,11 +157,6 @@ namespace Gartelix.Tests
                 }
             };
             timer.Start();
-        }
-
-        static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
         static void Click(Control control)

@@ -17,6 +17,7 @@ using Xunit;
 using Message = Galvilix.EvriMex.MessageQueue.Message;
 using Settings = XMLSettings.Settings;
 using Timer = System.Windows.Forms.Timer;
+using static Gartelix.Tests.Tools;
 
 namespace Gartelix.Tests
 {
@@ -265,11 +266,6 @@ namespace Gartelix.Tests
             host.Controls.Add((UserControl)panel);
             host.Show();
             return (IProviderConfigPanel)panel;
-        }
-
-        static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
         }
 
         /// <summary>

@@ -16,6 +16,7 @@ using Galvilix.Utility;
 using Restore;
 using Xunit;
 using Message = Galvilix.EvriMex.MessageQueue.Message;
+using static Gartelix.Tests.Tools;
 
 namespace Gartelix.Tests
 {
@@ -122,17 +123,6 @@ namespace Gartelix.Tests
             for (int i = 0; i < 300 && !condition(); i++)
                 Thread.Sleep(100);
             return condition();
-        }
-
-        static T Field<T>(object owner, string name)
-        {
-            for (Type type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (field != null)
-                    return (T)field.GetValue(owner);
-            }
-            throw new MissingFieldException(name);
         }
 
         /// <summary>Runs a page's handler as its control raises it.</summary>

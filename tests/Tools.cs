@@ -1,12 +1,13 @@
 using System;
 using System.IO;
+using System.Reflection;
 
 // The tests share one X display, the registry and the servers: one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Gartelix.Tests
 {
-    /// <summary>Paths the tests share.</summary>
+    /// <summary>Paths and the reflection helper the tests share.</summary>
     static class Tools
     {
         public static string BinDir
@@ -19,6 +20,18 @@ namespace Gartelix.Tests
             string dir = Path.Combine(Path.GetTempPath(), "gtx-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
+        }
+
+        /// <summary>A field of a form or control (public or not, also a base class's).</summary>
+        public static T Field<T>(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                    return (T)field.GetValue(owner);
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
         }
     }
 }
