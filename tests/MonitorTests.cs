@@ -452,6 +452,9 @@ namespace Gartelix.Tests
                 Process.Start("kill", Path.GetFileName(restore)).WaitForExit();
             Assert.True(started);
 
+            // Not signed in, whatever an earlier test left in the registry.
+            string signedIn = ConfigManager.Instance.UserName;
+            ConfigManager.Instance.UserName = string.Empty;
             iTunesBackupToastMsg offer = new iTunesBackupToastMsg(s);
             offer.Display();
             Field<CheckBox>(offer, "mShowAtStartUpCheckBox").Checked = false;
@@ -463,6 +466,7 @@ namespace Gartelix.Tests
                 wizard.DialogResult = DialogResult.Cancel;
             });
             Click(Field<Control>(offer, "mBackupOnlineBtn"));
+            ConfigManager.Instance.UserName = signedIn;
             Assert.True(signIn);
             Assert.True(offer.IsDisposed && !offer.CreatedBackup);
             Assert.Single(s.EngineController.EnumMessageSinkControllers());
