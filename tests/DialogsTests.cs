@@ -36,28 +36,6 @@ namespace Gartelix.Tests
             return result;
         }
 
-        /// <summary>
-        /// Runs drive on the next open form of type T (a dialog that another dialog opens).
-        /// </summary>
-        static void WhenOpen<T>(Action<T> drive) where T : Form
-        {
-            Timer poll = new Timer();
-            poll.Interval = 100;
-            poll.Tick += delegate
-            {
-                foreach (Form form in Application.OpenForms)
-                {
-                    if (form is T && form.Visible)
-                    {
-                        poll.Stop();
-                        drive((T)form);
-                        return;
-                    }
-                }
-            };
-            poll.Start();
-        }
-
         static void After(int milliseconds, Action action)
         {
             Timer timer = new Timer();

@@ -141,22 +141,7 @@ namespace Gartelix.Tests
 
         void Answer<T>(Action<T> answer) where T : Form
         {
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-            answers.Add(timer);
-            timer.Interval = 200;
-            timer.Tick += delegate
-            {
-                foreach (Form form in Application.OpenForms)
-                {
-                    if (form is T && form.Visible)
-                    {
-                        timer.Stop();
-                        answer((T)form);
-                        return;
-                    }
-                }
-            };
-            timer.Start();
+            answers.Add(WhenOpen(answer));
         }
 
         static void Click(Control control)

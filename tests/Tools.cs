@@ -1,13 +1,14 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Windows.Forms;
 
 // The tests share one X display, the registry and the servers: one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Gartelix.Tests
 {
-    /// <summary>Paths and the reflection helper the tests share.</summary>
+    /// <summary>Paths and the reflection and window helpers the tests share.</summary>
     static class Tools
     {
         public static string BinDir
@@ -32,6 +33,30 @@ namespace Gartelix.Tests
                     return (T)field.GetValue(owner);
             }
             throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        /// <summary>
+        /// Runs drive on the next open form of type T once it is on screen (a dialog the code opens);
+        /// the polling timer is returned so a test can stop it.
+        /// </summary>
+        public static Timer WhenOpen<T>(Action<T> drive) where T : Form
+        {
+            Timer poll = new Timer();
+            poll.Interval = 100;
+            poll.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form is T && form.Visible)
+                    {
+                        poll.Stop();
+                        drive((T)form);
+                        return;
+                    }
+                }
+            };
+            poll.Start();
+            return poll;
         }
     }
 }
