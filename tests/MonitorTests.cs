@@ -92,7 +92,8 @@ namespace Gartelix.Tests
 
         public MonitorTests()
         {
-            // The shell is made before the plan exists: a new install, whose trial the shell creates.
+            // The trial the installer writes; the shell is made before the plan exists.
+            TimeBomb.CreateRegistryTimeBomb(31);
             HybridDictionary options = new HybridDictionary(true);
             options["no_ui"] = true;
             shell = new BMUMonitorShell(options);
@@ -149,15 +150,16 @@ namespace Gartelix.Tests
             typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
         }
 
-        /// <summary>GartelixBackup.exe from bin/, in a home (and machine registry) of its own.</summary>
-        static Process Start(string home, string args)
+        /// <summary>GartelixBackup.exe from bin/, in a home of its own; a new machine has a registry of its own too.</summary>
+        static Process Start(string home, string args, bool newMachine = false)
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", "GartelixBackup.exe " + args);
             info.UseShellExecute = false;
             info.WorkingDirectory = Tools.BinDir;
             info.EnvironmentVariables["HOME"] = home;
             info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
-            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(home, "registry");
+            if (newMachine)
+                info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(home, "registry");
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             return Process.Start(info);
         }
@@ -168,13 +170,13 @@ namespace Gartelix.Tests
         }
 
         [Fact]
-        public void ProgramStartsInAFreshTrialOnceAndQuitsOnTheLaunchersMessage()
+        public void ProgramStartsInTheInstallersTrialOnceAndQuitsOnTheLaunchersMessage()
         {
             // The backup service, started as the README starts it, with one plan.
             Directory.CreateDirectory(Path.Combine(service.Root, "store"));
             EngineTests.MakePlan(service.Root, Path.Combine(service.Root, "store"));
             int pid = ServiceTests.StartService(service.Root);
-            // A new install: no plan settings and no trial yet.
+            // A new account: no plan settings yet.
             string home = Tools.NewTempDir();
             // As the launcher starts it when an update is out.
             Process monitor = Start(home, "--no_ui -Update=True -url=" + Web + "download -ver=1.2.0.0 -Desc=Faster");
@@ -202,24 +204,19 @@ namespace Gartelix.Tests
                 Assert.True(Pump(() => !Directory.Exists("/proc/" + pid), 30));
             }
             string log = Log(home);
-            Assert.Contains("CheckTimeBomb() - No TimeBomb found, no backup plans found, set to expire in 31 days", log);
+            Assert.DoesNotContain("Software expired", log);
             Assert.Contains("Quit message received", log);
             Assert.Contains("CheckBackupPlans() - 1 backup plans", log);
             Assert.Contains("DoMain() - Update is available: " + Web + "download", log);
             // The plan information reached the product's web service (the stand-in on 127.0.0.1:8750).
             Assert.Contains("LogPlanInformation() - Plan information sent", log);
-            Assert.Contains("name=\"Expiration\"", File.ReadAllText(Path.Combine(home, "registry/Users/.default/software/gartelix/autobackup/currentversion/values.xml")));
         }
         [Fact]
-        public void PlansWithoutATrialExpireTheProgramWhichShowsTheEvaluationForm()
+        public void AStartWithoutTheTrialRecordShowsTheTrialAsExpired()
         {
-            // An install with a plan whose trial was removed.
-            service.Start();
+            // A new machine that the installer did not pass: no trial record, no plans.
             string home = Tools.NewTempDir();
-            string plan = Path.Combine(home, ".config/Gartelix/AutoBackup/instances", service.Plan.ToString());
-            Directory.CreateDirectory(plan);
-            File.Copy(ConfigManager.Instance.PathToInstanceSettings(service.Plan.ToString()), Path.Combine(plan, service.Plan + ".xml"));
-            Process monitor = Start(home, "--no_ui");
+            Process monitor = Start(home, "--no_ui", true);
             try
             {
                 Assert.True(Pump(() => User32.FindWindow(null, "Gartelix AutoBackup Monitor evaluation") != 0, 60));
@@ -228,9 +225,7 @@ namespace Gartelix.Tests
             {
                 monitor.Kill();
             }
-            string log = Log(home);
-            Assert.Contains("CheckTimeBomb() - No TimeBomb found, someone tinkered with it, expire the software", log);
-            Assert.Contains("NotifyIfExpired() - Software expired", log);
+            Assert.Contains("NotifyIfExpired() - Software expired", Log(home));
         }
 
         [Fact]

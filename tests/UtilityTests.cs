@@ -95,6 +95,8 @@ namespace Gartelix.Tests
             ExternalDeviceProperties[] drives = { new DalvetiaExternalDeviceProperties("ExternalHardDrive", "E", "Backup", 1000, "1234", "0BC2", "SN1") };
             Assert.False(AutoRegisterManager.RegisterProduct("sgm", Branding.NameType.ProductName, false, drives, null, "0"));
             Assert.Equal(string.Empty, ConfigManager.Instance.ProductKey);
+            // Updating the registered drives asks the registration server, which refuses too.
+            Assert.False(AutoRegisterManager.UpdateProductRegistration("sgm", Branding.NameType.ProductName, false, drives));
 
             RegisterExternalDevice online = new GartelixOnlineAutoRegister("gartelix");
             Assert.False(online.RegisterProduct("ann@example.com", "AAAA-BBBB"));

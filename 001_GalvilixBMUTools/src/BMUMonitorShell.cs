@@ -753,7 +753,7 @@ namespace Galvilix.BMU.Tools
                 }
             }
                 
-            if (!timebombElapsed || blowUp)
+            if (blowUp)
             {
                 // This flag decides the outcome. When it is false, a fresh trial is created with
                 // the saved period, or the branding value with a default of 31 days when the

@@ -109,7 +109,7 @@ namespace Galvilix.Utility
 			nvc.Add("lang", Branding.Instance.Language);
 			nvc.Add("vers", VersionInfo.GetBuildVersion());
 			nvc.Add("prod_level", GetProductLevel());
-			return Send(nvc);
+			return Send(nvc, "URL");
 		}
 
 		/// <summary>
@@ -125,17 +125,27 @@ namespace Galvilix.Utility
 			nvc.Add("buildtype", mOem);
 			nvc.Add("uid", WebParameterHelper.GetMacAddress());
 			nvc.Add("vers", VersionInfo.GetBuildVersion());
-			return Send(nvc);
+			return Send(nvc, "URL");
 		}
 
+		/// <summary>
+		/// Updates a registration made before (Register/UpdateRegistrationUrl) with this OEM's devices.
+		/// </summary>
 		public virtual bool UpdateRegisteredHardware(string productKey, string oem)
 		{
-			return true;
+			mFailReason = String.Empty;
+			mFailCode = String.Empty;
+			NameValueCollection nvc = new NameValueCollection();
+			nvc.Add(GetDeviceRegistrationKeys(mDevices));
+			nvc.Add("serial_number", productKey);
+			nvc.Add("buildtype", oem);
+			nvc.Add("uid", WebParameterHelper.GetMacAddress());
+			return Send(nvc, "UpdateRegistrationUrl");
 		}
 
-		private bool Send(NameValueCollection nvc)
+		private bool Send(NameValueCollection nvc, string urlKey)
 		{
-			string url = ConfigManager.Instance.GetSettingStr(ConfigManager.ConfigFile.BackMeUpXML, "Register", "URL", null);
+			string url = ConfigManager.Instance.GetSettingStr(ConfigManager.ConfigFile.BackMeUpXML, "Register", urlKey, null);
 			try
 			{
 				DBG.INFO("RegisterExternalDevice::RegisterProduct() - URL = " + url);

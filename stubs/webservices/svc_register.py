@@ -1,5 +1,5 @@
 """Stand-in for the product's registration and licence servers. Registration and licence checks always
-refuse, as the plan for this build says: GET /register (RegisterExternalDevice: email, hardware keys
+refuse (no registration or licence key is ever given out): GET /register (RegisterExternalDevice: email, hardware keys
 hkey[], buildtype ...) and /register/update answer <Result>Failure</Result> with the reason;
 /register/wd (WDWebRegistration) answers "Invalid registration key"; /validate (the OEM drive
 validation) lists no valid product. Every request is logged in DATA/register/requests.json.
