@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.Drawing;
@@ -7,26 +8,33 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using Galvilix.EvriMex;
+using Galvilix.EvriMex.Utility;
+using Galvilix.Utility;
 using Microsoft.Win32;
 using Obveto.Example;
 using Xunit;
+using Message = Galvilix.EvriMex.MessageQueue.Message;
 
 namespace Gartelix.Tests
 {
     /// <summary>
-    /// A temp APPDATA (XDG_CONFIG_HOME) as the product leaves it: the tag database, a backup plan and
-    /// a share plan (plan xml + manifest.db3) that hold the folder Docs and its files.
+    /// A temp APPDATA (XDG_CONFIG_HOME) as the product leaves it: the tag database, a backup plan
+    /// of Docs\report.txt, backed up by the engine (which wrote the plan's manifest.db3), and a share plan.
     /// </summary>
     public class ObvetoFixture : IDisposable
     {
         public readonly string Root, Docs, Report, Photo;
         public readonly string TagDb;
+        public readonly Guid Plan;
         private readonly string oldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        private readonly string registry = ConfigManager.Instance.PathToConfig(@"providers/RegisteredProviders.xml");
+        private readonly string oldRegistry;
 
         public ObvetoFixture()
         {
+            oldRegistry = File.Exists(registry) ? File.ReadAllText(registry) : null;
             Root = Tools.NewTempDir();
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
             Docs = Path.Combine(Root, "Docs");
             Directory.CreateDirectory(Docs);
             Report = Path.Combine(Docs, "report.txt");
@@ -35,35 +43,31 @@ namespace Gartelix.Tests
             using (Bitmap bitmap = new Bitmap(4, 4))
                 bitmap.Save(Photo, ImageFormat.Jpeg);
 
+            Directory.CreateDirectory(Path.Combine(Root, "store"));
+            Plan = EngineTests.MakePlan(Root, Path.Combine(Root, "store"));
+            using (EngineController engine = new EngineController(Path.Combine(Root, "BackMeUp.xml")))
+            {
+                engine.ChangeManager = FSWatcherChangeManagerFactory.Instance.GetChangeManager();
+                engine.Start();
+                Message msg = new Message();
+                msg.Path = Report;
+                msg.Name = "report.txt";
+                msg.Type = Message.MessageTypes.Created;
+                engine.DragAndDrop(Plan, new ArrayList(new object[] { msg }));
+                Assert.True(EngineTests.WaitFor(() => engine.GetProviderInstanceHUD(Plan).GetBackedUpCount() == 1));
+                engine.Stop();
+            }
+
             string product = Path.Combine(Root, "config", "Gartelix", "AutoBackup");
-            Directory.CreateDirectory(product);
+            // The engine made the tag database.
             TagDb = Path.Combine(product, "tags.db3");
-            Sql(TagDb, "CREATE TABLE tags (tag_id integer primary key autoincrement, tag_value text not null, type_id integer not null, last_update date)");
-            Sql(TagDb, "CREATE TABLE file_tags (file_tag_id integer primary key autoincrement, tag_id integer not null, file_path text not null, attributes integer not null)");
             Sql(TagDb, "INSERT INTO tags (tag_value, type_id, last_update) VALUES ('holiday', 4, @p0)", DateTime.Now.AddDays(-1));
 
-            MakePlan(product, "Plan1", "Galvilix.HardDisk");
-            MakePlan(product, "Share1", "Galvilix.Lanbetra");
-        }
-
-        private void MakePlan(string product, string id, string provider)
-        {
-            string dir = Path.Combine(product, "instances", id);
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, id + ".xml"), "<ApplicationSettings>"
-                + "<Section Name=\"Instance\"><Key Name=\"Name\" Value=\"" + provider + "\"/></Section>"
-                + "<Section Name=\"ProviderSettings\"><Key Name=\"usermachine\" Value=\"My " + id + "\"/></Section></ApplicationSettings>");
-            string db = Path.Combine(dir, "manifest.db3");
-            Sql(db, "CREATE TABLE dirs (id integer primary key autoincrement, name text not null, parent_id integer not null, deleted char(1))");
-            Sql(db, "CREATE TABLE files (id integer primary key autoincrement, name text not null, parent_id integer not null, deleted char(1), deleted_date integer(8))");
-            Sql(db, "CREATE TABLE file_instances (id integer primary key autoincrement, file_id integer not null, modified_date integer(8))");
-            // The folder as the extension sees it: "\tmp\...\Docs" splits into "", "tmp", ..., "Docs".
-            long parent = 0;
-            foreach (string name in ExplorerHost.ShellPath(Docs).Split('\\'))
-                parent = Sql(db, "INSERT INTO dirs (name, parent_id) VALUES (@p0, @p1)", name, parent);
-            long file = Sql(db, "INSERT INTO files (name, parent_id) VALUES ('report.txt', @p0)", parent);
-            Sql(db, "INSERT INTO file_instances (file_id, modified_date) VALUES (@p0, @p1)", file, DateTime.Now.ToFileTime());
-            Sql(db, "INSERT INTO files (name, parent_id, deleted, deleted_date) VALUES ('old.txt', @p0, 'Y', @p1)", parent, DateTime.Now.ToFileTime());
+            string share = Path.Combine(product, "instances", "Share1");
+            Directory.CreateDirectory(share);
+            File.WriteAllText(Path.Combine(share, "Share1.xml"), "<ApplicationSettings>"
+                + "<Section Name=\"Instance\"><Key Name=\"Name\" Value=\"Galvilix.Lanbetra\"/></Section>"
+                + "<Section Name=\"ProviderSettings\"><Key Name=\"usermachine\" Value=\"My Share1\"/></Section></ApplicationSettings>");
         }
 
         /// <summary>Runs one statement; gives the first column of the first row, or the new row id.</summary>
@@ -86,6 +90,10 @@ namespace Gartelix.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfigHome);
+            if (oldRegistry == null)
+                File.Delete(registry);
+            else
+                File.WriteAllText(registry, oldRegistry);
         }
     }
 
@@ -161,7 +169,7 @@ namespace Gartelix.Tests
             string menu = Texts(Menu(h => h.Select(data.Report)));
             Assert.Contains("|holiday|", menu);
             Assert.Contains("|More...|", menu);
-            Assert.Contains("|Restore from My Plan1|", menu);
+            Assert.Contains("|Restore from user.machine|", menu);
             Assert.DoesNotContain("My Share1", menu);
             Assert.EndsWith("|Help|About", menu);
         }
@@ -170,7 +178,7 @@ namespace Gartelix.Tests
         public void FolderBackgroundMenuListsThePlansFoundByPlanLocator()
         {
             ExplorerHost host = Menu(h => h.OpenFolder(data.Docs));
-            Assert.Equal("Gartelix|Backup|Add to My Plan1|Share|Add to My Share1|Sync|Add to a New Sync Plan...||Back In Time...||Help|About", Texts(host));
+            Assert.Equal("Gartelix|Backup|Add to user.machine|Share|Add to My Share1|Sync|Add to a New Sync Plan...||Back In Time...||Help|About", Texts(host));
             Assert.True(host.Items.Find(e => e.Text == "Back In Time...").Enabled);
         }
 
@@ -201,11 +209,11 @@ namespace Gartelix.Tests
             using (Monitor("BMUMonitorShell"))
             {
                 ExplorerHost host = Menu(h => h.Select(data.Report));
-                int restore = host.Items.FindIndex(e => e.Text == "Restore from My Plan1");
+                int restore = host.Items.FindIndex(e => e.Text == "Restore from user.machine");
                 host.Invoke(host.Items[restore + 1]);
             }
             string request = ReadRequest(RequestKey, "Request");
-            Assert.Matches("<rstf plan=\"Plan1.xml\" path=\"[^\"]*\\\\Docs\\\\report.txt\" fileid=\"1\" manifest=\"[^\"]*\\\\instances\\\\Plan1\\\\manifest.db3\" />", request);
+            Assert.Matches("<rstf plan=\"" + data.Plan + ".xml\" path=\"[^\"]*\\\\Docs\\\\report.txt\" fileid=\"1\" manifest=\"[^\"]*\\\\instances\\\\" + data.Plan + "\\\\manifest.db3\" />", request);
         }
 
         [Fact]
@@ -215,21 +223,22 @@ namespace Gartelix.Tests
             using (Monitor("BMUMonitorShell"))
             {
                 ExplorerHost host = Menu(h => h.Select(data.Docs));
-                host.Invoke("Add to My Plan1");
-                Assert.EndsWith("<addb plan=\"Plan1.xml\" path=\"" + docs + "\" />", ReadRequest(RequestKey, "Request"));
+                host.Invoke("Add to user.machine");
+                Assert.EndsWith("<addb plan=\"" + data.Plan + ".xml\" path=\"" + docs + "\" />", ReadRequest(RequestKey, "Request"));
                 host.Invoke("Add to My Share1");
                 Assert.EndsWith("<addp plan=\"Share1.xml\" path=\"" + docs + "\" />", ReadRequest(RequestKey, "Request"));
             }
         }
 
         [Fact]
-        public void RestoringAFolderHandsItsIdAndDeletionDate()
+        public void RestoringAFolderHandsItsId()
         {
             using (Monitor("BMUMonitorShell"))
                 Menu(h => h.Select(data.Docs)).Invoke("Back In Time...");
             string request = ReadRequest(RequestKey, "Request");
+            // One dirs row a piece of the path, the root's first; the engine deletes no file, so no deletion date.
             int dirs = ExplorerHost.ShellPath(data.Docs).Split('\\').Length;
-            Assert.Matches("<rstd plan=\"Plan1.xml\" path=\"[^\"]*\\\\Docs\" dirid=\"" + dirs + "\" manifest=\"[^\"]*manifest.db3\" deletiondate=\".+\" />", request);
+            Assert.Matches("<rstd plan=\"" + data.Plan + ".xml\" path=\"[^\"]*\\\\Docs\" dirid=\"" + dirs + "\" manifest=\"[^\"]*manifest.db3\" deletiondate=\"\" />", request);
         }
 
         [Fact]
@@ -245,7 +254,7 @@ namespace Gartelix.Tests
         {
             Application.DoEvents(); // sends the X server the closing of monitor windows of other tests
             ExplorerHost host = Menu(h => h.OpenFolder(data.Docs));
-            host.Invoke("Add to My Plan1");
+            host.Invoke("Add to user.machine");
             host.Invoke("Add to a New Sync Plan...");
             Assert.Null(ReadRequest(RequestKey, "Request"));
             Assert.Null(ReadRequest(SyncKey, "UserSelectedPath"));

@@ -1660,9 +1660,7 @@ namespace Restore {
         string[] filterKeys = null;
         if( mProvider != null)
         {
-          // The manifest's top folders are drives ("C:") on Windows; a Unix root has no folder
-          // of its own, so the walk starts at "/" there and the paths come out absolute.
-          RecursiveEnumFiles(mProvider, (Path.DirectorySeparatorChar == '/') ? "/" : string.Empty, filterKeys);
+          RecursiveEnumFiles(mProvider, string.Empty, filterKeys);
         }
       }
       finally

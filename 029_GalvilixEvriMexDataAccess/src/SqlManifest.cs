@@ -7,9 +7,9 @@ namespace Galvilix.EvriMex.DataAccess
 {
 	/// <summary>
 	/// An IManifest kept in the tables SqlDelegate.CreateTables makes. A directory row per path
-	/// segment (parent_id 0 for the top ones), a file row per file, a file_instances row per
-	/// version. Times are UTC file times; deleted and purgeable hold 'Y' when set. Names are
-	/// looked up by lower_name, so letter case is ignored.
+	/// segment (parent_id 0 for the top ones: a drive "C:", or "" for the root of "/home"), a file
+	/// row per file, a file_instances row per version. Times are UTC file times; deleted and
+	/// purgeable hold 'Y' when set. Names are looked up by lower_name, so letter case is ignored.
 	/// </summary>
 	public class SqlManifest : IManifest
 	{
@@ -64,7 +64,12 @@ namespace Galvilix.EvriMex.DataAccess
 
 		public string[] EnumDirectoriesForDirectory(string dirPath)
 		{
-			return Names("SELECT [name] FROM [dirs] WHERE [parent_id] = @parent ORDER BY [lower_name]", dirPath);
+			string[] names = Names("SELECT [name] FROM [dirs] WHERE [parent_id] = @parent ORDER BY [lower_name]", dirPath);
+			// The root's row is listed as the root ("/"), so a walk from the top joins its folders to it.
+			for (int i = 0; i < names.Length; i++)
+				if (names[i].Length == 0)
+					names[i] = Path.DirectorySeparatorChar.ToString();
+			return names;
 		}
 
 		public string[] EnumFilesForDirectory(string dirPath)
@@ -262,13 +267,16 @@ namespace Galvilix.EvriMex.DataAccess
 		private long FindDir(string dirPath, bool create)
 		{
 			long parentId = 0;
-			if (dirPath == null)
+			if (dirPath == null || dirPath.Length == 0)
 				return parentId;
 
-			foreach (string segment in dirPath.Split(kSeparators))
+			string[] segments = dirPath.Split(kSeparators);
+			for (int i = 0; i < segments.Length; i++)
 			{
-				// Empty segments come from doubled or trailing separators.
-				if (segment.Length == 0)
+				// The first segment of a rooted path ("/home") is the root's row, named "" as a drive's
+				// is "C:"; other empty segments come from doubled or trailing separators.
+				string segment = segments[i];
+				if (segment.Length == 0 && i > 0)
 					continue;
 
 				object id = Scalar("SELECT [id] FROM [dirs] WHERE [parent_id] = @parent AND [lower_name] = @lower",
@@ -298,7 +306,7 @@ namespace Galvilix.EvriMex.DataAccess
 		private object FindFile(string filePath)
 		{
 			int split = filePath.LastIndexOfAny(kSeparators);
-			long dirId = FindDir(split < 0 ? String.Empty : filePath.Substring(0, split), false);
+			long dirId = FindDir(filePath.Substring(0, split + 1), false);
 			return dirId < 0 ? null : FindFile(dirId, filePath.Substring(split + 1));
 		}
 
