@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using Galvilix.Utility;
 using Microsoft.Win32;
 using Xunit;
 
@@ -85,8 +86,9 @@ namespace Gartelix.Tests
             File.WriteAllText(page, "#!/bin/sh\ntouch \"" + mark + "\"\n");
             Process.Start("chmod", "+x \"" + page + "\"").WaitForExit();
             string saved = Environment.GetEnvironmentVariable("HOME");
-            using (RegistryKey key = Registry.Users.CreateSubKey(@".DEFAULT\Software\Gartelix\AutoBackup"))
-                key.SetValue("UninstallUrl", page);
+            // Where and as the monitor's SetRegistry writes it.
+            RegistryConfigInfo registry = RegistryConfigInfo.Instance;
+            registry.SetValue(Registry.Users, registry.UsersRegistryBase, RegistryConfigInfo.UninstallURL, page);
             try
             {
                 string log = Run("--l", home);
@@ -95,8 +97,7 @@ namespace Gartelix.Tests
             }
             finally
             {
-                using (RegistryKey key = Registry.Users.CreateSubKey(@".DEFAULT\Software\Gartelix\AutoBackup"))
-                    key.DeleteValue("UninstallUrl", false);
+                registry.DeleteValue(Registry.Users, registry.UsersRegistryBase, RegistryConfigInfo.UninstallURL);
             }
         }
     }

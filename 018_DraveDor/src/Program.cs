@@ -141,7 +141,7 @@ namespace DraveDor
                         // The URL is read from HKU\.DEFAULT. Process.Start hands it to the shell,
                         // which opens it in the default browser. A missing value makes Start
                         // throw, and the error is logged here.
-                        string page_url = RegistryInfo.GetUsersValue("UninstallUrl");
+                        string page_url = RegistryInfo.GetUsersValue("uninstallURL");
                         Process.Start(page_url);
                         DBG.INFO("Launch survey page.");
                     }
