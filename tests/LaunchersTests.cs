@@ -254,7 +254,7 @@ namespace Gartelix.Tests
         }
 
         [Fact]
-        public void UpdaterDownloadsTheUpdateAndInstallsIt()
+        public void UpdaterDownloadsTheUpdateAndInstallsItAndStartedAgainChecksAgain()
         {
             Recorder(Path.Combine(home, "setup.exe"));
             string installer = Publish(Path.Combine(home, "setup.exe"));
@@ -264,6 +264,11 @@ namespace Gartelix.Tests
             Click("Gartelix update", 207, 98, 400, 124);
             Assert.NotNull(Recorded(installer, 30));
             Assert.True(updater.WaitForExit(30000));
+
+            // The install is over, so the next start checks again and offers the update still published.
+            Start("ElneRel.exe", "");
+            Assert.NotEqual(0, Window("Gartelix update", 60));
+            Assert.DoesNotContain("Dowloading update right now", Log("ElneRel.exe"));
         }
 
         [Fact]

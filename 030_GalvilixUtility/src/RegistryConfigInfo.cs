@@ -435,9 +435,13 @@ namespace Galvilix.Utility
             try
             {
                 // throwOnMissingValue is true, so a missing value throws ArgumentException. That
-                // exception is swallowed without logging, and the method returns false.
-                mCurrentUser.DeleteValue(key, true);
-                return true;
+                // exception is swallowed without logging, and the method returns false. The key is
+                // opened afresh, as GetValue opens it: a handle kept open does not see later writes.
+                using (RegistryKey currentUser = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(mRegistryBase, true))
+                {
+                    currentUser.DeleteValue(key, true);
+                    return true;
+                }
             }
             catch (Exception exp)
             {
