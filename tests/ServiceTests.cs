@@ -126,6 +126,17 @@ namespace Gartelix.Tests
                 Assert.True(WaitFor(() => (engine.GetStatus() & StatusCode.BaseStatus) == StatusCode.Idle));
             }
             Stop(string.Empty);
+
+            // Changed while the service is stopped: after a restart the plan keeps both versions, as the restore wizard lists them.
+            File.WriteAllText(Path.Combine(docs, "before.txt"), "changed while the service was stopped");
+            Start();
+            using (ProxyEngineController engine = new ProxyEngineController(EngineUrl))
+            {
+                IBackupProvider provider = (IBackupProvider)engine.EnumMessageSinkControllers()[0].GetProvider();
+                engine.VerifyMessageSink(id, true);
+                Assert.True(WaitFor(() => provider.EnumerateInstances(Path.Combine(docs, "before.txt"), false).Length == 2));
+            }
+            Stop(string.Empty);
         }
 
         [Fact]
