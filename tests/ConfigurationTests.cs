@@ -288,34 +288,6 @@ namespace Gartelix.Tests
         }
 
         [Fact]
-        public void CreateBackupPlanAndTheEngineBacksItUp()
-        {
-            string root = NewUser();
-            string source = Path.Combine(root, "letters");
-            string dest = Path.Combine(root, "backup");
-            Directory.CreateDirectory(source);
-            Directory.CreateDirectory(dest);
-            File.WriteAllText(Path.Combine(source, "aunt.txt"), "Dear aunt");
-            File.WriteAllText(Path.Combine(source, "scan.bmp"), "not a letter");
-
-            ProcessingRules rules = new ProcessingRules();
-            Hashtable state = NewPlan(rules, "Galvilix.FileCopy", dest, source, "Letters", null);
-            Settings made = (Settings)state["provider_instance_settings"];
-            Assert.Equal(dest, made.GetSettingStr("ProviderSettings", "dest", string.Empty));
-            Assert.Equal("Letters", made.GetSettingStr("ProviderSettings", "usermachine", string.Empty));
-
-            using (BMUEngineController engine = StartEngine(root))
-            {
-                Guid id = SavePlan(state, rules);
-                engine.ProviderInstanceChanged(id, true);
-                Assert.True(WaitFor(() => engine.GetProviderInstanceHUD(id) != null && engine.GetProviderInstanceHUD(id).GetBackedUpCount() == 1));
-                IBackupProvider provider = (IBackupProvider)engine.GetProviderInstanceHUD(id).GetProvider();
-                Assert.Single(provider.EnumerateInstances(Path.Combine(source, "aunt.txt"), false));
-                engine.Stop();
-            }
-        }
-
-        [Fact]
         public void ReattachADetachedPlanFromItsDestination()
         {
             string root = NewUser();

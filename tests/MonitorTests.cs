@@ -13,6 +13,7 @@ using System.Windows.Forms;
 using Galvilix.BMU.Tools;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.MessageQueue;
+using Galvilix.EvriMex.UI;
 using Galvilix.EvriMex.Utility;
 using Galvilix.Interop;
 using Galvilix.Utility;
@@ -243,6 +244,96 @@ namespace Gartelix.Tests
             });
             s.ConfigureIfNecessary();
             Assert.False(string.IsNullOrEmpty(title));
+        }
+
+        static void ClickLink(LinkLabel link)
+        {
+            typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+        }
+
+        static Microsoft.Windows.Forms.Navigation.Page Page(Galvilix.BMU.Configuration.ConfigWizard wizard)
+        {
+            return Field<Microsoft.Windows.Forms.Navigation.Frame>(wizard, "mFrame").CurrentPage;
+        }
+
+        /// <summary>
+        /// A new user's plan, made as the user makes it: File -> New backup plan opens the wizard on
+        /// the provider's page, where the plan's folder is picked; the folder to back up is picked
+        /// on the next page, then Done. The monitor saves the plan, the backup service (started as the
+        /// README starts it) backs the folder up into the plan's folder, and no nameless plan is left.
+        /// </summary>
+        [Fact]
+        public void ANewUserMakesAPlanFromFileNewBackupPlanAndTheServiceBacksItUp()
+        {
+            // A new account as the installer leaves it; the temp folder is on the blacklist, so the
+            // user's folders are in the home folder.
+            Directory.CreateDirectory(ConfigManager.Instance.InstanceDir);
+            ProcessingRulesManager.PathToRules = ConfigManager.Instance.AppDataPath("BackupRules.xml");
+            ProcessingRulesManager.Instance.LoadRules();
+            string home = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "gtx-" + Guid.NewGuid().ToString("N"));
+            string letters = Path.Combine(home, "letters");
+            string dest = Path.Combine(home, "backup");
+            Directory.CreateDirectory(letters);
+            Directory.CreateDirectory(dest);
+            File.WriteAllText(Path.Combine(letters, "aunt.txt"), "Dear aunt");
+            int pid = ServiceTests.StartService(service.Root);
+            try
+            {
+                shell.Show();
+                shell.Hide();
+                shell.ShowBackupMonitor();
+                Answer<Galvilix.BMU.Configuration.ConfigWizard>(wizard =>
+                {
+                    object panel = Field<ProviderConfigPanelContainer>(Page(wizard), "mProviderConfigPanelContainer").GetConfigPanel();
+                    Answer<DriveFolderBrowser>(browser =>
+                    {
+                        TreeView tree = Field<TreeView>(browser, "treeView1");
+                        TreeNode node = tree.Nodes[0];
+                        foreach (string folder in dest.Substring(1).Split('/'))
+                        {
+                            node.Expand();
+                            foreach (TreeNode child in node.Nodes)
+                                if (child.Text == folder)
+                                    node = child;
+                        }
+                        tree.SelectedNode = node;
+                        Field<Button>(browser, "selectBtn").PerformClick();
+                    });
+                    ClickLink(Field<LinkLabel>(panel, "mBackupDestinationLinkLabel"));
+                    Field<RadioButton>(panel, "mAccessibleRadioButton").PerformClick();
+                    wizard.mButton2.PerformClick();
+                    Answer<Galvilix.BMU.Configuration.AddFolderRuleDlg>(dialog =>
+                    {
+                        Field<TextBox>(dialog, "mFolderLocationTxtBox").Text = letters;
+                        Field<Button>(dialog, "mOkBtn").PerformClick();
+                    });
+                    ClickLink(Field<LinkLabel>(Page(wizard), "selectNoneLabel"));
+                    ClickLink(Field<LinkLabel>(Page(wizard), "mAddFolderLink"));
+                    wizard.mButton2.PerformClick();
+                    wizard.mButton2.PerformClick();
+                });
+                // A wizard still open after two minutes is closed, so the test fails instead of hanging.
+                System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer();
+                guard.Interval = 120000;
+                guard.Tick += delegate { for (int i = Application.OpenForms.Count - 1; i >= 0; i--) if (Application.OpenForms[i] != shell) Application.OpenForms[i].Close(); };
+                answers.Add(guard);
+                guard.Start();
+                Field<MenuItem>(Open<GartelixMain>(), "mNewBackupMenuItem").PerformClick();
+                guard.Stop();
+
+                Assert.True(Pump(() => Directory.GetFiles(dest, "aunt.txt", SearchOption.AllDirectories).Length == 1, 60));
+                Assert.Equal("Dear aunt", File.ReadAllText(Directory.GetFiles(dest, "aunt.txt", SearchOption.AllDirectories)[0]));
+                IMessageSinkController plan = Assert.Single(shell.EngineController.EnumMessageSinkControllers());
+                Assert.Equal(Environment.UserName + "." + Environment.MachineName, plan.GetName());
+                // Plans are folders: no nameless plan file (instances/.xml) beside them.
+                Assert.Empty(Directory.GetFiles(ConfigManager.Instance.InstanceDir));
+            }
+            finally
+            {
+                Process.Start("kill", pid.ToString()).WaitForExit();
+                Assert.True(Pump(() => !Directory.Exists("/proc/" + pid), 30));
+                Directory.Delete(home, true);
+            }
         }
 
         /// <summary>

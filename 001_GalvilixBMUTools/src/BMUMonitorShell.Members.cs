@@ -801,10 +801,18 @@ namespace Galvilix.BMU.Tools
             }
         }
 
+        /// <summary>
+        /// A new plan is set up as the wizard sets up a drive's (the provider page, what to back up,
+        /// the confirm page): the hard disk provider on the drive of the user's documents, where the
+        /// user picks the plan's folder; the plan is named after the user and the computer.
+        /// </summary>
         public void ConfigNewProvider(bool firstTime)
         {
             Hashtable config = new Hashtable();
-            config["task"] = firstTime ? RuleTask.FIRSTRUN : RuleTask.NEWPROVIDER;
+            config["task"] = RuleTask.ConfigureProvider;
+            config["configure_drive"] = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.Personal))[0];
+            config["provider_name"] = "Galvilix.HardDisk";
+            config["provider_instance_name"] = Environment.UserName + "." + Environment.MachineName;
             RunConfigWizard(config, firstTime);
         }
 
@@ -848,12 +856,14 @@ namespace Galvilix.BMU.Tools
         {
             mCreatedInstanceId = (string)config["provider_instance_id"];
             config["AutoShareTask"] = AutoShareTask.DataPersonal;
-            ProcessingRules rules = ProcessingRulesManager.Instance.Rules;
+            // The wizard refills the rules it is given with the plan's: a new plan gets rules of its own.
+            ProcessingRules rules = mCreatedInstanceId == null ? new ProcessingRules() : ProcessingRulesManager.Instance.Rules;
             bool ok = ConfigWizard.RunConfigWizard(rules, config, firstTime, true, new ConfigWizardProviderCreatedEventHandler(ConfigWizard_OnProviderCreated));
             XMLSettings.Settings made = config["provider_instance_settings"] as XMLSettings.Settings;
             if (ok && mCreatedInstanceId == null && made != null && config["provider_name"] != null)
             {
-                mCreatedInstanceId = made.GetSettingStr("ProviderSettings", "InstanceID", string.Empty);
+                // The plan's folder and rules go under the id as the engine writes it.
+                mCreatedInstanceId = new Guid(made.GetSettingStr("ProviderSettings", "InstanceID", string.Empty)).ToString();
                 string path = ConfigManager.Instance.PathToInstanceSettings(mCreatedInstanceId);
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.Copy(made.XMLFileName, path, true);
@@ -862,10 +872,11 @@ namespace Galvilix.BMU.Tools
                 plan.SaveSettingStr("Instance", "Name", (string)config["provider_name"]);
                 plan.SaveSettingStr("Instance", "User Name", (string)config["provider_instance_name"]);
                 ProcessingRulesHelper.ReplaceProviderID(rules, Guid.Empty.ToString(), mCreatedInstanceId);
+                ProcessingRulesHelper.AddRules(ProcessingRulesManager.Instance.Rules, rules);
             }
             if (ok)
             {
-                SafeSave.Save(rules, ProcessingRulesManager.PathToRules);
+                SafeSave.Save(ProcessingRulesManager.Instance.Rules, ProcessingRulesManager.PathToRules);
                 if (!string.IsNullOrEmpty(mCreatedInstanceId))
                 {
                     mEngineController.ConfigMessageSink(new Guid(mCreatedInstanceId));

@@ -77,6 +77,8 @@ namespace Galvilix.BMU.Configuration
         private int             mRating;
         private string[]        mTagFolders;
         private bool            mHasSmartTagSettings;
+        // The tree's selection is gone once the dialog is closed (Mono).
+        private ShareFolderNode mSelectedNode;
         #endregion
         #region Windows generated code
         protected override void Dispose( bool disposing )
@@ -747,6 +749,7 @@ namespace Galvilix.BMU.Configuration
         private void mFolderTreeView_AfterSelect(object sender, TreeViewEventArgs e)
         {
             ShareFolderNode currentNode = e.Node as ShareFolderNode;
+            mSelectedNode = currentNode;
             currentNode.Expand();
             // The Computer node's children are the drives added in AddAndPopulateComputerNode, so
             // its own path is never listed.
@@ -831,7 +834,7 @@ namespace Galvilix.BMU.Configuration
 
         public ShareFolderNode GetSelectedShareFolderNode()
         {
-            return (ShareFolderNode)mFolderTreeView.SelectedNode;
+            return mSelectedNode;
         }
 
         private void mIncludeAllRadioButton_CheckedChanged(object sender, EventArgs e)

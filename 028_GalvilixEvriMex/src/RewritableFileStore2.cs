@@ -3512,6 +3512,10 @@ namespace Galvilix.EvriMex
 
             // also put store settings in local settings.
             // TT 1144
+            // A store opened without a plan's id has no plan settings to put them in.
+            if (mInstanceID == string.Empty) {
+                return;
+            }
             string pathToInstance = ConfigManager.Instance.PathToInstanceSettings(mInstanceID);
             // The encrypted key is mirrored into local instance settings under mInstanceID, so
             // each ReadMe write updates it there too.
