@@ -25,7 +25,7 @@ namespace Gartelix.Tests
     /// The backup providers of Galvilix.BMU.Providers, each loaded as the program loads it: a plan
     /// names the provider, ProviderInstance finds it in providers/RegisteredProviders.xml and
     /// RegisteredProvider loads the signed plug-in (trust check in force); the plan's message sink
-    /// hands it the files. Servers on 127.0.0.1: FTP :2121 (stubs/servers/start.sh), the photo
+    /// hands it the files. Servers on 127.0.0.1: FTP :21 (stubs/servers/start.sh), the photo
     /// sites on the web stand-in :8750. The panels need a display (xvfb-run).
     /// </summary>
     public class ProvidersTests
@@ -167,7 +167,7 @@ namespace Gartelix.Tests
         public void FtpBacksUpToTheServerAndRestores()
         {
             string file = MakeFile("notes.txt", Text("minutes of the meeting"));
-            Settings settings = Plan("Galvilix.FTP", "host", "127.0.0.1", "port", "2121", "dir", "backups" + Guid.NewGuid().ToString("N").Substring(0, 8),
+            Settings settings = Plan("Galvilix.FTP", "host", "127.0.0.1", "port", "21", "dir", "backups" + Guid.NewGuid().ToString("N").Substring(0, 8),
                 "user", FtpUser, "password", Protect(FtpPassword), "usermachine", "Docs", "secure", "False", "revisions", "2");
             FTPBackupProvider.CommitConfiguration(Config(settings), false);
 
@@ -182,7 +182,7 @@ namespace Gartelix.Tests
         [Fact]
         public void FtpWithAWrongPasswordIsALoginError()
         {
-            Settings settings = Plan("Galvilix.FTP", "host", "127.0.0.1", "port", "2121", "dir", "backups", "user", FtpUser, "password", Protect("wrong"));
+            Settings settings = Plan("Galvilix.FTP", "host", "127.0.0.1", "port", "21", "dir", "backups", "user", FtpUser, "password", Protect("wrong"));
             Assert.Throws<LoginException>(() => FTPBackupProvider.CommitConfiguration(Config(settings), false));
         }
 
@@ -318,14 +318,13 @@ namespace Gartelix.Tests
             Field<TextBox>(panel, "mVersionCountTextBox").Text = "0";
             Assert.Equal("Invalid Versions", Validate(panel, Rules("Galvilix.FTP")));
             Field<TextBox>(panel, "mVersionCountTextBox").Text = "2";
-            // The panel asks no port (21); the test server listens on 2121.
-            panel.GetType().GetField("mPort", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, 2121);
+            // The panel asks no port: it dials 21, where the test server listens.
             Assert.Null(Validate(panel, Rules("Galvilix.FTP")));
 
             Settings settings = panel.SerializeSettings();
             Assert.Equal("3", settings.GetSettingStr("ProviderSettings", "revisions", null));
             Assert.True(panel.CommitConfiguration(settings, RuleTask.NEWPROVIDER, false));
-            Assert.Single(FTPBackupProvider.GetExistingJobList("127.0.0.1", 2121, FtpUser, FtpPassword, folder));
+            Assert.Single(FTPBackupProvider.GetExistingJobList("127.0.0.1", 21, FtpUser, FtpPassword, folder));
         }
 
         [Fact]

@@ -40,12 +40,12 @@ namespace Gartelix.Tests
 
     /// <summary>
     /// The network stores against the servers .ci/run starts on 127.0.0.1: the online backup
-    /// service (S3 store), the WebDAV folder (lighttpd :8752), the FTP site (vsftpd :2121).
+    /// service (S3 store), the WebDAV folder (lighttpd :8752), the FTP site (vsftpd :21).
     /// </summary>
     public class StoresTests : IClassFixture<OnlineAccount>
     {
         const string FtpHost = "127.0.0.1";
-        const int FtpPort = 2121;
+        const int FtpPort = 21;
         const string FtpUser = "gtxftp";
         const string FtpPassword = "gtxftp-pass";
 

@@ -205,7 +205,7 @@ namespace Gartelix.Tests
             }
         }
 
-        const string FtpSite = "ftp://127.0.0.1:2121/";
+        const string FtpSite = "ftp://127.0.0.1/";
 
         static WebClient Ftp()
         {
@@ -215,8 +215,7 @@ namespace Gartelix.Tests
         }
 
         /// <summary>
-        /// The internet-disk panel filled in as a user does (the server's port is a setting the
-        /// panel leaves at 21: the plan's settings point it at the test's FTP site).
+        /// The internet-disk panel filled in as a user does (it dials the server on port 21).
         /// </summary>
         static IProviderConfigPanel InternetDiskPanel(string left, string folder, string password, string id, Hashtable ruleConfig, out Settings settings)
         {
@@ -231,7 +230,6 @@ namespace Gartelix.Tests
             Assert.True(panel.ValidateSettings(id, "Internet disk", ruleConfig));
             settings = panel.SerializeSettings();
             Assert.Equal(@"corp.example\gtxftp", settings.GetSettingStr("ProviderSettings", "user", null));
-            settings.SaveSettingInt("ProviderSettings", "port", 2121);
             return panel;
         }
 

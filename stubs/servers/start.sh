@@ -2,7 +2,8 @@
 # Starts the Debian servers the store tests talk to, on 127.0.0.1, keeping their files under the
 # data folder given (the one the web services stand-in uses, so the WebDAV folder can read the
 # user file it writes):
-#   FTP/FTPS  vsftpd    127.0.0.1:2121  user gtxftp (also as corp.example\gtxftp), password gtxftp-pass, home <data>/ftp (chrooted)
+#   FTP/FTPS  vsftpd    127.0.0.1:21    user gtxftp (also as corp.example\gtxftp), password gtxftp-pass, home <data>/ftp (chrooted)
+#             (21 is the port the FTP panels dial: they have no port field; binding it needs root)
 #   WebDAV    lighttpd  http://127.0.0.1:8752/dav/  users from <data>/online/webdav.users
 # Stop them with stubs/servers/stop.sh <data folder>.
 set -euo pipefail
@@ -23,7 +24,7 @@ usermod -d "$data/ftp" 'corp.example\gtxftp'
 cat > "$data/vsftpd.conf" <<CONF
 listen=YES
 listen_address=127.0.0.1
-listen_port=2121
+listen_port=21
 background=NO
 anonymous_enable=NO
 local_enable=YES
@@ -64,6 +65,6 @@ CONF
 lighttpd -D -f "$data/lighttpd.conf" >>"$data/lighttpd.log" 2>&1 &
 echo $! > "$data/lighttpd.pid"
 
-for port in 2121 8752; do
+for port in 21 8752; do
   for i in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 0.1; done
 done
