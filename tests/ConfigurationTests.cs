@@ -279,12 +279,18 @@ namespace Gartelix.Tests
             return state;
         }
 
-        static BMUEngineController StartEngine(string root)
+        static BMUEngineController StartEngine(string root, ChangeManager watcher = null)
         {
             BMUEngineController engine = new BMUEngineController(Path.Combine(root, "BackMeUp.xml"));
-            engine.ChangeManager = FSWatcherChangeManagerFactory.Instance.GetChangeManager();
+            engine.ChangeManager = watcher ?? FSWatcherChangeManagerFactory.Instance.GetChangeManager();
             engine.Start();
             return engine;
+        }
+
+        /// <summary>The sync plan's marker at the root of its left folder's volume.</summary>
+        static void DeleteMarker(string left, Guid id)
+        {
+            File.Delete(Path.Combine(Path.Combine(Path.Combine(Path.GetPathRoot(left), "_Gartelix"), "AutoSync"), id.ToString().ToUpper() + ".jim"));
         }
 
         [Fact]
@@ -456,19 +462,23 @@ namespace Gartelix.Tests
         /// <summary>
         /// A sync plan made from a folder picked in Explorer (RunSyncConfigWizardWithPath): the
         /// folder is the plan's left folder; no right folder, or one inside the left folder, gives
-        /// the panel's message; with a folder of its own the plan is committed, and the engine
-        /// copies the left folder's file across.
+        /// the panel's message; with a folder of its own the plan is committed. Told of the plan,
+        /// the engine syncs what the two folders hold both ways, then a file made in the right
+        /// folder reaches the left.
         /// </summary>
         [Fact]
         public void CreateASyncPlanFromAPath()
         {
             string root = NewUser();
-            string left = Path.Combine(root, "docs");
+            // Watched folders, so not in the temp folder (on the blacklist).
+            string home = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "gtx-sync-" + Guid.NewGuid().ToString("N"));
+            string left = Path.Combine(home, "docs");
             string inside = Path.Combine(left, "inner");
-            string right = Path.Combine(root, "copy");
+            string right = Path.Combine(home, "copy");
             Directory.CreateDirectory(inside);
             Directory.CreateDirectory(right);
-            File.WriteAllText(Path.Combine(left, "plan.txt"), "sync me");
+            File.WriteAllText(Path.Combine(inside, "plan.txt"), "sync me");
+            File.WriteAllText(Path.Combine(right, "c.txt"), "from the right");
             Hashtable state = new Hashtable();
             state["task"] = RuleTask.Backup;
             state["provider_name"] = "Gartelix.FileCopySync";
@@ -502,20 +512,84 @@ namespace Gartelix.Tests
                 "The folder " + inside + " is inside the folder " + left + ".\r\nPlease choose two separate folders." }, said());
             Assert.Contains(PathSpec(rules), p => p == right);
 
-            using (BMUEngineController engine = StartEngine(root))
+            // The engine takes one change from the watcher every SleepInterval (5 s unless set).
+            new Settings(string.Empty, Path.Combine(root, "BackMeUp.xml")).SaveSettingInt("BackupController", "SleepInterval", 500);
+            using (ChangeManager watcher = FSWatcherChangeManagerFactory.Instance.GetChangeManager())
+            using (BMUEngineController engine = StartEngine(root, watcher))
             {
+                // The watcher starts after the engine, as the service starts them.
+                watcher.Start();
                 Guid id = SavePlan(state, rules);
                 try
                 {
                     engine.ProviderInstanceChanged(id, true);
-                    Assert.True(WaitFor(() => File.Exists(Path.Combine(right, "plan.txt"))));
+                    Assert.True(WaitFor(() => File.Exists(Path.Combine(right, "inner", "plan.txt")) && File.Exists(Path.Combine(left, "c.txt"))));
+                    File.WriteAllText(Path.Combine(right, "f.txt"), "made on the right");
+                    Assert.True(WaitFor(() => File.Exists(Path.Combine(left, "f.txt"))));
                     engine.Stop();
                 }
                 finally
                 {
-                    // The plan's marker at the root of the left folder's volume.
-                    File.Delete(Path.Combine(Path.Combine(Path.Combine(Path.GetPathRoot(left), "_Gartelix"), "AutoSync"), id.ToString().ToUpper() + ".jim"));
+                    DeleteMarker(left, id);
+                    Directory.Delete(home, true);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The internet disk sync as a user reaches it: the sync wizard on a folder for
+        /// Gartelix.ObraNix, its panel filled in with the FTP server (dialled on port 21: the
+        /// panel asks none). The plan it made syncs the folder with the server both ways.
+        /// </summary>
+        [Fact]
+        public void CreateAnInternetDiskSyncPlan()
+        {
+            string root = NewUser();
+            string left = Path.Combine(root, "disk");
+            Directory.CreateDirectory(left);
+            File.WriteAllText(Path.Combine(left, "l.txt"), "from this computer");
+            string folder = "sync" + Guid.NewGuid().ToString("N").Substring(0, 8), site = "ftp://127.0.0.1/" + folder + "/";
+            Hashtable state = new Hashtable();
+            state["task"] = RuleTask.Backup;
+            state["provider_name"] = "Gartelix.ObraNix";
+            state["AutoShareTask"] = AutoShareTask.Sync;
+            Script script = new Script().OnPage<SelectProviderType2>(page =>
+            {
+                Control panel = (Control)Field<ProviderConfigPanelContainer>(page, "mProviderConfigPanelContainer").GetConfigPanel();
+                panel.Controls["mServerTextBox"].Text = "127.0.0.1";
+                panel.Controls["mUserNameTextBox"].Text = "gtxftp";
+                panel.Controls["mPasswordTextBox"].Text = "gtxftp-pass";
+                panel.Controls["mDirectoryTextBox"].Text = folder;
+                Next();
+            });
+            ProcessingRules rules = new ProcessingRules();
+            Assert.True(Run(script, () => ConfigWizard.RunSyncConfigWizardWithPath(rules, state, left, false, null)), string.Join("; ", (string[])script.Messages.ToArray(typeof(string))));
+
+            System.Net.WebClient ftp = new System.Net.WebClient();
+            ftp.Credentials = new System.Net.NetworkCredential("gtxftp", "gtxftp-pass");
+            ftp.UploadString(site + "r.txt", "from the internet disk");
+            // As the monitor keeps a plan the wizard made: its settings in the instance folder and
+            // its rules (its two folders) under the id the wizard gave it.
+            Settings made = (Settings)state["provider_instance_settings"];
+            string id = made.GetSettingStr("ProviderSettings", "InstanceID", string.Empty);
+            string path = ConfigManager.Instance.PathToInstanceSettings(id);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.Copy(made.XMLFileName, path, true);
+            Settings settings = new Settings(string.Empty, path);
+            settings.SaveSettingStr("Instance", "ID", id);
+            settings.SaveSettingStr("Instance", "Name", "Gartelix.ObraNix");
+            ProcessingRulesHelper.ReplaceProviderID(rules, Guid.Empty.ToString(), id);
+            ProcessingRulesHelper.AddRules(ProcessingRulesManager.Instance.Rules, rules);
+            try
+            {
+                using (ProviderInstance plan = ProviderInstance.CreateProviderInstance("Gartelix.ObraNix", settings))
+                    ((ISyncProvider)plan.Provider).Sync(false);
+                Assert.Equal("from the internet disk", File.ReadAllText(Path.Combine(left, "r.txt")));
+                Assert.Equal("from this computer", ftp.DownloadString(site + "l.txt"));
+            }
+            finally
+            {
+                DeleteMarker(left, new Guid(id));
             }
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Net;
 using System.Windows.Forms;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
@@ -205,15 +204,6 @@ namespace Gartelix.Tests
             }
         }
 
-        const string FtpSite = "ftp://127.0.0.1/";
-
-        static WebClient Ftp()
-        {
-            WebClient client = new WebClient();
-            client.Credentials = new NetworkCredential("gtxftp", "gtxftp-pass");
-            return client;
-        }
-
         /// <summary>
         /// The internet-disk panel filled in as a user does (it dials the server on port 21).
         /// </summary>
@@ -231,32 +221,6 @@ namespace Gartelix.Tests
             settings = panel.SerializeSettings();
             Assert.Equal(@"corp.example\gtxftp", settings.GetSettingStr("ProviderSettings", "user", null));
             return panel;
-        }
-
-        ProviderInstance InternetDiskSync(string left, string folder, out string id)
-        {
-            id = Guid.NewGuid().ToString();
-            plans.Add(id);
-            Hashtable ruleConfig = RuleConfig("Gartelix.ObraNix");
-            Settings settings;
-            IProviderConfigPanel panel = InternetDiskPanel(left, folder, "gtxftp-pass", id, ruleConfig, out settings);
-            return Commit(panel, id, "Gartelix.ObraNix", ruleConfig, settings);
-        }
-
-        [Fact]
-        public void InternetDiskSyncsAFolderWithTheFtpSite()
-        {
-            string left = Path.Combine(Tools.NewTempDir(), "left");
-            Write(left, "l.txt", "from this computer", 60);
-            string folder = "sync" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            string id;
-            using (ProviderInstance plan = InternetDiskSync(left, folder, out id))
-            {
-                Ftp().UploadString(FtpSite + folder + "/r.txt", "from the internet disk");
-                ((ISyncProvider)plan.Provider).Sync(false);
-                Assert.Equal("from the internet disk", File.ReadAllText(Path.Combine(left, "r.txt")));
-                Assert.Equal("from this computer", Ftp().DownloadString(FtpSite + folder + "/l.txt"));
-            }
         }
 
         /// <summary>

@@ -1599,12 +1599,13 @@ namespace Galvilix.EvriMex
 			}
 
 			//Need to eliminate event from Archive folders
+			// (a sync plan's dest is its right folder, which it watches and syncs back, not an archive)
 			foreach(ProviderInstance pi in mProviderInstances.Values)
 			{
 				try
 				{
 					string path = InstanceManager.Instance.GetSettingStr(pi.ID.ToString(), "ProviderSettings", "dest", string.Empty);
-					if(path != string.Empty && msg.Path.StartsWith(path))
+					if(path != string.Empty && msg.Path.StartsWith(path) && !(pi.Provider is Galvilix.EvriMex.Providers.ISyncProvider))
 					{
 						return;
 					}

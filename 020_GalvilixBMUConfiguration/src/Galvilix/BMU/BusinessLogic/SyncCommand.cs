@@ -101,9 +101,10 @@ namespace Galvilix.BMU.BusinessLogic
                 // MessageTypes.Sync.
                 ProgressEventArgs pea = new ProgressEventArgs("", 100, 2);
 
-                ReportProgress(pea);
-
+                // Done before the report, as the other commands do: the listener ends the verify on it.
                 mDone = true;
+
+                ReportProgress(pea);
             }
             catch (ObjectDisposedException ode)
             {
