@@ -744,6 +744,16 @@ namespace Galvilix.EvriMex
         /// </summary>
         public string IsOnline()
         {
+            // One request at a time on the shared WebClient: the engine and the monitor ask a plan's
+            // store at once, and a refused second request would move the poll to the fallback for good.
+            lock (mWebClient)
+            {
+                return DoIsOnline();
+            }
+        }
+
+        private string DoIsOnline()
+        {
             mWebClient.Headers.Clear();
             mWebClient.QueryString.Clear();
             string responseString = string.Empty;

@@ -67,6 +67,7 @@ namespace Galvilix.EvriMex
         #endregion
 
         #region request helpers
+        // Each request holds the shared WebClient (see IsOnline).
         private void PrepareRequest()
         {
             mWebClient.Headers.Clear();
@@ -102,26 +103,35 @@ namespace Galvilix.EvriMex
 
         private string SignedGet(string url, NameValueCollection args)
         {
-            PrepareRequest();
-            Uri uri = SignedUri(url, "GET", args);
-            DBG.VERBOSE(string.Format("HttpConnect - GET {0}", uri.GetLeftPart(UriPartial.Path)));
-            return Encoding.UTF8.GetString(mWebClient.DownloadData(uri));
+            lock (mWebClient)
+            {
+                PrepareRequest();
+                Uri uri = SignedUri(url, "GET", args);
+                DBG.VERBOSE(string.Format("HttpConnect - GET {0}", uri.GetLeftPart(UriPartial.Path)));
+                return Encoding.UTF8.GetString(mWebClient.DownloadData(uri));
+            }
         }
 
         private string SignedPost(string url, NameValueCollection form)
         {
-            PrepareRequest();
-            Uri uri = SignedUri(url, "POST", null);
-            DBG.VERBOSE(string.Format("HttpConnect - POST {0}", uri.GetLeftPart(UriPartial.Path)));
-            return Encoding.UTF8.GetString(mWebClient.UploadValues(uri, "POST", form));
+            lock (mWebClient)
+            {
+                PrepareRequest();
+                Uri uri = SignedUri(url, "POST", null);
+                DBG.VERBOSE(string.Format("HttpConnect - POST {0}", uri.GetLeftPart(UriPartial.Path)));
+                return Encoding.UTF8.GetString(mWebClient.UploadValues(uri, "POST", form));
+            }
         }
 
         private string SignedDelete(string url, NameValueCollection args)
         {
-            PrepareRequest();
-            Uri uri = SignedUri(url, "DELETE", args);
-            DBG.VERBOSE(string.Format("HttpConnect - DELETE {0}", uri.GetLeftPart(UriPartial.Path)));
-            return mWebClient.UploadString(uri, "DELETE", string.Empty);
+            lock (mWebClient)
+            {
+                PrepareRequest();
+                Uri uri = SignedUri(url, "DELETE", args);
+                DBG.VERBOSE(string.Format("HttpConnect - DELETE {0}", uri.GetLeftPart(UriPartial.Path)));
+                return mWebClient.UploadString(uri, "DELETE", string.Empty);
+            }
         }
 
         private static NameValueCollection Args(params string[] pairs)

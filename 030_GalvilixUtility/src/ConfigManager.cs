@@ -231,10 +231,32 @@ namespace Galvilix.Utility
 		public string LastName;
 		public bool KeepUserLoggedIn;
 		public bool IsFromSplashScreen;
-		public string AccessToken;
-		public string AccessTokenSecret;
-		public string ConsumerKey;
-		public string ConsumerSecret;
+		// The online service's tokens (this computer's and the signed-in user's) are kept beside the
+		// user name, where the backup service reads them to sign its calls to the online store.
+		public string AccessToken
+		{
+			get { return (string)RegistryConfigInfo.Instance.GetValue("AccessToken", string.Empty); }
+			set { RegistryConfigInfo.Instance.SetValue("AccessToken", value ?? string.Empty); }
+		}
+
+		public string AccessTokenSecret
+		{
+			get { return (string)RegistryConfigInfo.Instance.GetValue("AccessTokenSecret", string.Empty); }
+			set { RegistryConfigInfo.Instance.SetValue("AccessTokenSecret", value ?? string.Empty); }
+		}
+
+		public string ConsumerKey
+		{
+			get { return (string)RegistryConfigInfo.Instance.GetValue("ConsumerKey", string.Empty); }
+			set { RegistryConfigInfo.Instance.SetValue("ConsumerKey", value ?? string.Empty); }
+		}
+
+		public string ConsumerSecret
+		{
+			get { return (string)RegistryConfigInfo.Instance.GetValue("ConsumerSecret", string.Empty); }
+			set { RegistryConfigInfo.Instance.SetValue("ConsumerSecret", value ?? string.Empty); }
+		}
+
 		public bool UnlimitSpace;
 		public ulong AvailableStorage;
 		public bool PrivateShare;

@@ -247,11 +247,15 @@ namespace Galvilix.Utility
                 mShellExtKey = mRegistryBase + @"\ShellExtension";
                 mBackupPlans = mRegistryBase + @"\Plans";
 
-                // CreateSubKey opens the key, or creates it if it is absent. These handles stay
-                // open for the life of the singleton and are never disposed here.
+                // CreateSubKey opens the key, or creates it if it is absent. The HKEY_USERS handle
+                // stays open for the life of the singleton and is never disposed here.
                 mUsers = Microsoft.Win32.Registry.Users.CreateSubKey(mUsersRegistryBase, RegistryKeyPermissionCheck.ReadWriteSubTree);
 
+                // The product key is closed at once: while a key is open, Mono's registry keeps what
+                // this process read and never sees values another process (the monitor, the
+                // service) writes later. GetValue and SetValue open it for each call.
                 mCurrentUser = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(mRegistryBase, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                mCurrentUser.Close();
             }
             catch (Exception exp)
             {
