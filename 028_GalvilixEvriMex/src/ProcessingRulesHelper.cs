@@ -444,6 +444,9 @@ namespace Galvilix.EvriMex
             ProcessingRules.PathRow[] prows = row.GetPathRows();
             foreach (ProcessingRules.PathRow prow in prows)
             {
+                // A special folder this system lacks ([System], [ProgramFiles] here) was left with no path.
+                if (prow.IsPath_textNull())
+                    continue;
                 string literalPath = prow.Path_text;
 
                 // "*" and "[Any]" expand to the fixed drives other than A:\. Other text goes

@@ -90,7 +90,16 @@ namespace Galvilix.EvriMex.Utility
             if (this.IsDisposed == true)
                 throw new ObjectDisposedException("Object Disposed");
             DBG.INFO("Starting to watch " + System.IO.Path.Combine(mWatcher.Path, mWatcher.Filter));
-            mWatcher.EnableRaisingEvents = true;
+            // A folder tree that cannot be watched (under Mono, "/" stops at the first folder it may
+            // not read) is reported as this watcher's error; the other watchers and the scans go on.
+            try
+            {
+                mWatcher.EnableRaisingEvents = true;
+            }
+            catch (Exception e)
+            {
+                mWatcher_Error(mWatcher, new ErrorEventArgs(e));
+            }
         }
 
         public virtual void Stop()

@@ -59,7 +59,12 @@ namespace Galvilix.BMU.BusinessLogic
 			}
 			foreach (string folder in folders)
 			{
-				Verify(command, folder, jobId);
+				// A linked folder (a junction; a symbolic link here, such as /proc/<pid>/root) is
+				// not followed: it can lead back up the tree. A folder gone meanwhile is skipped too.
+				if ((new DirectoryInfo(folder).Attributes & FileAttributes.ReparsePoint) == 0)
+				{
+					Verify(command, folder, jobId);
+				}
 			}
 		}
 	}
