@@ -12,6 +12,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Galvilix.BMU.Tools;
 using Galvilix.EvriMex;
+using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.MessageQueue;
 using Galvilix.EvriMex.Utility;
 using Galvilix.Interop;
@@ -503,7 +504,7 @@ namespace Gartelix.Tests
         }
 
         [Fact]
-        public void UpdateAlertWelcomePageAboutBoxAndOnlineOfferOpen()
+        public void UpdateAlertWelcomePageAndAboutBoxOpen()
         {
             BMUMonitorShell s = Shell();
             s.ShowUpdateAlert("Faster backups", Web + "download", "1.2.0.0");
@@ -513,12 +514,70 @@ namespace Gartelix.Tests
             Assert.True(Pump(() => Open<BMUWelcomePage>() != null && Open<BMUWelcomePage>().Visible));
             Answer<AboutBox>(about => about.Close());
             s.DoAbout();
+        }
 
-            OnlineBackupToastMsg offer = new OnlineBackupToastMsg(s);
-            offer.Display();
-            Field<CheckBox>(offer, "mShowAtStartUpCheckBox").Checked = false;
-            offer.Close();
-            Assert.Equal(bool.FalseString, ConfigManager.Instance.GetSettingStr(ConfigManager.ConfigFile.UserSettingsXml, "Behavior", "ShowOnlineBackupTips", ""));
+        /// <summary>
+        /// The online offer the monitor shows at its start, to a user with an account who is not
+        /// signed in: financial files picked and the offer turned off at startup, the user signs in
+        /// (a wrong password first), the offer makes an online plan, and the backup service (its own
+        /// process) backs the user's tax file up into the account.
+        /// </summary>
+        [Fact]
+        public void OnlineOfferSignsInMakesAnOnlinePlanAndTheServiceBacksItsFilesUpOnline()
+        {
+            ConfigManager config = ConfigManager.Instance;
+            string[] signedIn = { config.UserName, config.AccessToken, config.AccessTokenSecret };
+            string user = "u" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            Assert.Equal("0", new OnlineUserRegistration().CreateNewAccount(user + "@example.org", user, "Ann", "Tester", "secret-pw", true, 3).ErrorCode);
+            config.UserName = config.AccessToken = config.AccessTokenSecret = string.Empty;
+            string taxes = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "taxes-" + user + ".qif");
+            File.WriteAllText(taxes, "!Type:Bank");
+            // The service as the README starts it, on this account's plans and rules (where the monitor
+            // keeps them too; other tests point the rules elsewhere).
+            Directory.CreateDirectory(config.InstanceDir);
+            ProcessingRulesManager.PathToRules = config.AppDataPath("BackupRules.xml");
+            ProcessingRulesManager.Instance.LoadRules();
+            int pid = ServiceTests.StartService(service.Root);
+            try
+            {
+                shell.Show();
+                shell.Hide();
+                shell.DoAlertsAtStartup();
+                OnlineBackupToastMsg offer = Open<OnlineBackupToastMsg>();
+                Click(Field<CheckBox>(offer, "mFinancialFilesCheckBox"));
+                Click(Field<CheckBox>(offer, "mShowAtStartUpCheckBox"));
+                string wrongPassword = null;
+                Answer<Galvilix.BMU.Login.LoginWizard>(wizard =>
+                {
+                    wrongPassword = SyncProvidersTests.SignIn(wizard, user, "not-the-password");
+                    SyncProvidersTests.SignIn(wizard, user, "secret-pw");
+                });
+                Answer<InitialOnlineBackupMsg>(msg => msg.Close());
+                Click(Field<Control>(offer, "mBackupOnlineBtn"));
+                Assert.Equal("The password for " + user + " is not correct.", wrongPassword);
+                Assert.True(offer.IsDisposed);
+                Assert.Equal(bool.FalseString, config.GetSettingStr(ConfigManager.ConfigFile.UserSettingsXml, "Behavior", "ShowOnlineBackupTips", ""));
+
+                IMessageSinkController[] plans = null;
+                Assert.True(Pump(() => (plans = shell.EngineController.EnumMessageSinkControllers()).Length == 1, 30), "plan loaded");
+                string restored = Path.Combine(service.Root, "restored.qif");
+                using (S3HttpFileStore store = new S3HttpFileStore(plans[0].GetName(), plans[0].GetMessageSinkId().ToString(), false, 1))
+                {
+                    Assert.True(Pump(() => Array.IndexOf(store.EnumAllFiles(string.Empty), taxes) >= 0, 120), "tax file backed up");
+                    FileInfo info = new FileInfo(taxes);
+                    store.Restore(taxes, new FileInstance(taxes, FileChecksum.Calculate(taxes), info.Attributes, info.CreationTimeUtc,
+                        info.LastWriteTimeUtc, info.Length, 1), restored, new ArrayList { string.Empty });
+                }
+                Assert.Equal("!Type:Bank", File.ReadAllText(restored));
+            }
+            finally
+            {
+                Process.Start("kill", pid.ToString()).WaitForExit();
+                File.Delete(taxes);
+                config.UserName = signedIn[0];
+                config.AccessToken = signedIn[1];
+                config.AccessTokenSecret = signedIn[2];
+            }
         }
     }
 }

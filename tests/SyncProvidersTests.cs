@@ -310,7 +310,7 @@ namespace Gartelix.Tests
         /// <summary>
         /// The user types a name and password into the sign-in window and signs in.
         /// </summary>
-        static string SignIn(LoginWizard wizard, string user, string password)
+        internal static string SignIn(LoginWizard wizard, string user, string password)
         {
             Find<TextBox>(wizard, box => box.PasswordChar == 0).Text = user;
             Find<TextBox>(wizard, box => box.PasswordChar != 0).Text = password;
@@ -341,17 +341,17 @@ namespace Gartelix.Tests
                     wrongPassword = SignIn(wizard, user, "not-the-password");
                     SignIn(wizard, user, "secret-pw");
                 });
-                IProviderConfigPanel panel = Panel("Gartelix.Online");
+                IProviderConfigPanel panel = Panel("Gartelix.Server.Providers.BackupOnline");
                 panel.Initialize(null, true, string.Empty);
                 Assert.Equal("The password for " + user + " is not correct.", wrongPassword);
                 Assert.Equal(user, ConfigManager.Instance.UserName);
 
                 string id = Guid.NewGuid().ToString(), planName = "plan" + id.Substring(0, 8);
-                Hashtable ruleConfig = RuleConfig("Gartelix.Online");
+                Hashtable ruleConfig = RuleConfig("Gartelix.Server.Providers.BackupOnline");
                 Assert.True(panel.ValidateSettings(id, planName, ruleConfig));
                 string root = Tools.NewTempDir();
                 string file = Write(root, "report.txt", "kept online", 60);
-                using (ProviderInstance plan = Commit(panel, id, "Gartelix.Online", ruleConfig, panel.SerializeSettings()))
+                using (ProviderInstance plan = Commit(panel, id, "Gartelix.Server.Providers.BackupOnline", ruleConfig, panel.SerializeSettings()))
                 {
                     Assert.False(BackupOnlineProvider.ValidateJobName(planName));
                     IBackupProvider provider = (IBackupProvider)plan.Provider;

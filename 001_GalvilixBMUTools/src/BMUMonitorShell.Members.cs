@@ -896,20 +896,40 @@ namespace Galvilix.BMU.Tools
         }
 
         /// <summary>
-        /// An online plan made from the offers: its settings, its rules, then the engine loads it.
+        /// An online plan made from the offers as the wizard makes one: the online provider's panel
+        /// takes its name, gives its settings and commits them (the plan is created in the account),
+        /// the settings go to the plan's folder, its rules join the rules, then the engine loads it.
         /// </summary>
         public void CreateBackupForOnline(Hashtable taskDef)
         {
-            string instanceId = (string)taskDef["provider_instance_id"];
-            XMLSettings.Settings settings = new XMLSettings.Settings("", ConfigManager.Instance.PathToInstanceSettings(instanceId));
+            // The engine finds the plan's folder by its Guid's own (lower-case) form; the offers give it in upper case.
+            string instanceId = new Guid((string)taskDef["provider_instance_id"]).ToString();
+            string name = (string)taskDef["provider_instance_name"];
+            string path = ConfigManager.Instance.PathToInstanceSettings(instanceId);
+            taskDef["task"] = RuleTask.NEWPROVIDER;
+            using (ProviderConfigPanelContainer container = new ProviderConfigPanelContainer())
+            {
+                container.SetProvider(ONLINE_PROVIDER_TYPE, ConfigManager.Instance.ProductType);
+                bool valid = container.ValidateSettings(instanceId, name, taskDef);
+                XMLSettings.Settings made = container.Serialize();
+                made.SaveSettingStr("ProviderSettings", "InstanceID", instanceId);
+                if (!valid || !container.CommitConfiguration(made, RuleTask.NEWPROVIDER))
+                {
+                    DBG.ERROR("### BMUMonitorShell::CreateBackupForOnline() - The online plan " + name + " was not created");
+                    return;
+                }
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.Copy(made.XMLFileName, path, true);
+            }
+            XMLSettings.Settings settings = new XMLSettings.Settings("", path);
             settings.SaveSettingStr("Instance", "ID", instanceId);
             settings.SaveSettingStr("Instance", "Name", ONLINE_PROVIDER_TYPE);
-            settings.SaveSettingStr("Instance", "User Name", (string)taskDef["provider_instance_name"]);
+            settings.SaveSettingStr("Instance", "User Name", name);
 
             ProcessingRulesHelper.AddRules(ProcessingRulesManager.Instance.Rules, (ProcessingRules)taskDef["rules"]);
             SafeSave.Save(ProcessingRulesManager.Instance.Rules, ProcessingRulesManager.PathToRules);
             mEngineController.ConfigMessageSink(new Guid(instanceId));
-            DBG.INFO("BMUMonitorShell::CreateBackupForOnline() - Created " + taskDef["provider_instance_name"]);
+            DBG.INFO("BMUMonitorShell::CreateBackupForOnline() - Created " + name);
 
             if (!InvokeRequired)
             {

@@ -129,7 +129,10 @@ namespace Galvilix.BMU.Tools
 			else
 			{				
 				bIsUsedBackupOnline= PromptLogin();
-
+				if(bIsUsedBackupOnline)
+				{
+					DoOnlineBackup();
+				}
 			}
 
 
