@@ -619,6 +619,8 @@ namespace Gartelix.Tests
             ConfigManager config = ConfigManager.Instance;
             string[] signedIn = { config.UserName, config.AccessToken, config.AccessTokenSecret };
             string user = "u" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            // A new account, made while no one is signed in; then not signed in.
+            config.UserName = config.AccessToken = config.AccessTokenSecret = string.Empty;
             Assert.Equal("0", new OnlineUserRegistration().CreateNewAccount(user + "@example.org", user, "Ann", "Tester", "secret-pw", true, 3).ErrorCode);
             config.UserName = config.AccessToken = config.AccessTokenSecret = string.Empty;
             string taxes = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "taxes-" + user + ".qif");
@@ -664,6 +666,7 @@ namespace Gartelix.Tests
             finally
             {
                 Process.Start("kill", pid.ToString()).WaitForExit();
+                Assert.True(Pump(() => !Directory.Exists("/proc/" + pid), 30));
                 File.Delete(taxes);
                 config.UserName = signedIn[0];
                 config.AccessToken = signedIn[1];

@@ -28,7 +28,12 @@ namespace XMLSettings
 			mXMLFileName = xmlFileName;
 			if (File.Exists(mXMLFileName))
 			{
-				mDocument.Load(mXMLFileName);
+				// Read sharing writes: a reader (the wizard's report, the engine) never makes another
+				// process's or thread's save of the same file fail.
+				using (FileStream stream = new FileStream(mXMLFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+				{
+					mDocument.Load(stream);
+				}
 			}
 			else
 			{
