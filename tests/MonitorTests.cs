@@ -327,6 +327,9 @@ namespace Gartelix.Tests
                 Assert.Equal(Environment.UserName + "." + Environment.MachineName, plan.GetName());
                 // Plans are folders: no nameless plan file (instances/.xml) beside them.
                 Assert.Empty(Directory.GetFiles(ConfigManager.Instance.InstanceDir));
+                // One folder for the plan: its settings and its manifest side by side, as the shell extension reads them.
+                string planDir = Assert.Single(Directory.GetDirectories(ConfigManager.Instance.InstanceDir));
+                Assert.True(Pump(() => File.Exists(Path.Combine(planDir, "manifest.db3"))));
             }
             finally
             {

@@ -862,8 +862,7 @@ namespace Galvilix.BMU.Tools
             XMLSettings.Settings made = config["provider_instance_settings"] as XMLSettings.Settings;
             if (ok && mCreatedInstanceId == null && made != null && config["provider_name"] != null)
             {
-                // The plan's folder and rules go under the id as the engine writes it.
-                mCreatedInstanceId = new Guid(made.GetSettingStr("ProviderSettings", "InstanceID", string.Empty)).ToString();
+                mCreatedInstanceId = made.GetSettingStr("ProviderSettings", "InstanceID", string.Empty);
                 string path = ConfigManager.Instance.PathToInstanceSettings(mCreatedInstanceId);
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.Copy(made.XMLFileName, path, true);

@@ -305,7 +305,6 @@ namespace Galvilix.BMU.Tools
             PlanInformation planInformation = null;
             try
             {
-                String instanceDir = ConfigManager.Instance.InstanceDir;
                 String[] fileTypes = KnownApplicationsHelper.Instance.GetFileTypes(new Guid("4510D4AF-2510-402C-80B5-BAE99A74DDEE"));
                 fileTypes = ReplaceSubstringInStringArray(fileTypes, "*.", "");
 
@@ -394,7 +393,7 @@ namespace Galvilix.BMU.Tools
                 IManifest manifest = null;
                 // The manifest lives at the instance directory, then the InstanceID folder, then
                 // manifest.db3, and is opened as SQLite.
-                String databaseFilename = Path.Combine(Path.Combine(instanceDir, instanceId), "manifest.db3");
+                String databaseFilename = Path.Combine(ConfigManager.Instance.PathToInstance(instanceId), "manifest.db3");
 
                 SqlManifestFactory manifestFactory = SqlManifestFactory.Instance;
                 manifest = manifestFactory.GetManifest(databaseFilename, "sqlite", false);

@@ -123,8 +123,7 @@ namespace Galvilix.EvriMex
             // SetManifestPath.
             if (instanceID != string.Empty) {
                 mInstanceID = instanceID;
-                string instancesDir = ConfigManager.Instance.InstanceDir;
-                mManifestPath = Path.Combine(Path.Combine(instancesDir, mInstanceID), "manifest.db3");
+                mManifestPath = Path.Combine(ConfigManager.Instance.PathToInstance(mInstanceID), "manifest.db3");
             }
         }
 
@@ -474,7 +473,7 @@ namespace Galvilix.EvriMex
         public bool GetManifestFromStore(string jobId) {
             Stream s = null;
             string pathInStore = AppendPath(this.mUserDir, "manifest.db3");
-            string path = Path.Combine(ConfigManager.Instance.InstanceDir, jobId);
+            string path = ConfigManager.Instance.PathToInstance(jobId);
             string pathToInstanceManifest = Path.Combine(path, @"manifest.db3");
 
             try {
@@ -613,7 +612,7 @@ namespace Galvilix.EvriMex
             }
 
             // The instance directory must exist before the settings file inside it can be written.
-            string instanceDir = Path.Combine(ConfigManager.Instance.InstanceDir, instanceID);
+            string instanceDir = ConfigManager.Instance.PathToInstance(instanceID);
             if (!Directory.Exists(instanceDir))
                 IOPermissions.CreateDirectory(instanceDir);
 
@@ -673,7 +672,7 @@ namespace Galvilix.EvriMex
                 }
             }
 
-            string instanceDir = Path.Combine(ConfigManager.Instance.InstanceDir, instanceID);
+            string instanceDir = ConfigManager.Instance.PathToInstance(instanceID);
             if (!Directory.Exists(instanceDir))
                 IOPermissions.CreateDirectory(instanceDir);
 

@@ -974,7 +974,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
         {
             bool result = false;
 
-            string localPath = System.IO.Path.Combine(ConfigManager.Instance.InstanceDir, jobId);
+            string localPath = ConfigManager.Instance.PathToInstance(jobId);
             string manifestLocalPath = System.IO.Path.Combine(localPath, "manifest.db3");
 
             try

@@ -110,11 +110,21 @@ namespace Galvilix.Utility
 		}
 
 		/// <summary>
+		/// &lt;InstanceDir&gt;&lt;id&gt;: the plan's folder, in lower case as the engine names it (Guid.ToString()).
+		/// Plan ids are also written upper case, and paths here tell case: every file of a plan goes
+		/// through here, so the plan keeps one folder.
+		/// </summary>
+		public string PathToInstance(string instanceID)
+		{
+			return Path.Combine(InstanceDir, instanceID.ToLower());
+		}
+
+		/// <summary>
 		/// &lt;InstanceDir&gt;&lt;id&gt;\&lt;id&gt;.xml
 		/// </summary>
 		public string PathToInstanceSettings(string instanceID)
 		{
-			return Path.Combine(Path.Combine(InstanceDir, instanceID), instanceID + ".xml");
+			return Path.Combine(PathToInstance(instanceID), instanceID.ToLower() + ".xml");
 		}
 
 		public string PathToBackupSettings()

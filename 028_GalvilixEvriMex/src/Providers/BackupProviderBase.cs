@@ -135,7 +135,7 @@ namespace Galvilix.EvriMex.Providers
 			{
 				if (mManifest == null)
 				{
-					string path = Path.Combine(Path.Combine(ConfigManager.Instance.InstanceDir, mInstanceID), "manifest.db3");
+					string path = Path.Combine(ConfigManager.Instance.PathToInstance(mInstanceID), "manifest.db3");
 					mManifest = SqlManifestFactory.Instance.GetManifest(path, SqlManifestFactory.SQLITE_STORE_TYPE, !File.Exists(path));
 				}
 				return mManifest;

@@ -154,10 +154,8 @@ namespace Galvilix.EvriMex.Providers
             if (mConfig.ContainsKey("usermachine"))
                 mJobName = (string)mConfig["usermachine"];
 
-            // An instance ID of "abc" gives the folder "<AppDataPath>\instances\abc".
-            string dir = ConfigManager.Instance.AppDataPath("") + "\\instances\\";
-
-            mProviderConfigDir = Path.Combine(dir, mInstanceID);
+            // An instance ID of "ABC" gives the folder "<AppDataPath>\instances\abc".
+            mProviderConfigDir = ConfigManager.Instance.PathToInstance(mInstanceID);
             // CreateDirectory does nothing if the folder already exists, so calling Config again
             // is allowed.
             Directory.CreateDirectory(mProviderConfigDir);

@@ -324,8 +324,6 @@ namespace Galvilix.EvriMex.Utility
             PlanInformation plan = null;
             try
             {
-                string instanceDir = ConfigManager.Instance.InstanceDir;
-
                 string[] photoType = KnownApplicationsHelper.Instance.GetFileTypes(new Guid("4510D4AF-2510-402C-80B5-BAE99A74DDEE"));
                 photoType = ReplaceSubstringInStringArray(photoType, "*.", "");
                 string[] musicType = KnownApplicationsHelper.Instance.GetFileTypes(new Guid("951B8A15-B83B-4AD3-B0D6-0F0D594F6B12"));
@@ -406,7 +404,7 @@ namespace Galvilix.EvriMex.Utility
 
                 // The manifest database sits in a folder named after the plan id under the
                 // instance directory.
-                string manifestDb3 = Path.Combine(Path.Combine(instanceDir, planId), "manifest.db3");
+                string manifestDb3 = Path.Combine(ConfigManager.Instance.PathToInstance(planId), "manifest.db3");
                 IManifest manifest = SqlManifestFactory.Instance.GetManifest(manifestDb3, "sqlite", false);
                 long photoCount = 0;
                 long musicCount = 0;
