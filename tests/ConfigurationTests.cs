@@ -397,6 +397,37 @@ namespace Gartelix.Tests
             return (string[])paths.ToArray(typeof(string));
         }
 
+        /// <summary>
+        /// A share plan's items (EditSharePlan): on an empty list the share-folder dialog opens by
+        /// itself; Select, pressed while the dialog still counts the folder's photos, adds the folder,
+        /// and the count, stopped, posts nothing to the closed dialog (that ended the program).
+        /// </summary>
+        [Fact]
+        public void ShareAFolderPickedWhileTheDialogCountsItsPhotos()
+        {
+            NewUser();
+            Hashtable state = new Hashtable();
+            state["task"] = RuleTask.ListAndConfigure;
+            state["AutoShareTask"] = AutoShareTask.Publisher;
+            state["provider_instance_id"] = Guid.NewGuid().ToString();
+            state["rules"] = new ProcessingRules();
+            Settings settings = new Settings(string.Empty, Path.Combine(Tools.NewTempDir(), "plan.xml"));
+            EditSharePlan edit = new EditSharePlan(0, settings, new ProcessingRules(), state);
+            string picked = null;
+            DateTime selected = DateTime.MaxValue;
+            Script script = new Script()
+                .OnDialog<SelectFolderShareDlg>(dlg =>
+                {
+                    picked = dlg.GetSelectedShareFolderNode().ShareFolderPath;
+                    Field<Button>(dlg, "mSelectButton").PerformClick();
+                    selected = DateTime.Now;
+                })
+                // The count ends a second after it starts.
+                .When(() => DateTime.Now > selected.AddSeconds(2), () => edit.Close());
+            Run(script, () => edit.ShowDialog() == DialogResult.OK);
+            Assert.Equal(new[] { picked }, PathSpec((ProcessingRules)state["rules"]));
+        }
+
         [Fact]
         public void ChangeWhatAPlanBacksUpOnTheQuickPickPage()
         {

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Threading;
+using System.Windows.Forms;
 
 namespace Galvilix.Utility
 {
@@ -128,11 +129,12 @@ namespace Galvilix.Utility
 		}
 
 		/// <summary>
-		/// Calls the delegate on the target's thread, without waiting for it.
+		/// Calls the delegate on the target's thread, without waiting for it. A window closed
+		/// meanwhile (Mono takes a closed dialog's handle) is not called.
 		/// </summary>
 		protected void FireAsync(Delegate dlg, params object[] args)
 		{
-			if (dlg == null)
+			if (dlg == null || (mTarget is Control && !((Control)mTarget).IsHandleCreated))
 				return;
 			if (mTarget != null)
 				mTarget.BeginInvoke(dlg, args);
