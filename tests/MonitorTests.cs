@@ -301,7 +301,13 @@ namespace Gartelix.Tests
                         Field<Button>(browser, "selectBtn").PerformClick();
                     });
                     ClickLink(Field<LinkLabel>(panel, "mBackupDestinationLinkLabel"));
-                    Field<RadioButton>(panel, "mAccessibleRadioButton").PerformClick();
+                    // A drive's plan is secure: Next asks for the password that encrypts it.
+                    Answer<Galvilix.EvriMex.UI.SetPasswordDialog>(dialog =>
+                    {
+                        dialog.Password.Text = "aunt-pw";
+                        Field<TextBox>(dialog, "mConfirmTextBox").Text = "aunt-pw";
+                        ((Button)dialog.AcceptButton).PerformClick();
+                    });
                     wizard.mButton2.PerformClick();
                     Answer<Galvilix.BMU.Configuration.AddFolderRuleDlg>(dialog =>
                     {
@@ -322,8 +328,9 @@ namespace Gartelix.Tests
                 Field<MenuItem>(Open<GartelixMain>(), "mNewBackupMenuItem").PerformClick();
                 guard.Stop();
 
-                Assert.True(Pump(() => Directory.GetFiles(dest, "aunt.txt", SearchOption.AllDirectories).Length == 1, 60));
-                Assert.Equal("Dear aunt", File.ReadAllText(Directory.GetFiles(dest, "aunt.txt", SearchOption.AllDirectories)[0]));
+                // Encrypted in the destination under its own name.
+                Assert.True(Pump(() => Directory.GetFiles(dest, "*aunt.txt*", SearchOption.AllDirectories).Length == 1, 60));
+                Assert.NotEqual("Dear aunt", File.ReadAllText(Directory.GetFiles(dest, "*aunt.txt*", SearchOption.AllDirectories)[0]));
                 IMessageSinkController plan = Assert.Single(shell.EngineController.EnumMessageSinkControllers());
                 Assert.Equal(Environment.UserName + "." + Environment.MachineName, plan.GetName());
                 // Plans are folders: no nameless plan file (instances/.xml) beside them.
