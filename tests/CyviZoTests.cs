@@ -16,6 +16,7 @@ namespace Gartelix.Tests
     public class CyviZoHost : IDisposable
     {
         readonly Process service;
+        readonly IpcChannel channel;
         public readonly IRemoteServer Remote;
 
         public CyviZoHost()
@@ -36,7 +37,8 @@ namespace Gartelix.Tests
             dict["portName"] = portName;
             dict["authorizedGroup"] = new SecurityIdentifier(WellKnownSidType.WorldSid, null).Translate(typeof(NTAccount)).ToString();
             dict["exclusiveAddressUse"] = false;
-            ChannelServices.RegisterChannel(new IpcChannel(dict, null, binaryProvider), false);
+            channel = new IpcChannel(dict, null, binaryProvider);
+            ChannelServices.RegisterChannel(channel, false);
             Remote = (IRemoteServer)Activator.GetObject(typeof(IRemoteServer), "ipc://GartelixRChannel/RemotableUri");
             for (int i = 0; ; i++)
             {
@@ -58,6 +60,9 @@ namespace Gartelix.Tests
         {
             Process.Start("kill", service.Id.ToString()).WaitForExit();
             service.WaitForExit(10000);
+            // Its channel goes too: the engine's events to later tests' monitors (plans as references)
+            // would come through it, and its low type filter refuses them.
+            ChannelServices.UnregisterChannel(channel);
         }
     }
 
