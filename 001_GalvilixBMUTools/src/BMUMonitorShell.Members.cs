@@ -912,8 +912,7 @@ namespace Galvilix.BMU.Tools
         /// </summary>
         public void CreateBackupForOnline(Hashtable taskDef)
         {
-            // The engine finds the plan's folder by its Guid's own (lower-case) form; the offers give it in upper case.
-            string instanceId = new Guid((string)taskDef["provider_instance_id"]).ToString();
+            string instanceId = (string)taskDef["provider_instance_id"];
             string name = (string)taskDef["provider_instance_name"];
             string path = ConfigManager.Instance.PathToInstanceSettings(instanceId);
             taskDef["task"] = RuleTask.NEWPROVIDER;
