@@ -264,7 +264,11 @@ namespace Galvilix.EvriMex
 			{
 				try
 				{
-					MoveAll(mPreInQ, mInQ);
+					// What came in meanwhile joins once the items in hand are done.
+					if (mInQ.GetCount() == 0)
+					{
+						MoveAll(mPreInQ, mInQ);
+					}
 					if (mProcessRetryQueue)
 					{
 						mProcessRetryQueue = false;
@@ -320,9 +324,13 @@ namespace Galvilix.EvriMex
 			return string.Format("{0}:{1}", msg.Path, msg.Rule);
 		}
 
-		private static void MoveAll(IMessageQueue from, IMessageQueue to)
+		/// <summary>
+		/// Moves the items that are in the queue now, unless a stop is asked for: a verify may go
+		/// on adding to it the whole time.
+		/// </summary>
+		private void MoveAll(IMessageQueue from, IMessageQueue to)
 		{
-			while (from.GetCount() > 0)
+			for (int n = from.GetCount(); n > 0 && !mStopRequested; n--)
 			{
 				Message msg = from.Dequeue();
 				if (msg == null)
