@@ -70,9 +70,10 @@ def signature_ok(request, state, token_kind):
     if consumer is None or 'oauth_signature' not in q:
         return None
     token = {}
-    if token_kind:
+    # A request that needs no token may still come signed with the one the client holds.
+    if token_kind or q.get('oauth_token'):
         token = state['tokens'].get(q.get('oauth_token', ''))
-        if token is None or token['kind'] != token_kind:
+        if token is None or token_kind and token['kind'] != token_kind:
             return None
     params = sorted((k, v) for k, v in q.items() if k.startswith('oauth_') and k != 'oauth_signature')
     url = 'http://%s%s' % (request.headers.get('Host'), request.path)
