@@ -276,6 +276,8 @@ namespace Galvilix.BMU.Configuration
             }
             catch
             {
+                // As in the video dialog: the wait loop in PopulateTagListView ends with what was read.
+                mbPictureMapThreadActive = false;
             }
         }
 
