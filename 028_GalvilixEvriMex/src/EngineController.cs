@@ -225,9 +225,13 @@ namespace Galvilix.EvriMex
 				if (mWorkerThread != null)
 				{
 					// Abort raises ThreadAbortException inside DoWork, which breaks its loop. Join
-					// waits for that exit.
+					// waits for that exit; an abort that the runtime let pass (seen under Mono, in
+					// a wait) is asked for again.
 					mWorkerThread.Abort();
-					mWorkerThread.Join();
+					while (!mWorkerThread.Join(1000))
+					{
+						mWorkerThread.Abort();
+					}
 					lock (this)
 					{
 						mWorkerThread = null;
