@@ -138,7 +138,8 @@ namespace Gartelix.Tests
             TaggingDB.Instance.DbPath = Path.Combine(dir, "tags.db3");
             TaggingDB.Instance.initializeDb();
             TaggingDBHelper.InsertTag(photo);
-            Assert.Contains(photo, TaggingDB.Instance.GetTaggedFiles("Beach", "Keywords"));
+            // The tag database keeps paths in lower case, as Windows compares them.
+            Assert.Contains(photo, TaggingDB.Instance.GetTaggedFiles("Beach", "Keywords"), StringComparer.OrdinalIgnoreCase);
             Assert.True(TaggingHelper.FileTagExistence(photo, "Beach", "Keywords"));
         }
 
