@@ -103,20 +103,13 @@ namespace Gartelix.Tests
 
         public void Dispose()
         {
-            // The engine is unpublished even when a window fails to close (the next test publishes it again).
-            try
-            {
-                foreach (System.Windows.Forms.Timer timer in answers)
-                    timer.Stop();
-                foreach (Form form in new ArrayList(Application.OpenForms))
-                    if (form != shell)
-                        form.Dispose();
-                shell.Dispose();
-            }
-            finally
-            {
-                service.Dispose();
-            }
+            foreach (System.Windows.Forms.Timer timer in answers)
+                timer.Stop();
+            foreach (Form form in new ArrayList(Application.OpenForms))
+                if (form != shell)
+                    form.Dispose();
+            shell.Dispose();
+            service.Dispose();
         }
 
         /// <summary>The shell started as BMUMonitorApp.DoMain starts it, without the splash window.</summary>
