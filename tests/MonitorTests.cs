@@ -55,6 +55,13 @@ namespace Gartelix.Tests
             Engine = new EngineController(Path.Combine(Root, "BackMeUp.xml"));
             Engine.ChangeManager = FSWatcherChangeManagerFactory.Instance.GetChangeManager();
             Engine.Start();
+            // An earlier test's shell may have taken a reference of the real service's engine (uri "GartelixEngine")
+            // from its events: Mono keeps that client identity under the same uri until the uri is dialled again,
+            // and would refuse this engine the name. Only this process is both the service's client and an engine host.
+            Hashtable uris = (Hashtable)typeof(RemotingServices).GetField("uri_hash", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            lock (uris)
+                if (uris["GartelixEngine"] != null && uris["GartelixEngine"].GetType().Name == "ClientIdentity")
+                    uris.Remove("GartelixEngine");
             RemotingServices.Marshal(Engine, "GartelixEngine");
         }
 
