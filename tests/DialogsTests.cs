@@ -67,13 +67,18 @@ namespace Gartelix.Tests
         [Fact]
         public void PasswordDialogsReturnThePasswordTheUserTyped()
         {
+            // A mistake keeps the dialog open on its message, for a second try.
             SetPasswordDialog set = new SetPasswordDialog();
+            string message = null;
             Assert.Equal(DialogResult.OK, Show(set, delegate
             {
                 set.Password.Text = "s3cret";
-                Field<TextBox>(set, "mConfirmTextBox").Text = "s3cret";
+                Field<TextBox>(set, "mConfirmTextBox").Text = "s3cert";
+                After(500, delegate { Form box = Application.OpenForms[Application.OpenForms.Count - 1]; message = Field<string>(box, "msgbox_text"); box.Close(); });
                 Click(set, "btnOK");
+                After(500, delegate { Field<TextBox>(set, "mConfirmTextBox").Text = "s3cret"; Click(set, "btnOK"); });
             }));
+            Assert.Equal("The two passwords are not the same. Please type them again.", message);
             Assert.Equal("s3cret", set.Password.Text);
 
             AskPassword ask = new AskPassword();

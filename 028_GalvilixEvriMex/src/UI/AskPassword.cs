@@ -50,7 +50,7 @@ namespace Galvilix.EvriMex.UI
 			// 
 			this.btnOK.BackColor = System.Drawing.SystemColors.Control;
 			this.btnOK.Cursor = System.Windows.Forms.Cursors.Hand;
-			this.btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
+			this.btnOK.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.btnOK.FlatAppearance.BorderSize = 0;
 			resources.ApplyResources(this.btnOK, "btnOK");
 			this.btnOK.Name = "btnOK";
@@ -199,10 +199,21 @@ namespace Galvilix.EvriMex.UI
 					resourcesFormStrings.GetString("InvalidPasswordCaption.Text"),
 					MessageBoxButtons.OK,
 					MessageBoxIcon.Exclamation);
-				// Anything shorter than four characters, empty included, keeps the dialog open;
-				// None cancels the close the OK button's DialogResult would trigger.
+				// Anything shorter than four characters, empty included, keeps the dialog open.
 				this.DialogResult = DialogResult.None;
 			}
+			else if ( PasswordConfirmed() )
+			{
+				// OK is set only once every check has passed: Mono closes a modal dialog as soon
+				// as its DialogResult is set, so the button itself carries none.
+				this.DialogResult = DialogResult.OK;
+			}
+		}
+
+		/// <summary>A further check before OK closes the dialog (SetPasswordDialog's second box).</summary>
+		protected virtual bool PasswordConfirmed()
+		{
+			return true;
 		}
 
 		private void AskPassword_FormClosing(object sender, FormClosingEventArgs e)

@@ -33,22 +33,21 @@ namespace Galvilix.EvriMex.UI
 			ClientSize = new System.Drawing.Size(ClientSize.Width, ClientSize.Height + row);
 			Text = "Set Password";
 			label2.Text = "Choose the password that encrypts this backup, and type it again below. You need it to restore your files.";
-			((Button)AcceptButton).Click += new EventHandler(this.ConfirmPassword);
 		}
 
 		/// <summary>
 		/// Runs after AskPassword's check, which keeps the dialog open for a password shorter
 		/// than four characters; two different entries keep it open too.
 		/// </summary>
-		private void ConfirmPassword(object sender, EventArgs e)
+		protected override bool PasswordConfirmed()
 		{
-			if (this.DialogResult == DialogResult.None || Password.Text == mConfirmTextBox.Text)
+			if (Password.Text == mConfirmTextBox.Text)
 			{
-				return;
+				return true;
 			}
 			MessageBox.Show(this, "The two passwords are not the same. Please type them again.", Text,
 				MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-			this.DialogResult = DialogResult.None;
+			return false;
 		}
 	}
 }
