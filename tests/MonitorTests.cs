@@ -261,7 +261,8 @@ namespace Gartelix.Tests
         /// A new user's plan, made as the user makes it: File -> New backup plan opens the wizard on
         /// the provider's page, where the plan's folder is picked; the folder to back up is picked
         /// on the next page, then Done. The monitor saves the plan, the backup service (started as the
-        /// README starts it) backs the folder up into the plan's folder, and no nameless plan is left.
+        /// README starts it) backs the folder up into the plan's folder, and no nameless plan is left;
+        /// the restore wizard restores the file.
         /// </summary>
         [Fact]
         public void ANewUserMakesAPlanFromFileNewBackupPlanAndTheServiceBacksItUp()
@@ -338,6 +339,12 @@ namespace Gartelix.Tests
                 // One folder for the plan: its settings and its manifest side by side, as the shell extension reads them.
                 string planDir = Assert.Single(Directory.GetDirectories(ConfigManager.Instance.InstanceDir));
                 Assert.True(Pump(() => File.Exists(Path.Combine(planDir, "manifest.db3"))));
+
+                // The restore wizard gives the file back, decrypted with the plan's own key.
+                string restored = Path.Combine(home, "restored");
+                Directory.CreateDirectory(restored);
+                RestoreTests.Run((wizard, page) => RestoreTests.RestoreTo(wizard, page, restored, "aunt.txt in " + letters));
+                Assert.Equal("Dear aunt", File.ReadAllText(Path.Combine(restored, letters.TrimStart('/'), "aunt.txt")));
             }
             finally
             {

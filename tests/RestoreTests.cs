@@ -107,9 +107,6 @@ namespace Gartelix.Tests
         {
             Process.Start("kill", "-9 " + mPid).WaitForExit();
             WaitFor(() => !Directory.Exists("/proc/" + mPid));
-            IChannel channel = ChannelServices.GetChannel("BriroZo");
-            if (channel != null)
-                ChannelServices.UnregisterChannel(channel);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mOldConfigHome);
             if (mOldRegistry == null)
                 File.Delete(mRegistry);
@@ -158,9 +155,10 @@ namespace Gartelix.Tests
 
         /// <summary>
         /// Starts the wizard as RestoreWizard.Main does and runs drive on its home page once it is shown;
-        /// a wizard still open after a minute is closed so the test fails instead of hanging.
+        /// a wizard still open after a minute is closed so the test fails instead of hanging. Its port
+        /// (BriroZo) is closed after it, as its process's end closes it.
         /// </summary>
-        static RestoreWizard Run(Action<RestoreWizard, RestoreSelection4> drive)
+        internal static RestoreWizard Run(Action<RestoreWizard, RestoreSelection4> drive)
         {
             RestoreWizard wizard = new RestoreWizard(new ArgumentsParser(new string[0]));
             System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer();
@@ -173,8 +171,17 @@ namespace Gartelix.Tests
                 if (!wizard.IsDisposed)
                     wizard.Close();
             };
-            Application.Run(wizard);
-            guard.Stop();
+            try
+            {
+                Application.Run(wizard);
+            }
+            finally
+            {
+                guard.Stop();
+                IChannel channel = ChannelServices.GetChannel("BriroZo");
+                if (channel != null)
+                    ChannelServices.UnregisterChannel(channel);
+            }
             return wizard;
         }
 
@@ -189,7 +196,7 @@ namespace Gartelix.Tests
         }
 
         /// <summary>Selects the listed files given as "name in location" and only those.</summary>
-        static void Select(RestoreSelection4 page, params string[] files)
+        internal static void Select(RestoreSelection4 page, params string[] files)
         {
             foreach (ListViewItem item in Field<ListView>(page, "mFileListView").Items)
                 item.Selected = Array.IndexOf(files, item.Text + " in " + item.SubItems[1].Text) >= 0;
@@ -237,13 +244,8 @@ namespace Gartelix.Tests
             Directory.CreateDirectory(target);
             Run((wizard, page) =>
             {
-                Select(page, "holiday.jpg in " + mDocs, "report.txt in 1 version earlier");
-                Field<FolderBrowserDialog>(page, "mFolderBrowserDialog").SelectedPath = target;
-                WhenOpen(f => f.Text == "Browse For Folder", f => ((Button)Array.Find(Controls(f), c => c is Button && c.Text == "OK")).PerformClick());
-                Raise(page, "mThisFolderLink_LinkClicked", new LinkLabelLinkClickedEventArgs(null));
+                RestoreTo(wizard, page, target, "holiday.jpg in " + mDocs, "report.txt in 1 version earlier");
                 Assert.True(Field<RadioButton>(page, "mUserSelectRadioBtn").Checked);
-
-                Field<Button>(wizard, "button3").PerformClick();
                 RestoreComplete complete = (RestoreComplete)wizard.HomePage.Frame.CurrentPage;
                 Assert.Equal("RESTORE COMPLETE", Field<Label>(complete, "mRestoreStatus").Text);
                 Assert.Equal("2 files restored to " + target, Field<LinkLabel>(complete, "mRestoreLocation").Text);
@@ -251,6 +253,16 @@ namespace Gartelix.Tests
             string restored = Path.Combine(target, mDocs.TrimStart('/'));
             Assert.Equal("version one", File.ReadAllText(Path.Combine(restored, "report.txt")));
             Assert.Equal("a photo", File.ReadAllText(Path.Combine(restored, "holiday.jpg")));
+        }
+
+        /// <summary>Restores the listed files given as "name in location" to target, picked in the page's folder browser.</summary>
+        internal static void RestoreTo(RestoreWizard wizard, RestoreSelection4 page, string target, params string[] files)
+        {
+            Select(page, files);
+            Field<FolderBrowserDialog>(page, "mFolderBrowserDialog").SelectedPath = target;
+            WhenOpen(f => f.Text == "Browse For Folder", f => ((Button)Array.Find(Controls(f), c => c is Button && c.Text == "OK")).PerformClick());
+            Raise(page, "mThisFolderLink_LinkClicked", new LinkLabelLinkClickedEventArgs(null));
+            Field<Button>(wizard, "button3").PerformClick();
         }
 
         static Control[] Controls(Control parent)

@@ -68,14 +68,16 @@ namespace Galvilix.BMU.BusinessLogic
 					{
 						Directory.CreateDirectory(folder);
 					}
+					// One empty key: the store decrypts with the plan's own key.
+					ArrayList keys = new ArrayList(new string[] { string.Empty });
 					if (store != null)
 					{
-						result = store.Restore(item.Instance.Name, item.Instance, item.Path, null);
+						result = store.Restore(item.Instance.Name, item.Instance, item.Path, keys);
 					}
 					else
 					{
 						IBackupProvider provider = (item.Provider != null) ? item.Provider : mProvider;
-						result = provider.Restore(item.Instance.Name, item.Instance, item.Path, null);
+						result = provider.Restore(item.Instance.Name, item.Instance, item.Path, keys);
 					}
 				}
 				catch (Exception e)
