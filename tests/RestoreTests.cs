@@ -217,6 +217,33 @@ namespace Gartelix.Tests
             });
         }
 
+        /// <summary>
+        /// With a second plan listed, a mouse move over the job list measures the name under the
+        /// pointer: the whole of a name wider than the list shows as its tip, a short one has none.
+        /// </summary>
+        [Fact]
+        public void AMouseMoveOverTheJobListTipsANameWiderThanTheList()
+        {
+            string name = "Letters, photos, tax papers and music of the whole family, kept for years on the old computer in the study";
+            Guid second = EngineTests.MakePlan(mRoot, Path.Combine(mRoot, "store"));
+            new XMLSettings.Settings(string.Empty, ConfigManager.Instance.PathToInstanceSettings(second.ToString())).SaveSettingStr("Instance", "User Name", name);
+            // The monitor tells the engine of a new plan, as after its wizard.
+            IEngineController engine = ProxyEngineControllerFactory.Instance.GetEngineController(EngineUrl);
+            engine.ConfigMessageSink(second);
+            Assert.True(WaitFor(() => engine.EnumMessageSinkControllers().Length == 2));
+            Run((wizard, page) =>
+            {
+                ImageCombo jobs = Field<ImageCombo>(page, "mJobs");
+                MethodInfo move = typeof(Control).GetMethod("OnMouseMove", BindingFlags.Instance | BindingFlags.NonPublic);
+                foreach (string job in new string[] { "Docs", name })
+                {
+                    System.Drawing.Rectangle item = jobs.GetItemRectangle(jobs.FindStringExact(job));
+                    move.Invoke(jobs, new object[] { new MouseEventArgs(MouseButtons.None, 0, item.X + 2, item.Y + 2, 0) });
+                    Assert.Equal(job == name ? name : "", Field<ToolTip>(jobs, "mToolTip").GetToolTip(jobs));
+                }
+            });
+        }
+
         [Fact]
         public void SearchesTheFilesByNameAndByTag()
         {

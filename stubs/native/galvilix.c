@@ -1,8 +1,9 @@
-/* Stand-in for the Windows system libraries (kernel32, shell32, shlwapi, user32, netapi32, mpr) that
+/* Stand-in for the Windows system libraries (kernel32, shell32, shlwapi, user32, gdi32, netapi32, mpr) that
  * Galvilix.Utility and Galvilix.Interop call on their job paths; Mono maps them here with <dllmap> in
  * Galvilix.Utility.dll.config and Galvilix.Interop.dll.config. Only the functions those assemblies
  * declare. Volumes, free space and the trash do the real work on Linux (mounts, statvfs, the
- * freedesktop trash), window messages go to Mono's Windows Forms windows on the X display;
+ * freedesktop trash), window messages go to Mono's Windows Forms windows on the X display, where
+ * text is measured too;
  * application restart gives a plain answer.
  * Mono passes CharSet.Unicode strings as UTF-16 to the ...W name and Ansi/Auto strings as UTF-8. */
 #define _GNU_SOURCE
@@ -285,6 +286,55 @@ int RegisterWindowMessage(const char *message)
 }
 /* SetForegroundWindow: the Windows Forms window raised itself (Activate) before it asks; success. */
 int SetForegroundWindow(void *hWnd) { return 1; }
+
+/* user32 GetDC/ReleaseDC and gdi32 GetTextExtentPoint32 on the X display: a device context is a
+ * graphics context of the window (of the screen for none) on a display connection of its own, with
+ * the server's default font, as a Windows one starts with the system font; a text's extent is its
+ * width and the font's height in that font. */
+typedef struct { short lbearing, rbearing, width, ascent, descent; unsigned short attributes; } XCharStruct;
+typedef struct { void *dpy; void *gc; void *font; } DC;
+
+DC *GetDC(XID window)
+{
+    void *dpy = x_open();
+    if (!dpy) return NULL;
+    void *(*createGC)(void *, XID, unsigned long, void *) = dlsym(x11, "XCreateGC");
+    XID (*gcontext)(void *) = dlsym(x11, "XGContextFromGC");
+    void *(*queryFont)(void *, XID) = dlsym(x11, "XQueryFont");
+    DC *dc = malloc(sizeof *dc);
+    dc->dpy = dpy;
+    dc->gc = createGC(dpy, window ? window : pXDefaultRootWindow(dpy), 0, NULL);
+    dc->font = queryFont(dpy, gcontext(dc->gc));
+    return dc;
+}
+
+int ReleaseDC(XID window, DC *dc)
+{
+    if (!dc) return 0;
+    int (*freeFontInfo)(char **, void *, int) = dlsym(x11, "XFreeFontInfo");
+    int (*freeGC)(void *, void *) = dlsym(x11, "XFreeGC");
+    if (dc->font) freeFontInfo(NULL, dc->font, 1);
+    freeGC(dc->dpy, dc->gc);
+    pXCloseDisplay(dc->dpy);
+    free(dc);
+    return 1;
+}
+
+int GetTextExtentPoint32(DC *dc, const char *text, int len, int size[2])
+{
+    if (!dc || !dc->font) return 0;
+    int (*extents16)(void *, const unsigned char *, int, int *, int *, int *, XCharStruct *) = dlsym(x11, "XTextExtents16");
+    wchar16 w[1024];
+    unsigned char chars[2048];
+    int n, direction, ascent, descent;
+    XCharStruct overall;
+    to_w(text, w, 1024);
+    for (n = 0; n < len && w[n]; n++) { chars[2 * n] = w[n] >> 8; chars[2 * n + 1] = w[n] & 0xFF; }
+    extents16(dc->font, chars, n, &direction, &ascent, &descent, &overall);
+    size[0] = overall.width;
+    size[1] = ascent + descent;
+    return 1;
+}
 
 typedef struct { wchar16 *netname; int type; wchar16 *remark; } SHARE_INFO_1;
 
