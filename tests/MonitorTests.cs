@@ -571,7 +571,7 @@ namespace Gartelix.Tests
             msg.Path = file;
             msg.Name = "report.txt";
             msg.Type = Message.MessageTypes.Created;
-            service.Engine.DragAndDrop(service.Plan, new ArrayList(new object[] { msg }));
+            service.Engine.DragAndDrop(added, new ArrayList(new object[] { msg }));
             Assert.True(Pump(() => Field<Label>(main, "mActivityLabel").Text == "report.txt sent to Docs", 30), "file sent: " + Field<Label>(main, "mActivityLabel").Text);
 
             BackupDestinationActivityPanel second = null;
@@ -580,10 +580,54 @@ namespace Gartelix.Tests
                     second = panel;
             second.Select();
             Assert.True(Pump(() => main.SelectedBackupPlan == second), "selected");
-            Answer<MsgBox>(box => box.DialogResult = DialogResult.Yes);
+            Press("Yes");
             Click(Field<PictureBox>(second, "mRemoveBackupOption"));
+            Assert.Equal("/Yes/No", mButtons);
             Assert.True(Pump(() => plans.Count == 1, 30), "plan removed");
             Assert.False(File.Exists(ConfigManager.Instance.PathToInstanceSettings(added.ToString())));
+            Assert.True(Pump(() => service.Engine.GetProviderInstanceHUD(added) == null, 30), "gone from the engine");
+            // Its files stay in the destination.
+            Assert.Single(Directory.GetFiles(Path.Combine(service.Root, "store"), "report.txt", SearchOption.AllDirectories));
+        }
+
+        /// <summary>The buttons the last message box showed ("/OK/Cancel").</summary>
+        string mButtons;
+
+        /// <summary>Once a message box opens, notes the buttons it shows and presses the one that reads text.</summary>
+        void Press(string text)
+        {
+            Answer<MsgBox>(box =>
+            {
+                mButtons = "";
+                Control press = null;
+                foreach (string name in new string[] { "mOKButton", "mCancelButton" })
+                {
+                    Control button = Field<Control>(box, name);
+                    if (button.Visible)
+                        mButtons += "/" + button.Text;
+                    if (button.Visible && button.Text == text)
+                        press = button;
+                }
+                if (press == null)
+                    box.Close();
+                else
+                    Click(press);
+            });
+        }
+
+        /// <summary>Exit asks OK or Cancel: Cancel keeps the monitor, OK ends it.</summary>
+        [Fact]
+        public void ExitEndsTheMonitorOnOKOnly()
+        {
+            BMUMonitorShell s = Shell();
+            MenuItem exit = Field<MenuItem>(s, "mExitMenuItem");
+            Press("Cancel");
+            exit.PerformClick();
+            Assert.Equal("/OK/Cancel", mButtons);
+            Assert.False(s.ShuttingDown || s.IsDisposed);
+            Press("OK");
+            exit.PerformClick();
+            Assert.True(s.ShuttingDown && s.IsDisposed);
         }
 
         [Fact]

@@ -134,6 +134,7 @@ namespace Galvilix.Utility
             
             // These choices also set the dialog result: Yes gives DialogResult.Yes and No gives
             // DialogResult.No. Anything else gives OK or Cancel.
+            SplitPair(ref okButton, ref cancelButton);
             mOKMsgButton = okButton;
             mCancelMsgButton = cancelButton;
             // Must run before Init, because the button texts passed to Init are read from the
@@ -162,6 +163,7 @@ namespace Galvilix.Utility
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
+			SplitPair(ref okButton, ref cancelButton);
 			mOKMsgButton = okButton;
 			mCancelMsgButton = cancelButton;
 			// Fills the icon and text tables before they are read just below. MsgIcons.None gives
@@ -177,6 +179,20 @@ namespace Galvilix.Utility
                 (string)mMsgButtons[cancelButton],
                 checkBoxText);
 		}
+
+        /// <summary>
+        /// A pair given as the OK-side button fills both buttons (OK and Cancel, Yes and No); the
+        /// button given beside it names the default one, which Enter presses.
+        /// </summary>
+        private void SplitPair(ref MsgButtons okButton, ref MsgButtons cancelButton)
+        {
+            if (okButton != MsgButtons.OKCancel && okButton != MsgButtons.YesNo)
+                return;
+            if (cancelButton == MsgButtons.Cancel || cancelButton == MsgButtons.No)
+                AcceptButton = mCancelButton;
+            cancelButton = okButton == MsgButtons.YesNo ? MsgButtons.No : MsgButtons.Cancel;
+            okButton = okButton == MsgButtons.YesNo ? MsgButtons.Yes : MsgButtons.OK;
+        }
 
         private void GetDefaults()
         {
