@@ -338,6 +338,8 @@ namespace Gartelix.Tests
                 // One folder for the plan: its settings and its manifest side by side, as the shell extension reads them.
                 string planDir = Assert.Single(Directory.GetDirectories(ConfigManager.Instance.InstanceDir));
                 Assert.True(Pump(() => File.Exists(Path.Combine(planDir, "manifest.db3"))));
+                // "Send my settings", ticked on the confirm page, sent the plan's settings and rules.
+                Assert.True(Pump(() => new WebClient().DownloadString(Web + "errors/cases").Contains(Path.GetFileName(home)), 30));
             }
             finally
             {

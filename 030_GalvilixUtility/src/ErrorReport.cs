@@ -219,7 +219,7 @@ namespace Galvilix.Utility
                 bugReport.Area = area;
                 bugReport.ForceNewBug = mForceNewBug;
 
-                if (String.IsNullOrEmpty(Description))
+                if (String.IsNullOrEmpty(mUserDescription))
                 {
                     bugReport.Description = Description;
                 }
