@@ -629,6 +629,8 @@ namespace Gartelix.Tests
             Assert.False(s.ShuttingDown || s.IsDisposed);
             Press("OK");
             exit.PerformClick();
+            // The quit message Application.Exit posts ends the program's message loop; here it is taken off the queue.
+            Application.DoEvents();
             Assert.True(s.ShuttingDown && s.IsDisposed);
         }
 
