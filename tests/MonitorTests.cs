@@ -259,9 +259,9 @@ namespace Gartelix.Tests
 
         /// <summary>
         /// A new user's plan, made as the user makes it: File -> New backup plan opens the wizard on
-        /// the provider's page, where the plan's folder is picked; the folder to back up is picked
-        /// on the next page, then Done. The monitor saves the plan, the backup service (started as the
-        /// README starts it) backs the folder up into the plan's folder, and no nameless plan is left.
+        /// the provider's page, where the plan's folder is picked; the next page's ticks are kept,
+        /// then Done. The monitor saves the plan, the backup service (started as the README starts it)
+        /// backs a file of My Documents up into the plan's folder, and no nameless plan is left.
         /// </summary>
         [Fact]
         public void ANewUserMakesAPlanFromFileNewBackupPlanAndTheServiceBacksItUp()
@@ -278,6 +278,7 @@ namespace Gartelix.Tests
             Directory.CreateDirectory(dest);
             File.WriteAllText(Path.Combine(letters, "aunt.txt"), "Dear aunt");
             int pid = ServiceTests.StartService(service.Root);
+            string counted = null;
             try
             {
                 shell.Show();
@@ -309,13 +310,10 @@ namespace Gartelix.Tests
                         ((Button)dialog.AcceptButton).PerformClick();
                     });
                     wizard.mButton2.PerformClick();
-                    Answer<Galvilix.BMU.Configuration.AddFolderRuleDlg>(dialog =>
-                    {
-                        Field<TextBox>(dialog, "mFolderLocationTxtBox").Text = letters;
-                        Field<Button>(dialog, "mOkBtn").PerformClick();
-                    });
-                    ClickLink(Field<LinkLabel>(Page(wizard), "selectNoneLabel"));
-                    ClickLink(Field<LinkLabel>(Page(wizard), "mAddFolderLink"));
+                    // What to back up: the page's own ticks (My Documents, My Pictures), and its count of their files.
+                    ListViewItem docs = Field<QuickPickListView>(Page(wizard), "mQuickPickListView").Items[0];
+                    Pump(() => docs.SubItems[1].Text.Length > 0 && docs.SubItems[1].Text != "0", 30);
+                    counted = docs.Text + ": " + docs.SubItems[1].Text;
                     wizard.mButton2.PerformClick();
                     wizard.mButton2.PerformClick();
                 });
@@ -327,6 +325,7 @@ namespace Gartelix.Tests
                 guard.Start();
                 Field<MenuItem>(Open<GartelixMain>(), "mNewBackupMenuItem").PerformClick();
                 guard.Stop();
+                Assert.Matches("^My Documents: [1-9]", counted);
 
                 // Encrypted in the destination under its own name.
                 Assert.True(Pump(() => Directory.GetFiles(dest, "*aunt.txt*", SearchOption.AllDirectories).Length == 1, 60));

@@ -871,6 +871,8 @@ namespace Galvilix.BMU.Tools
                 plan.SaveSettingStr("Instance", "Name", (string)config["provider_name"]);
                 plan.SaveSettingStr("Instance", "User Name", (string)config["provider_instance_name"]);
                 ProcessingRulesHelper.ReplaceProviderID(rules, Guid.Empty.ToString(), mCreatedInstanceId);
+                // As the offers' plans: the rules name this system's folders, not the virtual ones ([Personal], ...).
+                ProcessingRulesHelper.ReplaceVirtualDirsWithRealOnes(rules);
                 ProcessingRulesHelper.AddRules(ProcessingRulesManager.Instance.Rules, rules);
             }
             if (ok)

@@ -1268,9 +1268,9 @@ namespace Galvilix.EvriMex
 				{
 					if( drv.DriveType == MDriveInfo.DeviceType.Fixed )
 					{
-						// For example, "C:\" becomes "C:", which is formatted into the
-						// description.
-						string driveLetter = drv.Name.Substring(0,2);     
+						// For example, "C:\" becomes "C:" ("/" stays "/"), which is formatted
+						// into the description.
+						string driveLetter = drv.Name.TrimEnd('\\');     
 						bool includeSubfolders = false;         
 
 						// includeSubfolders is passed in the isEnabled position, so each drive

@@ -391,8 +391,9 @@ namespace Galvilix.EvriMex.UI
 				dirs[i] = paths[i].Path;
 			}
 			int rating = ProcessingRulesHelper.HasRating(item.Row) ? ProcessingRulesHelper.GetRating(item.Row) : 0;
+			// The tally reads filters as extensions ("*.jpg": ".jpg"): a rule of every file ("*.*") counts them all.
 			FSTally2Command command = new FSTally2Command(this, mTally, dirs, paths[0].SubFolders, false,
-				ProcessingRulesHelper.GetFilters(item.Row), null, rating, ProcessingRulesHelper.ExclusionPathsForRules(mRules));
+				ProcessingRulesHelper.HasFilters(item.Row) ? ProcessingRulesHelper.GetFilters(item.Row) : null, null, rating, ProcessingRulesHelper.ExclusionPathsForRules(mRules));
 			command.TallyForCollection = mTallyForCollection;
 			command.Notify += delegate(object sender, FSTally2Command.Tally2ProgressEventArgs args)
 			{
