@@ -214,6 +214,12 @@ namespace Galvilix.EvriMex.Utility
                 // Matches by file name alone, in any folder and any case.
                 shouldNotBackup = true;
             }
+            // The patterns Set took (the lines of config\blacklist.txt).
+            else
+            {
+                foreach (Regex pattern in mPatterns)
+                    shouldNotBackup |= pattern.IsMatch(path);
+            }
 
             return shouldNotBackup;
         }

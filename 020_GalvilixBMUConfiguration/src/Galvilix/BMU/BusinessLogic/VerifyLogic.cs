@@ -2,6 +2,7 @@ using System;
 using System.IO;
 
 using Galvilix.EvriMex;
+using Galvilix.EvriMex.Utility;
 using Galvilix.Utility;
 
 namespace Galvilix.BMU.BusinessLogic
@@ -49,8 +50,14 @@ namespace Galvilix.BMU.BusinessLogic
 					throw new CancelledException("Cancelled by user");
 				}
 				command.WaitOnPause();
+				// The blacklist's files are no plan's, as for the watcher and the backup scan.
+				if (Blacklist.Instance.IsBlacklisted(file))
+					continue;
 				RuleMatch[] matches = RuleMatcher.RulesMatching(file, jobId);
-				if (matches.Length > 0)
+				// A file gone meanwhile (the listing's own handle in /proc/<pid>/fdinfo) is not
+				// reported: the matcher takes a path with no file and no extension for a folder,
+				// which no file type holds.
+				if (matches.Length > 0 && File.Exists(file))
 				{
 					ProgressEventArgs args = new ProgressEventArgs(file, 0, ProgressEventArgs.EventType.Match);
 					args.Context = matches;
@@ -60,8 +67,9 @@ namespace Galvilix.BMU.BusinessLogic
 			foreach (string folder in folders)
 			{
 				// A linked folder (a junction; a symbolic link here, such as /proc/<pid>/root) is
-				// not followed: it can lead back up the tree. A folder gone meanwhile is skipped too.
-				if ((new DirectoryInfo(folder).Attributes & FileAttributes.ReparsePoint) == 0)
+				// not followed: it can lead back up the tree. A folder gone meanwhile is skipped too,
+				// and so is one the blacklist names (/proc, /sys, /dev here).
+				if ((new DirectoryInfo(folder).Attributes & FileAttributes.ReparsePoint) == 0 && !Blacklist.Instance.IsBlacklisted(folder))
 				{
 					Verify(command, folder, jobId);
 				}
