@@ -984,9 +984,10 @@ namespace Galvilix.EvriMex
 
 			foreach( Guid id in toBeRemoved )
 			{
-				// This goes through the public DeleteMessageSink, so the service is also notified
-				// for each removed plan.
-				DeleteMessageSink( id );
+				// As the public DeleteMessageSink does, so the service is also notified for each
+				// removed plan; that one would start this initialisation again (the flag is not set yet).
+				base.DeleteMessageSink( id );
+				mRemoteEngineController.ProviderInstanceChanged( id, true );
 			}
 
 		}
