@@ -667,6 +667,9 @@ namespace Gartelix.Tests
                 using (S3HttpFileStore store = new S3HttpFileStore(plans[0].GetName(), plans[0].GetMessageSinkId().ToString(), false, 1))
                 {
                     Assert.True(Pump(() => Array.IndexOf(store.EnumAllFiles(string.Empty), taxes) >= 0, 120), "tax file backed up");
+                    // The monitor's plan information opened the new plan's manifest first; it lists the file, as the restore wizard reads it.
+                    Galvilix.EvriMex.Providers.IBackupProvider provider = (Galvilix.EvriMex.Providers.IBackupProvider)plans[0].GetProvider();
+                    Assert.True(Pump(() => provider.EnumerateInstances(taxes, false).Length == 1), "in the manifest");
                     FileInfo info = new FileInfo(taxes);
                     store.Restore(taxes, new FileInstance(taxes, FileChecksum.Calculate(taxes), info.Attributes, info.CreationTimeUtc,
                         info.LastWriteTimeUtc, info.Length, 1), restored, new ArrayList { string.Empty });

@@ -75,9 +75,10 @@ namespace Galvilix.EvriMex.DataAccess
                 throw new DataException(String.Format("failed to connect to '{0}'", connString));
             }
 
-            // A clean connect builds every table and index in one pass, so the upgrade steps below
-            // apply only to an existing database file.
-            if (clean)
+            // A clean connect builds every table and index in one pass, and so does a connect to a
+            // file without the files table (one a reader opened first, which SQLite made empty), so
+            // the upgrade steps below apply only to an existing manifest.
+            if (clean || !DoesTableExist(conn, "files"))
             {
                 CreateTables(conn);
             }
