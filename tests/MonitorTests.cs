@@ -675,6 +675,12 @@ namespace Gartelix.Tests
                         info.LastWriteTimeUtc, info.Length, 1), restored, new ArrayList { string.Empty });
                 }
                 Assert.Equal("!Type:Bank", File.ReadAllText(restored));
+
+                // The manager window's row: the items stored and the space they take, and the 2 GB account's free space.
+                shell.ShowBackupMonitor();
+                BackupDestinationActivityPanel row = (BackupDestinationActivityPanel)Assert.Single(Field<FlowLayoutPanel>(Open<GartelixMain>(), "mPlansPanel").Controls);
+                Assert.True(Pump(() => Field<Label>(row, "mFreeSpaceLabel").Text == "2 GB free", 30), Field<Label>(row, "mFreeSpaceLabel").Text);
+                Assert.Matches(@"^[1-9]\d* items? stored \(\d+(\.\d+)? (bytes|KB)\)$", Field<Label>(row, "mFilesBackedUpLabel").Text);
             }
             finally
             {

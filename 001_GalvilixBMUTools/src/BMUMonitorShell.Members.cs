@@ -194,6 +194,8 @@ namespace Galvilix.BMU.Tools
             if (msc.GetProviderType() == ONLINE_PROVIDER_TYPE)
             {
                 mOnlineBackupCount++;
+                // The account's free space, which the plan's panel shows, is asked for as when an online plan goes.
+                ThreadPool.QueueUserWorkItem(delegate { GetUpdatedServerSize(); });
             }
             if (mGartelixMain != null)
             {
@@ -356,6 +358,12 @@ namespace Galvilix.BMU.Tools
         private void GetUpdatedServerSize()
         {
             LoadSettingsFromServer();
+            // The account's free space, which the online plans' panels show.
+            using (S3HttpFileStore store = new S3HttpFileStore())
+            {
+                ConfigManager.Instance.AvailableStorage = store.GetAvailableSpace();
+                ConfigManager.Instance.UnlimitSpace = ConfigManager.Instance.AvailableStorage == ulong.MaxValue;
+            }
             if (mGartelixMain != null && !mGartelixMain.IsDisposed)
             {
                 mGartelixMain.BeginInvoke(new MethodInvoker(mGartelixMain.ShowServerStatus));

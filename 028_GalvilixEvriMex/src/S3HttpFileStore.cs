@@ -1934,7 +1934,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
                 {
                     
                     string available = parser.getAvaliableStorage();
-                    string totalUsed = parser.getAvaliableStorage();
+                    string totalUsed = parser.getMaxStorage();
                     if (available.Equals("Unlimit"))
                     {
                         totalAvailable = 0;

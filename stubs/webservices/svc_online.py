@@ -9,7 +9,8 @@ matches, /oauth/access_token trades it for an access token. Every other call mus
 with the consumer and access token.
 
 Licence keys and subscriptions are always refused. The storage quota of an account can only be
-changed by a test: POST /api/admin/quota user_name=<name>&max_storage=<bytes>.
+changed by a test: POST /api/admin/quota user_name=<name>&max_storage=<bytes>. /account answers
+max_storage in MB and available_storage in bytes, as the client reads them.
 The usage reports LogPlanInformationManager posts are kept under DATA/online/planinfo/.
 The WebDAV upload folder (GARTELIX_WEBDAV_URL, default http://127.0.0.1:8752/dav, its files in
 GARTELIX_WEBDAV_FILES, default DATA/webdav/dav) lets in the holder of an access token: its user
@@ -293,7 +294,7 @@ def account(request):
         return not_signed()
     if request.method != 'GET':
         return fail(401, 'Licence keys are not accepted')
-    return ok(max_storage=str(user['max_storage']), available_storage=str(max(0, user['max_storage'] - used_storage(user))))
+    return ok(max_storage=str(user['max_storage'] // 1024 ** 2), available_storage=str(max(0, user['max_storage'] - used_storage(user))))
 
 
 @route('POST', '/api/admin/quota')
