@@ -728,11 +728,20 @@ namespace Gartelix.Tests
                 using (S3HttpFileStore store = new S3HttpFileStore(plans[0].GetName(), plans[0].GetMessageSinkId().ToString(), false, 1))
                 {
                     Assert.True(Pump(() => Array.IndexOf(store.EnumAllFiles(string.Empty), taxes) >= 0, 120), "tax file backed up");
+                    // The monitor's plan information opened the new plan's manifest first; it lists the file, as the restore wizard reads it.
+                    Galvilix.EvriMex.Providers.IBackupProvider provider = (Galvilix.EvriMex.Providers.IBackupProvider)plans[0].GetProvider();
+                    Assert.True(Pump(() => provider.EnumerateInstances(taxes, false).Length == 1), "in the manifest");
                     FileInfo info = new FileInfo(taxes);
                     store.Restore(taxes, new FileInstance(taxes, FileChecksum.Calculate(taxes), info.Attributes, info.CreationTimeUtc,
                         info.LastWriteTimeUtc, info.Length, 1), restored, new ArrayList { string.Empty });
                 }
                 Assert.Equal("!Type:Bank", File.ReadAllText(restored));
+
+                // The manager window's row: the items stored and the space they take, and the 2 GB account's free space.
+                shell.ShowBackupMonitor();
+                BackupDestinationActivityPanel row = (BackupDestinationActivityPanel)Assert.Single(Field<FlowLayoutPanel>(Open<GartelixMain>(), "mPlansPanel").Controls);
+                Assert.True(Pump(() => Field<Label>(row, "mFreeSpaceLabel").Text == "2 GB free", 30), Field<Label>(row, "mFreeSpaceLabel").Text);
+                Assert.Matches(@"^[1-9]\d* items? stored \(\d+(\.\d+)? (bytes|KB)\)$", Field<Label>(row, "mFilesBackedUpLabel").Text);
             }
             finally
             {
