@@ -14,6 +14,7 @@ using Galvilix.BMU.Tools;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.EvriMex.MessageQueue;
+using Galvilix.EvriMex.Providers;
 using Galvilix.EvriMex.UI;
 using Galvilix.EvriMex.Utility;
 using Galvilix.Interop;
@@ -90,13 +91,13 @@ namespace Gartelix.Tests
     {
         const string Web = "http://127.0.0.1:8750/";
         readonly MonitorEngine service = new MonitorEngine();
+        readonly HybridDictionary options = new HybridDictionary(true);
         BMUMonitorShell shell;
 
         public MonitorTests()
         {
             // The trial the installer writes; the shell is made before the plan exists.
             TimeBomb.CreateRegistryTimeBomb(31);
-            HybridDictionary options = new HybridDictionary(true);
             options["no_ui"] = true;
             shell = new BMUMonitorShell(options);
         }
@@ -258,13 +259,53 @@ namespace Gartelix.Tests
         }
 
         /// <summary>
-        /// A new user's plan, made as the user makes it: File -> New backup plan opens the wizard on
-        /// the provider's page, where the plan's folder is picked; the folder to back up is picked
-        /// on the next page, then Done. The monitor saves the plan, the backup service (started as the
-        /// README starts it) backs the folder up into the plan's folder, and no nameless plan is left.
+        /// File -> New backup plan as the user goes through it: the wizard opens on the provider's page,
+        /// where the plan's folder is picked; choose does Next and answers what it asks, then Next and Done.
+        /// </summary>
+        void NewBackupPlan(string dest, Action<Galvilix.BMU.Configuration.ConfigWizard> choose)
+        {
+            Answer<Galvilix.BMU.Configuration.ConfigWizard>(wizard =>
+            {
+                object panel = Field<ProviderConfigPanelContainer>(Page(wizard), "mProviderConfigPanelContainer").GetConfigPanel();
+                Answer<DriveFolderBrowser>(browser =>
+                {
+                    TreeView tree = Field<TreeView>(browser, "treeView1");
+                    TreeNode node = tree.Nodes[0];
+                    foreach (string folder in dest.Substring(1).Split('/'))
+                    {
+                        node.Expand();
+                        foreach (TreeNode child in node.Nodes)
+                            if (child.Text == folder)
+                                node = child;
+                    }
+                    tree.SelectedNode = node;
+                    Field<Button>(browser, "selectBtn").PerformClick();
+                });
+                ClickLink(Field<LinkLabel>(panel, "mBackupDestinationLinkLabel"));
+                choose(wizard);
+                wizard.mButton2.PerformClick();
+                wizard.mButton2.PerformClick();
+            });
+            // A wizard still open after two minutes is closed, so the test fails instead of hanging.
+            System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer();
+            guard.Interval = 120000;
+            guard.Tick += delegate { for (int i = Application.OpenForms.Count - 1; i >= 0; i--) if (Application.OpenForms[i] != shell) Application.OpenForms[i].Close(); };
+            answers.Add(guard);
+            guard.Start();
+            Field<MenuItem>(Open<GartelixMain>(), "mNewBackupMenuItem").PerformClick();
+            guard.Stop();
+        }
+
+        /// <summary>
+        /// A new user's plan, made as the user makes it: the plan's folder, then the folder to back up
+        /// and Done. The monitor saves the plan, the backup service (started as the README starts it)
+        /// backs the folder up into the plan's folder, and no nameless plan is left. After a reinstall
+        /// (the account's plans and rules gone, the destination kept) a new plan on the same folder goes
+        /// on with that backup, chosen in the Existing Backups dialog: the restore wizard lists what it
+        /// held, the older version too.
         /// </summary>
         [Fact]
-        public void ANewUserMakesAPlanFromFileNewBackupPlanAndTheServiceBacksItUp()
+        public void ANewUserMakesAPlanFromFileNewBackupPlanAndAfterAReinstallGoesOnWithItsBackup()
         {
             // A new account as the installer leaves it; the temp folder is on the blacklist, so the
             // user's folders are in the home folder.
@@ -273,34 +314,19 @@ namespace Gartelix.Tests
             ProcessingRulesManager.Instance.LoadRules();
             string home = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "gtx-" + Guid.NewGuid().ToString("N"));
             string letters = Path.Combine(home, "letters");
+            string aunt = Path.Combine(letters, "aunt.txt");
             string dest = Path.Combine(home, "backup");
             Directory.CreateDirectory(letters);
             Directory.CreateDirectory(dest);
-            File.WriteAllText(Path.Combine(letters, "aunt.txt"), "Dear aunt");
+            File.WriteAllText(aunt, "Dear aunt");
             int pid = ServiceTests.StartService(service.Root);
             try
             {
                 shell.Show();
                 shell.Hide();
                 shell.ShowBackupMonitor();
-                Answer<Galvilix.BMU.Configuration.ConfigWizard>(wizard =>
+                NewBackupPlan(dest, wizard =>
                 {
-                    object panel = Field<ProviderConfigPanelContainer>(Page(wizard), "mProviderConfigPanelContainer").GetConfigPanel();
-                    Answer<DriveFolderBrowser>(browser =>
-                    {
-                        TreeView tree = Field<TreeView>(browser, "treeView1");
-                        TreeNode node = tree.Nodes[0];
-                        foreach (string folder in dest.Substring(1).Split('/'))
-                        {
-                            node.Expand();
-                            foreach (TreeNode child in node.Nodes)
-                                if (child.Text == folder)
-                                    node = child;
-                        }
-                        tree.SelectedNode = node;
-                        Field<Button>(browser, "selectBtn").PerformClick();
-                    });
-                    ClickLink(Field<LinkLabel>(panel, "mBackupDestinationLinkLabel"));
                     // A drive's plan is secure: Next asks for the password that encrypts it.
                     Answer<Galvilix.EvriMex.UI.SetPasswordDialog>(dialog =>
                     {
@@ -316,17 +342,7 @@ namespace Gartelix.Tests
                     });
                     ClickLink(Field<LinkLabel>(Page(wizard), "selectNoneLabel"));
                     ClickLink(Field<LinkLabel>(Page(wizard), "mAddFolderLink"));
-                    wizard.mButton2.PerformClick();
-                    wizard.mButton2.PerformClick();
                 });
-                // A wizard still open after two minutes is closed, so the test fails instead of hanging.
-                System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer();
-                guard.Interval = 120000;
-                guard.Tick += delegate { for (int i = Application.OpenForms.Count - 1; i >= 0; i--) if (Application.OpenForms[i] != shell) Application.OpenForms[i].Close(); };
-                answers.Add(guard);
-                guard.Start();
-                Field<MenuItem>(Open<GartelixMain>(), "mNewBackupMenuItem").PerformClick();
-                guard.Stop();
 
                 // Encrypted in the destination under its own name.
                 Assert.True(Pump(() => Directory.GetFiles(dest, "*aunt.txt*", SearchOption.AllDirectories).Length == 1, 60));
@@ -338,6 +354,50 @@ namespace Gartelix.Tests
                 // One folder for the plan: its settings and its manifest side by side, as the shell extension reads them.
                 string planDir = Assert.Single(Directory.GetDirectories(ConfigManager.Instance.InstanceDir));
                 Assert.True(Pump(() => File.Exists(Path.Combine(planDir, "manifest.db3"))));
+
+                // A second version, then the plan's manifest is kept in its backup once the pass is done.
+                File.WriteAllText(aunt, "Dear aunt, again");
+                Assert.True(Pump(() => ((IBackupProvider)plan.GetProvider()).EnumerateInstances(aunt, false).Length == 2, 60));
+                string stored = Path.Combine(Path.GetDirectoryName(Directory.GetFiles(dest, "*.jim", SearchOption.AllDirectories)[0]), "manifest.db3");
+                Assert.True(Pump(() => File.Exists(stored) && File.GetLastWriteTimeUtc(stored) >= File.GetLastWriteTimeUtc(Path.Combine(planDir, "manifest.db3")), 30));
+
+                // A reinstall: the monitor and the service stop, the account's plans and rules are
+                // gone, the destination stays; then the service and the monitor start again.
+                Open<GartelixMain>().Dispose();
+                shell.Dispose();
+                Process.Start("kill", pid.ToString()).WaitForExit();
+                Assert.True(Pump(() => !Directory.Exists("/proc/" + pid), 30));
+                Directory.Delete(ConfigManager.Instance.InstanceDir, true);
+                Directory.CreateDirectory(ConfigManager.Instance.InstanceDir);
+                File.Delete(ProcessingRulesManager.PathToRules);
+                ProcessingRulesManager.Instance.LoadRules();
+                pid = ServiceTests.StartService(service.Root);
+                shell = new BMUMonitorShell(options);
+                shell.Show();
+                shell.Hide();
+                shell.ShowBackupMonitor();
+                NewBackupPlan(dest, wizard =>
+                {
+                    // The destination holds the old plan's backup: the user goes on with it, giving its password.
+                    Answer<SelectStoreJobForm>(form =>
+                    {
+                        Field<ListBox>(form, "mJobsListBox").SelectedIndex = 1;
+                        Field<Button>(form, "mOKButton").PerformClick();
+                    });
+                    Answer<AskPassword>(dialog =>
+                    {
+                        dialog.Password.Text = "aunt-pw";
+                        ((Button)dialog.AcceptButton).PerformClick();
+                    });
+                    wizard.mButton2.PerformClick();
+                });
+                // Once the new plan has taken the job's manifest back, the restore wizard lists what the job held.
+                Assert.True(Pump(() => Array.Exists(shell.EngineController.EnumMessageSinkControllers(), p => ((IBackupProvider)p.GetProvider()).FileExists(aunt)), 60));
+                string[] listed = null;
+                RestoreTests.Run((wizard, page) => listed = RestoreTests.Listed(page));
+                ChannelServices.UnregisterChannel(ChannelServices.GetChannel("BriroZo"));
+                Assert.Contains("aunt.txt in " + letters, listed);
+                Assert.Contains("aunt.txt in 1 version earlier", listed);
             }
             finally
             {

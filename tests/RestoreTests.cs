@@ -160,7 +160,7 @@ namespace Gartelix.Tests
         /// Starts the wizard as RestoreWizard.Main does and runs drive on its home page once it is shown;
         /// a wizard still open after a minute is closed so the test fails instead of hanging.
         /// </summary>
-        static RestoreWizard Run(Action<RestoreWizard, RestoreSelection4> drive)
+        internal static RestoreWizard Run(Action<RestoreWizard, RestoreSelection4> drive)
         {
             RestoreWizard wizard = new RestoreWizard(new ArgumentsParser(new string[0]));
             System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer();
@@ -179,7 +179,7 @@ namespace Gartelix.Tests
         }
 
         /// <summary>The listed files as "name in location".</summary>
-        static string[] Listed(RestoreSelection4 page)
+        internal static string[] Listed(RestoreSelection4 page)
         {
             System.Collections.Generic.List<string> listed = new System.Collections.Generic.List<string>();
             foreach (ListViewItem item in Field<ListView>(page, "mFileListView").Items)

@@ -296,6 +296,7 @@ namespace Galvilix.BMU.Providers
         public void RemoveBackupDestination(string destPath) { }
         public bool StoreIdentifierFile(string jobId) { return false; }
         public bool GetManifestFromStore(string jobId) { return false; }
+        public void PutManifest(string manifestPath) { }
         public string[] EnumAllFiles(string dirPath) { return new string[0]; }
         public SpaceInfo GetSpaceInfo() { return new SpaceInfo(ProviderDestinationStatus.Valid, false, GetAvailableSpace(), GetUsedSpace(), 0); }
 

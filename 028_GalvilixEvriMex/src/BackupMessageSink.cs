@@ -46,6 +46,10 @@ namespace Galvilix.EvriMex
 		private volatile bool mStopRequested = false;
 		private volatile bool mProcessRetryQueue = false;
 		private bool mDestinationAvailable = true;
+		/// <summary>
+		/// Something was backed up since the provider last kept its manifest in its store.
+		/// </summary>
+		private bool mBackedUp = false;
 		private StatusCode mLastStatus = StatusCode.Idle;
 		private bool IsDisposed = false;
 
@@ -278,6 +282,12 @@ namespace Galvilix.EvriMex
 
 					if (mInQ.GetCount() == 0)
 					{
+						// A pass is done: a backup provider keeps its manifest with its backup.
+						if (mBackedUp && mProviderInstance.Provider is IBackupProvider)
+						{
+							mBackedUp = false;
+							((IBackupProvider)mProviderInstance.Provider).PushManifestToDestination();
+						}
 						mPreInQ.GetWaitHandle().WaitOne(mSleepInterval, false);
 						continue;
 					}
@@ -371,6 +381,7 @@ namespace Galvilix.EvriMex
 			msg.LastUpdatedTime = DateTime.Now;
 			if (result == ResultCode.Success || result == ResultCode.NothingToDo)
 			{
+				mBackedUp |= result == ResultCode.Success;
 				mOutQ.Enqueue(msg, msg.MessageID.ToString());
 				while (mOutQ.GetCount() > MaxOutputCount)
 				{

@@ -989,6 +989,10 @@ namespace Galvilix.EvriMex
         {
             return false;
         }
+
+        public void PutManifest(string manifestPath)
+        {
+        }
         #endregion
         #endregion
 

@@ -40,6 +40,7 @@ namespace Galvilix.EvriMex
 
 		bool				StoreIdentifierFile(string jobId);
 		bool				GetManifestFromStore(string jobId);
+		void				PutManifest(string manifestPath);
 		void				StoreMetaData(string name, Stream data);
 		Stream				GetMetaData(string name);
 

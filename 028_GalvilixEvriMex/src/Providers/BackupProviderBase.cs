@@ -42,6 +42,8 @@ namespace Galvilix.EvriMex.Providers
 		protected string mEncryptionPassword { get { return mStore.GetEncryptionKey(); } }
 
 		private IManifest mManifest = null;
+		private bool mRebuildingManifest = false;
+		private bool mCopyingManifest = false;
 		private bool IsDisposed = false;
 
 		protected abstract IFileStore2 CreateFileStore();
@@ -118,7 +120,27 @@ namespace Galvilix.EvriMex.Providers
 				password = DataProtection.UnprotectData(password);
 			}
 
-			return mStore.Connect(token, password) && ValidStoreDestination();
+			if (!mStore.Connect(token, password) || !ValidStoreDestination())
+			{
+				return false;
+			}
+			// A plan that goes on with a job the store holds starts from the manifest the job
+			// keeps in the store (PushManifestToDestination), before it backs anything up.
+			if (Manifest.GetFileCount() == 0)
+			{
+				mRebuildingManifest = mCopyingManifest = true;
+				try
+				{
+					mManifest.CloseDbConnection();
+					mManifest = null;
+					mStore.GetManifestFromStore(mInstanceID);
+				}
+				finally
+				{
+					mRebuildingManifest = mCopyingManifest = false;
+				}
+			}
+			return true;
 		}
 
 		/// <summary>
@@ -357,12 +379,35 @@ namespace Galvilix.EvriMex.Providers
 
 		public bool IsRebuildingManifest()
 		{
-			return false;
+			return mRebuildingManifest;
 		}
 
 		public bool IsCopyingManifest()
 		{
-			return false;
+			return mCopyingManifest;
+		}
+
+		/// <summary>
+		/// Keeps the plan's manifest with its backup once a pass is done: the store's last-backup
+		/// time first, then the manifest, which GetManifestFromStore takes back only when it is
+		/// not older than that time.
+		/// </summary>
+		public void PushManifestToDestination()
+		{
+			if (mStore == null || !Connect())
+			{
+				return;
+			}
+			mCopyingManifest = true;
+			try
+			{
+				mStore.PutLastBackupTimeFile();
+				mStore.PutManifest(Path.Combine(mProviderConfigDir, "manifest.db3"));
+			}
+			finally
+			{
+				mCopyingManifest = false;
+			}
 		}
 
 		public bool IsRemovingDestination()

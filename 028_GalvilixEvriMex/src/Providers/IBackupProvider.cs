@@ -33,5 +33,6 @@ namespace Galvilix.EvriMex.Providers
 		bool				IsRebuildingManifest();
 		bool				IsCopyingManifest();
 		bool				IsRemovingDestination();
+		void				PushManifestToDestination();
 	}
 }
