@@ -186,7 +186,7 @@ namespace Gartelix.Tests
         }
 
         /// <summary>The listed files as "name in location".</summary>
-        static string[] Listed(RestoreSelection4 page)
+        internal static string[] Listed(RestoreSelection4 page)
         {
             System.Collections.Generic.List<string> listed = new System.Collections.Generic.List<string>();
             foreach (ListViewItem item in Field<ListView>(page, "mFileListView").Items)
