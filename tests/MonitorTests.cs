@@ -322,7 +322,8 @@ namespace Gartelix.Tests
             string home = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "gtx-" + Guid.NewGuid().ToString("N"));
             string letters = Path.Combine(home, "letters");
             string aunt = Path.Combine(letters, "aunt.txt");
-            string dest = Path.Combine(home, "backup");
+            // The plan's folder is outside My Documents (the home folder here), as on another disk.
+            string dest = Path.Combine(Path.GetDirectoryName(Environment.GetFolderPath(Environment.SpecialFolder.Personal)), "gtx-backup-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(letters);
             Directory.CreateDirectory(dest);
             File.WriteAllText(aunt, "Dear aunt");
@@ -361,7 +362,7 @@ namespace Gartelix.Tests
                 string planDir = Assert.Single(Directory.GetDirectories(ConfigManager.Instance.InstanceDir));
                 Assert.True(Pump(() => File.Exists(Path.Combine(planDir, "manifest.db3"))));
                 // "Send my settings", ticked on the confirm page, sent the plan's settings and rules.
-                Assert.True(Pump(() => new WebClient().DownloadString(Web + "errors/cases").Contains(Path.GetFileName(home)), 30));
+                Assert.True(Pump(() => new WebClient().DownloadString(Web + "errors/cases").Contains(Path.GetFileName(dest)), 30));
 
                 // A second version, then the plan's manifest is kept in its backup once the pass is done.
                 File.WriteAllText(aunt, "Dear aunt, again");
@@ -418,6 +419,7 @@ namespace Gartelix.Tests
                 Process.Start("kill", pid.ToString()).WaitForExit();
                 Assert.True(Pump(() => !Directory.Exists("/proc/" + pid), 30));
                 Directory.Delete(home, true);
+                Directory.Delete(dest, true);
             }
         }
 

@@ -374,8 +374,12 @@ namespace Galvilix.EvriMex
                         try
                         { 
                             // A path that is not a special path throws ArgumentException and keeps
-                            // its literal text.
-                            prow.Path_text = SpecialPaths.GetSpecialPath(prow.Path_text);
+                            // its literal text. So does a special folder this system lacks (System and
+                            // Program Files under Mono): its name holds no real path, where an empty
+                            // path would hold every one and reads back as none.
+                            string real = SpecialPaths.GetSpecialPath(prow.Path_text);
+                            if (!String.IsNullOrEmpty(real))
+                                prow.Path_text = real;
                         }
                         catch(ArgumentException e)
                         {
