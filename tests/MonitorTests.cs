@@ -791,7 +791,8 @@ namespace Gartelix.Tests
                     Assert.True(Pump(() => Array.IndexOf(store.EnumAllFiles(string.Empty), taxes) >= 0, 120), "tax file backed up");
                     // The monitor's plan information opened the new plan's manifest first; it lists the file, as the restore wizard reads it.
                     Galvilix.EvriMex.Providers.IBackupProvider provider = (Galvilix.EvriMex.Providers.IBackupProvider)plans[0].GetProvider();
-                    Assert.True(Pump(() => provider.EnumerateInstances(taxes, false).Length == 1), "in the manifest");
+                    // The file reaches the store just before its row: the manifest refuses a file it does not hold yet.
+                    Assert.True(Pump(() => { try { return provider.EnumerateInstances(taxes, false).Length == 1; } catch (ArgumentException) { return false; } }), "in the manifest");
                     FileInfo info = new FileInfo(taxes);
                     store.Restore(taxes, new FileInstance(taxes, FileChecksum.Calculate(taxes), info.Attributes, info.CreationTimeUtc,
                         info.LastWriteTimeUtc, info.Length, 1), restored, new ArrayList { string.Empty });

@@ -50,7 +50,12 @@ namespace Gartelix.Tests
                     if (form is T && form.Visible)
                     {
                         poll.Stop();
-                        drive((T)form);
+                        // A dialog the program opens on another thread (the wizard's validation asks its
+                        // password there) is answered on that thread, as the user's clicks reach it.
+                        if (form.InvokeRequired)
+                            form.Invoke(drive, form);
+                        else
+                            drive((T)form);
                         return;
                     }
                 }
