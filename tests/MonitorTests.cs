@@ -327,6 +327,9 @@ namespace Gartelix.Tests
             Directory.CreateDirectory(letters);
             Directory.CreateDirectory(dest);
             File.WriteAllText(aunt, "Dear aunt");
+            // A copy in a folder of its own: the store will hold its content, but not its folder.
+            Directory.CreateDirectory(Path.Combine(letters, "copies"));
+            File.WriteAllText(Path.Combine(letters, "copies", "aunt.txt"), "Dear aunt");
             int pid = ServiceTests.StartService(service.Root);
             string counted = null;
             try
@@ -351,8 +354,8 @@ namespace Gartelix.Tests
                 });
                 Assert.Matches("^My Documents: [1-9]", counted);
 
-                // Encrypted in the destination under its own name.
-                Assert.True(Pump(() => Directory.GetFiles(dest, "*aunt.txt*", SearchOption.AllDirectories).Length == 1, 60));
+                // Encrypted in the destination under its own name, and so is the copy.
+                Assert.True(Pump(() => Directory.GetFiles(dest, "*aunt.txt*", SearchOption.AllDirectories).Length == 2, 60));
                 Assert.NotEqual("Dear aunt", File.ReadAllText(Directory.GetFiles(dest, "*aunt.txt*", SearchOption.AllDirectories)[0]));
                 IMessageSinkController plan = Assert.Single(shell.EngineController.EnumMessageSinkControllers());
                 Assert.Equal(Environment.UserName + "." + Environment.MachineName, plan.GetName());

@@ -197,10 +197,17 @@ namespace Galvilix.EvriMex.Providers
 			FileInfo info = new FileInfo(path);
 			StoreFileInstance inst = new StoreFileInstance(path, FileChecksum.Calculate(path), info.Attributes,
 				info.CreationTimeUtc, info.LastWriteTimeUtc, info.Length, 0);
-			// A version with this content is already in the store.
-			if (mStore != null && mStore.IsFileBackedUp(inst, path) && mStore.GetInstanceInfo(inst) != null)
+			// A version with this content is already in the store, under this path: an encrypted store
+			// finds the content by its checksum, and a path whose folder it does not hold has no version.
+			try
 			{
-				return ResultCode.NothingToDo;
+				if (mStore != null && mStore.IsFileBackedUp(inst, path) && mStore.GetInstanceInfo(inst) != null)
+				{
+					return ResultCode.NothingToDo;
+				}
+			}
+			catch (FileStoreException)
+			{
 			}
 
 			DoNotify(new BackupStartedEventArgs(path, "Backup Started"));
