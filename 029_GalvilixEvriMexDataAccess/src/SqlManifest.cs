@@ -95,6 +95,7 @@ namespace Galvilix.EvriMex.DataAccess
 				throw new ArgumentException("File doesn't exist: " + filePath);
 
 			ArrayList instances = new ArrayList();
+			lock (this)
 			using (IDbCommand cmd = Command(
 				"SELECT i.[id], i.[created_date], i.[modified_date], i.[attributes], i.[checksum], i.[length], f.[name], f.[deleted] " +
 				"FROM [file_instances] i, [files] f WHERE f.[id] = @file AND i.[file_id] = f.[id] " +
@@ -168,6 +169,7 @@ namespace Galvilix.EvriMex.DataAccess
 		public Hashtable GetTotalFileTypesCount()
 		{
 			Hashtable counts = new Hashtable();
+			lock (this)
 			using (IDbCommand cmd = Command("SELECT [lower_name] FROM [files] WHERE " + NotDeleted("[deleted]"), "@yes", YES))
 			using (IDataReader reader = cmd.ExecuteReader())
 			{
@@ -182,6 +184,7 @@ namespace Galvilix.EvriMex.DataAccess
 
 		public void CloseDbConnection()
 		{
+			lock (this)
 			if (mConnection != null)
 			{
 				mConnection.Close();
@@ -195,7 +198,8 @@ namespace Galvilix.EvriMex.DataAccess
 		#region private helpers
 
 		/// <summary>
-		/// Opened on first use and kept until CloseDbConnection.
+		/// Opened on first use and kept until CloseDbConnection. Commands and the close take the
+		/// manifest's lock, so a close waits for a command that runs on another thread.
 		/// </summary>
 		private IDbConnection Connection
 		{
@@ -228,6 +232,7 @@ namespace Galvilix.EvriMex.DataAccess
 
 		private int Execute(string sql, params object[] nameValues)
 		{
+			lock (this)
 			using (IDbCommand cmd = Command(sql, nameValues))
 			{
 				return cmd.ExecuteNonQuery();
@@ -236,6 +241,7 @@ namespace Galvilix.EvriMex.DataAccess
 
 		private object Scalar(string sql, params object[] nameValues)
 		{
+			lock (this)
 			using (IDbCommand cmd = Command(sql, nameValues))
 			{
 				return cmd.ExecuteScalar();
@@ -249,6 +255,7 @@ namespace Galvilix.EvriMex.DataAccess
 				throw new ArgumentException("Directory doesn't exist: " + dirPath);
 
 			ArrayList names = new ArrayList();
+			lock (this)
 			using (IDbCommand cmd = Command(sql, "@parent", dirId))
 			using (IDataReader reader = cmd.ExecuteReader())
 			{

@@ -131,9 +131,13 @@ namespace Galvilix.EvriMex.Providers
 				mRebuildingManifest = mCopyingManifest = true;
 				try
 				{
-					mManifest.CloseDbConnection();
-					mManifest = null;
-					mStore.GetManifestFromStore(mInstanceID);
+					// The manifest runs its commands under its own lock, so none runs on the file
+					// while it is closed and replaced; the next one opens the file taken back.
+					lock (mManifest)
+					{
+						mManifest.CloseDbConnection();
+						mStore.GetManifestFromStore(mInstanceID);
+					}
 				}
 				finally
 				{
