@@ -155,14 +155,24 @@ namespace Galvilix.EvriMex.Providers
 			return true;
 		}
 
+		/// <summary>
+		/// Made once, under the lock Connect holds: a second manifest, made by a caller on another
+		/// thread while DoConnect takes the stored one back, would keep the file moved aside.
+		/// </summary>
 		protected IManifest Manifest
 		{
 			get
 			{
 				if (mManifest == null)
 				{
-					string path = Path.Combine(ConfigManager.Instance.PathToInstance(mInstanceID), "manifest.db3");
-					mManifest = SqlManifestFactory.Instance.GetManifest(path, SqlManifestFactory.SQLITE_STORE_TYPE, !File.Exists(path));
+					lock (this)
+					{
+						if (mManifest == null)
+						{
+							string path = Path.Combine(ConfigManager.Instance.PathToInstance(mInstanceID), "manifest.db3");
+							mManifest = SqlManifestFactory.Instance.GetManifest(path, SqlManifestFactory.SQLITE_STORE_TYPE, !File.Exists(path));
+						}
+					}
 				}
 				return mManifest;
 			}
