@@ -89,7 +89,8 @@ namespace Gartelix.Tests
             Start();
             using (ProxyEngineController engine = new ProxyEngineController(EngineUrl))
             {
-                Assert.Equal(StatusCode.Idle, engine.GetStatus() & StatusCode.BaseStatus);
+                // A first contact that fails leaves the proxy Stopped until its next poll, as the monitor's does.
+                Assert.True(WaitFor(() => (engine.GetStatus() & StatusCode.BaseStatus) == StatusCode.Idle && engine.EnumMessageSinkControllers().Length > 0));
                 IMessageSinkController[] plans = engine.EnumMessageSinkControllers();
                 Assert.Single(plans);
                 Assert.Equal(id, plans[0].GetMessageSinkId());
