@@ -607,10 +607,13 @@ namespace Gartelix.Tests
         {
             BMUMonitorShell s = Shell();
             s.ShowBackupMonitor();
+            // Only the restore program this click starts: another run's may be open on the machine.
+            string[] before = Restores();
             Field<MenuItem>(Open<GartelixMain>(), "mRestoreMenuItem").PerformClick();
-            bool started = Pump(() => Restores().Length > 0, 30);
+            bool started = Pump(() => Restores().Length > before.Length, 30);
             foreach (string restore in Restores())
-                Process.Start("kill", Path.GetFileName(restore)).WaitForExit();
+                if (Array.IndexOf(before, restore) < 0)
+                    Process.Start("kill", Path.GetFileName(restore)).WaitForExit();
             Assert.True(started);
 
             // Not signed in, whatever an earlier test left in the registry.
