@@ -400,7 +400,7 @@ namespace Galvilix.BMU.Providers
 				{
 					SelectStoreJobForm selJob = new SelectStoreJobForm(resultJobs, task);
 
-					DialogResult dr = selJob.ShowDialog(this);
+					DialogResult dr = selJob.ShowDialog();
 					if (dr == DialogResult.OK)
 					{
 						if (selJob.Job != null)
@@ -486,7 +486,7 @@ namespace Galvilix.BMU.Providers
 						SelectStoreJobForm selJob = new SelectStoreJobForm(resultJobs, task);
 						// Here every set in the folder is already in use. The dialog is shown only
 						// to tell the user, its result is ignored, and validation fails.
-						DialogResult dr = selJob.ShowDialog(this);
+						DialogResult dr = selJob.ShowDialog();
 						// could give them the option to configure a new rule but this would generally result in them copying
 						// another rule and go on their way -> less complicated to just tell them here
 						return false;

@@ -299,7 +299,7 @@ namespace Galvilix.BMU.Providers
 						// The user may pick an existing job to reuse; cancelling the dialog fails
 						// validation so the user stays on this panel.
 						SelectStoreJobForm ssjf = new SelectStoreJobForm(storeinstances, instanceName);
-						DialogResult res = ssjf.ShowDialog(this);
+						DialogResult res = ssjf.ShowDialog();
 
 						if( res == DialogResult.OK )
 						{

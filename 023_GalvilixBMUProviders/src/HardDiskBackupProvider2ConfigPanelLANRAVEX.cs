@@ -245,8 +245,9 @@ namespace Galvilix.BMU.Providers
 					{
 						Galvilix.EvriMex.UI.SelectStoreJobForm selectName = new Galvilix.EvriMex.UI.SelectStoreJobForm( jobNames, instanceName );
 						// Cancelling the chooser fails validation and leaves the original values
-						// untouched, so the next attempt asks again.
-						DialogResult result = selectName.ShowDialog( this );
+						// untouched, so the next attempt asks again. The wizard validates on a thread
+						// of its own, so the panel, on the wizard's thread, is not the chooser's owner.
+						DialogResult result = selectName.ShowDialog();
 						if ( result == DialogResult.OK )
 						{
 							if ( selectName.JobName.Length > 0 )

@@ -286,7 +286,7 @@ namespace Galvilix.BMU.Providers
 					if( instanceNames.Length > 0 )
 					{
 						SelectStoreJobForm selectConfig = new SelectStoreJobForm( instanceNames, instanceName );
-						DialogResult result = selectConfig.ShowDialog( this );
+						DialogResult result = selectConfig.ShowDialog();
 
 						// Cancelling the dialog fails validation. An OK with an empty selection
 						// keeps the current job name.

@@ -288,7 +288,7 @@ namespace Galvilix.BMU.Providers
                         // Cancelling the join dialog fails validation and leaves
                         // mOriginalDestinationValue and mOriginalName unchanged, so the prompt
                         // appears again on the next attempt.
-                        DialogResult result = selectStoreJobForm.ShowDialog(this);
+                        DialogResult result = selectStoreJobForm.ShowDialog();
                         if (result == DialogResult.OK) {
                             // An OK result with an empty JobName leaves mJobName as it was; the
                             // instance name is then used below.
