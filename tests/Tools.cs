@@ -11,6 +11,14 @@ namespace Gartelix.Tests
     /// <summary>Paths and the reflection and window helpers the tests share.</summary>
     static class Tools
     {
+        static Tools()
+        {
+            // The programs' Main installs their handler (the monitor's: an error report, then exit); their
+            // windows run here without it, and Mono's default at an error in a window's message loop (one
+            // painting a window already destroyed) closes every window of this process. It is written out.
+            Application.ThreadException += (sender, e) => Console.Error.WriteLine(e.Exception);
+        }
+
         public static string BinDir
         {
             get { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Tools).Assembly.Location), "../../bin")); }
