@@ -322,11 +322,19 @@ namespace Gartelix.Tests
                     msg.Name = "report.txt";
                     msg.Type = Message.MessageTypes.Created;
                     Assert.Equal(ResultCode.Success, provider.Backup(msg));
+                    // Changed and backed up again: the store keeps the older version beside the new one.
+                    Write(root, "report.txt", "kept online, then changed", 0);
+                    msg.Type = Message.MessageTypes.Changed;
+                    Assert.Equal(ResultCode.Success, provider.Backup(msg));
                     FileInstance[] versions = provider.EnumerateInstances(file, false);
-                    versions[0].Name = file;
+                    Assert.Equal(2, versions.Length);
                     string restored = Path.Combine(root, "restored.txt");
-                    Assert.Equal(ResultCode.Success, provider.Restore(file, versions[0], restored, new ArrayList(new string[] { string.Empty })));
-                    Assert.Equal("kept online", File.ReadAllText(restored));
+                    foreach (FileInstance version in versions)
+                    {
+                        version.Name = file;
+                        Assert.Equal(ResultCode.Success, provider.Restore(file, version, restored, new ArrayList(new string[] { string.Empty })));
+                        Assert.Equal(version.Length == 11 ? "kept online" : "kept online, then changed", File.ReadAllText(restored));
+                    }
                 }
             }
             finally

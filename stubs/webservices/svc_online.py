@@ -480,12 +480,14 @@ def file_create(request):
     if used_storage(user) - old['file_size'] - old['metadata_length'] + size + meta_length > user['max_storage']:
         return fail(2003, 'The account has no room for this file')
     user_key = user['user_name'] + '\n' + request.arg('backup_name')
+    # Objects of its own: an older version the client renamed away keeps its content.
+    created = secrets.token_hex(8)
     plan['files'][path] = {'file_size': size, 'metadata_length': meta_length,
                            'metadata_checksum': request.arg('metadata_checksum', ''),
                            'store_location': request.arg('store_location', ''),
                            'encrypted': request.arg('encrypted') == '1', 'uploaded': False,
-                           'file_key': object_key(user_key, path, '', 'file'),
-                           'meta_key': object_key(user_key, path, '', 'meta')}
+                           'file_key': object_key(user_key, path, created, 'file'),
+                           'meta_key': object_key(user_key, path, created, 'meta')}
     save(state)
     return ok(x_amz_acl='private', **store_urls(request, plan['files'][path], 'PUT'))
 
