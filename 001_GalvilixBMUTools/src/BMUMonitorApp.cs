@@ -522,14 +522,14 @@ namespace Galvilix.BMU.Tools
       catch (TypeInitializationException te)
       {
         DBG.ERROR("### BMUMonitorApp::DoMain() - TypeInitializationException - " + te.ToString());
-        // If the shell constructor threw, mBMUMonitorShell is still null and reading ProductName
-        // throws out of this handler.
-        MsgBox.ShowMsg(null, rm.GetString("MessageBoxMissingComponentCaption.Text"), String.Format(rm.GetString("MessageBoxMissingComponent.Text"), mBMUMonitorShell.ProductName), MsgBox.MsgIcons.Error, MsgBox.MsgButtons.OK);
+        // If the shell constructor threw, mBMUMonitorShell is still null and the product name
+        // set in Main is used instead.
+        MsgBox.ShowMsg(null, rm.GetString("MessageBoxMissingComponentCaption.Text"), String.Format(rm.GetString("MessageBoxMissingComponent.Text"), mBMUMonitorShell != null ? mBMUMonitorShell.ProductName : productName), MsgBox.MsgIcons.Error, MsgBox.MsgButtons.OK);
       }
       catch (InstallationException ie)
       {
         DBG.ERROR("### BMUMonitorApp::DoMain() - InstallationException - " + ie.ToString());
-        MsgBox.ShowMsg(null, rm.GetString("MessageBoxMissingComponentCaption.Text"), String.Format(rm.GetString("MessageBoxMissingComponent.Text"), mBMUMonitorShell.ProductName), MsgBox.MsgIcons.Error, MsgBox.MsgButtons.OK);
+        MsgBox.ShowMsg(null, rm.GetString("MessageBoxMissingComponentCaption.Text"), String.Format(rm.GetString("MessageBoxMissingComponent.Text"), mBMUMonitorShell != null ? mBMUMonitorShell.ProductName : productName), MsgBox.MsgIcons.Error, MsgBox.MsgButtons.OK);
       }
       catch (ObjectDisposedException e)
       {
