@@ -42,6 +42,7 @@ namespace Galvilix.BMU.Tools
 			Thread.CurrentThread.CurrentUICulture = new CultureInfo(Branding.Instance.Language, false);
 					
 			InitializeComponent();
+			DoBranding();
 
 			mSettings = settings;
 		}
