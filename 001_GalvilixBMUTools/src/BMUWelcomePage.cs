@@ -28,6 +28,7 @@ namespace Galvilix.BMU.Tools
 			Thread.CurrentThread.CurrentUICulture = new CultureInfo(Branding.Instance.Language, false);
 		
 			InitializeComponent();
+			DoBranding();
 
             // Start with the backup text, the same text the backup button shows on hover, so the
             // summary area is never blank. The resourcesFormStrings field initializer has already
