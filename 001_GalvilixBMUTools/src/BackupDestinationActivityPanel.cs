@@ -1946,8 +1946,16 @@ namespace Galvilix.BMU.Tools
 			{
 				DBG.INFO("BackupDestinationActivityPanel::mVerifyOption_Click() - Stopping system disk imaging");
 				// A busy disk-image plan is stopped by suspending it until its saved pause time
-				// rather than by verifying. This needs a parseable pause time.
-				mGartelixMain.Shell.DoSuspendBackupUntil(mMSC, DateTime.Parse(mMSC.GetPauseUntilTime(), CultureInfo.InvariantCulture));
+				// rather than by verifying. Without a parseable pause time nothing is suspended.
+				DateTime pauseUntil;
+				if (DateTime.TryParse(mMSC.GetPauseUntilTime(), CultureInfo.InvariantCulture, DateTimeStyles.None, out pauseUntil))
+				{
+					mGartelixMain.Shell.DoSuspendBackupUntil(mMSC, pauseUntil);
+				}
+				else
+				{
+					DBG.WARNING("*** BackupDestinationActivityPanel::mVerifyOption_Click() - No pause time saved for " + this.mBackupName);
+				}
 			}
 			else
 			{
