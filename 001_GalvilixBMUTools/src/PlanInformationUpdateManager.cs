@@ -124,6 +124,7 @@ namespace Galvilix.BMU.Tools
 			bool bSuccess = false;
 
 			Hashtable planInformationList = GetPlanInformation(messageSinkControllers);
+			Hashtable sentPlanInformationList = new Hashtable();
 
 			using(HttpConnect httpConnect = new HttpConnect())
 			{
@@ -132,6 +133,8 @@ namespace Galvilix.BMU.Tools
 					bool isSendPlanInfo = true;
 					bool isTryAgain = false;
 					bool isUpdatePlanInfo = true;
+					bool isPlanCreated = false;
+					bool isSendFailed = false;
 
 					// A plan that is new since the last pass is always sent and always gets its
 					// details updated. BookmarkCount and EmailCount are sent but not compared, so
@@ -154,6 +157,10 @@ namespace Galvilix.BMU.Tools
 						{
 							isUpdatePlanInfo = false;
 						}
+						else
+						{
+							isSendPlanInfo = true;
+						}
 					}
 					while(isSendPlanInfo)
 					{
@@ -174,6 +181,7 @@ namespace Galvilix.BMU.Tools
 							catch (Exception e)
 							{
 								DBG.ERROR("### PlanInformationManager::DoSendInformation() - "+e.ToString());
+								isTryAgain = false;
 								if(HttpConnect.IsGeneralError(e.Message))
 								{
 									if(retries > 0)
@@ -204,14 +212,16 @@ namespace Galvilix.BMU.Tools
 							bSuccess = true;
 							isSendPlanInfo = false;
 						}
-						else if(parser.getCode() == "311")
+						else if(!isPlanCreated && parser.getCode() == "311")
 						{
 							CreateBackupPlan(planInformation, 3);
+							isPlanCreated = true;
 							isUpdatePlanInfo = false;
 						}
 						else
 						{
 							isSendPlanInfo = false;
+							isSendFailed = true;
 						}
 
 						// This runs after any response, including the one that ends the loop.
@@ -220,13 +230,17 @@ namespace Galvilix.BMU.Tools
 							UpdateBackupPlanDetails(planInformation, 3);
 						}
 					}
+					if(!isSendFailed)
+					{
+						sentPlanInformationList[planInformation.PlanId] = planInformation;
+					}
 				}
 
 				// Removals share this connection and run after all status updates.
 				RemovePlans(httpConnect);
 			}
-			// The snapshot is replaced after every pass, whatever each send returned.
-			mPlanInformationList = planInformationList;
+			// The snapshot is replaced after every pass and leaves out plans whose send failed.
+			mPlanInformationList = sentPlanInformationList;
 
 			// True when at least one plan got a valid status in this pass.
 			return bSuccess;
@@ -361,6 +375,13 @@ namespace Galvilix.BMU.Tools
 						else if(HttpConnect.IsRemoteServerNotAvailable(e2.Message))
 						{
 							ConfigManager.Instance.SetAppServerStatus(ConfigManager.ServerStatus.Disconnected);
+							isTryAgain = false;
+							mPlansToRemoveList.Enqueue(planInformation);
+							return;
+						}
+						else
+						{
+							DBG.ERROR("### PlanInformationUpdateManager::RemovePlans() - "+e2.ToString());
 							isTryAgain = false;
 							mPlansToRemoveList.Enqueue(planInformation);
 							return;
