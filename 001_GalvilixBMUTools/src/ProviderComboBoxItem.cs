@@ -65,6 +65,8 @@ namespace Galvilix.BMU.Tools
 
         public static bool operator ==(ProviderComboBoxItem x, ProviderComboBoxItem y)
         {
+            if ((object)x == (object)y) return true;
+            if ((object)x == null || (object)y == null) return false;
             // The provider is compared by reference, so two distinct provider objects never match
             // even when id and name agree.
             return (x.mId == y.mId && x.mName == y.mName && (object)x.mProvider == (object)y.mProvider);
