@@ -179,6 +179,8 @@ namespace Galvilix.BMU.Tools
 
         private void DoOnlineBackup(object status)
         {
+            try
+            {
             DBG.INFO("iTunesBackupToastMsg::DoOnlineBackup() - User has online account, creating one-click online backup for username " +
                      ConfigManager.Instance.UserName);
             // If status is not an IProgressCallback, the field keeps its previous value. On a
@@ -258,6 +260,13 @@ namespace Galvilix.BMU.Tools
             {
                 progressCallback.StepTo(100);
                 progressCallback.End();
+            }
+            }
+            catch (Exception ex)
+            {
+                DBG.INFO("iTunesBackupToastMsg::DoOnlineBackup() - Online backup failed: " + ex.ToString());
+                if (progressCallback != null)
+                    progressCallback.End();
             }
         }
 
