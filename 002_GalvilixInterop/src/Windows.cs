@@ -51,9 +51,9 @@ namespace Galvilix.Interop
         /// </summary>
         [MethodImpl(MethodImplOptions.PreserveSig)]
         int AllowAutoPlay(
-          [In, MarshalAs(UnmanagedType.BStr)] string pszPath,
+          [In, MarshalAs(UnmanagedType.LPWStr)] string pszPath,
           [In] uint dwContentType,
-          [In, MarshalAs(UnmanagedType.BStr)] string pszLabel,
+          [In, MarshalAs(UnmanagedType.LPWStr)] string pszLabel,
           [In] uint dwSerialNumber);
     }
     #endregion
