@@ -126,7 +126,10 @@ namespace CyviZo.Business
         {
             ServiceController vss = new ServiceController("VSS");
             if (vss.Status == ServiceControllerStatus.Running)
+            {
                 vss.Stop();
+                vss.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30.0));
+            }
 
             Thread.Sleep(TimeSpan.FromMilliseconds(500));
             vss.Start();
