@@ -38,7 +38,10 @@ namespace CyviZo
 
         public void ReleaseShadowFileHandle(string filePath)
         {
-            vssProcessor.ReleaseShadow(filePath);
+            lock (lockObject)
+            {
+                vssProcessor.ReleaseShadow(filePath);
+            }
         }
 
         public void StartWDDriveInfo(int argsLen, string args, string wdDriveInfoPath)
