@@ -64,10 +64,18 @@ namespace Galvilix.BMU.Providers
             FileInfo srcFileInfo = new FileInfo(sourceFile);
             int dotIdx = instance.Name.LastIndexOf(".");
             string ext = instance.Name.Substring(dotIdx+1);
-            string renamedFile = srcFileInfo.FullName + "." + ext; 
+            string originalFile = srcFileInfo.FullName;
+            string renamedFile = originalFile + "." + ext; 
             srcFileInfo.MoveTo(renamedFile);
 
-            mProt.doAddItem(mSafeAlbumName, System.IO.Path.GetFileName(instance.Name), new FileInfo(renamedFile), new Hashtable()) ;
+            try
+            {
+                mProt.doAddItem(mSafeAlbumName, System.IO.Path.GetFileName(instance.Name), new FileInfo(renamedFile), new Hashtable()) ;
+            }
+            finally
+            {
+                File.Move(renamedFile, originalFile);
+            }
         }
 
 		/// <summary>
