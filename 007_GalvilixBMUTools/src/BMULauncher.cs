@@ -466,7 +466,10 @@ namespace Galvilix.BMU.Tools
 			{
 				// If not a single instance then identify the other "instance" and send it to foreground.
 				if (!singleInstance.IsSingleInstance)
-				singleInstance.RaiseOtherProcess();
+				{
+					singleInstance.RaiseOtherProcess();
+					return;
+				}
 			}
 
 			// dump log msg to file
@@ -532,7 +535,7 @@ namespace Galvilix.BMU.Tools
 			StringBuilder argString = new StringBuilder();
 			HybridDictionary arguments = ArgumentsParser.Parse(args);
 			foreach(string key in arguments.Keys)
-				argString.AppendFormat("--{0} {1} ", key, arguments[key].GetType() == typeof(System.Boolean) ? "" : arguments[key]);
+				argString.AppendFormat("--{0} {1} ", key, arguments[key].GetType() == typeof(System.Boolean) ? "" : QuoteArgumentValue(arguments[key].ToString()));
 
 			
 			// Check to see if updates are available
