@@ -121,6 +121,7 @@ namespace Gartelix.Server.Providers
         private DateTime mSyncedListMaintenanceLastTime = DateTime.Now;
         private Hashtable mDeleleHashtable = new Hashtable();
         private DateTime mNextCheck = DateTime.Now;
+        private DateTime mNextSyncCheck = DateTime.Now;
         private bool mLastReadyValue = false;
         private StatusCode mLastReadyStatus = Galvilix.EvriMex.Utility.StatusCode.JOB_NOT_READY;
 
@@ -128,6 +129,7 @@ namespace Gartelix.Server.Providers
         protected SyncSnapshot mSnapshot = null;
 
         private System.Timers.Timer mDeleteTimer;
+        private volatile bool mDeleteTimerEnabled = true;
         /// <summary>
         /// This is a window in seconds. A change event for a path that was synced less than this
         /// long ago is treated as an echo of our own copy. It is also the minimum age before an
@@ -190,22 +192,25 @@ namespace Gartelix.Server.Providers
                 // tick.
                 if(DeleteListCount() > 0 && ReadyToProcess(true))
                 {
-                    // The keys are copied first because entries are removed inside the loop, and
-                    // removing from a Hashtable while enumerating it would throw.
-                    ArrayList keylist = new ArrayList(this.mDeleleHashtable.Keys);
-                    foreach(string key in keylist)
+                    lock(this.syncPair)
                     {
-                        DeleteMsg dm = (DeleteMsg)mDeleleHashtable[key];
-                        // A queued delete is replayed once it is flagged as confirmed or once
-                        // DeleteMsg reports it too old. Until then a later non-delete event for
-                        // the same path can cancel it through HandleDeleteMsg2.
-                        if(dm.bOkToProcess || dm.IsMsgTooOld())
+                        // The keys are copied first because entries are removed inside the loop, and
+                        // removing from a Hashtable while enumerating it would throw.
+                        ArrayList keylist = new ArrayList(this.mDeleleHashtable.Keys);
+                        foreach(string key in keylist)
                         {
-                            DBG.VERBOSE("Process Delete item: " + key);
-                            this.syncPair.FileStore = this.mStore;
-                            this.syncPair.SyncSingleItem(this.mStore, dm.msg);
-                            DBG.VERBOSE(string.Format("***** Remove from Delete List: {0}", key));
-                            this.mDeleleHashtable.Remove(key);
+                            DeleteMsg dm = (DeleteMsg)mDeleleHashtable[key];
+                            // A queued delete is replayed once it is flagged as confirmed or once
+                            // DeleteMsg reports it too old. Until then a later non-delete event for
+                            // the same path can cancel it through HandleDeleteMsg2.
+                            if(dm.bOkToProcess || dm.IsMsgTooOld())
+                            {
+                                DBG.VERBOSE("Process Delete item: " + key);
+                                this.syncPair.FileStore = this.mStore;
+                                this.syncPair.SyncSingleItem(this.mStore, dm.msg);
+                                DBG.VERBOSE(string.Format("***** Remove from Delete List: {0}", key));
+                                this.mDeleleHashtable.Remove(key);
+                            }
                         }
                     }
                 }
@@ -217,7 +222,10 @@ namespace Gartelix.Server.Providers
             finally
             {
                 // restart.
-                mDeleteTimer.Start();
+                if (mDeleteTimerEnabled)
+                {
+                    mDeleteTimer.Start();
+                }
             }
         }
 
@@ -395,6 +403,7 @@ namespace Gartelix.Server.Providers
                 else
                 {
                     SyncedItem item = (SyncedItem)this.mSyncedFiles[file];
+                    item.SyncedTime = DateTime.Now;
                     item.EventCounter++;
                 }
             }
@@ -573,6 +582,8 @@ namespace Gartelix.Server.Providers
         public override void Start()
         {
             base.Start();
+            mDeleteTimerEnabled = true;
+            mDeleteTimer.Start();
         }
 
         public override void Init(ProviderInfo info)
@@ -669,6 +680,8 @@ namespace Gartelix.Server.Providers
 
         public override void Stop(int waitTime)
         {
+            mDeleteTimerEnabled = false;
+            mDeleteTimer.Stop();
             base.Stop(waitTime);
             if(this.syncPair != null)
             {
@@ -809,16 +822,16 @@ namespace Gartelix.Server.Providers
                         }
 
                         DateTime now = DateTime.Now;
-                        this.mNextCheck = now.Add(new TimeSpan(CHECK_INTERVAL_IN_TICKS));
+                        this.mNextSyncCheck = now.Add(new TimeSpan(CHECK_INTERVAL_IN_TICKS));
                     }
                     else
                     {
                         DateTime now = DateTime.Now;
-                        if (now.Ticks < this.mNextCheck.Ticks)
+                        if (now.Ticks < this.mNextSyncCheck.Ticks)
                         {
                             return this.mLastReadyStatus;
                         }
-                        this.mNextCheck = now.Add(new TimeSpan(CHECK_INTERVAL_IN_TICKS));
+                        this.mNextSyncCheck = now.Add(new TimeSpan(CHECK_INTERVAL_IN_TICKS));
                         this.mLastReadyStatus = StatusCode.JOB_NOT_READY;
                         if (this.Connect())
                         {
