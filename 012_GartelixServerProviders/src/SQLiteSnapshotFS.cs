@@ -159,9 +159,10 @@ namespace Gartelix.Server.Providers
 						if (ret == 1)
 						{
 							mCount++;
-							// While mTotalFileSize is still -1 (not yet calculated), this adds to
-							// the marker value rather than to a real total.
-							mTotalFileSize += obj.Length;		// keep track of the total size of all the files in the snapshot
+							// While mTotalFileSize is still -1 (not yet calculated), the marker is
+							// kept so the total is calculated on the next read.
+							if (mTotalFileSize != -1)
+								mTotalFileSize += obj.Length;		// keep track of the total size of all the files in the snapshot
 						}
 					}
 				}
@@ -222,7 +223,8 @@ namespace Gartelix.Server.Providers
 							mCount--;
 							// Uses the length stored in the snapshot, read before the delete,
 							// rather than a caller-supplied value.
-							mTotalFileSize -= entry.Length;		// keep track of the total size of all the files in the snapshot
+							if (mTotalFileSize != -1)
+								mTotalFileSize -= entry.Length;		// keep track of the total size of all the files in the snapshot
 						}
 					}
 				}
@@ -444,10 +446,9 @@ namespace Gartelix.Server.Providers
 							// "c:\data\".
 							string fullPathRoot = item.FullPath.Substring(0, item.FullPath.Length - item.RelPath.Length);
 							string oldRelPath = item.RelPath;
-							// Replace acts on every occurrence, not only the prefix, and matches
-							// against the lower-cased stored value, so both directory names are
-							// lower-cased first.
-							string newRelPath = item.RelPath.Replace(oldRelPathDir.ToLower(), newRelPathDir.ToLower());
+							// Only the leading directory part is replaced; the stored value is
+							// lower-cased, so the new directory name is lower-cased first.
+							string newRelPath = newRelPathDir.ToLower() + item.RelPath.Substring(oldRelPathDir.Length);
 							
 							item.RelPath = newRelPath;
 							item.FullPath = fullPathRoot + newRelPath;
@@ -478,9 +479,11 @@ namespace Gartelix.Server.Providers
 		{
             using (SQLiteCommand cmd = conn.CreateCommand())
             {
-                // Deletes rows only; mCount and mTotalFileSize keep their old values.
+                // Deletes all rows and resets mCount and mTotalFileSize.
                 cmd.CommandText = String.Format("DELETE FROM [{0}]", mTableName);
                 cmd.ExecuteNonQuery();
+                mCount = 0;
+                mTotalFileSize = 0;
             }
         }
 
@@ -491,9 +494,9 @@ namespace Gartelix.Server.Providers
 				using (SQLiteConnection conn = Connect(mConnectionString, false))
 				{
 					DoCleanup(conn);
-					// The row count is reset even though VACUUM only compacts the file and removes
-					// no rows.
-					mCount = 0;
+					// VACUUM only compacts the file and removes no rows, so the row count is
+					// read again.
+					mCount = (int)DoGetCount(conn);
 				}
 			}
 		}
@@ -504,7 +507,7 @@ namespace Gartelix.Server.Providers
 			{
 				cmd.CommandText = "VACUUM";
 				cmd.ExecuteNonQuery();
-				mCount = 0;
+				mCount = (int)DoGetCount(conn);
 			}
 		}
 
