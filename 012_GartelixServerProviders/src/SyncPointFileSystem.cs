@@ -587,12 +587,12 @@ namespace Gartelix.Server.Providers
 				if(owner.FileStore.IsEmptyDirectory(destinationDir, destDriveType))
 				{
 					// just in case check to make sure we're not at the syncrule root
-					string left = Path.GetDirectoryName(SyncRule.LeftDir.ToUpper());
-					string right = Path.GetDirectoryName(SyncRule.RightDir.ToUpper());
+					string left = Path.GetDirectoryName(Path.Combine(SyncRule.LeftDir, "X").ToUpper());
+					string right = Path.GetDirectoryName(Path.Combine(SyncRule.RightDir, "X").ToUpper());
 
-					// The stop test compares upper-cased paths against the parent of each sync
-					// root, taken from GetDirectoryName. For example, LeftDir "C:\SYNC\A" stops at
-					// "C:\SYNC".
+					// The stop test compares upper-cased paths against each sync root itself,
+					// taken from GetDirectoryName. For example, LeftDir "C:\SYNC\A" stops at
+					// "C:\SYNC\A".
 					if((destinationDir.ToUpper() != left) && (destinationDir.ToUpper() != right))
 					{
 						owner.FileStore.DeleteEmptyDirectory(destinationDir);
