@@ -141,10 +141,11 @@ namespace Gartelix.Server.Providers
         /// </summary>
         private Hashtable mDeleleHashtable = new Hashtable(); // Holds all the current delete messages
         /// <summary>
-        /// ReadyToProcess and ReadyToSyncProcess share this time. A check by either one also delays
-        /// the next real check by the other.
+        /// ReadyToProcess uses this time; ReadyToSyncProcess has its own, mNextSyncCheck, so a check
+        /// by one does not delay the next real check by the other.
         /// </summary>
         private DateTime mNextCheck = DateTime.Now;           //Next time to try ReadyToProcess
+        private DateTime mNextSyncCheck = DateTime.Now;       //Next time to try ReadyToSyncProcess
         private StatusCode mLastReadyStatus = StatusCode.Unknown; //Last ready status report
         private long mSyncStartTime = 0L; // Sync start time
         private long mSyncEndTime = 0L;   // Sync end time
@@ -509,7 +510,7 @@ namespace Gartelix.Server.Providers
 					// Pending tells the caller a sync is in progress, as opposed to a fault.
 					mLastReadyStatus = StatusCode.Pending;
 					DateTime now = DateTime.Now;
-					mNextCheck = now + new TimeSpan(CheckIntervalInTicks);
+					mNextSyncCheck = now + new TimeSpan(CheckIntervalInTicks);
 					if (mLastReadyStatus == StatusCode.Ready)
 						CleanupSyncedList();
 					return (mLastReadyStatus);
@@ -541,19 +542,19 @@ namespace Gartelix.Server.Providers
 						}
 	
 						DateTime now = DateTime.Now;
-						mNextCheck = now + new TimeSpan(CheckIntervalInTicks);		 
+						mNextSyncCheck = now + new TimeSpan(CheckIntervalInTicks);		 
 								
 					}
 					else
 					{
 						DateTime now = DateTime.Now;
-						if (now.Ticks < mNextCheck.Ticks)
+						if (now.Ticks < mNextSyncCheck.Ticks)
 						{	//not time to check this provider, just return stored result
 							return (mLastReadyStatus);
 						}
 						else
 						{
-							mNextCheck = now + new TimeSpan(CheckIntervalInTicks);
+							mNextSyncCheck = now + new TimeSpan(CheckIntervalInTicks);
 							mLastReadyStatus = StatusCode.Unknown;
 							if (IsConnected())
 							{
@@ -760,6 +761,10 @@ namespace Gartelix.Server.Providers
                                 return ResultCode.Success_No_Sync_Status;
                             }
                         }
+                    }
+                    else
+                    {
+                        throw new NotReadyException(resources.GetString("ConnectionFailed.Text"), (Exception)null);
                     }
                 }
             }
@@ -1156,8 +1161,8 @@ namespace Gartelix.Server.Providers
         {
             lock (mSyncedFiles)
             {
-                // A repeat copy of a file already listed keeps its first SyncedTime and only bumps
-                // the counter. Its echo window is therefore not renewed.
+                // A repeat copy of a file already listed renews its SyncedTime and bumps the
+                // counter, so its echo window is renewed too.
                 if (!mSyncedFiles.Contains(file))
                 {
                     SyncedItem itemNew = new SyncedItem();
@@ -1168,6 +1173,7 @@ namespace Gartelix.Server.Providers
                 else
                 {
                     SyncedItem itemOld = (SyncedItem)(mSyncedFiles[file]);
+                    itemOld.SyncedTime = DateTime.Now;
                     itemOld.EventCounter++;
                 }
             }
@@ -1907,6 +1913,20 @@ namespace Gartelix.Server.Providers
                 {
                     mSnapshot.Remove(snapshotDirectory);
                     mSnapshot = null;
+                }
+
+                if (disposing)
+                {
+                    if (mDeleteTimer != null)
+                    {
+                        mDeleteTimer.Stop();
+                        mDeleteTimer.Dispose();
+                    }
+                    if (mVerifySyncTimer != null)
+                    {
+                        mVerifySyncTimer.Stop();
+                        mVerifySyncTimer.Dispose();
+                    }
                 }
 
                 IsDisposed = true;
