@@ -562,8 +562,10 @@ namespace Gartelix.Server.Providers {
 
             try {
 
-                // The flags are only ever set to true here, from the check boxes.
+                // The flags are set here, from the check boxes.
                 // SerializeSettings reads the flags, not the boxes.
+                mSecureLogin = false;
+                mSecureDataTransfer = false;
                 if (mSecureLoginCheckBox.Checked == true) {
                     mSecureLogin = true;
                 }
