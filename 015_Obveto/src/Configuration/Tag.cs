@@ -224,7 +224,7 @@ namespace Obveto.Configuration
 			SQLiteConnector conn = new SQLiteConnector(pathToDB);
 			try {
 				conn.OpenConnection();
-				IDbCommand cmd = conn.CreateCommand("INSERT INTO file_tags (file_tag_id, file_path, attributes) VALUES (@tagid ,@filepath, @attributes)");
+				IDbCommand cmd = conn.CreateCommand("INSERT INTO file_tags (tag_id, file_path, attributes) VALUES (@tagid ,@filepath, @attributes)");
 				cmd.Parameters.Add(new SQLiteParameter("tagid", tag_id));
 				cmd.Parameters.Add(new SQLiteParameter("filepath", file_path));
 				cmd.Parameters.Add(new SQLiteParameter("attributes",2));
