@@ -409,8 +409,10 @@ namespace Obveto.ContextMenuExt
                                 string closingPart = selectedItemPath.Substring( selectedItemPath.LastIndexOf( "\\" ) );
 
                                 // Only the first two dot parts are used. "a.b.jpg" becomes "a" and
-                                // "b", and a name with no dot makes Part[1] throw.
+                                // "b", and a name with no dot has no thumbnail path and is skipped.
                                 String[] Part = closingPart.Split( '.' );
+                                if ( Part.Length < 2 )
+                                    continue;
                                 saveThumbPath = saveThumbPath + Part[0] + "." + ( saveStamp ).nrID + "." + Part[1];
                                 if ( File.Exists( saveThumbPath ) )
                                 {
