@@ -42,7 +42,7 @@ namespace Obveto.ContextMenuExt
 		public static extern bool SetMenuInfo([System.Runtime.InteropServices.In] IntPtr hmenu, [System.Runtime.InteropServices.In] ref MENUINFO lpcmi);
 
 		// Insert items into existing menus with this function 
-		[DllImport("user32.dll")]
+		[DllImport("user32.dll", CharSet = CharSet.Auto)]
 		public static extern bool InsertMenuItem(IntPtr hMenu, uint uItem, uint fByPosition, [System.Runtime.InteropServices.In] ref MENUITEMINFO lpmii);
 
 		/// <summary>
