@@ -75,7 +75,7 @@ namespace Obveto.GartelixContextMenu
             {
                 // Image items go through InsertMenu with MF_BITMAP, which takes the bitmap handle
                 // as the item's content instead of a text.
-                User32.InsertMenu(ParentMenu.ToHmenu(), (int)position, MF_BITMAP, (uint)ID, image);
+                User32.InsertMenu(ParentMenu.ToHmenu(), (int)position, MF_BITMAP | 0x00000400, (uint)ID, image);
 
                 Logger.DBG.INFO("Built menu item (image thumb): " + text + " position: " + position + " ID: " + id + " last win32 error: " + Marshal.GetLastWin32Error()); 
             }
