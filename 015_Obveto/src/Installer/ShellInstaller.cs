@@ -84,8 +84,8 @@ namespace Obveto.Installer
 
             try
             {
-                // Errors here, including RegisterAssembly's ApplicationException, are only logged.
-                // The install therefore never fails or rolls back because of them.
+                // Errors here, including RegisterAssembly's ApplicationException, are logged and rethrown.
+                // The install therefore fails and rolls back because of them.
                 base.Install(stateSaver);
 
                 //Registering the assembly should come after the file is copied
@@ -94,6 +94,7 @@ namespace Obveto.Installer
             catch (Exception Error)
             {
                 Logger.DBG.ERROR(Error.Message + Error.StackTrace);
+                throw;
             }  
         }
 
@@ -129,7 +130,7 @@ namespace Obveto.Installer
 
         /// <summary>
         /// Silently (/s) unregisters and then registers dsofile.dll from this assembly's folder.
-        /// Neither process is waited on.
+        /// The unregister process is waited on before the register process starts.
         /// </summary>
         public void RegisterDSO()
         {
@@ -140,7 +141,9 @@ namespace Obveto.Installer
 
             try
             {
-                Process.Start(procStartInfo);
+                Process unregProcess = Process.Start(procStartInfo);
+                if (unregProcess != null)
+                    unregProcess.WaitForExit();
 
                 procStartInfo.Arguments = " /s \""
               + Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\dsofile.dll\"";
