@@ -38,8 +38,8 @@ namespace Obveto.SQLProvider
 			{
 			// Walks the path from the last name toward the root. For each adjacent pair, some row
 			// named folders[i-1] must have an id among the parent ids of rows named folders[i].
-			// For "C:\A\B", B is checked against A, then A against "C:". Each pair is checked on
-			// its own.
+			// For "C:\A\B", B is checked against A, then A against "C:". Each step keeps only rows
+			// whose id is a parent id of a row kept at the step before.
 			lock (sync)
 				{
                 SQLiteConnector conn = null;
@@ -47,9 +47,9 @@ namespace Obveto.SQLProvider
 					{
                         conn = new SQLiteConnector(plan.DBPath + db);
 						string[] folders = fullPath.Split(new char[] {'\\'});
-						// Holds up to 100 matching rows. A 101st throws, and the catch returns
-						// false.
+						// Starts with room for 100 matching rows and grows when more are read.
 						int[] IDP= new int[100];
+						int[] prevIDP = null;
                         for (int i= folders.Length-1;i>0; i--)
 							{
 							// Unused slots must read -1, since Compare skips them.
@@ -58,7 +58,7 @@ namespace Obveto.SQLProvider
 								IDP[j]=-1;
 								}
                             conn.OpenConnection();
-                            IDbCommand cmd = conn.CreateCommand("SELECT parent_id FROM dirs where Name = @path");
+                            IDbCommand cmd = conn.CreateCommand("SELECT parent_id, id FROM dirs where Name = @path");
 							cmd.Parameters.Add(new SQLiteParameter("path", folders[i]));
 
 							IDataReader reader=cmd.ExecuteReader();
@@ -67,6 +67,11 @@ namespace Obveto.SQLProvider
 								int Count=0;
 								while(reader.Read())
 									{
+									// Only rows that are parents of a row kept at the step before count.
+									if (prevIDP != null && Array.IndexOf(prevIDP, int.Parse(reader[1].ToString())) < 0)
+										continue;
+									if (Count == IDP.Length)
+										IDP = Grow(IDP);
 									IDP[Count]=int.Parse(reader[0].ToString());
 									Count++;
 									}
@@ -89,6 +94,7 @@ namespace Obveto.SQLProvider
 
                             if (!Compare(IDP, folders[i - 1], plan))
 								return false;
+							prevIDP = (int[])IDP.Clone();
 							}
 						return true;
 						}
@@ -136,6 +142,8 @@ namespace Obveto.SQLProvider
                     int j = 0;
                     while (reader.Read())
                     {
+                        if (j == IDP1.Length)
+                            IDP1 = Grow(IDP1);
                         IDP1[j] = int.Parse(reader[0].ToString());
                         j++;
                     }
@@ -197,6 +205,8 @@ namespace Obveto.SQLProvider
 				int Count=0;
 				while(reader.Read())
 					{
+					if (Count == IDP.Length)
+						IDP = Grow(IDP);
 					IDP[Count]=int.Parse(reader[0].ToString());
 					Count++;
 					}
@@ -217,6 +227,15 @@ namespace Obveto.SQLProvider
 				return false;
 				}
 
+			}
+
+		private static int[] Grow(int[] ids)
+			{
+			int[] bigger = new int[ids.Length * 2];
+			for (int k = ids.Length; k < bigger.Length; k++)
+				bigger[k] = -1;
+			Array.Copy(ids, bigger, ids.Length);
+			return bigger;
 			}
 		}
 }
