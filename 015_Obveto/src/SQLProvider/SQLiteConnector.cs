@@ -75,7 +75,7 @@ namespace Obveto.SQLProvider
 	
 
 		/// <summary>
-		/// Commit failures are logged and swallowed, so callers are never told a commit did not
+		/// Commit failures are logged and then rethrown, so callers are told a commit did not
 		/// happen.
 		/// </summary>
 		public void Commit(IDbTransaction transaction)
@@ -87,6 +87,7 @@ namespace Obveto.SQLProvider
 			catch (Exception exc)
 			{
 				Logger.DBG.ERROR(exc.Message + exc.StackTrace);
+				throw;
 			}
 		}
 
