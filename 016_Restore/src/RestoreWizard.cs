@@ -691,6 +691,9 @@ namespace Restore
 
 		private void button3_Click(object sender, System.EventArgs e)
 		{
+			if ( mFrame.CurrentPage == null ) {
+				return;
+			}
 			if ( mFrame.CurrentPage.IsLastPage ) {
 				Close();
 			} else {
