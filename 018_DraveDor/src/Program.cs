@@ -97,7 +97,10 @@ namespace DraveDor
 
                     try
                     {
-                        if (Directory.Exists(root_path))
+                        if (Directory.Exists(root_path) &&
+                            !string.Equals(Path.GetFullPath(root_path).TrimEnd('\\'),
+                                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData).TrimEnd('\\'),
+                                StringComparison.OrdinalIgnoreCase))
                         {
                             DBG.INFO("About to remove path: " + root_path);
                             DirectoryInfo dir = new DirectoryInfo(root_path);
