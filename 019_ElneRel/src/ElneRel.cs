@@ -139,6 +139,8 @@ namespace ElneRel
 							}
 							catch (Exception e) {
 						        DBG.ERROR ("### ElneRel::CheckForUpdates() - " + e.Message);
+						        Exit();
+						        return;
 							}
 						}						
 					}
