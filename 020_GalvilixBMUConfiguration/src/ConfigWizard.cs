@@ -955,8 +955,9 @@ namespace Galvilix.BMU.Configuration
 					homePage.IsLastPage = true;
 					break;
 
-				// CheckProcessState leaves homePage null, so the wizard opens with no first page.
+				// CheckProcessState opens at the welcome page, so the wizard always has a first page.
 				case RuleTask.CheckProcessState:
+					homePage = ConfigWizard.GetWelcomePage(state);
 					break;
 
 				default:
@@ -968,7 +969,7 @@ namespace Galvilix.BMU.Configuration
 
 			// now use that pages' title to set the window title at the top
 			// of the Wizard.
-			AutoShareTask atask = (AutoShareTask)state["AutoShareTask"];
+			AutoShareTask? atask = state["AutoShareTask"] as AutoShareTask?;
 			if (atask == AutoShareTask.JoinCircle)
 			{
 				wizard.mPageTitle.Text = homePage.Title;
