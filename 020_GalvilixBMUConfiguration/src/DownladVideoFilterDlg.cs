@@ -149,6 +149,12 @@ namespace Galvilix.BMU.Configuration
  
 			return filesize;
 		}
+
+		private static int ParseBoxValue(string text)
+		{
+			int value;
+			return int.TryParse(text, out value) ? value : 0;
+		}
 		#endregion
 
 		#region Picture Map
@@ -630,8 +636,8 @@ namespace Galvilix.BMU.Configuration
 				
 				TextBox txtDaysCon = downloadVideoFilterControl.GetDownloadFilterByRatingDayCountTextBox();
 				// An empty box counts as 0 days, which keeps only uploads less than a day old.
-				// Non-numeric text or a value above 32767 throws here.
-				int userdays = (!String.IsNullOrEmpty(txtDaysCon.Text)) ? Convert.ToInt16(txtDaysCon.Text) : 0;
+				// Non-numeric or out-of-range text also counts as 0.
+				int userdays = (!String.IsNullOrEmpty(txtDaysCon.Text)) ? ParseBoxValue(txtDaysCon.Text) : 0;
 
 				if(item.VideoAge <= userdays)
 					fPhotoDaysCountMatch = true;
@@ -653,7 +659,7 @@ namespace Galvilix.BMU.Configuration
 				fPhotoCountMatch = false;
 
 				TextBox txtCount = downloadVideoFilterControl.GetDownloadFilterByPhotoCountTextBox();
-				int userCount = (!String.IsNullOrEmpty(txtCount.Text)) ? Convert.ToInt32(txtCount.Text) : 0;
+				int userCount = (!String.IsNullOrEmpty(txtCount.Text)) ? ParseBoxValue(txtCount.Text) : 0;
 
 				// The count filter works on position in the feed, not position among matches. With
 				// a count of 5, only map entries 0 to 4 can pass, so if two of those fail another
@@ -678,7 +684,7 @@ namespace Galvilix.BMU.Configuration
 				fPhotoSizeMatch = false;
 
 				TextBox txtSize = downloadVideoFilterControl.GetDownloadFilterByVideoSizeTextBox();
-				int userSize = (!String.IsNullOrEmpty(txtSize.Text)) ? Convert.ToInt32(txtSize.Text) : 0;
+				int userSize = (!String.IsNullOrEmpty(txtSize.Text)) ? ParseBoxValue(txtSize.Text) : 0;
 
 				// Compares whole megabytes, so a 10.9 MB video passes a 10 MB limit.
 				if(((int)GetSizeInMB(item.Size)) <= userSize)
@@ -914,13 +920,13 @@ namespace Galvilix.BMU.Configuration
 			SelectedVideoSize selectedVideoSize				= new SelectedVideoSize();
 			CheckBox videoSizeCheckBox						= downloadVideoFilterControl.GetDownloadFilterByVideoSizeCheckBox();					
 			// Size, count and age are saved as enabled only when their box is checked and the text
-			// is not empty; Convert.ToInt32 throws on non-numeric text.
+			// is not empty; non-numeric text is saved as 0.
 			if(videoSizeCheckBox.Checked)
 			{
 				TextBox videoSize = (TextBox)downloadVideoFilterControl.GetDownloadFilterByVideoSizeTextBox();
 				if(!String.IsNullOrEmpty(videoSize.Text))
 				{
-					selectedVideoSize.Size = Convert.ToInt32(videoSize.Text);
+					selectedVideoSize.Size = ParseBoxValue(videoSize.Text);
 					selectedVideoSize.SizeEnabled = true;
 				}
 				else
@@ -937,7 +943,7 @@ namespace Galvilix.BMU.Configuration
 				TextBox videoCount = (TextBox)downloadVideoFilterControl.GetDownloadFilterByPhotoCountTextBox();
 				if(!String.IsNullOrEmpty(videoCount.Text))
 				{
-					selectedVideoCount.VideoCount = Convert.ToInt32(videoCount.Text);
+					selectedVideoCount.VideoCount = ParseBoxValue(videoCount.Text);
 					selectedVideoCount.VideoCountEnabled = true;
 				}
 				else
@@ -954,7 +960,7 @@ namespace Galvilix.BMU.Configuration
 				TextBox videoAge = (TextBox)downloadVideoFilterControl.GetDownloadFilterByRatingDayCountTextBox();
 				if(!String.IsNullOrEmpty(videoAge.Text))
 				{
-					selectedVideoAge.VideoAge = Convert.ToInt32(videoAge.Text);
+					selectedVideoAge.VideoAge = ParseBoxValue(videoAge.Text);
 					selectedVideoAge.VideoAgeEnabled = true;
 				}
 				else
