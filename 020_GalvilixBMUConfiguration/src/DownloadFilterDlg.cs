@@ -763,7 +763,7 @@ namespace Galvilix.BMU.Configuration
                         if (!string.IsNullOrEmpty(fileType))
                         {
                             fileType = fileType.ToString().ToLower().Trim();
-                            // Video and audio enclosures both count as videos, and only these get
+                            // Video and audio enclosures both count as videos. Both branches set
                             // the under-100 MB flag.
                             if (fileType.Contains("video") || fileType.Contains("audio"))
                             {
@@ -778,12 +778,15 @@ namespace Galvilix.BMU.Configuration
                             }
                             else if (fileType.Contains("image"))
                             {
-                                // Only the video/audio branch sets LessThan100MB. With the size
-                                // filter on, image items never pass IsMatchSize.
+                                // Image items get the same LessThan100MB flag as video/audio.
                                 pic.FileType = 7;
                                 mTotalPhotos++;
                                 mTotalPhotosSize += item.Enclosure.Length;
                                 pic.Size = item.Enclosure.Length;
+                                if (IsLessThan100(item.Enclosure.Length))
+                                {
+                                    pic.LessThan100MB = true;
+                                }
                             }
                         }
                         // The index advances for null feed items too, so keys stay 0..Count-1,
@@ -797,12 +800,15 @@ namespace Galvilix.BMU.Configuration
                         index++;
                     }
                 }
-                // The flag is cleared only here and in FormClosing. PopulateTagListView waits for
-                // it before reading mPictureMap.
+                // The flag is cleared here, in the catch below and in FormClosing.
+                // PopulateTagListView waits for it before reading mPictureMap.
                 mbPictureMapThreadActive = false;
             }
-            catch 
-            {}
+            catch (Exception ex)
+            {
+                Galvilix.Utility.DBG.INFO("DownloadFilter::ConstructPictureTable() " + ex.ToString());
+                mbPictureMapThreadActive = false;
+            }
           }
         /// <summary>
         /// The child indices here follow the layout inside each filter control. Reordering those
