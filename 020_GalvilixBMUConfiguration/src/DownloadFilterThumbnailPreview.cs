@@ -231,6 +231,7 @@ namespace Galvilix.BMU.Configuration
         {
             // Previous thumbnails are removed first so only the given list is shown. A null or
             // empty list shows the no-match label instead.
+            foreach (Control oldThumbnail in new ArrayList(mThumbnailPreviewFlowLayoutPanel.Controls)) oldThumbnail.Dispose();
             mThumbnailPreviewFlowLayoutPanel.Controls.Clear();
 
             //Iterate through the Image list & load thumbnail preview
@@ -283,7 +284,7 @@ namespace Galvilix.BMU.Configuration
             ((ButtonItem)sender).Parent.Text = s;
 
              //call the 'event handler'
-            UpdateSelectedLogic(this, e);
+            if (UpdateSelectedLogic != null) UpdateSelectedLogic(this, e);
         }
 
         private void mAND_Click(object sender, EventArgs e)
@@ -293,7 +294,7 @@ namespace Galvilix.BMU.Configuration
             ((ButtonItem)sender).Parent.Text = s;
 
             //call the 'event handler'
-            UpdateSelectedLogic(this, e);
+            if (UpdateSelectedLogic != null) UpdateSelectedLogic(this, e);
         }
     }
 }
