@@ -32,6 +32,12 @@ namespace Galvilix.BMU.Configuration
         {
             // Earlier thumbnails are removed on every call, so each call shows only the current
             // URL list.
+            for (int i = mThumbnailPreviewFlowLayoutPanel.Controls.Count - 1; i >= 0; i--)
+            {
+                ThumbnailPic oldTp = mThumbnailPreviewFlowLayoutPanel.Controls[i] as ThumbnailPic;
+                if (oldTp != null)
+                    oldTp.Dispose();
+            }
             mThumbnailPreviewFlowLayoutPanel.Controls.Clear();
 
             if (imgUrls != null && imgUrls.Count > 0)
