@@ -94,7 +94,7 @@ namespace Galvilix.BMU.Configuration
 
 					if (parts.Length == 4)
 					{
-						rssShareId = string.Format("rss/{0}/{1}", shareOwner, shareName);
+						rssShareId = string.Format("rss/{0}/{1}", parts[2], parts[3]);
 					}
 				}
 
