@@ -238,14 +238,16 @@ namespace Galvilix.BMU.Configuration
 
                     // Show the child window
                     EmailAddressBook _addressBook = new EmailAddressBook(listEmails);
-                    // Blocks until the address book closes. This form stays hidden afterwards, and
-                    // its own DialogResult is not set on this path.
+                    // Blocks until the address book closes. This form then closes, with an OK
+                    // result only when the address book returned OK.
                     DialogResult _dr = _addressBook.ShowDialog();
 
                     if (_dr == DialogResult.OK)
                     {
                         aEmails = _addressBook.GetCheckedEmails();
+                        this.DialogResult = DialogResult.OK;
                     }
+                    this.Close();
                 }
                 else {
 
