@@ -215,16 +215,16 @@ namespace Galvilix.BMU.Configuration
 		}
 
 		/// <summary>
-		/// With an empty filter, every photo setting gets a default and the checkbox decides
-		/// whether photos are included. With a non-empty filter, only the keys it holds are
-		/// written; other settings keep whatever mRuleConfig already had.
+		/// With an empty filter or an unchecked box, every photo setting gets a default and the
+		/// checkbox decides whether photos are included. Otherwise only the keys the filter holds
+		/// are written; other settings keep whatever mRuleConfig already had.
 		/// </summary>
 		private void SetPhotoFilter()
 		{
 			
 			try
 			{
-				if(mSelectedPhotoFilter != null && mSelectedPhotoFilter.Count==0)
+				if(mSelectedPhotoFilter != null && (mSelectedPhotoFilter.Count==0 || !checkBox1.Checked))
 				{
 					mRuleConfig["PhotoFilterLogic"]="OR";
 					mRuleConfig["PhotoFilterLogicEnable"]="true";
@@ -319,15 +319,15 @@ namespace Galvilix.BMU.Configuration
 		}
 
 		/// <summary>
-		/// Same rules as SetPhotoFilter, with an extra file-size setting. An empty filter gives
-		/// defaults tied to checkBox2; a non-empty one writes only the keys it holds.
+		/// Similar to SetPhotoFilter, with an extra file-size setting. An empty filter or an
+		/// unchecked box gives defaults tied to checkBox2; otherwise only the keys it holds are written.
 		/// </summary>
 		private void SetVideoFilter()
 		{
 			
 			try
 			{
-				if(mSelectedVideoFilter != null && mSelectedVideoFilter.Count==0)
+				if(mSelectedVideoFilter != null && (mSelectedVideoFilter.Count==0 || !checkBox2.Checked))
 				{
 					mRuleConfig["VideoFilterLogic"]="OR";
 					mRuleConfig["VideoFilterLogicEnable"]="true";
