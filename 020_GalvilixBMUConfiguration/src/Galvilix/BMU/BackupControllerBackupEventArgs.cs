@@ -84,7 +84,7 @@ namespace Galvilix.BMU
 			StringBuilder text = new StringBuilder();
 			// The resource format gets operation as {0}, file as {1} and result as {2}; the
 			// destination name is not passed.
-			text.AppendFormat(String.Format(resources.GetString("AppendFormat.Message.Text"), mOperation, mFile, mResult));
+			text.AppendFormat(resources.GetString("AppendFormat.Message.Text"), mOperation, mFile, mResult);
 			return text.ToString();
 		}
 	}
