@@ -46,6 +46,8 @@ namespace Galvilix.BMU.Configuration
 
                 // Starts the circle load off the constructor, so the service call is not made
                 // before the form is shown.
+                // The handle is created here so the worker can post back to this thread.
+                IntPtr formHandle = this.Handle;
                 loadingThread = new System.Threading.Thread(new System.Threading.ThreadStart(PopulateSharingCircles));
                 loadingThread.Name = "PopulateSharingCirclesThread";
                 loadingThread.Start();
