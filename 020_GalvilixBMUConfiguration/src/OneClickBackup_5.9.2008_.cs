@@ -550,7 +550,7 @@ namespace Galvilix.BMU.Configuration
                     return;
                 }
 
-                this.mCommitSuccess = true;
+                this.mCommitSuccess = test;
                 #endregion
             }
 			catch (Exception ex)
@@ -610,7 +610,10 @@ namespace Galvilix.BMU.Configuration
                 }
                 // Setting index 0 raises SelectedIndexChanged, which sets mExternalDevice. The
                 // backup button relies on that field.
-                this.mDeviceComboBox.SelectedIndex = 0;
+                if (this.mDeviceComboBox.Items.Count > 0)
+                {
+                    this.mDeviceComboBox.SelectedIndex = 0;
+                }
             }
 
             // get the exclusion list from within the DefaultRules.xml file
