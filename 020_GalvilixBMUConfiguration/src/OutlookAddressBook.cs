@@ -245,29 +245,25 @@ namespace Galvilix.BMU.Configuration
         delegate void DelegateOLCConnectorThread();
 
   /// <summary>
-  /// When started on the background thread, this re-enters itself on the UI thread through Invoke.
-  /// The list is therefore filled on the thread that owns the ListView and the progress bar.
+  /// Runs on the background thread and reads the contacts there. The list is filled through Invoke
+  /// on the thread that owns the ListView and the progress bar.
   /// </summary>
   private void OLConnectorThread()
   {   
    
       try
       {
-          if (this.InvokeRequired)
-          {
-              this.Invoke(m_OLCConnectorDelegate);
-          }
-          else
           {
               OLConnector olc = new OLConnector();
 
               olc.ItemProcessed += new OutlookItemProcessed(olc_ItemProcessed);
 
-              mAddressBookList.Items.Clear();
+              this.Invoke(new MethodInvoker(mAddressBookList.Items.Clear));
               ArrayList al = olc.getContactList();
               if (al != null)
               {
                   string fName;
+                  ArrayList items = new ArrayList();
 
                   ListViewItem item;
 
@@ -284,9 +280,10 @@ namespace Galvilix.BMU.Configuration
                           item.SubItems.Add(bCard.getEmail());
                           item.Checked = false;
 
-                          mAddressBookList.Items.Add(item);
+                          items.Add(item);
                       }
                   }
+                  this.Invoke(new MethodInvoker(delegate { mAddressBookList.Items.AddRange((ListViewItem[])items.ToArray(typeof(ListViewItem))); }));
               }
           }          
       }
@@ -303,6 +300,11 @@ namespace Galvilix.BMU.Configuration
   /// </summary>
   void olc_ItemProcessed()
   {
+      if (this.InvokeRequired)
+      {
+          this.Invoke(new MethodInvoker(olc_ItemProcessed));
+          return;
+      }
       pgItemProcess.Value += 1;
       if (pgItemProcess.Value == totalContacts)
       {
