@@ -225,12 +225,15 @@ namespace Galvilix.BMU.Configuration
                 return false;
 			}
 
+            if (mSendInfoCheckBox.Checked)
+            {
+                SendConfigInfo(instanceSettings);
+            }
+
             DBG.INFO("Config:");
             foreach (string key in settingsTable.Keys)
             {
-                // Every value in the frame's table must be non-null, because ToString on a null
-                // entry throws here, after the commit has already succeeded.
-                DBG.INFO(key + " = " + settingsTable[key].ToString());
+                DBG.INFO(key + " = " + Convert.ToString(settingsTable[key]));
             }
 
 			return true;
