@@ -25,6 +25,8 @@ namespace Galvilix.BMU.Configuration
                 // The list is filled on a separate thread so the constructor can return and the
                 // dialog can show its "Loading" indicators. The thread is kept so that OK, Cancel
                 // and closing the form can abort it.
+                // The window handle is created first so that InvokeRequired is true on the loading thread.
+                IntPtr formHandle = this.Handle;
                 loadingThread = new System.Threading.Thread(new System.Threading.ThreadStart(PopulateSharingCircles));
                 loadingThread.Name = "PopulateSharingCirclesThread";
                 loadingThread.Start();
