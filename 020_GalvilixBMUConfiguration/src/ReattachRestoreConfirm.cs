@@ -565,7 +565,7 @@ namespace Galvilix.BMU.Configuration
 			foreach(string str in mRuleConfig.Keys)
             		{
 				if(str != null)
-					DBG.INFO("ReattachRestoreConfirm::DoReactivate() - " + str + " = " + (str == "Password" ? "********" : mRuleConfig[str].ToString()));
+					DBG.INFO("ReattachRestoreConfirm::DoReactivate() - " + str + " = " + (str == "Password" ? "********" : Convert.ToString(mRuleConfig[str])));
 			}
 
 			// delegate a callback
@@ -717,20 +717,14 @@ namespace Galvilix.BMU.Configuration
 					}
 							
 					// create ftp store
-					using(FTPFileStore2 ftpStore = new FTPFileStore2(ftpConfig, sBackupPlanId))
-					{
-						this.mStore = ftpStore;
-					}
+					this.mStore = new FTPFileStore2(ftpConfig, sBackupPlanId);
 					break;
 				case "52D09E46-4370-4106-87AC-5025ACFF808F":		// Hard drive
 				case "182D5E33-0D92-48A2-85B4-F1AF3F757E3A":		// iPod
 				case "2F91BF94-F772-4308-B1D7-5ACA820543F8":		// USB drive
 				case "9503B986-45CE-4133-82A3-066E9203AFEC":		// Network share
 					// create fs store
-					using(FSFileStore2 fsStore = new FSFileStore2(sDest, sUserdir, sBackupPlanId))
-					{
-						this.mStore = fsStore;
-					}
+					this.mStore = new FSFileStore2(sDest, sUserdir, sBackupPlanId);
 					break;
 			}
 
@@ -768,6 +762,8 @@ namespace Galvilix.BMU.Configuration
 
 				// For FTP provider, 
 				// ensure we're connected first and that this plan id has backup file store already
+				try
+				{
 				if(this.mStore as FTPFileStore2 != null)
 				{
 					// The FTP store is connected with its owner token and the password before the
@@ -805,6 +801,13 @@ namespace Galvilix.BMU.Configuration
 
 				// get restore items
 				mRestoreItems = GetRestoreItems(this.mStore, mRestorePath, instances);
+				}
+				catch(Exception e)
+				{
+					DBG.ERROR("### ReattachRestoreConfirm::DoGetRestoreItemsProc() - " + e.ToString());
+					mRestoreItems = null;
+					bAbortProc = true;
+				}
 			}
 
 			// force cursor to default
