@@ -189,7 +189,7 @@ namespace Galvilix.BMU.Configuration
                         // as true when it succeeds.
                         chkKeepLoggedIn.Checked = true;
                         this.AcceptButton = mExistingButton;
-                        mExistingButton.PerformClick();
+                        mExistingButton_Click(mExistingButton, EventArgs.Empty);
                     }
                     else
                     {
@@ -405,7 +405,7 @@ namespace Galvilix.BMU.Configuration
                                     wc.IsTimoutIncreased = true;
                                     wc.SetInitialTimeout(60000);
                                     {
-                                        string confirmationResult = wc.DoSendConfirmation(mUserNameTextBox.Text, 3);
+                                        string confirmationResult = wc.DoSendConfirmation(userName, 3);
                                         ResponseParser confirm = new ResponseParser(confirmationResult);
                                         if (confirm.isValidStatus())
                                         {
