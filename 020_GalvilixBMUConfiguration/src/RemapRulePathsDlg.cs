@@ -324,7 +324,7 @@ namespace Galvilix.BMU.Configuration
                 foreach (ProcessingRules.PathRow pathRow in pathRowArray)
                 {
                     int i = pathRow.Path_text.IndexOf(mDocumentsAndSettings);
-                    if (i > -1)
+                    if (i > -1 && IsBadUserRulePath(pathRow.Path_text))
                     {
                         // Reconstruct the path.
                         // Get where we stopped, should be followed by a drive seperatpr.
