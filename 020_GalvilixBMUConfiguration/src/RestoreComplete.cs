@@ -448,6 +448,8 @@ namespace Galvilix.BMU.Configuration
 					while(position < s.Length)
 					{
 						position = s.IndexOf("\\", position);
+						if (position < 0)
+							break;
 						// Each inserted "\r" shifts later text by one, so i adds the number of
 						// earlier inserts plus one to put the break just after the backslash. A
 						// long path thus breaks at a backslash roughly every 50 characters.
