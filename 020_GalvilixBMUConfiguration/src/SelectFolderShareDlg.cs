@@ -912,28 +912,35 @@ namespace Galvilix.BMU.Configuration
                 mTags = dialog.Tags;
 				DialogResult = DialogResult.OK;
                 mRating = dialog.StarRating;
+                if (mTallying)
+                    mCommand.Cancel();
                 Close();
             }
         }
 
         private void mCommand_Completed(object sender, EventArgs e)
         {
-            mTallying = false;
-
             DBG.VERBOSE("Command finished: " + this.GetHashCode());
             lock (this)
             {
-                mCommand = null;
+                if (sender == mCommand)
+                {
+                    mTallying = false;
+                    mCommand = null;
+                }
             }
         }
 
         private void mCommand_Cancelled(object sender, EventArgs e)
         {
-            mTallying = false;
             lock (this)
             {
                 DBG.INFO("ShareFolderShareDlg::mCommand_Cancelled - Tally Command cancel completed.");
-                mCommand = null;
+                if (sender == mCommand)
+                {
+                    mTallying = false;
+                    mCommand = null;
+                }
             }
         }
 
