@@ -652,9 +652,14 @@ namespace Galvilix.BMU.Configuration
             }
             else if (autoShareTask == AutoShareTask.Subscriber)
             {
+                bNotValidated = true;
                 this.ValidatePlan();
 
                 System.Windows.Forms.Cursor.Current = Cursors.Default;
+                if (bNotValidated)
+                {
+                    return false;
+                }
                 // Subscribers to the first listed provider id must have at least one circle
                 // selected. They then move on without committing here.
                 if (String.Compare((string)ruleConfig["provider_type"], "65A93041-ECCC-4AF3-B252-0DA99AF6F11A", true) == 0)
@@ -1107,8 +1112,8 @@ namespace Galvilix.BMU.Configuration
                 }
             }
 
-            // The flag starts true and this class only ever sets it to false, so after one
-            // successful validation later runs pass this check.
+            // The flag starts true and only the subscriber and sync paths set it true again,
+            // so after one successful validation later runs of this method pass this check.
             if (bNotValidated)
             {
                 if ((object)progressCallback != null)
@@ -1259,6 +1264,10 @@ namespace Galvilix.BMU.Configuration
                         resourcesFormStrings.GetString("MessageBoxConfigDestCaption.Text"),
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
+            }
+            else
+            {
+                bNotValidated = false;
             }
 
             System.Windows.Forms.Cursor.Current = Cursors.Default;
