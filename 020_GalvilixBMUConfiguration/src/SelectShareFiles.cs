@@ -409,15 +409,16 @@ namespace Galvilix.BMU.Configuration
 		}
 
 		/// <summary>
-		/// An existing thread object is reused. DoInvokeShowShareFolderDlgOnly clears the field, so
-		/// the next call after the dialog builds a fresh thread.
+		/// A worker still waiting for its dialog is left to finish. DoInvokeShowShareFolderDlgOnly
+		/// clears the field, so the next call after the dialog builds a fresh thread.
 		/// </summary>
 		public void DoVerifyInit()
 		{
-			if (mVerifyInitThread == null)
+			if (mVerifyInitThread != null)
 			{
-				mVerifyInitThread = new System.Threading.Thread(new System.Threading.ThreadStart(DoInitVerifySyncJobs));
+				return;
 			}
+			mVerifyInitThread = new System.Threading.Thread(new System.Threading.ThreadStart(DoInitVerifySyncJobs));
 			mVerifyInitThread.Name = "VerifyInitThread";
 			mVerifyInitThread.Start();
 		}
