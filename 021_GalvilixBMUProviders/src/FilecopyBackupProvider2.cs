@@ -374,7 +374,7 @@ namespace Galvilix.BMU.Providers
         {
 			string bupath = (string)config.GetSettingStr("ProviderSettings", "dest", "");
 			
-			string drive = System.IO.Path.GetPathRoot(bupath);
+			string drive = (bupath == null || bupath.Length == 0) ? String.Empty : System.IO.Path.GetPathRoot(bupath);
 			// An empty or missing dest gives an empty root, which does not exist, so InvalidSpace
 			// is returned.
 			if(!System.IO.Directory.Exists(drive)) return new SpaceInfo(ProviderDestinationStatus.InvalidSpace, false, 0, 0, 0);
