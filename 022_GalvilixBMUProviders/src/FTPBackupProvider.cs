@@ -146,8 +146,8 @@ namespace Galvilix.BMU.Providers
 			if (host == null)
 				throw new ConfigurationException("missing hostname config element");
 
-			// A missing port converts to 0, not 21, because Convert.ToInt32 maps null to zero.
-			int port    = Convert.ToInt32(config[ConfigPort]);
+			// A missing port defaults to 21, as in Config.
+			int port    = (config[ConfigPort] == null) ? 21 : Convert.ToInt32(config[ConfigPort]);
 
 			string dir  = (string)config[ConfigDir];
 			if (dir == null)
@@ -695,10 +695,11 @@ namespace Galvilix.BMU.Providers
 			}
 			else
 			{
-				// OpenWrite does not truncate, so if an existing file is longer than the restored
-				// data, its trailing bytes remain.
+				// OpenWrite does not truncate, so the stream is emptied before the restored data
+				// is written.
 				using (Stream str = File.OpenWrite(restoreFilePath))
 				{
+					str.SetLength(0);
 					mStore.GetInstance(instInfo, str);
 					str.Close();
 				}
