@@ -500,10 +500,10 @@ namespace Galvilix.EvriMex
 			//get the external devices for this path
 			JobInfo[] newBackups= GetExternalDeviceBackupPlans(path, driveType, ref backupList, ref lastBackedUpList, ref driveList, ref instanceIDList);
 
-			JobInfo[] combinedBackups = newBackups;
+			JobInfo[] combinedBackups = (null != newBackups) ? newBackups : planInfo.BackupInfoList;
 
 			// Earlier results come first and the new ones are appended after them.
-			if (null != planInfo.BackupInfoList)
+			if (null != planInfo.BackupInfoList && null != newBackups)
 			{
 				combinedBackups = new JobInfo[planInfo.BackupInfoList.Length + newBackups.Length];
 				planInfo.BackupInfoList.CopyTo(combinedBackups,0);
