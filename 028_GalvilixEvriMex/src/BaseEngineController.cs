@@ -216,9 +216,11 @@ namespace Galvilix.EvriMex
 				if(disposing)
 				{
 					// We need to dispose all controllers and sinks, bacause sink maybe become disposable by depending on implementation.
-					foreach (IDisposable disposable in mMessageSinkControllers.Values)
+					foreach (object controller in mMessageSinkControllers.Values)
 					{
-						disposable.Dispose();
+						IDisposable disposable = controller as IDisposable;
+						if (disposable != null)
+							disposable.Dispose();
 					}
 				}
 			}
