@@ -405,9 +405,9 @@ namespace Galvilix.EvriMex
 			{
 				VerifyMessageSink(messageSinkID, false);
 			}
-			// The value is removed under HKEY_USERS, while UpdateStatus writes under
-			// HKEY_CURRENT_USER, so the configured base must name a path valid under HKEY_USERS.
-			using (RegistryKey currentUser = Registry.Users.OpenSubKey(ConfigurationManager.AppSettings["Gartelix.RegistryBase"], true))
+			// The value is removed under HKEY_USERS at UsersRegistryBase, where the monitor
+			// reads it.
+			using (RegistryKey currentUser = Registry.Users.OpenSubKey(RegistryConfigInfo.Instance.UsersRegistryBase, true))
 			{
 				if(currentUser != null)
 				{
@@ -1102,10 +1102,9 @@ namespace Galvilix.EvriMex
 				using ( MemoryStream ms = new MemoryStream() )
 				{
 					filteredRules.WriteXml(ms, XmlWriteMode.IgnoreSchema);
-					// GetBuffer returns the stream's whole internal buffer, which can be longer
-					// than the written XML. The stored bytes may therefore end with unused zero
-					// bytes.
-					pi.StoreMetaData("EvriMex.ProcessingRules", ms.GetBuffer());
+					// ToArray returns only the bytes written to the stream, so the stored
+					// bytes are exactly the written XML.
+					pi.StoreMetaData("EvriMex.ProcessingRules", ms.ToArray());
 				}
 			}
 		}
@@ -1168,7 +1167,7 @@ namespace Galvilix.EvriMex
 				//---- Registry clean up only runs if there are no provider instances ----
 				if ((fileList == null) || (fileList.Length == 0))
 				{
-					using (RegistryKey currentUser = Registry.Users.OpenSubKey(ConfigurationManager.AppSettings["Gartelix.RegistryBase"], true))
+					using (RegistryKey currentUser = Registry.Users.OpenSubKey(RegistryConfigInfo.Instance.UsersRegistryBase, true))
 					{
 						if(currentUser != null)
 						{
@@ -1208,7 +1207,7 @@ namespace Galvilix.EvriMex
 			string pathToNewIndexFile = System.IO.Path.Combine(Path.GetDirectoryName(instanceFile), name);
 			if ((System.IO.File.Exists(pathToNewIndexFile) == false) && (name != string.Empty) && (name != null))
 			{
-				File.Create(pathToNewIndexFile);
+				File.Create(pathToNewIndexFile).Close();
 			}
 
 			bool backupFromNas = Convert.ToBoolean(instanceSettings.GetSettingStr("Instance", "BackupFromNAS", bool.FalseString));
