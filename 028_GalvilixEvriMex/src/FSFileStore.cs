@@ -501,11 +501,12 @@ namespace Galvilix.EvriMex
 				WriteStreamToFile(tempFile,stream,sourceFile);
 				
 				// Ensure PATH to final file exists
-				filePath = GetPathForFile(checksum);
-				EnsurePathToFile(filePath);
+				string finalPath = GetPathForFile(checksum);
+				EnsurePathToFile(finalPath);
 					
 				// Move to final file location
-				File.Move(tempPath,filePath);
+				File.Move(tempPath,finalPath);
+				filePath = finalPath;
 				
 			}
 			catch (Exception e)
@@ -557,7 +558,7 @@ namespace Galvilix.EvriMex
 			}
 			string filePath = GetPathForFile(checksum);
 
-			FileStream outStream = File.OpenWrite(path);
+			FileStream outStream = File.Create(path);
 			try
 			{
 				ReadStreamForFile(new FileInfo(filePath),outStream);
