@@ -458,7 +458,7 @@ namespace Galvilix.EvriMex
 			{
 				ulong driveMaxFileSize = MDriveInfo.GetDriveMaxFileSize(destFile, false);
 				FileInfo sourceInfo = new FileInfo(sourceFile);
-				if ((ulong)sourceInfo.Length > driveMaxFileSize)
+				if (LongPathFile.Exists(sourceFile) && (ulong)sourceInfo.Length > driveMaxFileSize)
 				{
 					// This is called again with true only when the size is exceeded. The result is
 					// unused.
@@ -1418,6 +1418,7 @@ namespace Galvilix.EvriMex
 						ex = new OutOfSpaceException(resourcesFormStrings.GetString("FileStoreFull.Text"), ioException);
 						break;
 
+					case 458784: // STANDARD_ERROR_SHARING_VIOLATION
 					case 458785:// STANDARD_ERROR_TOPLEVELLOCK
 						ex = new FileLockedException(resourcesFormStrings.GetString("FileLocked.Text"), ioException);
 						break;
