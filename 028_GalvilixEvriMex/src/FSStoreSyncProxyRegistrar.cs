@@ -34,7 +34,7 @@ namespace Galvilix.EvriMex
 				new BinaryServerFormatterSinkProvider();
 			//Full client impersonation doesn't work if TypeFilterLevel = Low
 			//http://support.microsoft.com/default.aspx?scid=kb;en-us;923693
-			serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
+			serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
 			BinaryClientFormatterSinkProvider clientProvider =
 				new BinaryClientFormatterSinkProvider();
 			IDictionary props = new Hashtable();
