@@ -104,9 +104,8 @@ namespace Galvilix.EvriMex
 			DBG.INFO("FSWatcherChangeManager::Start() - Starting file watcher");
 
 			mWatchers.StartWatchers();
-		    mTimer.Change(mNotifyDelay, Timeout.Infinite);
-
 		    mRunning = true;
+		    mTimer.Change(mNotifyDelay, Timeout.Infinite);
 		}
 
         /// <summary>
@@ -123,9 +122,8 @@ namespace Galvilix.EvriMex
 			DBG.INFO("FSWatcherChangeManager::Stop() - Stopping file watcher");
 
 			mWatchers.StopWatchers();
-		    mTimer.Change(Timeout.Infinite, Timeout.Infinite);
-
 		    mRunning = false;
+		    mTimer.Change(Timeout.Infinite, Timeout.Infinite);
 		}
 
         /// <summary>
@@ -267,10 +265,18 @@ namespace Galvilix.EvriMex
             }
             finally
             {
-                // Re-arms the one-shot timer even after an exception or an empty batch. This can
-                // run after Stop and restart polling, or throw ObjectDisposedException after
-                // Dispose.
-                mTimer.Change(NotifyDelay, Timeout.Infinite);
+                // Re-arms the one-shot timer even after an exception or an empty batch, but only
+                // while running and not disposed.
+                if (mRunning && !IsDisposed)
+                {
+                    try
+                    {
+                        mTimer.Change(NotifyDelay, Timeout.Infinite);
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                    }
+                }
             }
         }
         #endregion
