@@ -559,7 +559,7 @@ namespace Galvilix.EvriMex
 
 						// The recycle bin path mirrors the file's own path under
 						// "_Gartelix/RecycleBin".
-						DoMoveFile(file, destPath, driveType, driveType);
+						result = DoMoveFile(file, destPath, driveType, driveType);
 
 						recBinDirPath = string.Empty;
 						destPath = string.Empty;
@@ -627,6 +627,11 @@ namespace Galvilix.EvriMex
 						// leaves the original in place. Any failure here is logged and reported as
 						// false.
 						DoDeleteFTPFile(sourceFile);						
+					}
+					else
+					{
+						DoGetFileFromFTPLoc(sourceFile, destFile);
+						DoDeleteFTPFile(sourceFile);
 					}
 				}
 				else
@@ -1200,7 +1205,7 @@ namespace Galvilix.EvriMex
 					if (LongPathFile.Exists(destPath))
 					{
 						Galvilix.Utility.DBG.VERBOSE("Removing previous store file at: " + destPath);
-						LongPathFile.Copy(sourcePath, destPath);
+						DoDeleteFile(destPath, Galvilix.Utility.MDriveType.Removable);
 					}
 					else if (LongPathDirectory.Exists(destPath))
 					{
@@ -1208,8 +1213,7 @@ namespace Galvilix.EvriMex
 						Galvilix.Utility.DBG.VERBOSE("Removing previous store directory at: " + destPath);
 						LongPathDirectory.Delete(destPath, true);
 					}
-					else 
-						LongPathFile.Move(sourcePath, destPath);
+					LongPathFile.Move(sourcePath, destPath);
 				}
 				else if (LongPathDirectory.Exists(sourcePath))
 				{
@@ -1461,8 +1465,8 @@ namespace Galvilix.EvriMex
 				}
 				else if (leftRootUNC != null && leftRootUNC.Length > 0)
 				{
-					// As a fallback, the UNC form is accepted when it matches leftRoot.
-					if (string.Compare(leftRoot, leftRootUNC, true) == 0)
+					// As a fallback, the UNC form is accepted when it matches the stored folder.
+					if (string.Compare(leftRootUNC, leftFolder, true) == 0)
 					{
 						result = true;
 					}
@@ -1556,9 +1560,11 @@ namespace Galvilix.EvriMex
 			// only works on win32 error codes
 			switch (hresult & 0xFFFFF)
 			{
+				case 458784:
 				case 458785:
 				{
-					// ERROR_SHARING_VIOLATION 458785
+					// ERROR_SHARING_VIOLATION 458784
+					// ERROR_LOCK_VIOLATION 458785
 					fse = new FileLockedException(
 						resourcesFormStrings.GetString("FileLocked.Text"), 
 						ioException);
@@ -2094,9 +2100,8 @@ namespace Galvilix.EvriMex
 				{
 					// grab the current directory in case we need to reset later
 					currentDirPath = mFtp.GetCurrentDirectory();
-					// Recursion changes the working directory into each child, so nested calls
-					// pass bare item names that are resolved against mFtpBaseDir, not against the
-					// parent path.
+					// Nested calls pass the child's path joined to dirPath, since every path is
+					// resolved against mFtpBaseDir.
 					mFtp.ChangeDirectory(mFtpBaseDir + dirPath);
 					Rebex.Net.FtpList list = mFtp.GetList();
 
@@ -2104,11 +2109,11 @@ namespace Galvilix.EvriMex
 					{
 						if (item.IsDirectory)
 						{
-							DoRemoveFTPDirectory(item.Name, recursive);
+							DoRemoveFTPDirectory(dirPath + "/" + item.Name, recursive);
 						}
 						else if (item.IsFile)
 						{
-							DoRemoveFTPFile(dirPath + "\\" + item.Name);
+							DoRemoveFTPFile(dirPath + "/" + item.Name);
 						}
 					}
 				}
