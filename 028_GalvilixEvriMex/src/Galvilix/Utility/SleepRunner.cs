@@ -59,19 +59,20 @@ namespace Galvilix.Utility
 			DBG.VERBOSE("In SleepRunner::Callback");
 			try
 			{
+				Thread previousRunner;
 				lock(this)
 				{
-					// If the previous run is still busy, it is aborted and joined before this run
-					// starts.
-					if (mCurrentRunner != null) 
-					{
-						mCurrentRunner.Abort();
-						DBG.INFO("Waiting for join...");
-						mCurrentRunner.Join();
-						DBG.INFO("Joined.");
-					}
-
+					previousRunner = mCurrentRunner;
 					mCurrentRunner = Thread.CurrentThread;
+				}
+				// If the previous run is still busy, it is aborted and joined before this run
+				// starts.
+				if (previousRunner != null) 
+				{
+					previousRunner.Abort();
+					DBG.INFO("Waiting for join...");
+					previousRunner.Join();
+					DBG.INFO("Joined.");
 				}
 				// Called outside the lock, so the next tick can take the lock and abort this
 				// thread.
@@ -85,7 +86,8 @@ namespace Galvilix.Utility
 			{
 				lock(this)
 				{
-					mCurrentRunner = null;
+					if (mCurrentRunner == Thread.CurrentThread)
+						mCurrentRunner = null;
 				}
 			}
 		}
