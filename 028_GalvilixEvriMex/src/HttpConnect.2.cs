@@ -166,9 +166,8 @@ namespace Galvilix.EvriMex
                         // HTTP error lands in LastException, and the method then returns an empty
                         // string.
                         byte[] responseArray = mWebClient.DownloadData(requestAddress);
-                        // The response is decoded as ASCII, so any byte above 0x7F becomes '?'.
-                        // The upload callback decodes with UTF-8 instead.
-                        retString = Encoding.ASCII.GetString(responseArray);
+                        // The response is decoded as UTF-8, as the upload callback does.
+                        retString = Encoding.UTF8.GetString(responseArray);
                     }
                 }
                 catch (System.Exception ex)
@@ -245,7 +244,7 @@ namespace Galvilix.EvriMex
 
                         DBG.VERBOSE(string.Format("ListMyShares - Base String = {0}", requestAddress.GetLeftPart(UriPartial.Path)));
                         byte[] responseArray = mWebClient.DownloadData(requestAddress);
-                        retString = Encoding.ASCII.GetString(responseArray);
+                        retString = Encoding.UTF8.GetString(responseArray);
                     }
                 }
                 catch (System.Exception ex)
@@ -268,9 +267,9 @@ namespace Galvilix.EvriMex
                 mWebClient.Headers.Add(HttpRequestHeader.Accept, "*/*");
                 mWebClient.Headers.Add(HttpRequestHeader.AcceptLanguage, "en-us");
 
-                // shareName is appended without URL encoding, so a name containing '&', '#' or a
-                // space changes the query that is sent.
-                string shareNameStr = "&share_name=" + shareName;
+                // shareName is URL-encoded before it is appended, so '&', '#' or a space stay
+                // part of the value.
+                string shareNameStr = "&share_name=" + HttpUtility.UrlEncode(shareName);
 
                 try
                 {
@@ -288,7 +287,7 @@ namespace Galvilix.EvriMex
 
                         DBG.VERBOSE(string.Format("GetShareDetails - Base String = {0}", requestAddress.GetLeftPart(UriPartial.Path)));
                         byte[] responseArray = mWebClient.DownloadData(requestAddress);
-                        retString = Encoding.ASCII.GetString(responseArray);
+                        retString = Encoding.UTF8.GetString(responseArray);
                     }
                 }
                 catch (System.Exception ex)
@@ -409,7 +408,7 @@ namespace Galvilix.EvriMex
                         // UploadValues sends the collection as a form-encoded body. Those fields
                         // are not part of the signed query string.
                         byte[] responseArray = mWebClient.UploadValues(requestAddress, bNew == true ? "POST" : "PUT", mNVCollection);
-                        retString = Encoding.ASCII.GetString(responseArray);
+                        retString = Encoding.UTF8.GetString(responseArray);
                     }
                 }
                 catch (System.Exception ex)
@@ -473,7 +472,7 @@ namespace Galvilix.EvriMex
                             + HttpUtility.UrlEncode(baseString) + token);
                         DBG.INFO(string.Format("AddFileComment - Base String = {0}", requestAddress.GetLeftPart(UriPartial.Path)));
                         byte[] responseArray = mWebClient.UploadValues(requestAddress, "POST", mNVCollection);
-                        retString = Encoding.ASCII.GetString(responseArray);
+                        retString = Encoding.UTF8.GetString(responseArray);
                     }
                 }
                 catch (System.Exception ex)
@@ -515,7 +514,7 @@ namespace Galvilix.EvriMex
                     Uri requestAddress = new Uri(mSendConfirmation);
 
                     byte[] responseArray = mWebClient.UploadValues(requestAddress, "POST", mNVCollection);
-                    retString = Encoding.ASCII.GetString(responseArray);
+                    retString = Encoding.UTF8.GetString(responseArray);
                 }
                 catch (System.Exception ex)
                 {
@@ -578,7 +577,7 @@ namespace Galvilix.EvriMex
                         // mTagsUrl.
                         DBG.INFO(string.Format("AddFileComment - Base String = {0}", requestAddress.GetLeftPart(UriPartial.Path)));
                         byte[] responseArray = mWebClient.UploadValues(requestAddress, "POST", mNVCollection);
-                        retString = Encoding.ASCII.GetString(responseArray);
+                        retString = Encoding.UTF8.GetString(responseArray);
                     }
                 }
                 catch (System.Exception ex)
@@ -645,7 +644,7 @@ namespace Galvilix.EvriMex
                             + HttpUtility.UrlEncode(baseString) + token);
                         DBG.INFO(string.Format("AddFileRating - Base String = {0}", requestAddress.GetLeftPart(UriPartial.Path)));
                         byte[] responseArray = mWebClient.UploadValues(requestAddress, "POST", mNVCollection);
-                        retString = Encoding.ASCII.GetString(responseArray);
+                        retString = Encoding.UTF8.GetString(responseArray);
                     }
                 }
                 catch (System.Exception ex)
@@ -666,9 +665,9 @@ namespace Galvilix.EvriMex
 
                 string retString = String.Empty;
 
-                // pathcode is appended without encoding. A null pathcode gives "&pathcode=" with
-                // no value.
-                string pathcodeStr = "&pathcode=" + pathcode;
+                // pathcode is URL-encoded before it is appended. A null pathcode gives "&pathcode="
+                // with no value.
+                string pathcodeStr = "&pathcode=" + HttpUtility.UrlEncode(pathcode);
 
 
                 mWebClient.Headers.Add(HttpRequestHeader.UserAgent, String.Format("Gartelix Share /{0} /Platform=1", VersionInfo.GetBuildVersion()));
@@ -692,7 +691,7 @@ namespace Galvilix.EvriMex
                         // from mRatingUrl.
                         DBG.INFO(string.Format("GetFileDigest - Base String = {0}", requestAddress.GetLeftPart(UriPartial.Path)));
                         byte[] responseArray = mWebClient.DownloadData(requestAddress);
-                        retString = Encoding.ASCII.GetString(responseArray);
+                        retString = Encoding.UTF8.GetString(responseArray);
                     }
                 }
                 catch (System.Exception ex)
@@ -722,10 +721,10 @@ namespace Galvilix.EvriMex
                 mWebClient.Headers.Add(HttpRequestHeader.AcceptLanguage, "en-us");
 
                 // All three values are always appended, even when null or empty, so the server
-                // receives empty parameters for them. They are not URL-encoded.
-                string ownerStr = "&share_owner=" + shareOwner;
-                string shareNameStr = "&share_name=" + shareName;
-                string fileNameStr = "&file_name=" + fileName;
+                // receives empty parameters for them. They are URL-encoded.
+                string ownerStr = "&share_owner=" + HttpUtility.UrlEncode(shareOwner);
+                string shareNameStr = "&share_name=" + HttpUtility.UrlEncode(shareName);
+                string fileNameStr = "&file_name=" + HttpUtility.UrlEncode(fileName);
 
                 try
                 {
@@ -741,7 +740,7 @@ namespace Galvilix.EvriMex
                             + HttpUtility.UrlEncode(baseString) + token + ownerStr + shareNameStr + fileNameStr);
                         DBG.INFO(string.Format("GetFileRatings - Base String = {0}", requestAddress.GetLeftPart(UriPartial.Path)));
                         byte[] responseArray = mWebClient.DownloadData(requestAddress);
-                        retString = Encoding.ASCII.GetString(responseArray);
+                        retString = Encoding.UTF8.GetString(responseArray);
                     }
                 }
                 catch (System.Exception ex)
@@ -771,12 +770,12 @@ namespace Galvilix.EvriMex
                 mWebClient.Headers.Add(HttpRequestHeader.Accept, "*/*");
                 mWebClient.Headers.Add(HttpRequestHeader.AcceptLanguage, "en-us");
 
-                // Unlike AddFileComment, every parameter is sent even when it is empty, and none
+                // Unlike AddFileComment, every parameter is sent even when it is empty, and each
                 // is URL-encoded.
-                string ownerStr = "&share_owner=" + shareOwner;
-                string shareNameStr = "&share_name=" + shareName;
-                string fileNameStr = "&file_name=" + fileName;
-                string pathCodeStr = "&pathcode=" + pathCode;
+                string ownerStr = "&share_owner=" + HttpUtility.UrlEncode(shareOwner);
+                string shareNameStr = "&share_name=" + HttpUtility.UrlEncode(shareName);
+                string fileNameStr = "&file_name=" + HttpUtility.UrlEncode(fileName);
+                string pathCodeStr = "&pathcode=" + HttpUtility.UrlEncode(pathCode);
 
 
 
@@ -794,7 +793,7 @@ namespace Galvilix.EvriMex
                             + HttpUtility.UrlEncode(baseString) + token + ownerStr + shareNameStr + fileNameStr + pathCodeStr);
                         DBG.INFO(string.Format("GetFileComments - Base String = {0}", requestAddress.GetLeftPart(UriPartial.Path)));
                         byte[] responseArray = mWebClient.DownloadData(requestAddress);
-                        retString = Encoding.ASCII.GetString(responseArray);
+                        retString = Encoding.UTF8.GetString(responseArray);
                     }
                 }
                 catch (System.Exception ex)
@@ -838,7 +837,7 @@ namespace Galvilix.EvriMex
                         DBG.INFO(string.Format("AuthorizeFaceBook - Base String = {0}", requestAddress.GetLeftPart(UriPartial.Path)));
                         // UploadString posts an empty body, so the only data sent is in the signed
                         // query string. The reply comes back already decoded by WebClient, not
-                        // through Encoding.ASCII.
+                        // through Encoding.UTF8.
                         retString = mWebClient.UploadString(requestAddress, "POST", string.Empty);
                     }
                 }
