@@ -53,9 +53,9 @@ namespace Galvilix.EvriMex
 
                     DBG.INFO(string.Format("Login Facebook Base String = {0}", Url.GetLeftPart(UriPartial.Path)));
 
-                    // UploadString with the GET method sends the request and returns the response
+                    // DownloadString sends the GET request and returns the response
                     // as text.
-                    fb_response_xml = mWebClient.UploadString(Url, "GET", string.Empty);
+                    fb_response_xml = mWebClient.DownloadString(Url);
                 }
             }
             catch (Exception ex)
@@ -100,8 +100,8 @@ namespace Galvilix.EvriMex
                     DBG.INFO(string.Format("GetFaceBookAlbum - Base String = {0}", Url.GetLeftPart(UriPartial.Path)));
 
                     byte[] response = mWebClient.DownloadData(Url);
-                    // The response is decoded as ASCII, so any byte above 127 becomes "?".
-                    fb_response_xml = Encoding.ASCII.GetString(response);
+                    // The response is decoded as UTF-8.
+                    fb_response_xml = Encoding.UTF8.GetString(response);
                 }
             }
             catch (Exception ex)
@@ -184,9 +184,9 @@ namespace Galvilix.EvriMex
             }
             // add timestamps
             DateTime d1970 = new DateTime(1970,1,1);
-            DateTime currentTimeStamp = DateTime.Now;
+            DateTime currentTimeStamp = DateTime.UtcNow;
 
-            // Seconds since 1970-01-01 taken from local time, e.g. a local time one day after that
+            // Seconds since 1970-01-01 taken from UTC time, e.g. a UTC time one day after that
             // date gives 86400.
             TimeSpan diffSpan = new TimeSpan(currentTimeStamp.Ticks - d1970.Ticks);
             sb.AppendFormat("--{0}\r\n", strBoundary);
@@ -701,7 +701,7 @@ namespace Galvilix.EvriMex
         }
         /// <summary>
         /// Sends file metadata as form values; bNew selects POST to add a record and PUT to update
-        /// one. Returns the ASCII response, or an empty string on failure.
+        /// one. Returns the UTF-8 response, or an empty string on failure.
         /// </summary>
         public string AddOrUpdateFileMetaData(FileInstance fileInstance,string unique_file_id, string shareName,string shareOwner, bool bNew)
         {
@@ -858,7 +858,7 @@ namespace Galvilix.EvriMex
                     // UploadValues sends the collection form-encoded; any earlier Content-Type
                     // header was cleared above.
                     byte[] response =  mWebClient.UploadValues(Url, reqType, nvc);
-                    fb_response_xml   = Encoding.ASCII.GetString(response);
+                    fb_response_xml   = Encoding.UTF8.GetString(response);
                    
                 }
           }
