@@ -268,8 +268,8 @@ namespace Galvilix.EvriMex
                     // empty.
                     byte[] buf = mWebClient.DownloadData(fullUri);
 
-                    // Convert in memory buffer to ASCII string
-                    xmlResponse = Encoding.ASCII.GetString(buf);
+                    // Convert in memory buffer to UTF-8 string
+                    xmlResponse = Encoding.UTF8.GetString(buf);
                 }
             }
             catch (System.Exception e)
@@ -321,8 +321,8 @@ namespace Galvilix.EvriMex
                     DBG.INFO(string.Format("SummarizeShareFeeds - Base String = {0}", fullUri.GetLeftPart(UriPartial.Path)));
                     byte[] buf = mWebClient.DownloadData(fullUri);
 
-                    // Convert in memory buffer to ASCII string
-                    xmlResponse = Encoding.ASCII.GetString(buf);
+                    // Convert in memory buffer to UTF-8 string
+                    xmlResponse = Encoding.UTF8.GetString(buf);
                 }
             }
             catch (System.Exception e)
@@ -387,8 +387,8 @@ namespace Galvilix.EvriMex
                     DBG.INFO(string.Format("CreatePackage - Base String = {0}", fullUri.GetLeftPart(UriPartial.Path)));
                     byte[] buf = mWebClient.UploadValues(fullUri, "POST", parms);
 
-                    // Convert in memory buffer to ASCII string
-                    xmlResponse = Encoding.ASCII.GetString(buf);
+                    // Convert in memory buffer to UTF-8 string
+                    xmlResponse = Encoding.UTF8.GetString(buf);
                 }
             }
             catch (System.Exception e)
@@ -432,8 +432,8 @@ namespace Galvilix.EvriMex
                     DBG.INFO(string.Format("DeletePackage - Base String = {0}", fullUri.GetLeftPart(UriPartial.Path)));
                     byte[] buf = mWebClient.UploadValues(fullUri, "POST", parms);
 
-                    // Convert in memory buffer to ASCII string
-                    xmlResponse = Encoding.ASCII.GetString(buf);
+                    // Convert in memory buffer to UTF-8 string
+                    xmlResponse = Encoding.UTF8.GetString(buf);
                 }
             }
             catch (System.Exception e)
@@ -493,8 +493,8 @@ namespace Galvilix.EvriMex
                     DBG.INFO(string.Format("HttpConnect.getInOutBoxOverview - Base String = {0}", fullUri.GetLeftPart(UriPartial.Path)));
                     byte[] buf = mWebClient.DownloadData(fullUri);
 
-                    // Convert in memory buffer to ASCII string
-                    xmlResponse = Encoding.ASCII.GetString(buf);
+                    // Convert in memory buffer to UTF-8 string
+                    xmlResponse = Encoding.UTF8.GetString(buf);
                 }
             }
             catch (System.Exception e)
@@ -560,8 +560,8 @@ namespace Galvilix.EvriMex
                     DBG.INFO(string.Format("OutboxDetails - Base String = {0}", fullUri.GetLeftPart(UriPartial.Path)));
                     byte[] buf = mWebClient.DownloadData(fullUri);
 
-                    // Convert in memory buffer to ASCII string
-                    xmlResponse = Encoding.ASCII.GetString(buf);
+                    // Convert in memory buffer to UTF-8 string
+                    xmlResponse = Encoding.UTF8.GetString(buf);
                 }
             }
             catch (System.Exception e)
@@ -612,8 +612,8 @@ namespace Galvilix.EvriMex
                     DBG.INFO(string.Format("OutboxDetails - Base String = {0}", fullUri.GetLeftPart(UriPartial.Path)));
                     byte[] buf = mWebClient.DownloadData(fullUri);
 
-                    // Convert in memory buffer to ASCII string
-                    xmlResponse = Encoding.ASCII.GetString(buf);
+                    // Convert in memory buffer to UTF-8 string
+                    xmlResponse = Encoding.UTF8.GetString(buf);
                 }
             }
             catch (System.Exception e)
@@ -665,8 +665,8 @@ namespace Galvilix.EvriMex
                     DBG.INFO(string.Format("OutboxDetails - Base String = {0}", fullUri.GetLeftPart(UriPartial.Path)));
                     byte[] buf = mWebClient.DownloadData(fullUri);
 
-                    // Convert in memory buffer to ASCII string
-                    xmlResponse = Encoding.ASCII.GetString(buf);
+                    // Convert in memory buffer to UTF-8 string
+                    xmlResponse = Encoding.UTF8.GetString(buf);
                 }
             }
             catch (System.Exception e)
@@ -715,8 +715,8 @@ namespace Galvilix.EvriMex
                     DBG.INFO(string.Format("OutboxDetails - Base String = {0}", fullUri.GetLeftPart(UriPartial.Path)));
                     byte[] buf = mWebClient.DownloadData(fullUri);
 
-                    // Convert in memory buffer to ASCII string
-                    xmlResponse = Encoding.ASCII.GetString(buf);
+                    // Convert in memory buffer to UTF-8 string
+                    xmlResponse = Encoding.UTF8.GetString(buf);
                 }
             }
             catch (System.Exception e)
@@ -763,8 +763,8 @@ namespace Galvilix.EvriMex
                     DBG.INFO(string.Format("SendUpdateInboxStatus - Base String = {0}", fullUri.GetLeftPart(UriPartial.Path)));
                     byte[] buf = mWebClient.UploadValues(fullUri, "POST", parms);
 
-                    // Convert in memory buffer to ASCII string
-                    xmlResponse = Encoding.ASCII.GetString(buf);
+                    // Convert in memory buffer to UTF-8 string
+                    xmlResponse = Encoding.UTF8.GetString(buf);
                 }
             }
             catch (System.Exception e)
@@ -787,7 +787,7 @@ namespace Galvilix.EvriMex
             // The members list has leading and trailing commas stripped, so ",a@x,b@x," becomes
             // "a@x,b@x". Inner empty entries stay. These parameters travel in the query of a
             // DELETE, outside the signature.
-            postData = "&share_name=" + sharename + "&members=" + emailList.TrimStart(',').TrimEnd(',') + "&notify_members=" + notify;
+            postData = "&share_name=" + HttpUtility.UrlEncode(sharename) + "&members=" + emailList.TrimStart(',').TrimEnd(',') + "&notify_members=" + notify;
 
             try
             {
@@ -807,8 +807,7 @@ namespace Galvilix.EvriMex
                     System.Uri fullUri = new Uri(mMembersUrl + "?" + baseString + "&oauth_signature=" + HttpUtility.UrlEncode(oauth_signature) + accessToken + postData);
 
                     DBG.INFO(string.Format("RemoveMember - Base String = {0}", fullUri.GetLeftPart(UriPartial.Path)));
-                    // UploadString returns the response as a string directly. The other calls
-                    // decode bytes as ASCII, so non-ASCII text would differ between them.
+                    // UploadString returns the response as a string directly.
                     xmlResponse = mWebClient.UploadString(fullUri, "DELETE", string.Empty);
                 }
             }
