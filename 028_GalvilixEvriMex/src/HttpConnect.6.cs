@@ -39,10 +39,10 @@ namespace Galvilix.EvriMex
             // of sending it blank.
             if (!string.IsNullOrEmpty(shareOwner))
             {
-                parameters = "&share_owner=" + shareOwner;
+                parameters = "&share_owner=" + HttpUtility.UrlEncode(shareOwner);
             }
 
-            parameters = parameters + "&share_name=" + shareName + "&emails=" + emailList.TrimStart(',').TrimEnd(',');
+            parameters = parameters + "&share_name=" + HttpUtility.UrlEncode(shareName) + "&emails=" + emailList.TrimStart(',').TrimEnd(',');
 
             try
             {
@@ -97,7 +97,7 @@ namespace Galvilix.EvriMex
 
             string parameters = string.Empty;
 
-            parameters = parameters + "&share_name=" + sharename;
+            parameters = parameters + "&share_name=" + HttpUtility.UrlEncode(sharename);
 
             try
             {
@@ -117,9 +117,8 @@ namespace Galvilix.EvriMex
                     DBG.VERBOSE(string.Format("GetMembers - Base String = {0}", MaskToken(uri.OriginalString)));
 
                     byte[] bytes = mWebClient.DownloadData(uri);
-                    // The reply is decoded as ASCII, so any byte above 127 becomes '?'. The same
-                    // applies to every reply decoded this way below.
-                    membersResponse = System.Text.Encoding.ASCII.GetString(bytes);
+                    // The reply is decoded as UTF-8, as are the replies below.
+                    membersResponse = System.Text.Encoding.UTF8.GetString(bytes);
                 }
             }
             catch (Exception ex)
@@ -143,8 +142,8 @@ namespace Galvilix.EvriMex
             mWebClient.Headers.Add(HttpRequestHeader.Accept, "*/*");
             mWebClient.Headers.Add(HttpRequestHeader.AcceptLanguage, "en-us");
             string parameters = string.Empty;
-            parameters = parameters + "&share_owner=" + shareOwner;
-            parameters = parameters + "&share_name=" + shareName;
+            parameters = parameters + "&share_owner=" + HttpUtility.UrlEncode(shareOwner);
+            parameters = parameters + "&share_name=" + HttpUtility.UrlEncode(shareName);
             try
             {
                 string nonce = string.Empty;
@@ -161,7 +160,7 @@ namespace Galvilix.EvriMex
                     DBG.VERBOSE(string.Format("GetShareInvitationInfo - Base String = {0}", MaskToken(uri.OriginalString)));
 
                     byte[] bytes = mWebClient.DownloadData(uri);
-                    responseJson = System.Text.Encoding.ASCII.GetString(bytes);
+                    responseJson = System.Text.Encoding.UTF8.GetString(bytes);
                 }
             }
             catch (Exception ex)
@@ -186,7 +185,7 @@ namespace Galvilix.EvriMex
             mWebClient.Headers.Add(System.Net.HttpRequestHeader.AcceptLanguage, "en-us");
             string parameters = string.Empty;
             parameters = "&user_name=" + username;
-            parameters = parameters + "&share_name=" + sharename;
+            parameters = parameters + "&share_name=" + HttpUtility.UrlEncode(sharename);
             try
             {
                 string nonce = string.Empty;
@@ -203,7 +202,7 @@ namespace Galvilix.EvriMex
                     DBG.VERBOSE(string.Format("GetShareSummary - Base String = {0}", MaskToken(uri.OriginalString)));
 
                     byte[] bytes = mWebClient.DownloadData(uri);
-                    responseJson = System.Text.Encoding.ASCII.GetString(bytes);
+                    responseJson = System.Text.Encoding.UTF8.GetString(bytes);
                 }
             }
             catch (Exception ex)
@@ -243,7 +242,7 @@ namespace Galvilix.EvriMex
                     DBG.VERBOSE(string.Format("DownloadRssFeed - Base String = {0}", MaskToken(uri.OriginalString)));
 
                     byte[] bytes = mWebClient.DownloadData(uri);
-                    responseString = System.Text.Encoding.ASCII.GetString(bytes);
+                    responseString = System.Text.Encoding.UTF8.GetString(bytes);
                 }
             }
             catch (Exception ex)
@@ -308,7 +307,7 @@ namespace Galvilix.EvriMex
                         // UploadValues posts the collection from above as form fields and returns
                         // the raw reply bytes.
                         byte[] bytes = mWebClient.UploadValues(uri, method, parameters);
-                        responseString = System.Text.Encoding.ASCII.GetString(bytes);
+                        responseString = System.Text.Encoding.UTF8.GetString(bytes);
                     }
                     else if (method == "DELETE")
                     {
@@ -333,7 +332,7 @@ namespace Galvilix.EvriMex
             mWebClient.Headers.Clear();
             mWebClient.QueryString.Clear();
             string responseJson = string.Empty;
-            string parameters = "&pathcode=" + pathcode;
+            string parameters = "&pathcode=" + HttpUtility.UrlEncode(pathcode);
             mWebClient.Headers.Add(HttpRequestHeader.UserAgent, string.Format("Northwind Share /{0} /Platform=1", VersionInfo.GetBuildVersion()));
             mWebClient.Headers.Add(HttpRequestHeader.Accept, "*/*");
             mWebClient.Headers.Add(HttpRequestHeader.AcceptLanguage, "en-us");
@@ -350,7 +349,7 @@ namespace Galvilix.EvriMex
                     Uri uri = new Uri(mFileDigestUrl + "?" + signatureBaseString + "&oauth_signature=" + HttpUtility.UrlEncode(nonce) + tokenParam + parameters);
                     DBG.INFO(string.Format("GetFileDigest - Base String = {0}", MaskToken(uri.OriginalString)));
                     byte[] bytes = mWebClient.DownloadData(uri);
-                    responseJson = System.Text.Encoding.ASCII.GetString(bytes);
+                    responseJson = System.Text.Encoding.UTF8.GetString(bytes);
                 }
             }
             catch (Exception ex)
@@ -370,9 +369,9 @@ namespace Galvilix.EvriMex
             mWebClient.Headers.Clear();
             mWebClient.QueryString.Clear();
             string responseJson = string.Empty;
-            string parameters = "&share_owner=" + ownerName;
-            parameters = parameters + "&share_name=" + shareName;
-            parameters = parameters + "&file_name=" + fileName;
+            string parameters = "&share_owner=" + HttpUtility.UrlEncode(ownerName);
+            parameters = parameters + "&share_name=" + HttpUtility.UrlEncode(shareName);
+            parameters = parameters + "&file_name=" + HttpUtility.UrlEncode(fileName);
             mWebClient.Headers.Add(HttpRequestHeader.UserAgent, string.Format("Northwind Share /{0} /Platform=1", VersionInfo.GetBuildVersion()));
             mWebClient.Headers.Add(HttpRequestHeader.Accept, "*/*");
             mWebClient.Headers.Add(HttpRequestHeader.AcceptLanguage, "en-us");
@@ -389,7 +388,7 @@ namespace Galvilix.EvriMex
                     Uri uri = new Uri(mFileDigestUrl + "?" + signatureBaseString + "&oauth_signature=" + HttpUtility.UrlEncode(nonce) + tokenParam + parameters);
                     DBG.INFO(string.Format("GetFileDigest - Base String = {0}", MaskToken(uri.OriginalString)));
                     byte[] bytes = mWebClient.DownloadData(uri);
-                    responseJson = System.Text.Encoding.ASCII.GetString(bytes);
+                    responseJson = System.Text.Encoding.UTF8.GetString(bytes);
                 }
             }
             catch (Exception ex)
@@ -409,8 +408,8 @@ namespace Galvilix.EvriMex
             mWebClient.Headers.Clear();
             mWebClient.QueryString.Clear();
             string responseJson = string.Empty;
-            string parameters = "&share_owner=" + ownerName;
-            parameters = parameters + "&share_name=" + shareName;
+            string parameters = "&share_owner=" + HttpUtility.UrlEncode(ownerName);
+            parameters = parameters + "&share_name=" + HttpUtility.UrlEncode(shareName);
             parameters = parameters + "&start_index=" + startIndex;
             mWebClient.Headers.Add(HttpRequestHeader.UserAgent, string.Format("Northwind Share /{0} /Platform=1", VersionInfo.GetBuildVersion()));
             mWebClient.Headers.Add(HttpRequestHeader.Accept, "*/*");
@@ -428,7 +427,7 @@ namespace Galvilix.EvriMex
                     Uri uri = new Uri(mShareDigestUrl + "?" + signatureBaseString + "&oauth_signature=" + HttpUtility.UrlEncode(nonce) + tokenParam + parameters);
                     DBG.INFO(string.Format("GetShareDigest - Base String = {0}", MaskToken(uri.OriginalString)));
                     byte[] bytes = mWebClient.DownloadData(uri);
-                    responseJson = System.Text.Encoding.ASCII.GetString(bytes);
+                    responseJson = System.Text.Encoding.UTF8.GetString(bytes);
                 }
             }
             catch (Exception ex)
@@ -470,7 +469,7 @@ namespace Galvilix.EvriMex
                     DBG.INFO(string.Format("ListUserNames - Base String = {0}", MaskToken(uri.OriginalString)));
 
                     byte[] bytes = mWebClient.DownloadData(uri);
-                    responseJson = System.Text.Encoding.ASCII.GetString(bytes);
+                    responseJson = System.Text.Encoding.UTF8.GetString(bytes);
                 }
             }
             catch (Exception ex)
@@ -518,7 +517,7 @@ namespace Galvilix.EvriMex
                     DBG.INFO(string.Format("ListShare - Base String = {0}", MaskToken(uri.OriginalString)));
 
                     byte[] bytes = mWebClient.DownloadData(uri);
-                    responseJson = System.Text.Encoding.ASCII.GetString(bytes);
+                    responseJson = System.Text.Encoding.UTF8.GetString(bytes);
                 }
             }
             catch (Exception ex)
@@ -628,10 +627,10 @@ namespace Galvilix.EvriMex
                         }
                         catch (Exception ex)
                         {
-                            // A failure while opening or checking the file is only logged. result
-                            // keeps whatever value it had when the failure happened, which may
-                            // still be true.
+                            // A failure while opening or checking the file is logged and fails
+                            // the download.
                             DBG.ERROR("HttpConnect::DownloadFile() -- Checking file mime type failed" + ex.ToString());
+                            result = false;
                         }
                     }
                 }
@@ -740,6 +739,7 @@ namespace Galvilix.EvriMex
                         catch (Exception ex)
                         {
                             DBG.ERROR("HttpConnect::DownloadFile() -- Checking file mime type failed" + ex.ToString());
+                            result = false;
                         }
                     }
                 }
