@@ -533,9 +533,9 @@ namespace Galvilix.EvriMex
                 
                 byte[] responseArray = mWebClient.UploadValues(serverUri, "POST", nvc);
 
-                // The reply is decoded as ASCII, so any byte outside that range turns into '?'. On
-                // failure the result is empty and the exception is kept in LastException.
-                strResponse = System.Text.Encoding.ASCII.GetString(responseArray);
+                // The reply is decoded as UTF-8. On failure the result is empty and the exception
+                // is kept in LastException.
+                strResponse = System.Text.Encoding.UTF8.GetString(responseArray);
             }
             catch (Exception ex)
             {
@@ -562,10 +562,8 @@ namespace Galvilix.EvriMex
                 {
                     if (resParser.isValidStatus())
                     {
-                        ConfigManager.Instance.ConsumerKey = resParser.getConsumerKey();
-                        ConfigManager.Instance.ConsumerSecret = resParser.getConsumerSecret();
-                        consumer_key = ConfigManager.Instance.ConsumerKey;
-                        consumer_secret = ConfigManager.Instance.ConsumerSecret;
+                        ConfigManager.Instance.ConsumerKey = consumer_key = resParser.getConsumerKey();
+                        ConfigManager.Instance.ConsumerSecret = consumer_secret = resParser.getConsumerSecret();
                         DBG.VERBOSE(String.Format("HttpConnect::GenerateOAuthSignature - Set Consumer Key To: {0} and Consumer Secret", resParser.getConsumerKey()));
 
                     }
@@ -765,7 +763,7 @@ namespace Galvilix.EvriMex
                     // is part of the signed base string.
                     byte[] responseArray = mWebClient.UploadValues(serverUri, method, nvc);
 
-                    strRetVal = System.Text.Encoding.ASCII.GetString(responseArray);
+                    strRetVal = System.Text.Encoding.UTF8.GetString(responseArray);
 
                 }
             }
@@ -816,7 +814,7 @@ namespace Galvilix.EvriMex
                 DBG.INFO(String.Format("VerifyUsername - URL = {0}", serverUri.OriginalString));
                 
                 byte[] responseArray = mWebClient.UploadValues(serverUri, method, nvc);
-                strRetVal = System.Text.Encoding.ASCII.GetString(responseArray);
+                strRetVal = System.Text.Encoding.UTF8.GetString(responseArray);
             }
             catch (Exception ex)
             {
