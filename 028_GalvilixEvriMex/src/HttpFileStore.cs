@@ -140,7 +140,7 @@ namespace Galvilix.EvriMex
 
             if (!string.IsNullOrEmpty(shareURL))
             {
-                if (shareURL.Contains("http:") == true)
+                if (shareURL.Contains("http:") == true || shareURL.Contains("https:") == true)
                 {
                     int lastShare = shareURL.LastIndexOf("/");
                     strShareURL = shareURL.Substring(lastShare + 1);
@@ -879,7 +879,7 @@ namespace Galvilix.EvriMex
             {
                 mLastResponse = tempWebClientManager.DoGetAccountInfo(ConfigManager.Instance.UserName, 3);
             }
-            ResponseParser resp = new ResponseParser(temp);
+            ResponseParser resp = new ResponseParser(mLastResponse);
             if (resp != null)
             {
                 if (resp.isValidStatus())
