@@ -63,7 +63,8 @@ namespace Galvilix.EvriMex
             {
                 if (path.Length < EvriMex.LongPath.MAX_PATH)
                 {
-                    return Directory.GetParent(path).FullName;
+                    DirectoryInfo parent = Directory.GetParent(path);
+                    return parent == null ? null : parent.FullName;
                 }
                 else
                 {
@@ -439,9 +440,10 @@ namespace Galvilix.EvriMex
                 return System.IO.File.GetAttributes(path);
             }
 
-            // A failed call is not checked, so the error value is cast straight to FileAttributes
-            // and returned as if it were valid.
+            // A failed call is reported as an I/O error rather than returned as attributes.
             int atts = Interop.Win32Native.GetFileAttributes(EvriMex.LongPath.PathToLongPath(path));
+            if (atts == -1)
+                Interop.Win32Native.WinIOError(Marshal.GetLastWin32Error(), path);
             return (FileAttributes)atts;
         }
 
