@@ -314,9 +314,16 @@ namespace Galvilix.EvriMex
             if (path.Length < LongPathFile.MAX_PATH)
                 return System.IO.File.GetAttributes(path);
 
-            // The Win32 attribute value is cast directly. A failed call returns -1, which does not
-            // throw here.
-            return (FileAttributes)Win32Native.GetFileAttributes(LongPath.PathToLongPath(path));
+            // The Win32 attribute value is cast directly. A failed call returns -1, which is turned
+            // into the matching .NET IO exception for the path.
+            int attr = Win32Native.GetFileAttributes(LongPath.PathToLongPath(path));
+            if (attr == -1)
+            {
+                int errCode = Marshal.GetLastWin32Error();
+                Win32Native.WinIOError(errCode, path);
+                throw new IOException("failed to get file attributes");
+            }
+            return (FileAttributes)attr;
         }
 
 
@@ -382,14 +389,14 @@ namespace Galvilix.EvriMex
             if (path == null)
                 throw new ArgumentNullException("path");
 
-            // The file is opened for writing and shared for reading only. The OpenOrCreate mode
-            // opens an existing file instead of failing on it.
+            // The file is opened for writing and shared for reading only. The Create mode
+            // overwrites an existing file instead of failing on it.
             IntPtr handle = Win32Native.CreateFile(
                 LongPath.PathToLongPath(path),
                 (int)FileAccess.Write,
                 (int)FileShare.Read,
                 Win32Native.NULL,
-                (int)FileMode.OpenOrCreate,
+                (int)FileMode.Create,
                 (int)FileAttributes.Normal,
                 Win32Native.NULL);
 
