@@ -1743,8 +1743,8 @@ namespace Galvilix.EvriMex
             foreach (DataRow row in rows)
             {
                 ProcessingRules.ProcessingRuleRow prow = (ProcessingRules.ProcessingRuleRow)row;
-                // This ID comparison is case-sensitive, unlike the other ID lookups in this class.
-                if (String.Compare(prow.ID, "53626F3D-382A-4fbf-9B4E-D5161555E963") == 0 && prow.Enabled)
+                // This ID comparison ignores case, like the other ID lookups in this class.
+                if (String.Compare(prow.ID, "53626F3D-382A-4fbf-9B4E-D5161555E963", true) == 0 && prow.Enabled)
                 {
                     retVal = prow.Enabled;
                     break;
@@ -1758,7 +1758,7 @@ namespace Galvilix.EvriMex
             bool retVal = false;
             foreach (ProcessingRules.ProcessingRuleRow prow in rules.ProcessingRule)
             {
-                if (String.Compare(prow.ID, "53626F3D-382A-4fbf-9B4E-D5161555E963") == 0 && prow.Enabled)
+                if (String.Compare(prow.ID, "53626F3D-382A-4fbf-9B4E-D5161555E963", true) == 0 && prow.Enabled)
                 {
                     retVal = prow.Enabled;
                     break;
