@@ -184,9 +184,11 @@ namespace Galvilix.EvriMex
                 // The queue is copied before the Notify handler is attached. From then on, changes
                 // arrive through outputQueue_Notify.
                 Array output = msgQ.Copy();
+                msgQ.Notify -= new EventArrivedHandler(outputQueue_Notify);
                 msgQ.Notify += new EventArrivedHandler(outputQueue_Notify);
                 lock (mActivityLog.SyncRoot)
                 {
+                    mActivityLog.Clear();
                     foreach (Message msg in output)
                     {
                         QueueElement elem = new QueueElement(msg.Path, msg.Result, msg.LastUpdatedTime,msg.MessageID,msg.AdditionalInfo);
@@ -199,9 +201,11 @@ namespace Galvilix.EvriMex
 
                 IMessageQueue errQ = mRemoteMessageSinkController.GetErrorQueue();
                 Array error = errQ.Copy();
+                errQ.Notify -= new EventArrivedHandler(errorQueue_Notify);
                 errQ.Notify += new EventArrivedHandler(errorQueue_Notify);
                 lock (mErrorLog.SyncRoot)
                 {
+                    mErrorLog.Clear();
                     foreach (Message msg in error)
                     {
                         QueueElement elem = new QueueElement(msg.Path, msg.Result, msg.LastUpdatedTime,msg.MessageID,msg.AdditionalInfo);
@@ -227,7 +231,7 @@ namespace Galvilix.EvriMex
             catch (RemotingException e)
             {
                 mRemoteControllerInitialized = false;
-                DBG.VERBOSE("Failed to Connect to Job Controller (Remoting) - " + mRemoteMessageSinkController.GetName());
+                DBG.VERBOSE("Failed to Connect to Job Controller (Remoting) - " + mName);
                 DBG.VERBOSE(e.ToString());
                 ChangeStatus(StatusCode.Stopped);
                 // All three failure kinds are rethrown as ServiceNotRespondingException after the
@@ -582,20 +586,21 @@ namespace Galvilix.EvriMex
         /// </summary>
         private void PauseUpdater(object stateInfo)
         {
-            if (mPauseUntilTime == String.Empty)
-            {
-                // kill the timer, because there are no dates... 
-                mPauseTimer.Change(Timeout.Infinite, Timeout.Infinite);
-                DBG.INFO("ProxyMessageSinkController::PauseUpdater() - No Resume time found, cancelled pause update timer for " + mName);
-                DBG.INFO("ProxyMessageSinkController::PauseUpdater() - Resuming backup for " + mName);
-                BackupNow();
-            }
-
             try
             {
+                if (mPauseUntilTime == String.Empty)
+                {
+                    // kill the timer, because there are no dates... 
+                    mPauseTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                    DBG.INFO("ProxyMessageSinkController::PauseUpdater() - No Resume time found, cancelled pause update timer for " + mName);
+                    DBG.INFO("ProxyMessageSinkController::PauseUpdater() - Resuming backup for " + mName);
+                    BackupNow();
+                    return;
+                }
+
                 DateTime dtNow = DateTime.Now;
-                // The current time is truncated to the start of the hour, so the comparison is
-                // made at hour granularity. For example, at 14:35 a resume time of 15:00 is still
+                // The current time is also truncated to the start of the hour. The resume time is
+                // compared with the current time. For example, at 14:35 a resume time of 15:00 is still
                 // ahead, so the timer is re-armed for the remaining 25 minutes.
                 DateTime dtCurr = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, dtNow.Hour, 0, 0);
 
@@ -605,7 +610,7 @@ namespace Galvilix.EvriMex
                 DateTime resumeDate = DateTime.Parse(mPauseUntilTime, CultureInfo.InvariantCulture);
 
                 // compare dates
-                if (resumeDate.CompareTo(dtCurr) > 0)
+                if (resumeDate.CompareTo(dtNow) > 0)
                 {
                     // just change the time, still has time to wait
                     TimeSpan ts = resumeDate - dtNow;
