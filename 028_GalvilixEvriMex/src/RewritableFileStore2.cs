@@ -1077,6 +1077,7 @@ namespace Galvilix.EvriMex
                     dirPath = dirPath.Replace(this.mUserDir, this.mDcmDir);
                 }
             }
+            ArrayList results = new ArrayList();
             string[] files = new string[0];
             try {
                 files = EnumFiles(dirPath);
@@ -1092,17 +1093,17 @@ namespace Galvilix.EvriMex
                     pathToFile = pathToFile.Remove(0, 1);
                 }
                 pathToFile = AppendPath(parentDir, pathToFile);
-                this.mArrayList.Add(pathToFile);
+                results.Add(pathToFile);
             }
 
             string[] dirs = EnumDirectories(dirPath);
 
             foreach (string dir in dirs) {
-                EnumAllFiles(AppendPath(dirPath, dir));
+                results.AddRange(EnumAllFiles(AppendPath(dirPath, dir)));
             }
-            // Results accumulate in mArrayList across the recursive calls, and the whole list is
-            // returned.
-            return (string[])this.mArrayList.ToArray(typeof(string));
+            // Each call collects its own files and those returned by the recursive calls, and that
+            // list is returned.
+            return (string[])results.ToArray(typeof(string));
         }
 
         /// <summary>
@@ -3578,13 +3579,16 @@ namespace Galvilix.EvriMex
                 out passSalt);
 
             // Key priority: the key already loaded from the store, then the product key's ASCII
-            // bytes, then a fixed fallback string. RestoreAFile tries the same two fallbacks when
-            // decryption fails.
+            // bytes, then a newly generated key. RestoreAFile tries the product key and a fixed
+            // fallback when decryption fails.
             if (null == mEncryptionKey) {
                 if (Galvilix.Utility.ConfigManager.Instance.ProductKey != null && Galvilix.Utility.ConfigManager.Instance.ProductKey != string.Empty) {
                     mEncryptionKey = Encoding.ASCII.GetBytes(Galvilix.Utility.ConfigManager.Instance.ProductKey);
                 } else {
-                    mEncryptionKey = Encoding.ASCII.GetBytes("DUMMYAA000-0000-1111-2222-3333-4444");
+                    byte[] keySalt;
+                    Galvilix.Utility.Encryptor.GetEncryptionKeyAndSalt(
+                        String.Format("{0}{1}", password, DateTime.UtcNow.ToFileTime()),
+                        out mEncryptionKey, out keySalt);
                 }
             }
             byte[] encryptedKey = Galvilix.Utility.Encryptor.EncryptBytes(mEncryptionKey, encPass);
