@@ -70,8 +70,6 @@ namespace Galvilix.EvriMex
 						if (path.EndsWith("\\") == false)
 							path += "\\";
 
-						excludeProviders.Clear();
-
 						//Get the rule related to the current provider only
 						ProcessingRules rule = ProcessingRulesHelper.FilterByProviderID(ProcessingRulesManager.Instance.Rules, match.JobId.ToString(), false);
 						PathSpec[] pathSpecs = ProcessingRulesHelper.ExclusionPathsForRules(rule);
@@ -86,6 +84,7 @@ namespace Galvilix.EvriMex
 
 						if (ruleRow.Action.ToLower() != "exclude")
 							list.Add(match);
+						break;
 					}
 				}
 			}
