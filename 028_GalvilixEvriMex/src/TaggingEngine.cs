@@ -78,30 +78,36 @@ namespace Galvilix.EvriMex
         /// </summary>
         public void AddFolderToBeScanned(string folderPath)
         {
-            foreach (TaggingStackItem item in mTaggingStack)
+            lock (mTaggingStack)
             {
-                if ((item.ItemType == TaggingStackItem.ItemTypes.FOLDER && item.Path.Equals(folderPath)))
+                foreach (TaggingStackItem item in mTaggingStack)
                 {
-                    return;
+                    if ((item.ItemType == TaggingStackItem.ItemTypes.FOLDER && item.Path.Equals(folderPath)))
+                    {
+                        return;
+                    }
                 }
-            }
 
-            TaggingStackItem tsi = new TaggingStackItem(folderPath, TaggingStackItem.ItemTypes.FOLDER);
-            mTaggingStack.Push(tsi);
+                TaggingStackItem tsi = new TaggingStackItem(folderPath, TaggingStackItem.ItemTypes.FOLDER);
+                mTaggingStack.Push(tsi);
+            }
         }
 
         public void AddFileToBeScanned(string filePath)
         {
-            foreach (TaggingStackItem item in mTaggingStack)
+            lock (mTaggingStack)
             {
-                if (item.ItemType == TaggingStackItem.ItemTypes.FILE && item.Path.Equals(filePath))
+                foreach (TaggingStackItem item in mTaggingStack)
                 {
-                    return;
+                    if (item.ItemType == TaggingStackItem.ItemTypes.FILE && item.Path.Equals(filePath))
+                    {
+                        return;
+                    }
                 }
-            }
 
-            TaggingStackItem tsi = new TaggingStackItem(filePath, TaggingStackItem.ItemTypes.FILE);
-            mTaggingStack.Push(tsi);
+                TaggingStackItem tsi = new TaggingStackItem(filePath, TaggingStackItem.ItemTypes.FILE);
+                mTaggingStack.Push(tsi);
+            }
         }
 
         public void Start()
@@ -109,8 +115,8 @@ namespace Galvilix.EvriMex
             if (!mIsRunning)
             {
                 mStopThread = false;
-                // The thread is created only once. A later Start reuses the same Thread object.
-                if (mWorkerThread == null)
+                // A new thread is created whenever the previous one has finished.
+                if (mWorkerThread == null || !mWorkerThread.IsAlive)
                 {
                     mWorkerThread = new Thread(new ThreadStart(DoWork));
                     mWorkerThread.Name = "WorkerThread";
@@ -127,8 +133,7 @@ namespace Galvilix.EvriMex
 
         /// <summary>
         /// The loop stops when the stack is empty, and IsRunning then returns to false. Stop is
-        /// noticed at the top of each pass. Because that path returns directly, IsRunning stays
-        /// true after a stop.
+        /// noticed at the top of each pass, and IsRunning then also returns to false.
         /// </summary>
         protected void DoWork()
         {
@@ -139,7 +144,7 @@ namespace Galvilix.EvriMex
             {
                 isIdle = true;
                 if (mStopThread)
-                    return;
+                    break;
                 // While the user is active, this polls once a second and pops nothing.
                 if (GetLastInputTime() < TimeSpan.FromMinutes(mSystemIdleWaitMinutes).TotalMilliseconds)//system not idle. sleep
                 {
@@ -175,7 +180,11 @@ namespace Galvilix.EvriMex
                 {
 
                     // Each idle pass processes one item. A folder pass only queues its children.
-                    TaggingStackItem tsi = mTaggingStack.Pop();
+                    TaggingStackItem tsi;
+                    lock (mTaggingStack)
+                    {
+                        tsi = mTaggingStack.Pop();
+                    }
                     if (tsi.ItemType == TaggingStackItem.ItemTypes.FOLDER)
                     {
                         GetTagItemsFromFolder(tsi.Path);
