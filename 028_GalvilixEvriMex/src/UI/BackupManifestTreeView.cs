@@ -71,7 +71,7 @@ namespace Galvilix.EvriMex.UI
 				foreach(string file in mManifest.EnumFilesForDirectory(path)) {
 					node = nodes.Add(file);
 					// Each file gets one child node per stored instance, labelled by checksum.
-					foreach(Galvilix.EvriMex.DataAccess.FileInstance instance in mManifest.EnumInstancesForFile(System.IO.Path.Combine(path, file), true)) {
+					foreach(Galvilix.EvriMex.DataAccess.FileInstance instance in mManifest.EnumInstancesForFile(path == null ? file : System.IO.Path.Combine(path, file), true)) {
 						node.Nodes.Add(instance.Checksum);
 					}
 				}
@@ -90,7 +90,8 @@ namespace Galvilix.EvriMex.UI
 			// Expanding a node fills its grandchildren, keeping the tree one level ahead of what
 			// is visible so new nodes still show expand signs.
 			foreach(TreeNode node in tvcea.Node.Nodes) {
-				PopulateNodes(node.Nodes, node.FullPath);
+				if(node.Nodes.Count == 0)
+					PopulateNodes(node.Nodes, node.FullPath);
 			}
 			EndUpdate();
 		}		
