@@ -166,6 +166,10 @@ namespace Galvilix.EvriMex.UI
                 // The ID must parse as a Guid, otherwise the constructor throws and population
                 // stops.
                 string[] fileTypes = KnownApplicationsHelper.Instance.GetFileTypes(new Guid(appRow.ID) );
+                if (fileTypes.Length == 0)
+                {
+                    continue;
+                }
 
                 StringBuilder sbTypes = new StringBuilder();
                 foreach (string strFileType in fileTypes)
@@ -177,8 +181,8 @@ namespace Galvilix.EvriMex.UI
                 char[] chTrimChars = new Char[] {' ', ','};
 
                 string[] subItems = new String[] { sb.ToString(), sbTypes.ToString().TrimEnd(chTrimChars) };
-                // fileTypes[0] requires every application to have at least one file type; an empty
-                // array throws here.
+                // fileTypes[0] is safe here because applications without file types were skipped
+                // above.
                 Icon iconObj = ExtractIcon.GetIcon( fileTypes[0], true );
                 SmallImageList.Images.Add(iconObj);
 
