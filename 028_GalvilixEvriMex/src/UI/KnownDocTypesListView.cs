@@ -144,13 +144,15 @@ namespace Galvilix.EvriMex.UI
 			
 			// the item to be placed into the newItem ListView item
 			string [] item;
-			// mDocTypes is assigned only in Populate, so Populate must have run first. An unknown
-			// docType gives a null description, and the lookup ignores case.
-			item = new string[] { this.mDocTypes[ docType ], docType };
+			// the row shows the given description next to the extension
+			item = new string[] { description, docType };
 			System.Windows.Forms.ListViewItem newItem;
 
 			// create a new item
 			newItem = new System.Windows.Forms.ListViewItem( item );
+
+			// store the extension in the non-visible tag
+			newItem.Tag = docType;
 
 			// add this item to the list view
 			this.Items.Add(newItem);
