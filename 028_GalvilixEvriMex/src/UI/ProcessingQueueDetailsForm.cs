@@ -84,8 +84,8 @@ namespace Galvilix.EvriMex.UI
 					i.SubItems.Add(Path.GetDirectoryName(m.Path));
 					i.Tag = m;
 					// Inserting at index 0 reverses the queue's enumeration order, so the last
-					// message enumerated appears first; the Descending sort on the first column
-					// still reorders the rows by that text.
+					// message enumerated appears first; the list's sorter still reorders the rows
+					// by event time, newest first.
 					this.mListView.Items.Insert(0, i);
 				}
 			}
@@ -94,6 +94,16 @@ namespace Galvilix.EvriMex.UI
 			if (mListView.Items.Count > 0)
 				this.mListView.HeaderStyle = ColumnHeaderStyle.Nonclickable;
 		}
+
+        private class MessageTimeComparer : IComparer
+        {
+            public int Compare(object x, object y)
+            {
+                Message a = (Message)((ListViewItem)x).Tag;
+                Message b = (Message)((ListViewItem)y).Tag;
+                return b.LastUpdatedTime.CompareTo(a.LastUpdatedTime);
+            }
+        }
 
         protected override void Dispose(bool disposing)
         {
@@ -186,6 +196,7 @@ namespace Galvilix.EvriMex.UI
 			this.mListView.Size = new System.Drawing.Size(352, 318);
 			this.mListView.SmallImageList = this.imageList1;
 			this.mListView.Sorting = System.Windows.Forms.SortOrder.Descending;
+			this.mListView.ListViewItemSorter = new MessageTimeComparer();
 			this.mListView.TabIndex = 0;
 			this.mListView.View = System.Windows.Forms.View.Details;
 			this.mListView.Click += new System.EventHandler(this.mListView_Click);
