@@ -247,7 +247,7 @@ namespace Galvilix.EvriMex.UI
 					strErrorMsg = resourcesFormStrings.GetString("RSSUrlText.Text");
 					strErrorCaption = resourcesFormStrings.GetString("RSSUrlCaption.Text");
 				}
-				else if (!(textBoxUrl.Text.ToLower().StartsWith("http://")))
+				else if (!(textBoxUrl.Text.ToLower().StartsWith("http://") || textBoxUrl.Text.ToLower().StartsWith("https://")))
 				{
 					isString = true;
 					strErrorMsg = resourcesFormStrings.GetString("RSSExtText.Text");
