@@ -441,7 +441,8 @@ namespace Galvilix.EvriMex.UI
                 {
                     ListViewItem lvi = new ListViewItem();
 
-                    string[] lpv = RssSites[i,1].Split(',');
+                    int sep = RssSites[i,1].LastIndexOf(',');
+                    string[] lpv = { RssSites[i,1].Substring(0, sep), RssSites[i,1].Substring(sep + 1) };
                     	           
                     lvi.Text = string.Empty;
                     lvi.SubItems.Add( RssSites[i,0] );
