@@ -158,10 +158,10 @@ namespace Galvilix.EvriMex.Utility
                 shouldNotBackup = true;
             }
             // Temp files named evrimexXXXXXX.tmp.
-            else if (Path.GetFileName(path).StartsWith("evrimex"))
+            else if (Path.GetFileName(path).StartsWith("evrimex") && path.EndsWith(".tmp"))
             {
-                // Because the checks form one chain, a name starting with "evrimex" that does not
-                // end in ".tmp" skips every later check and is kept.
+                // A name starting with "evrimex" that does not end in ".tmp" goes on to the
+                // later checks.
                 if (path.EndsWith(".tmp"))
                 {
                     DBG.VERBOSE(path + " is blacklisted because the file is a evrimexXXXXXX.tmp file.");
