@@ -270,6 +270,11 @@ namespace Galvilix.EvriMex.Utility
 				{
 					FileInfo[] fileList = di.GetFiles();
 
+					lock (mTagFileInformation)
+					{
+						mTagFileInformation.Clear();
+					}
+
 					foreach(FileInfo fi in fileList)
 					{
 						BackedOff.Instance.BackOffNeeded();
@@ -327,9 +332,9 @@ namespace Galvilix.EvriMex.Utility
 													tallyInfo = new FSTally2Info();
 												}
 
-												// Counts accumulate across rescans of the same
-												// directory, since existing entries are reused
-												// rather than reset.
+												// Counts accumulate within one scan; existing
+												// entries are cleared when a rescan of the
+												// directory starts.
 												tallyInfo.Add(1, fi.Length);
 												mTagFileInformation[tag] = tallyInfo;
 											}
@@ -680,14 +685,14 @@ namespace Galvilix.EvriMex.Utility
 					if (oldTally != null)
 					{
 						// Events fire only when counts differ from the last reported value,
-						// keeping UI updates down; the stored baseline is the same object as the
-						// running tally, so later additions to it change the baseline too.
+						// keeping UI updates down; the stored baseline is a copy of the running
+						// tally, so later additions to it do not change the baseline.
 						if (forceNotify || (tally.TotalFiles != oldTally.TotalFiles) || (tally.TotalBytes != oldTally.TotalBytes))
 						{
 							// Notify has no null check, so a handler must be attached before
 							// running.
 							Notify(this, new TagTallyProgressEventArgs(tally, currentPath, (Galvilix.EvriMex.UI.QuickPickListViewItem) mTagItems[tag]));
-							mTallyInfo[tag] = tally;
+							mTallyInfo[tag] = new FSTally2Info(tally.TotalBytes, tally.TotalFiles);
 						}
 					}
 				}
