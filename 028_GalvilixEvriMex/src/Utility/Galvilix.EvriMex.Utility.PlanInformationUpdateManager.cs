@@ -126,6 +126,7 @@ namespace Galvilix.EvriMex.Utility
 					bool bRetry = true;
 					bool bUpdateDetails = true;
 					bool bReconnect = false;
+					bool bCreated = false;
 					// A plan is only skipped when every reported field equals the last snapshot;
 					// the secure flag alone decides whether details are pushed as well.
 					if(mPlanInformationList != null && mPlanInformationList[pi.PlanId] != null)
@@ -145,6 +146,10 @@ namespace Galvilix.EvriMex.Utility
 						{
 							bUpdateDetails = false;
 						}
+						else if(!bRetry)
+						{
+							UpdateBackupPlanDetails(pi, HttpConnect.MAX_RETRIES);
+						}
 					}
 
 					// Loops again only after error 311 recreates the plan, so the update is sent
@@ -159,6 +164,7 @@ namespace Galvilix.EvriMex.Utility
 							try
 							{
 								strRet = conn.UpdateBackupPlanInformation(pi.PlanName, pi.Status, pi.DestinationType, pi.TotalSpace, pi.TotalUsedSpace, pi.TotalCount, pi.BackupUsedSpace, pi.PhotoCount, pi.VideoCount, pi.MusicCount, pi.OfficeCount, pi.FinancialCount, pi.BookmarkCount, pi.EmailCount, pi.OtherCount, pi.LastBackupTime, pi.ScheduledBackupTime);
+								bReconnect = false;
 							}
 							catch (Exception e)
 							{
@@ -192,9 +198,10 @@ namespace Galvilix.EvriMex.Utility
 							bRet = true;
 							bRetry = false;
 						}
-						else if (rp.getCode() == "311")
+						else if (rp.getCode() == "311" && !bCreated)
 						{
 							CreateBackupPlan(pi, HttpConnect.MAX_RETRIES);
+							bCreated = true;
 							bUpdateDetails = false;
 						}
 						else
