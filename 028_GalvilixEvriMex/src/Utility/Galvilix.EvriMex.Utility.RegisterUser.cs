@@ -145,6 +145,7 @@ namespace Galvilix.EvriMex.Utility
                         }
                         catch (Exception e)
                         {
+                            retryConnection = false;
                             if (HttpConnect.IsGeneralError(e.Message))
                             {
                                 if (retries > 0)
