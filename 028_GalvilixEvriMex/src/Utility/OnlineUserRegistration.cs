@@ -77,7 +77,7 @@ namespace Galvilix.EvriMex.Utility
                         // The log shows the retries left over a fixed 3. With retries = 3 the
                         // first message reads "(3/3)" and the last "(1/3)".
                         DBG.INFO(String.Format("OnlineUserRegistration::CreateNewAccount() - Timed out - Attempting to reconnect server ({0}/{1}).", retries, 3));
-                        ret = CreateNewAccount(email, userName, firstName, lastName, password, bNewUser, retries - 1);
+                        return CreateNewAccount(email, userName, firstName, lastName, password, bNewUser, retries - 1);
                     }
                 }
                 else if (HttpConnect.IsRemoteServerNotAvailable(e.Message))
@@ -233,6 +233,7 @@ namespace Galvilix.EvriMex.Utility
                     {
                         try
                         {
+                            doRepeat = false;
                             c_ret = mConn.GenerateRequestToken(out requestToken, out requestTokenSecret);
                             doRepeat = false;
                             // On success the budget is restored, so a timeout on a later call is
@@ -283,6 +284,7 @@ namespace Galvilix.EvriMex.Utility
                             {
                                 // The user name is verified against the request token just issued;
                                 // the access token is only generated after that.
+                                doRepeat = false;
                                 response = mConn.VerifyUsername("POST", userName, password, requestToken);
                                 doRepeat = false;
                                 retries = retryCount;
@@ -335,6 +337,7 @@ namespace Galvilix.EvriMex.Utility
                                         // The request token pair is exchanged for the access
                                         // token; the log below reads the new token from
                                         // ConfigManager.
+                                        doRepeat = false;
                                         b_ret = mConn.GenerateAccessToken(requestToken, requestTokenSecret);
                                         doRepeat = false;
                                         retries = retryCount;
@@ -408,6 +411,7 @@ namespace Galvilix.EvriMex.Utility
                         try
                         {
                             // The stored access token stands in for a request token on this path.
+                            doRepeat = false;
                             response = mConn.VerifyUsername("POST", userName, password, ConfigManager.Instance.AccessToken);
                             doRepeat = false;
                             retries = retryCount;
@@ -453,6 +457,7 @@ namespace Galvilix.EvriMex.Utility
                             {
                                 // The names and email addresses are fetched separately because the
                                 // verify reply is not used for them.
+                                doRepeat = false;
                                 response = mConn.GetUserInfoFromServer(userName);
                                 doRepeat = false;
                                 retries = retryCount;
@@ -584,6 +589,7 @@ namespace Galvilix.EvriMex.Utility
                     {
                         try
                         {
+                            doRepeat = false;
                             c_ret = mConn.GenerateRequestToken(out requestToken, out requestTokenSecret);
                             doRepeat = false;
                             retries = retryCount;
@@ -626,6 +632,7 @@ namespace Galvilix.EvriMex.Utility
                             {
                                 // The login is verified by user name and password alone; the
                                 // request token is carried in the response instead.
+                                doRepeat = false;
                                 response = mConn.VerifyLogin("POST", userName, password);
                                 doRepeat = false;
                                 retries = retryCount;
@@ -717,6 +724,7 @@ namespace Galvilix.EvriMex.Utility
                 {
                     // The request token from the earlier login step is verified before any access
                     // token is requested.
+                    doRepeat = false;
                     response = mConn.VerifyUsername("POST", userName, password, requestToken);
                     doRepeat = false;
                     retryCount = retries;
@@ -762,6 +770,7 @@ namespace Galvilix.EvriMex.Utility
                     {
                         try
                         {
+                            doRepeat = false;
                             b_ret = mConn.GenerateAccessToken(requestToken, requestTokenSecret);
                             doRepeat = false;
                             retries = retryCount;
