@@ -126,6 +126,14 @@ namespace Galvilix.EvriMex.Utility
         }
 
         //
+        // true when the item's enclosure type names an image
+        private static bool IsImageItem(RssItem rssItem)
+        {
+            string type = rssItem.Enclosure.Type;
+            return !string.IsNullOrEmpty(type) && type.ToLower().Contains("image");
+        }
+
+        //
         //data supported
         private bool IsSupportedFileType(string fileName)
         {
@@ -663,12 +671,11 @@ namespace Galvilix.EvriMex.Utility
                 }
                 else
                 {
-                    try
+                    // The try covers one item, so an exception on that item (a failed move, an
+                    // unparsable date, a bad number) skips only that item and the loop goes on.
+                    foreach (RssItem rss in feed.Items)
                     {
-                        // The try wraps the whole loop, so an exception on any one item (a failed
-                        // move, an unparsable date, a bad number) ends this poll for every item
-                        // after it. Items queued before the failure stay queued.
-                        foreach (RssItem rss in feed.Items)
+                        try
                         {
                             // Reset for each item. After the loop, AlreadyExists reports only the
                             // last item that reached a check, not the feed as a whole.
@@ -711,7 +718,7 @@ namespace Galvilix.EvriMex.Utility
                                 //Move the file to User Folder and Delete it from data folder.
                                 DBG.INFO(string.Format("MoveFile - {0} to {1}", dataFolderFilePath, userFolderFilePath));
                                 // File.Move throws when the destination already exists. Under the
-                                // loop's catch, that ends the poll.
+                                // per-item catch, that skips this item.
                                 File.Move(dataFolderFilePath, userFolderFilePath); // Move to user folder.
                                 if (File.Exists(userFolderFilePath) && File.Exists(dataFolderFilePath))
                                 {
@@ -745,14 +752,15 @@ namespace Galvilix.EvriMex.Utility
 
                             // download file only if passes filtering 
                             if (pFilter == null || vFilter == null ||
-                                (((!pFilter.bTags && !pFilter.bRating && !pFilter.bSize) || 
+                                (((!pFilter.bTags && !pFilter.bRating && !pFilter.bSize) || !IsImageItem(rss) ||
                                 FilterAndDownloadPhoto(rss, ref pFilter, ref photoCount)) &&
-                                ((!vFilter.bTags && !vFilter.bRating && !vFilter.bSize) || 
+                                ((!vFilter.bTags && !vFilter.bRating && !vFilter.bSize) || IsImageItem(rss) ||
                                 FilterAndDownloadVideo(rss, ref vFilter, ref videoCount))))
                             {
                                 // Reached when either filter is null (an empty table or a setting
                                 // that failed to convert), or when both filter checks pass. A
-                                // kind's check runs only when its tags, rating or size flag is on,
+                                // kind's check runs only when its tags, rating or size flag is on
+                                // and the item is of that kind (image for photo, other for video),
                                 // so count, age and type alone never filter. photoCount and
                                 // videoCount advance only when their check runs.
                                 if (IsCommunityShare && manifest.InstanceExists(HttpUtility.UrlDecode(rss.Title)))
@@ -863,10 +871,10 @@ namespace Galvilix.EvriMex.Utility
                                 }
                             }
                         }
-                    }
-                    catch (Exception ex)
-                    {
-                        DBG.VERBOSE(" RssFeedPoll::GetNewRssItems() " + ex.ToString());
+                        catch (Exception ex)
+                        {
+                            DBG.VERBOSE(" RssFeedPoll::GetNewRssItems() " + ex.ToString());
+                        }
                     }
                 }
             }
