@@ -55,8 +55,9 @@ namespace Galvilix.EvriMex.Utility
 		{
 			// dest is joined to the folder by plain concatenation, so it must end with a
 			// separator. The feed folder is deleted first so old items don't remain.
-			string dst_folder = Path.Combine(dest + IPOD_RSS_FOLDER, ValidateRssString(mRssFeed.Title));
-			if (Directory.Exists(dst_folder)) {
+			string feed_name = ValidateRssString(mRssFeed.Title);
+			string dst_folder = Path.Combine(dest + IPOD_RSS_FOLDER, feed_name);
+			if (feed_name.Trim('.', ' ').Length > 0 && Directory.Exists(dst_folder)) {
 				Directory.Delete(dst_folder, true);
 			}
 			// Zero means all items. This changes maxItems itself, so the reduced limit stays for
