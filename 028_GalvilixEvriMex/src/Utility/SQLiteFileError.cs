@@ -232,9 +232,8 @@ namespace Galvilix.EvriMex.Utility
                 using (SQLiteCommand cmd = conn.CreateCommand())
                 {
                     cmd.CommandText = string.Format("INSERT INTO {0} (FileName, FileTimeStamp, ErrorID, ExceptionMessage) values (@FileName, @FileTimeStamp, @ErrorID, @ExceptionMessage)", mTableName);
-                    // The name is stored exactly as given, with no lower-casing. Find, Update and
-                    // Remove lower-case their argument, so only names already in lower case can be
-                    // found again.
+                    // The name is stored exactly as given. Find, Update and Remove lower-case
+                    // their argument and match it against the lower-cased stored name.
                     cmd.Parameters.Add("@FileName", item.FileName.ToString());
                     cmd.Parameters.Add("@FileTimeStamp", item.FileTimeStamp.ToFileTime());
                     cmd.Parameters.Add("@ErrorID", item.ErrorID);
@@ -336,8 +335,7 @@ namespace Galvilix.EvriMex.Utility
         private int DoRemove(SQLiteConnection conn, string fileName)
         {
             int numRowsRemoved = 0;
-            // Lower-casing here means the lookup only matches rows whose stored name is already
-            // lower case.
+            // The lookup and the delete ignore letter case: both sides are lower-cased.
             fileName = fileName.ToLower();
             AutoBackupErrorItem item;
 
@@ -348,7 +346,7 @@ namespace Galvilix.EvriMex.Utility
 
             using (SQLiteCommand cmd = conn.CreateCommand())
             {
-                cmd.CommandText = String.Format("DELETE from {0} where {1}=@FileName ", mTableName, mFileNameColumn);
+                cmd.CommandText = String.Format("DELETE from {0} where lower({1})=@FileName ", mTableName, mFileNameColumn);
                 cmd.Parameters.Add("@FileName", fileName);
                 numRowsRemoved = cmd.ExecuteNonQuery();
                 // The count is decremented once, no matter how many rows ExecuteNonQuery reports
@@ -363,15 +361,15 @@ namespace Galvilix.EvriMex.Utility
                 {
                     
                     cmd.CommandText = string.Format("SELECT * FROM {0} WHERE {1} = {2}", this.mTableName, this.mErrorIDColumn, this.RulePathMissing);
-                    IDataReader r = cmd.ExecuteReader();
+                    using (IDataReader r = cmd.ExecuteReader())
                     while (r.Read())
                     {
                         long indexID = r.GetInt64(0);
-                        string lastv = r.GetString(1);
+                        string lastv = r.GetString(1).ToLower();
 
-                        // This is a plain ordinal prefix test on the stored path. For example, a
-                        // stored "a\b" matches the name "a\b\c.txt", and it also matches "a\bc".
-                        if (fileName.StartsWith(lastv))
+                        // The stored path must be a prefix ending at a path separator (\ or /). For
+                        // example, a stored "a\b" matches the name "a\b\c.txt", but not "a\bc".
+                        if (fileName.StartsWith(lastv) && (fileName.Length == lastv.Length || lastv.EndsWith("\\") || lastv.EndsWith("/") || fileName[lastv.Length] == '\\' || fileName[lastv.Length] == '/'))
                         {
                             deletedItems.Add(indexID);
                         }
@@ -413,13 +411,12 @@ namespace Galvilix.EvriMex.Utility
         {            
             int rowsChanged = 0;
 
-            // Add calls this with item.FileName before the name is lower-cased. If the stored name
-            // has upper-case letters, the UPDATE matches no rows while the counts still get
-            // adjusted.
+            // The stored name is lower-cased for the match, so a name stored with upper-case
+            // letters is still updated.
             fileName = fileName.ToLower();
             using (SQLiteCommand cmd = conn.CreateCommand())
             {
-                cmd.CommandText = string.Format("UPDATE {0} SET FileTimeStamp=@b_FileTimeStamp, ErrorID=@b_ErrorID, ExceptionMessage=@b_ExceptionMessage where FileName=@b_FileName", mTableName);
+                cmd.CommandText = string.Format("UPDATE {0} SET FileTimeStamp=@b_FileTimeStamp, ErrorID=@b_ErrorID, ExceptionMessage=@b_ExceptionMessage where lower(FileName)=@b_FileName", mTableName);
                 cmd.Parameters.Add("@b_FileTimeStamp", item.FileTimeStamp.ToFileTime());
                 cmd.Parameters.Add("@b_ErrorID", item.ErrorID);
                 cmd.Parameters.Add("@b_ExceptionMessage", item.OriginalExceptionMessage);
@@ -455,7 +452,7 @@ namespace Galvilix.EvriMex.Utility
             using (SQLiteCommand cmd = conn.CreateCommand())
             {
                 cmd.CommandText = string.Format("SELECT * FROM {0} WHERE {1}=\"{2}\"", mTableName, mIndexIDColumn, indexID);
-                IDataReader r = cmd.ExecuteReader();
+                using (IDataReader r = cmd.ExecuteReader())
                 // The IndexID is the primary key, so at most one row is read.
                 while (r.Read())
                 {
@@ -501,9 +498,9 @@ namespace Galvilix.EvriMex.Utility
             fileName = fileName.ToLower();
             using (SQLiteCommand cmd = conn.CreateCommand())
             {
-                cmd.CommandText = string.Format("SELECT * FROM {0} WHERE {1}=@FileName", mTableName, mFileNameColumn);
+                cmd.CommandText = string.Format("SELECT * FROM {0} WHERE lower({1})=@FileName", mTableName, mFileNameColumn);
                 cmd.Parameters.Add("@FileName", fileName);
-                System.Data.IDataReader r = cmd.ExecuteReader();
+                using (System.Data.IDataReader r = cmd.ExecuteReader())
 
                 while (r.Read())
                 {
@@ -596,7 +593,7 @@ namespace Galvilix.EvriMex.Utility
             using (SQLiteCommand cmd = conn.CreateCommand())
             {
                 cmd.CommandText = string.Format("SELECT * FROM {0}", mTableName);
-                System.Data.IDataReader r = cmd.ExecuteReader();
+                using (System.Data.IDataReader r = cmd.ExecuteReader())
 
                 while (r.Read())
                 {
@@ -828,7 +825,7 @@ namespace Galvilix.EvriMex.Utility
                 // Ascending order with LIMIT 1 returns the smallest value. For FileTimeStamp, that
                 // is the oldest entry.
                 cmd.CommandText = string.Format("SELECT * FROM {0} ORDER BY {1} LIMIT 1", mTableName, columnName);
-                System.Data.IDataReader r = cmd.ExecuteReader();
+                using (System.Data.IDataReader r = cmd.ExecuteReader())
 
                 while (r.Read())
                 {
