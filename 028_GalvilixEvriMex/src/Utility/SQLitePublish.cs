@@ -437,8 +437,9 @@ namespace Galvilix.EvriMex.Utility
 			{
 				using (SQLiteConnection					conn									= Connect(mConnectionString, false))
 				{
-					// Deletes every row but leaves mCount as it was.
+					// Deletes every row and resets mCount.
 					DoClear(conn);
+					mCount = 0;
 				}
 			}
 		}
@@ -458,7 +459,7 @@ namespace Galvilix.EvriMex.Utility
 				using (SQLiteConnection					conn									= Connect(mConnectionString, false))
 				{
 					DoCleanup(conn);
-					mCount = 0;
+					mCount = (int)DoGetCount(conn);
 				}
 			}
 		}
