@@ -34,7 +34,18 @@ namespace Galvilix.EvriMex
             if (disposing == true) // false disposes only in GC
             {
                 DBG.INFO("Closing Connection");
-                HttpWebRequest.GetRequestStream().Close();
+                try
+                {
+                    HttpWebRequest.GetRequestStream().Close();
+                }
+                catch (ProtocolViolationException)
+                {
+                    // the request method carries no body, so there is no stream to close
+                }
+                catch (InvalidOperationException)
+                {
+                    // the request was already sent and its stream is no longer open
+                }
             }
         } // Dispose
 
