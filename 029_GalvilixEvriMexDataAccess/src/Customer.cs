@@ -214,6 +214,7 @@ namespace Galvilix.EvriMex.DataAccess
 			catch (Exception e)
 			{
 				Console.WriteLine(e.Message);
+				throw;
 			}
 			finally
 			{
