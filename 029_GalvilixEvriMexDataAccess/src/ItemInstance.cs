@@ -182,13 +182,16 @@ namespace Galvilix.EvriMex.DataAccess{
 						// A fresh buffer per row is needed because the array is stored by
 						// reference in the instance; reusing one buffer would make every instance
 						// share the last row's attributes.
-						attributesBlob = new Byte[kMaxAttributeBlobSize];
+						attributesBlob = null;
 
 						int length = 0;
-						// GetBytes copies at most kMaxAttributeBlobSize (500) bytes; a longer
-						// stored value is cut off. The blob passed on is always 500 bytes long,
-						// whatever the stored length, and stays all zero when the column is NULL.
-						if( !reader.IsDBNull(4) ) length = (int)reader.GetBytes( 4, 0, attributesBlob, 0, kMaxAttributeBlobSize );
+						// The blob passed on has the stored length, and is null when the column is NULL.
+						if( !reader.IsDBNull(4) )
+						{
+							length = (int)reader.GetBytes( 4, 0, null, 0, 0 );
+							attributesBlob = new Byte[length];
+							reader.GetBytes( 4, 0, attributesBlob, 0, length );
+						}
 		
 						// Column 1 is not read here; the backupSetItemID argument is used instead,
 						// since the query is filtered by it.
@@ -232,7 +235,13 @@ namespace Galvilix.EvriMex.DataAccess{
 						reader.Read();
 
 						int length = 0;
-						if( !reader.IsDBNull(4) ) length = (int)reader.GetBytes( 4, 0, attributesBlob, 0, kMaxAttributeBlobSize );
+						attributesBlob = null;
+						if( !reader.IsDBNull(4) )
+						{
+							length = (int)reader.GetBytes( 4, 0, null, 0, 0 );
+							attributesBlob = new Byte[length];
+							reader.GetBytes( 4, 0, attributesBlob, 0, length );
+						}
 						// Unlike GetByBackupItemID, column 1 supplies the backup set item id, and
 						// the id passed in is used for column 0.
 						instance= new ItemInstance( 
