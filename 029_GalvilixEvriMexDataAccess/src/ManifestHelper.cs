@@ -103,7 +103,7 @@ namespace Galvilix.EvriMex.DataAccess{
 			// get directory and filename 
 			string directory = Path.GetDirectoryName(instance.Name);
 
-			Manifest.DirRow dirRow = FindDirRow(manifest, directory, true);
+			Manifest.DirRow dirRow = (directory == null || directory.Length == 0) ? manifest.Dir[0] : FindDirRow(manifest, directory, true);
 			Manifest.FileRow fileRow = FindFileRow(manifest, dirRow, Path.GetFileName(instance.Name), instance.Type, true);
 			Manifest.InstRow instRow = FindInstanceRow(manifest, instance, true);
 			Manifest.FileInstRow fileInstRow = FindFileInstanceRow(manifest, fileRow, instRow, instance, true);
@@ -381,6 +381,7 @@ namespace Galvilix.EvriMex.DataAccess{
 			Manifest.FileInstRow fileInstRow = null;
 
 			Manifest.FileRow fileRow = FindFileRow(manifest, filePath, false);
+			if(fileRow == null) throw new ArgumentException("file doesn't exist");
 			// yank the appropriate instance
 			foreach(Manifest.FileInstRow tmpInstRow in fileRow.GetChildRows("File_FileInst")){
 
