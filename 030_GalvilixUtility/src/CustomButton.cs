@@ -766,9 +766,9 @@ namespace Galvilix.Utility
 
 			// The form is looked up on each release. A button not placed on a form keeps its own
 			// DialogResult.
-			if(this.FindForm() != null)
+			if(this.FindForm() != null && dialogResult != System.Windows.Forms.DialogResult.None)
 			{
-				dialogResult = this.FindForm().DialogResult;
+				this.FindForm().DialogResult = dialogResult;
 			}
 
 			// Only keyboard-driven calls raise Click here. A real mouse click already gets Click
@@ -810,9 +810,6 @@ namespace Galvilix.Utility
             // Must be set before the mouse-up call, which reads and clears it.
             calledbykey = true;
             CustomButton_MouseUp(sender, mouse);
-
-            if (this.FindForm() != null)
-                dialogResult = this.FindForm().DialogResult;
         }
         #endregion
 
@@ -948,6 +945,7 @@ namespace Galvilix.Utility
             this.Size = new System.Drawing.Size(100, 32);
             this.Paint += new System.Windows.Forms.PaintEventHandler(this.CustomButton_Paint);
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.CustomButton_KeyDown);
+            this.KeyUp += new System.Windows.Forms.KeyEventHandler(this.CustomButton_KeyUp);
             this.MouseEnter += new System.EventHandler(this.CustomButton_MouseEnter);
             this.MouseLeave += new System.EventHandler(this.CustomButton_MouseLeave);
             this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.CustomButton_MouseUp);
