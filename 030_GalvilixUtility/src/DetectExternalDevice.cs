@@ -113,6 +113,7 @@ namespace Galvilix.Utility
                 AddToDevicePaths( new ExternalDeviceProperties( "USBKey", deviceInfo.Name[ 0 ].ToString(), deviceInfo.Label, ( long )deviceInfo.FreeSpace ) );
             else
                 AddToDevicePaths( new ExternalDeviceProperties( "ExternalHardDrive", deviceInfo.Name[ 0 ].ToString(), deviceInfo.Label, ( long )deviceInfo.FreeSpace ) );
+            mIsConnected = true;
         }
 
 		public virtual void RemoveDevice( MDriveInfo deviceInfo )
@@ -156,7 +157,7 @@ namespace Galvilix.Utility
                 long iFreeBytesAvailable = 0;
                 long iTotalBytes = 0;
 
-				if ( edp.DeviceType == "ExternalHardDrive" )
+				if ( edp.DeviceType == "ExternalHardDrive" || edp.DeviceType == "USBKey" )
 				{
 					MDriveInfo.GetDiskFreeSpaceEx(String.Format("{0}:", edp.Location), out temp, out iTotalBytes, out iFreeBytesAvailable);
 				}
