@@ -414,7 +414,7 @@ namespace Galvilix.Utility
         private void mReportLinkLabel_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
         {
             // Update the error report.
-            mErrorReport.UserDescription = mProblemDescriptionTextBox.Text;
+            mErrorReport.ProblemDescription = mProblemDescriptionTextBox.Text;
             mErrorReport.UserEmail = mEmailTextBox.Text;
 
             GenericTextForm textForm = new GenericTextForm();
