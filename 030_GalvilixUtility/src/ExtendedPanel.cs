@@ -1239,7 +1239,8 @@ namespace Galvilix.Utility
                     }
 
                     // Select the new control
-                    mItemOldColor = ctrl.BackColor;
+                    bool hovered = !userControlHovering && !ReferenceEquals(sender, ctrl);
+                    mItemOldColor = hovered ? beforeHoverColor : ctrl.BackColor;
                     IParentUserControl parent = ctrl as IParentUserControl;
                     ICustomUserControl panelRef = ctrl as ICustomUserControl;
                     if (parent != null)
@@ -1265,6 +1266,9 @@ namespace Galvilix.Utility
                                 ctrl.BackColor = childSelectedColor;
                         }
                     }
+
+                    if (hovered && !UserControlSelection)
+                        beforeHoverColor = ctrl.BackColor;
 
                     // Invoke the SelectionChanged event handlers
                     if (SelectedItemChanged != null)
