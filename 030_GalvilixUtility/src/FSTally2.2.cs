@@ -94,8 +94,9 @@ namespace Galvilix.Utility
             catch (System.Exception e)
             {
                 DBG.VERBOSE("### FSTagTally::Tally() - " + e.ToString());
-                // A failure stores a null node, which DoTally then keeps and never retallies.
-                mDirectories[path] = null;
+                // A failure drops the node, so the next call creates it again and retallies.
+                lock (mDirectories)
+                    mDirectories.Remove(path);
             }
         }
 
@@ -183,6 +184,8 @@ namespace Galvilix.Utility
                 if (dir.LastWriteTime > mLastTallied)
                 {
                     FileInfo[] files = dir.GetFiles();
+                    lock (mTagFileInformation)
+                        mTagFileInformation.Clear();
 
                     FSTally2Info info;
                     string tagName;
