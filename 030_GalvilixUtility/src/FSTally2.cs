@@ -116,7 +116,7 @@ namespace Galvilix.Utility
                         FSTally2Info ftinfo = node.GetTally(cleanext);
                         if( ftinfo != null )
                         {
-                            ftc.TallyInformation[ext] = ftinfo;
+                            ftc.TallyInformation[cleanext] = ftinfo;
                             tally.Add(ftinfo.TotalFiles, ftinfo.TotalBytes);
                         }
                     }
@@ -230,23 +230,29 @@ namespace Galvilix.Utility
                 DBG.VERBOSE("In Tally: " + e.ToString());
                 // A failed path stays mapped to null. Later, DoTally finds the key and skips the
                 // null node, and the getters return null or an empty collection for that path.
-                mDirectories[path] = null;
+                lock(mDirectories)
+                {
+                    mDirectories[path] = null;
+                }
             }
         }
 
         private void DoTally(string path, bool countall, string tag, int rating)
         {                                                
             FSTally2Node node;
-            if( mDirectories.ContainsKey(path) )
+            lock(mDirectories)
             {
-                node = (FSTally2Node)mDirectories[path];
-            }
-            else
-            {
-                // countall is fixed when the node is first created. Later calls for the same path
-                // reuse this node whatever countall they pass.
-                node = new FSTally2Node(path, countall, mBlacklist);
-                mDirectories[path] = node;
+                if( mDirectories.ContainsKey(path) )
+                {
+                    node = (FSTally2Node)mDirectories[path];
+                }
+                else
+                {
+                    // countall is fixed when the node is first created. Later calls for the same path
+                    // reuse this node whatever countall they pass.
+                    node = new FSTally2Node(path, countall, mBlacklist);
+                    mDirectories[path] = node;
+                }
             }
 
             if( node != null )
@@ -264,6 +270,8 @@ namespace Galvilix.Utility
         private long mTotalBytes;
         private long mTotalFiles;
         private DateTime mLastTallied;
+        private string mLastTag;
+        private int mLastRating;
         private IBlacklist mBlacklist;
 
         public Hashtable FSTallyInfoCollection
@@ -333,12 +341,20 @@ namespace Galvilix.Utility
             {
                 // The first call always counts, because mLastTallied starts at DateTime.MinValue.
                 // After that, a recount happens only when the folder's own write time is later
-                // than the last count. On NTFS that time changes when entries are added, removed
+                // than the last count, or when the tag or rating differs from the last count.
+                // On NTFS that time changes when entries are added, removed
                 // or renamed, not when a file is edited in place.
-                if( dirinfo.LastWriteTime > mLastTallied )
+                if( dirinfo.LastWriteTime > mLastTallied || tag != mLastTag || rating != mLastRating )
                 {
                     FileInfo[] fileinfos = dirinfo.GetFiles();
                     FSTally2Info mShortcutsStats;
+
+                    lock(mFiles)
+                    {
+                        mFiles.Clear();
+                        mTotalBytes = 0;
+                        mTotalFiles = 0;
+                    }
 
                     foreach(FileInfo fileinfo in fileinfos)
                     {                                        
@@ -376,6 +392,8 @@ namespace Galvilix.Utility
                     // Set after counting, so a folder change during the scan may be missed until
                     // the next write.
                     mLastTallied = DateTime.Now;
+                    mLastTag = tag;
+                    mLastRating = rating;
                 }
             }
             else
