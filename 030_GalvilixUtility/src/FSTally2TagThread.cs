@@ -206,6 +206,8 @@ namespace Galvilix.Utility
 			}
 			if ( mThread.ThreadState != System.Threading.ThreadState.Running && mThread.IsAlive == false )
 			{
+				CancelRequested = false;
+				IsDone = false;
 				mThread.Start();
 			}
 		}
@@ -245,6 +247,7 @@ namespace Galvilix.Utility
 			catch( Exception e )
 			{
 				Trace.WriteLine( "FSTally2TagThread::DoWork - " + e.ToString() );
+				IsDone = true;
 			}
 		}
 
@@ -393,7 +396,10 @@ namespace Galvilix.Utility
 									Notify( this, new FSTally2TagProgressEventArgs( runningTally, currentPath, tag ) );
 								}
 
-								mTallyInfo[ tag ] = runningTally;
+								FSTally2Info storedTally = new FSTally2Info();
+								storedTally.TotalBytes = runningTally.TotalBytes;
+								storedTally.TotalFiles = runningTally.TotalFiles;
+								mTallyInfo[ tag ] = storedTally;
 							}
 						}
 					} // end foreach
