@@ -97,6 +97,7 @@ namespace Galvilix.Utility
 		/// </summary>
 		public void	Run()
 		{
+			IsDone = false;
 			mThread.Start();
 		}
 
@@ -289,6 +290,7 @@ namespace Galvilix.Utility
 
 					// Subfolders are walked only when this folder's tally returned something, so a
 					// null result prunes the whole branch.
+					if ( mRecursive )
 					foreach ( string sub in Directory.GetDirectories( path ) )
 					{
 						if ( CancelRequested )
