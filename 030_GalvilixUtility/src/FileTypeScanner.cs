@@ -299,9 +299,9 @@ namespace Galvilix.Utility
 
 			try
 			{
-				// If the DirectoryInfo constructor threw, info is still null here and this throws
-				// a NullReferenceException, which neither catch below handles.
-				DirectoryInfo[] dirInfos = info.GetDirectories();
+				// If the DirectoryInfo constructor threw, info is still null here and no
+				// subfolders are scanned.
+				DirectoryInfo[] dirInfos = info != null ? info.GetDirectories() : new DirectoryInfo[0];
 				foreach (DirectoryInfo dirInfo in dirInfos)
 				{
 					// Folders flagged hidden, system or temporary are skipped along with
