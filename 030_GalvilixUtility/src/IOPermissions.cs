@@ -321,6 +321,7 @@ namespace Galvilix.Utility
 			try
 			{
 				bool isDir = false;
+				WindowsIdentity identity = WindowsIdentity.GetCurrent();
 
 				if (Directory.Exists(path))
 				{
@@ -342,9 +343,10 @@ namespace Galvilix.Utility
 	
 						foreach (FileSystemAccessRule _accessRule in accessRules) 
 						{ 
-							// The first rule covering every requested bit decides. If that rule is
-							// not Allow, the answer is false without looking at later rules.
-							if ((_accessRule.FileSystemRights & access) == access) 
+							// The first rule for the current user or one of its groups covering every
+							// requested bit decides. If that rule is not Allow, the answer is false
+							// without looking at later rules.
+							if ((_accessRule.FileSystemRights & access) == access && (identity.User.Equals(_accessRule.IdentityReference) || identity.Groups.Contains(_accessRule.IdentityReference))) 
 							{ 
 								if (!_accessRule.AccessControlType.Equals(AccessControlType.Allow)) 
 									break;
@@ -363,7 +365,7 @@ namespace Galvilix.Utility
 
 						foreach (FileSystemAccessRule _accessRule in accessRules) 
 						{ 
-							if ((_accessRule.FileSystemRights & access) == access) 
+							if ((_accessRule.FileSystemRights & access) == access && (identity.User.Equals(_accessRule.IdentityReference) || identity.Groups.Contains(_accessRule.IdentityReference))) 
 							{ 
 								if (!_accessRule.AccessControlType.Equals(AccessControlType.Allow)) 
 									break;
@@ -429,14 +431,14 @@ namespace Galvilix.Utility
 				); 
 			
 			// The TOKEN_GROUPS buffer starts with a 32-bit group count, followed by an array of
-			// SID_AND_ATTRIBUTES entries from offset 4.
+			// SID_AND_ATTRIBUTES entries aligned to pointer size (offset 4 or 8).
 			int groupCount = Marshal.ReadInt32(tokenInformation); 
-			uint pSid = (uint)((int)tokenInformation + 4); 
+			long pSid = tokenInformation.ToInt64() + IntPtr.Size; 
 
 			for(int i = 0; i < groupCount; i++) 
 			{ 
 				_SID_AND_ATTRIBUTES sidAndAttributes = (_SID_AND_ATTRIBUTES)Marshal.PtrToStructure( 
-					(IntPtr)(long)pSid,
+					new IntPtr(pSid),
 					typeof(_SID_AND_ATTRIBUTES)
 					); 
 				
@@ -452,7 +454,7 @@ namespace Galvilix.Utility
 				} 
 
 				// Steps to the next array entry, for example by 8 bytes in a 32-bit process.
-				pSid += (uint)Marshal.SizeOf(typeof(_SID_AND_ATTRIBUTES)); 
+				pSid += Marshal.SizeOf(typeof(_SID_AND_ATTRIBUTES)); 
 			} 
 
 			Marshal.FreeHGlobal(tokenInformation); 
