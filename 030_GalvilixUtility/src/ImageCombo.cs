@@ -135,11 +135,13 @@ namespace Galvilix.Utility
             IntegralHeight = true;
             HorizontalScrollbar = true;
 
-            Graphics g = this.CreateGraphics();
-            // The scroll extent follows the last entry's text only, and is recalculated every time
-            // any entry is drawn.
-            int hzSize = (int)g.MeasureString(Items[Items.Count - 1].ToString(), Font).Width;
-            HorizontalExtent = hzSize;
+            using (Graphics g = this.CreateGraphics())
+            {
+                // The scroll extent follows the last entry's text only, and is recalculated every time
+                // any entry is drawn.
+                int hzSize = (int)g.MeasureString(Items[Items.Count - 1].ToString(), Font).Width;
+                HorizontalExtent = hzSize;
+            }
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
