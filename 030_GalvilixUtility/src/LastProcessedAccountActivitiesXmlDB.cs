@@ -33,7 +33,7 @@ namespace Galvilix.Utility
 		{
 			// Initialize to current time notification timestamp
 			DateTime _unixRef = new DateTime(1970,1,1);
-			TimeSpan _currentSpan = new TimeSpan(DateTime.Now.Ticks - _unixRef.Ticks);
+			TimeSpan _currentSpan = new TimeSpan(DateTime.UtcNow.Ticks - _unixRef.Ticks);
 			long _now = (long)_currentSpan.TotalSeconds;
 
 			this.AccountActivities.NameChangeTimeStamp = _now;
