@@ -182,11 +182,14 @@ namespace Galvilix.Utility
 			}
 			else
 			{
-				// When image indexes differ and either one is 0, x always sorts first whatever the
-				// order, so the result is not symmetric.
-				if ( imageX == 0 || imageY == 0 )
+				// When image indexes differ and either one is 0, the item with index 0 sorts first.
+				if ( imageX == 0 )
 				{
 					return -1;
+				}
+				else if ( imageY == 0 )
+				{
+					return 1;
 				}
 				else
 				{
@@ -207,8 +210,8 @@ namespace Galvilix.Utility
 		/// <summary>
 		/// This hides the base Compare rather than overriding it, so it only runs when called
 		/// through this type. Strings of digits alone compare as numbers, so "9" sorts before "10".
-		/// The empty string also counts as a number, and Convert.ToInt32 throws on it or on values
-		/// past int range.
+		/// The empty string does not count as a number; Convert.ToInt32 throws on values past int
+		/// range.
 		/// </summary>
 		public int Compare( object x, object y )
 		{
@@ -224,7 +227,7 @@ namespace Galvilix.Utility
 		private bool IsWholeNumber( string strNumber )
 		{
 			System.Text.RegularExpressions.Regex nonDigitsPattern = new System.Text.RegularExpressions.Regex( "[^0-9]" );
-			return !nonDigitsPattern.IsMatch( strNumber );
+			return strNumber.Length > 0 && !nonDigitsPattern.IsMatch( strNumber );
 		}
 	}
 }
