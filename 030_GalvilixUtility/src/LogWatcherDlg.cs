@@ -174,6 +174,11 @@ namespace Galvilix.Utility
 		{
 			if( disposing )
 			{
+				if (myTail != null)
+				{
+					myTail.MoreData -= new Tail.MoreDataHandler(this.myTail_MoreData);
+					myTail.Stop();
+				}
 				if(components != null)
 					components.Dispose();
 			}
