@@ -34,12 +34,12 @@ namespace Galvilix.Utility
         private bool mIsReadOnly;
 
         /// <summary>
-        /// Indexes sTypeNames by the enum's numeric value; it throws IndexOutOfRangeException for
-        /// values of 6 or more, which GetDriveType can return.
+        /// Indexes sTypeNames by the enum's numeric value; values of 6 or more, which GetDriveType
+        /// can return, give Label instead.
         /// </summary>
         public string GetDriveTypeLabel( DeviceType type )
         {
-            return sTypeNames[(int)type]; 
+            return (int)type >= 0 && (int)type < sTypeNames.Length ? sTypeNames[(int)type] : Label; 
         }
 
         [DllImport("kernel32")]
@@ -270,7 +270,7 @@ namespace Galvilix.Utility
             // When the label equals the Unknown resource or is empty, the drive type name is shown
             // in its place. The free-space part is left out when FreeSpace is 0; for example "D:\
             // Data (12 GB Free)".
-            builder.AppendFormat("{0} {1} {2}", Name, (0 == String.Compare(Label, resourcesFormStrings.GetString("Unknown.Text"), true, System.Globalization.CultureInfo.InvariantCulture) || 0 == String.Compare(Label, "", true)) ? sTypeNames[(int)DriveType] : Label, (FreeSpace != 0) ? "(" + Formatter.Instance.BytesToKBMBGB(FreeSpace) + " " + resourcesFormStrings.GetString("Free.Text") + ")" : "");
+            builder.AppendFormat("{0} {1} {2}", Name, (0 == String.Compare(Label, resourcesFormStrings.GetString("Unknown.Text"), true, System.Globalization.CultureInfo.InvariantCulture) || 0 == String.Compare(Label, "", true)) && (int)DriveType >= 0 && (int)DriveType < sTypeNames.Length ? sTypeNames[(int)DriveType] : Label, (FreeSpace != 0) ? "(" + Formatter.Instance.BytesToKBMBGB(FreeSpace) + " " + resourcesFormStrings.GetString("Free.Text") + ")" : "");
             return builder.ToString();
         }
 
