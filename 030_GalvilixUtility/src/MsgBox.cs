@@ -299,7 +299,7 @@ namespace Galvilix.Utility
                 mLinkLabel.LinkArea = new LinkArea(0, 0);
 			}
 			
-			if(url != null)
+			if(url != null && mLinkLabel.Links.Count > 0)
 			{
 				//make sure later in events ony the url is sent as link data
 				mLinkLabel.Links[0].LinkData = url;
