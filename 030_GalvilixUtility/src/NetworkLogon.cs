@@ -69,7 +69,7 @@ namespace Galvilix.Utility
 			}
 			
 			// For "server", mNetworkPath becomes "\\server\".
-			mNetworkPath = @"\\" + networkPath + @"\";
+			mNetworkPath = @"\\" + mFriendlyName + @"\";
 
 			// The designer texts are format templates; {0} becomes the friendly name.
 			this.Text = String.Format(this.Text, mFriendlyName);
