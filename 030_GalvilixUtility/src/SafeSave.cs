@@ -41,7 +41,7 @@ namespace Galvilix.Utility
              
                 // The directory check comes after the backup step, since a missing directory means
                 // there is no old file to back up.
-                if (!Directory.Exists(Path.GetDirectoryName(file)))
+                if (!String.IsNullOrEmpty(Path.GetDirectoryName(file)) && !Directory.Exists(Path.GetDirectoryName(file)))
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(file));
                 }
