@@ -130,7 +130,7 @@ namespace Galvilix.Utility
         }
 
         /// <summary>
-        /// Includes FeedId, which Equals ignores, so equal objects can produce different hashes.
+        /// Leaves out FeedId and IsProcessed, matching Equals.
         /// The null guards below also write empty strings back into the fields.
         /// </summary>
         public override int GetHashCode()
@@ -150,7 +150,7 @@ namespace Galvilix.Utility
             if (_mPlanName == null)
                 _mPlanName = string.Empty;
 
-            return _mFeedId.GetHashCode() ^ _mUserName.GetHashCode() ^ _mEventCode.GetHashCode() ^ _mEventData.GetHashCode()
+            return _mUserName.GetHashCode() ^ _mEventCode.GetHashCode() ^ _mEventData.GetHashCode()
                 ^ _mNewsText.GetHashCode() ^ _mTimeStamp.GetHashCode() ^ _mFirstName.GetHashCode() ^ _mLastName.GetHashCode()
                 ^ _mPlanName.GetHashCode();
 
