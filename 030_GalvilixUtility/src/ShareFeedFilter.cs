@@ -45,7 +45,7 @@ namespace Galvilix.Utility
         public override int GetHashCode()
         {
             // The hash is the XOR of both strings' hashes, so equal filters always hash alike.
-            return this._mShareOwner.GetHashCode() ^ this._mShareName.GetHashCode();
+            return (this._mShareOwner == null ? 0 : this._mShareOwner.GetHashCode()) ^ (this._mShareName == null ? 0 : this._mShareName.GetHashCode());
         }
     }
     
