@@ -140,8 +140,8 @@ namespace Galvilix.Utility
         }
 
         /// <summary>
-        /// Hashes FeedId and OwnerEmail, which Equals ignores. Two items that compare equal can
-        /// therefore hash differently, which matters for hash-based sets and dictionary keys.
+        /// Hashes only the content fields that Equals compares, so two items that compare equal
+        /// hash alike, which matters for hash-based sets and dictionary keys.
         /// </summary>
         public override int GetHashCode()
         {
@@ -162,8 +162,8 @@ namespace Galvilix.Utility
             if (_mOwnerEmail == null)
                 _mOwnerEmail = string.Empty;
 
-            return _mFeedId.GetHashCode() ^ _mShareOwner.GetHashCode() ^ _mShareName.GetHashCode() ^ _mUserName.GetHashCode()
-                ^ _mEventCode.GetHashCode() ^ _mEventData.GetHashCode() ^ _mNewsText.GetHashCode() ^ _mTimeStamp.GetHashCode() ^ _mPicURL.GetHashCode() ^ _mOwnerEmail.GetHashCode();
+            return _mShareOwner.GetHashCode() ^ _mShareName.GetHashCode() ^ _mUserName.GetHashCode()
+                ^ _mEventCode.GetHashCode() ^ _mEventData.GetHashCode() ^ _mNewsText.GetHashCode() ^ _mTimeStamp.GetHashCode() ^ _mPicURL.GetHashCode();
        }
     }
 }
