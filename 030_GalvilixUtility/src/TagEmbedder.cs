@@ -230,12 +230,13 @@ namespace Galvilix.Utility
         }
 
         /// <summary>
-        /// No capacity is reserved here, unlike the keyword reader.
+        /// Capacity is reserved here, as in the keyword reader.
         /// </summary>
         public static string ReadTitleJPEG(string fileToRead)
         {
             string foundValue = string.Empty;
             StringBuilder sb = new StringBuilder();
+            sb.EnsureCapacity(300);
             try
             {
                 ReadTag(fileToRead, "/app13/irb/8bimiptc/iptc/object name", ref sb);
@@ -253,6 +254,7 @@ namespace Galvilix.Utility
         {
             string foundValue = string.Empty;
             StringBuilder sb = new StringBuilder();
+            sb.EnsureCapacity(300);
             try
             {
                 ReadTag(fileToRead, "/app13/irb/8bimiptc/iptc/caption", ref sb);
