@@ -37,7 +37,7 @@ namespace Galvilix.Utility
 
         public bool IsRunning
         {
-            get { return (mThread.ThreadState == ThreadState.Running); }
+            get { return (mThread != null && mThread.ThreadState == ThreadState.Running); }
         }
 
         public void Stop()
@@ -57,9 +57,8 @@ namespace Galvilix.Utility
                 {
                     this.mThread = new Thread(new ThreadStart(this.DoWork));
                     this.mThread.Priority = ThreadPriority.Lowest;
+                    this.mThread.Start();
                 }
-                
-                this.mThread.Start();
             }
         }
 
@@ -73,9 +72,10 @@ namespace Galvilix.Utility
                     this.mFoldersToScan.Push(folder);
                 }
 
-                if (this.mDontProcessFoldersList.Contains(folder))
+                string trimmedFolder = folder.EndsWith("\\") ? folder : (folder + System.IO.Path.DirectorySeparatorChar);
+                if (this.mDontProcessFoldersList.Contains(trimmedFolder.ToUpper()))
                 {
-                    this.mDontProcessFoldersList.Remove(folder);
+                    this.mDontProcessFoldersList.Remove(trimmedFolder.ToUpper());
                 }
             }
         }
@@ -195,7 +195,10 @@ namespace Galvilix.Utility
                 try
                 {
                     // AddFolderToScan reads mCurrentFolder to avoid queueing this folder again.
-                    this.mCurrentFolder = this.mFoldersToScan.Pop();
+                    lock (mSyncRoot)
+                    {
+                        this.mCurrentFolder = this.mFoldersToScan.Pop();
+                    }
 
                     ScanDirectoryForTags(this.mCurrentFolder, this.mCurrentFolder);
                 }
@@ -208,9 +211,17 @@ namespace Galvilix.Utility
                     DBG.ERROR("TagScanThread::DoWork - Exception: " + e.ToString());
                 }
             }
-            while (this.mFoldersToScan.Count > 0);
+            while (this.FoldersToScanCount() > 0);
 
             this.mIsRunning = false;
+        }
+
+        private int FoldersToScanCount()
+        {
+            lock (mSyncRoot)
+            {
+                return this.mFoldersToScan.Count;
+            }
         }
     }
 
