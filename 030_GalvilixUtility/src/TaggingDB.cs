@@ -907,7 +907,7 @@ namespace Galvilix.Utility
         public string[] GetTagsForFile(string file, string tag_type)
         {
             int tag_type_id = mTagTypes.IndexOf(tag_type) + 1;
-            return GetTagsFromFolder(file, tag_type_id);
+            return GetTagsForFile(file, tag_type_id);
         }
 
 
@@ -946,7 +946,7 @@ namespace Galvilix.Utility
         public string[] GetKeywordTagsForFile(string file)
         {
             int tag_type_id = mTagTypes.IndexOf(KEYWORDS) + 1;
-            return GetTagsFromFolder(file, tag_type_id);
+            return GetTagsForFile(file, tag_type_id);
         }
 
 
