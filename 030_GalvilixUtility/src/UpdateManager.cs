@@ -363,14 +363,14 @@ namespace Galvilix.Utility
 					if (mURL.StartsWith("https://") == false)
 						mURL = "http://" + mURL;
 
-				this.mURL = String.Format("{0}?{1}={2}&build_type={3}&lang={4}&proc_type={5}", 
+				string requestURL = String.Format("{0}?{1}={2}&build_type={3}&lang={4}&proc_type={5}", 
 					this.mURL, this.mParameter.ToLower(), this.mInstalledVersion.ToString(), this.mBuildType.ToLower(), this.mLang.ToString(), this.mOSBitVersion.ToLower());
-				DBG.INFO("Update URL: " + mURL);
+				DBG.INFO("Update URL: " + requestURL);
 
 				HttpWebRequest req;
 				try
 				{
-					req = (HttpWebRequest)HttpWebRequest.Create(mURL);
+					req = (HttpWebRequest)HttpWebRequest.Create(requestURL);
           req.Timeout = 5000;	//timeout after 5secs to refresh against proxies
 				}
 				catch (Exception e)
