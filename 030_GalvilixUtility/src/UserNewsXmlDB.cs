@@ -64,6 +64,7 @@ namespace Galvilix.Utility
     public class UserNewsXmlDB
     {
         public UserNewsList XmppUserNewsList = new UserNewsList();
+        private bool mLoadFailed = false;
         private string mFileName = string.Empty;        
         
         public UserNewsXmlDB()
@@ -76,6 +77,7 @@ namespace Galvilix.Utility
             if (XmppUserNewsList.Exist(userNews))
             {
                 XmppUserNewsList.RemoveItem(userNews);
+                if (mLoadFailed) return;
 
                 XmlSerializer xs = null;
                 FileStream fs = null;
@@ -102,6 +104,7 @@ namespace Galvilix.Utility
                 return;
 
             XmppUserNewsList.AddItem(userNews);
+            if (mLoadFailed) return;
 
             XmlSerializer xs = null;
             FileStream fs = null;
@@ -133,6 +136,7 @@ namespace Galvilix.Utility
                     xs = new XmlSerializer(typeof(UserNewsList));
                     fs = new FileStream(this.mFileName, FileMode.OpenOrCreate);
                     XmppUserNewsList = (UserNewsList)xs.Deserialize(fs);
+                    mLoadFailed = false;
                 }
                 else
                 {
@@ -149,6 +153,7 @@ namespace Galvilix.Utility
             catch (Exception e)
             {
                 DBG.INFO("Unable to load objects: " + e.Message);
+                mLoadFailed = true;
             }
             finally
             {
