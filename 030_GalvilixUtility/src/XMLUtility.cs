@@ -14,6 +14,7 @@ namespace Galvilix.Utility
 		{
 			string cwd = Environment.CurrentDirectory;
 
+			path = Path.GetFullPath(path);
 			Environment.CurrentDirectory = pathToSchema;
 			XmlDocument doc = new XmlDocument();
 			try
@@ -34,7 +35,7 @@ namespace Galvilix.Utility
 		}
 		public static XmlDocument LoadAndValidate(string path)
 		{
-			return LoadAndValidate(path, Path.GetDirectoryName(path));
+			return LoadAndValidate(path, Path.GetDirectoryName(Path.GetFullPath(path)));
 		}
 	}
 }
