@@ -175,6 +175,8 @@ namespace Galvilix.Utility
         public bool Connect()
         {
             bool retVal = true;
+            IsConnected = false;
+            IsConnectionFailed = false;
             try
             {
                 if (!string.IsNullOrEmpty(mXmppServer))
@@ -471,6 +473,8 @@ namespace Galvilix.Utility
                 DBG.ERROR(ex.ToString());
             }
 
+            IsConnectionFailed = true;
+            IsConnected = true;
             done.Set();
         }
 
