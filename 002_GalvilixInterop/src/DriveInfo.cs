@@ -325,7 +325,7 @@ namespace Galvilix.Interop
 			// a trailing space.
 			display.AppendFormat( "{0} {1} {2}", Name, 
 				( string.Compare( Label, resourcesFormStrings.GetString( "Unknown.Text" ), true, System.Globalization.CultureInfo.InvariantCulture ) == 0 ||
-				string.Compare( Label, "", true ) == 0 ) ? sTypeNames[ (int)DriveType ] : Label,
+				string.Compare( Label, "", true ) == 0 ) && (int)DriveType >= 0 && (int)DriveType < sTypeNames.Length ? sTypeNames[ (int)DriveType ] : Label,
 				FreeSpace == 0 ? "" : "(" + ( Formatter.Instance.BytesToKBMBGB( FreeSpace ) ) + " " + resourcesFormStrings.GetString( "Free.Text" ) + ")"  );
 			return display.ToString();
 		}
