@@ -47,8 +47,8 @@ namespace Gartelix.Server.Providers
 		{
 			get
 			{
-				// Add and Remove change the total incrementally, so while it is still -1 an Add of
-				// a 100-byte file makes it 99, which is then served as if it were a real sum.
+				// Add and Remove change the total incrementally only once it has been calculated;
+				// while it is still -1 it is summed here on first read.
 				if (mTotalFileSize == -1)
 				{
 					mTotalFileSize = CalculateTotalFileSize();
@@ -188,7 +188,7 @@ namespace Gartelix.Server.Providers
 						rowsAffected = DoAdd(conn, obj);
 						// The total is adjusted only when exactly one row was inserted, because
 						// failed inserts return 0.
-						if (rowsAffected == 1)
+						if (rowsAffected == 1 && mTotalFileSize != -1)
 							mTotalFileSize += obj.Length;
 						mCount = (int)DoGetCount(conn);
 					}
@@ -247,7 +247,7 @@ namespace Gartelix.Server.Providers
 					if (entry != null)
 					{
 						rowsAffected = DoRemove(conn, relPath);
-						if (rowsAffected == 1)
+						if (rowsAffected == 1 && mTotalFileSize != -1)
 							mTotalFileSize -= entry.Length;
 					}
 					// The count is refreshed from the database even when nothing was removed.
@@ -491,9 +491,9 @@ namespace Gartelix.Server.Providers
 							// "c:\r\".
 							string rootPath = entry.FullPath.Substring(0, entry.FullPath.Length - entry.RelPath.Length);
 							string oldRelPath = entry.RelPath;
-							// Replace changes every occurrence of the old folder text, not only
-							// the leading one.
-							string newRelPath = entry.RelPath.Replace(oldRelPathDir.ToLower(), newRelPathDir.ToLower());
+							// Only the leading directory part is replaced; the stored value is
+							// lower-cased, so the new directory name is lower-cased first.
+							string newRelPath = newRelPathDir.ToLower() + entry.RelPath.Substring(oldRelPathDir.Length);
 							entry.RelPath = newRelPath;
 							entry.FullPath = rootPath + newRelPath;
 							// Only the row count of the last update is returned; a return value of
@@ -526,6 +526,8 @@ namespace Gartelix.Server.Providers
 			{
 				command.CommandText = string.Format("DELETE FROM [{0}]", mTableName);
 				command.ExecuteNonQuery();
+				mCount = 0;
+				mTotalFileSize = 0;
 			}
 		}
 
@@ -539,9 +541,9 @@ namespace Gartelix.Server.Providers
 				using (SQLiteConnection conn = Connect(mConnectionString, false))
 				{
 					DoCleanup(conn);
-					// The count is reset to 0 even though VACUUM leaves the rows in place, so
-					// Count disagrees with the table until UpdateFileCount runs.
-					mCount = 0;
+					// VACUUM only compacts the file and removes no rows, so the row count is
+					// read again.
+					mCount = (int)DoGetCount(conn);
 				}			
 			}
 		}
@@ -552,7 +554,7 @@ namespace Gartelix.Server.Providers
 			{
 				command.CommandText = "VACUUM";
 				command.ExecuteNonQuery();
-				mCount = 0;
+				mCount = (int)DoGetCount(conn);
 			}		
 		}
 
