@@ -33,7 +33,7 @@ namespace Obveto.Example
         static extern IntPtr CreatePopupMenu();
         [DllImport("user32.dll")]
         static extern int GetMenuItemCount(IntPtr hMenu);
-        [DllImport("user32.dll")]
+        [DllImport("user32.dll", CharSet = CharSet.Auto)]
         static extern bool GetMenuItemInfo(IntPtr hMenu, uint item, bool byPosition, ref MENUITEMINFO mii);
 
         private readonly Obveto.ContextMenuExt.ContextMenu extension = new Obveto.ContextMenuExt.ContextMenu();
