@@ -307,11 +307,9 @@ namespace Galvilix.BMU.Configuration{
       }
 
 			DBG.INFO("Confirm::GoNextPage() - Config:");
-			// ToString is called on every value, so no entry in the configuration may be null
-			// here.
 			foreach( string key in mRuleConfig.Keys ){
 			    DBG.INFO("Confirm::GoNextPage() - key = " + key + 
-                  ", value = " + mRuleConfig[key].ToString());
+                  ", value = " + Convert.ToString(mRuleConfig[key]));
 			}
 
       XMLSettings.Settings instanceSettings = (XMLSettings.Settings)mRuleConfig["provider_instance_settings"];
