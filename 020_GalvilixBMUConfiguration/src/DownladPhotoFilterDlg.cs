@@ -178,6 +178,12 @@ namespace Galvilix.BMU.Configuration
             return sizelengthinmb;
         }
 
+        private static int ParseBoxValue(string text)
+        {
+            int value;
+            return int.TryParse(text, out value) ? value : 0;
+        }
+
         /// <summary>
         /// Runs on mPictureMapThread. Keys are consecutive ints from 0, because PopulateTagListView
         /// and MatchSectionHelper walk the table with mPictureMap[i] for i below Count. Non-image
@@ -552,9 +558,8 @@ namespace Galvilix.BMU.Configuration
             {
                 b = false;
                 TextBox ratingDayCountTextBox = downloadPhotoFilterControl.GetDownloadFilterByRatingDayCountTextBox();
-                // Empty text counts as 0 days. Convert.ToInt16 throws on text that is not a number
-                // or exceeds 32767.
-                int Days = string.IsNullOrEmpty(ratingDayCountTextBox.Text) ? 0 : Convert.ToInt16(ratingDayCountTextBox.Text);
+                // Empty, non-numeric or out-of-range text counts as 0 days.
+                int Days = string.IsNullOrEmpty(ratingDayCountTextBox.Text) ? 0 : ParseBoxValue(ratingDayCountTextBox.Text);
                 if (item.PhotoAge <= Days)
                     b = true;
             }
@@ -575,7 +580,7 @@ namespace Galvilix.BMU.Configuration
             {
                 b = false;
                 TextBox photoCountTextBox = downloadPhotoFilterControl.GetDownloadFilterByPhotoCountTextBox();
-                int number = string.IsNullOrEmpty(photoCountTextBox.Text) ? 0 : Convert.ToInt32(photoCountTextBox.Text);
+                int number = string.IsNullOrEmpty(photoCountTextBox.Text) ? 0 : ParseBoxValue(photoCountTextBox.Text);
                 if (index < number)
                     b = true;
             }
@@ -800,9 +805,8 @@ namespace Galvilix.BMU.Configuration
                 TextBox count1 = downloadPhotoFilterControl.GetDownloadFilterByPhotoCountTextBox();
                 if (!string.IsNullOrEmpty(count1.Text))
                 {
-                    // Convert.ToInt32 throws on text that is not a number or that exceeds int
-                    // range.
-                    count.PhotoCount = Convert.ToInt32(count1.Text);
+                    // Non-numeric or out-of-range text is saved as 0.
+                    count.PhotoCount = ParseBoxValue(count1.Text);
                     count.PhotoCountEnabled = true;
                 }
             }
@@ -815,7 +819,7 @@ namespace Galvilix.BMU.Configuration
                 TextBox age1 = downloadPhotoFilterControl.GetDownloadFilterByRatingDayCountTextBox();
                 if (!string.IsNullOrEmpty(age1.Text))
                 {
-                    age.PhotoAge = Convert.ToInt32(age1.Text);
+                    age.PhotoAge = ParseBoxValue(age1.Text);
                     age.PhotoAgeEnabled = true;
                 }
             }
