@@ -575,6 +575,7 @@ namespace Galvilix.EvriMex
 									fileStoreException = new OutOfSpaceException(this.resourcesFormStrings.GetString("FileStoreFull.Text"),
 										ioException);
                     break;
+                case 0x70020:
                 case 0x70021:
 									fileStoreException = new FileLockedException(this.resourcesFormStrings.GetString("FileLocked.Text"),
 										ioException);
@@ -1024,23 +1025,17 @@ namespace Galvilix.EvriMex
             {
                 if (LongPathFile.Exists(sourcePath))
                 {
-                    // When the destination file already exists, the source is copied onto it and
-                    // not moved, so the source stays in place; when the destination is a folder,
-                    // that folder is deleted and nothing is moved in this call.
                     if (LongPathFile.Exists(destPath))
                     {
                         DBG.VERBOSE("Removing previous store file at: " + destPath);
-                        LongPathFile.Copy(sourcePath, destPath);
+                        DoDeleteFile(destPath, MDriveType.Unknown);
                     }
                     else if (LongPathDirectory.Exists(destPath))
                     {
                         DBG.VERBOSE("Removing previous store directory at: " + destPath);
                         LongPathDirectory.Delete(destPath, true);
                     }
-                    else
-                    {
-                        LongPathFile.Move(sourcePath, destPath);
-                    }
+                    LongPathFile.Move(sourcePath, destPath);
                 }
                 else if (LongPathDirectory.Exists(sourcePath))
                 {
