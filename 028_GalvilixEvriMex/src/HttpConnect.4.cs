@@ -80,9 +80,8 @@ namespace Galvilix.EvriMex
                        // the URL are not written to the log.
                        DBG.VERBOSE(string.Format("AddOrUpdateSendFileMetaData - Base String = {0}", destURI.GetLeftPart(UriPartial.Path)));
                        RESP_BYTES = mWebClient.UploadValues(destURI, serviceType, ncv);
-                       // ASCII decoding turns any byte above 127 into '?'. Responses are expected
-                       // to be plain ASCII.
-                       RESP_TEXT = Encoding.ASCII.GetString(RESP_BYTES);
+                       // The response is decoded as UTF-8.
+                       RESP_TEXT = Encoding.UTF8.GetString(RESP_BYTES);
                    }
                }
            }
@@ -658,7 +657,7 @@ namespace Galvilix.EvriMex
                     // of the log.
                     DBG.VERBOSE(string.Format("GetUserInfoFromServer - URL = {0}", destURI.GetLeftPart(UriPartial.Path)));
                     RESP_BYTES = mWebClient.DownloadData(destURI);
-                    RESP_TEXT = Encoding.ASCII.GetString(RESP_BYTES);
+                    RESP_TEXT = Encoding.UTF8.GetString(RESP_BYTES);
                     
                 }
             }
@@ -703,7 +702,7 @@ namespace Galvilix.EvriMex
                     
                     DBG.VERBOSE(string.Format("CheckUserAvailability - URL = {0}", destURI.GetLeftPart(UriPartial.Path)));
                     RESP_BYTES = mWebClient.DownloadData(destURI);
-                    RESP_TEXT = Encoding.ASCII.GetString(RESP_BYTES);
+                    RESP_TEXT = Encoding.UTF8.GetString(RESP_BYTES);
                     
                 }
             }
@@ -753,7 +752,7 @@ namespace Galvilix.EvriMex
                     
                     DBG.INFO(string.Format("ModifyUser - URL = {0}", destURI.GetLeftPart(UriPartial.Path)));
                     RESP_BYTES = mWebClient.UploadValues(destURI, "PUT", ncv);
-                    RESP_TEXT = Encoding.ASCII.GetString(RESP_BYTES);
+                    RESP_TEXT = Encoding.UTF8.GetString(RESP_BYTES);
                     
                 }
             }
@@ -810,7 +809,7 @@ namespace Galvilix.EvriMex
                     // signature.
                     DBG.INFO(string.Format("CreateUser - Base String = {0}", destURI.OriginalString));
                     RESP_BYTES = mWebClient.UploadValues(destURI, "POST", ncv);
-                    RESP_TEXT = Encoding.ASCII.GetString(RESP_BYTES);
+                    RESP_TEXT = Encoding.UTF8.GetString(RESP_BYTES);
                     
                 }
             }
@@ -853,7 +852,7 @@ namespace Galvilix.EvriMex
                     
                     DBG.INFO(string.Format("AddorUpdateEmailAddress - Base String = {0}", destURI.OriginalString));
                     RESP_BYTES = mWebClient.UploadValues(destURI, (bNew == true ? "POST" : "PUT"), ncv);
-                    RESP_TEXT = Encoding.ASCII.GetString(RESP_BYTES);
+                    RESP_TEXT = Encoding.UTF8.GetString(RESP_BYTES);
                     
                 }
             }
@@ -898,7 +897,7 @@ namespace Galvilix.EvriMex
                     // when the request is sent.
                     DBG.INFO(string.Format("VerifyEmail - URL = {0}", destURI.OriginalString));
                     RESP_BYTES = mWebClient.DownloadData(destURI);
-                    RESP_TEXT = Encoding.ASCII.GetString(RESP_BYTES);
+                    RESP_TEXT = Encoding.UTF8.GetString(RESP_BYTES);
                     
                 }
             }
@@ -942,7 +941,7 @@ namespace Galvilix.EvriMex
                     
                     DBG.INFO(string.Format("SendMarketingInfo - Base String = {0}", destURI.OriginalString));
                     RESP_BYTES = mWebClient.UploadValues(destURI, "POST", ncv);
-                    RESP_TEXT = Encoding.ASCII.GetString(RESP_BYTES);
+                    RESP_TEXT = Encoding.UTF8.GetString(RESP_BYTES);
                     
                 }
             }
@@ -988,7 +987,7 @@ namespace Galvilix.EvriMex
                     
                     DBG.INFO(string.Format("GetEmailContacts - Base String = {0}", destURI.GetLeftPart(UriPartial.Path)));
                     RESP_BYTES = mWebClient.UploadValues(destURI, "POST", ncv);
-                    RESP_TEXT = Encoding.ASCII.GetString(RESP_BYTES);
+                    RESP_TEXT = Encoding.UTF8.GetString(RESP_BYTES);
                     
                 }
             }
@@ -1028,7 +1027,7 @@ namespace Galvilix.EvriMex
                     
                     DBG.VERBOSE(string.Format("GetSpringboardURL - Base String = {0}", destURI.GetLeftPart(UriPartial.Path)));
                     RESP_BYTES = mWebClient.DownloadData(destURI);
-                    RESP_TEXT = Encoding.ASCII.GetString(RESP_BYTES);
+                    RESP_TEXT = Encoding.UTF8.GetString(RESP_BYTES);
                     
                 }
             }
@@ -1065,7 +1064,7 @@ namespace Galvilix.EvriMex
                 
                 DBG.VERBOSE(string.Format("GetClientURL - Base String = {0}", destURI.OriginalString));
                 RESP_BYTES = mWebClient.DownloadData(destURI);
-                RESP_TEXT = Encoding.ASCII.GetString(RESP_BYTES);
+                RESP_TEXT = Encoding.UTF8.GetString(RESP_BYTES);
                 
             }
             catch (Exception ex)
@@ -1099,7 +1098,7 @@ namespace Galvilix.EvriMex
                 
                 DBG.INFO(string.Format("GetServerConfiguration - Base String = {0}", destURI.OriginalString));
                 RESP_BYTES = mWebClient.DownloadData(destURI);
-                RESP_TEXT = Encoding.ASCII.GetString(RESP_BYTES);
+                RESP_TEXT = Encoding.UTF8.GetString(RESP_BYTES);
                 
             }
             catch (Exception ex)
