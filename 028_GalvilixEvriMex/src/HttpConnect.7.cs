@@ -330,8 +330,8 @@ namespace Galvilix.EvriMex
                     ConfigManager.Instance.ConsumerSecret, ConfigManager.Instance.AccessToken,
                     ConfigManager.Instance.AccessTokenSecret, out urlPrefix, out authorization))
                 {
-                    // Query values here and below are appended without URL encoding. Names
-                    // containing "&", "=" or "#" would change the request.
+                    // The query values below are URL-encoded, so names containing "&", "=" or "#"
+                    // stay part of the value.
                     string extra = string.IsNullOrEmpty(ConfigManager.Instance.AccessToken) ? "" : "&oauth_token=" + ConfigManager.Instance.AccessToken;
                     string extra2 = string.Empty;
                     // A non-empty pathcode takes precedence, and the share and file names are then
@@ -340,16 +340,16 @@ namespace Galvilix.EvriMex
                     {
                         if (!String.IsNullOrEmpty(shareOwner))
                         {
-                            extra2 = "&share_owner=" + shareOwner + "&share_name=" + shareName + "&file_name=" + fileName;
+                            extra2 = "&share_owner=" + HttpUtility.UrlEncode(shareOwner) + "&share_name=" + HttpUtility.UrlEncode(shareName) + "&file_name=" + HttpUtility.UrlEncode(fileName);
                         }
                         else
                         {
-                            extra2 = "&share_name=" + shareName + "&file_name=" + fileName;
+                            extra2 = "&share_name=" + HttpUtility.UrlEncode(shareName) + "&file_name=" + HttpUtility.UrlEncode(fileName);
                         }
                     }
                     else
                     {
-                        extra2 = "&pathcode=" + pathcode;
+                        extra2 = "&pathcode=" + HttpUtility.UrlEncode(pathcode);
                     }
                     Uri resourceString = new Uri(mDeleteFileUrl + "?" + urlPrefix + "&oauth_signature=" + HttpUtility.UrlEncode(authorization) + extra + extra2);
                     DBG.INFO(string.Format("DeleteFile - Base String = {0}", resourceString.OriginalString));
@@ -396,9 +396,9 @@ namespace Galvilix.EvriMex
                     string extra2 = string.Empty;
                     if (!String.IsNullOrEmpty(shareOwner))
                     {
-                        extra2 = extra2 + "&share_owner=" + shareOwner;
+                        extra2 = extra2 + "&share_owner=" + HttpUtility.UrlEncode(shareOwner);
                     }
-                    extra2 = extra2 + "&share_name=" + shareName;
+                    extra2 = extra2 + "&share_name=" + HttpUtility.UrlEncode(shareName);
                     Uri resourceString = new Uri(mDeleteMyFilesUrl + "?" + urlPrefix + "&oauth_signature=" + HttpUtility.UrlEncode(authorization) + extra + extra2);
                     DBG.INFO(string.Format("DeleteShareFiles - Base String = {0}", resourceString.OriginalString));
                     responseString = mWebClient.UploadString(resourceString, "DELETE", string.Empty);
@@ -435,8 +435,8 @@ namespace Galvilix.EvriMex
                 {
                     string extra = string.IsNullOrEmpty(ConfigManager.Instance.AccessToken) ? "" : "&oauth_token=" + ConfigManager.Instance.AccessToken;
                     string extra2 = string.Empty;
-                    extra2 = extra2 + "&share_owner=" + shareOwner;
-                    extra2 = extra2 + "&share_name=" + shareName;
+                    extra2 = extra2 + "&share_owner=" + HttpUtility.UrlEncode(shareOwner);
+                    extra2 = extra2 + "&share_name=" + HttpUtility.UrlEncode(shareName);
                     extra2 = extra2 + "&emails=" + emailAddresses;
                     Uri resourceString = new Uri(mDeclineInvitationUrl + "?" + urlPrefix + "&oauth_signature=" + HttpUtility.UrlEncode(authorization) + extra + extra2);
                     DBG.INFO(string.Format("DeclineInvitation - Base String = {0}", resourceString.OriginalString));
@@ -477,7 +477,7 @@ namespace Galvilix.EvriMex
                     ConfigManager.Instance.AccessTokenSecret, out urlPrefix, out authorization))
                 {
                     string extra = string.IsNullOrEmpty(ConfigManager.Instance.AccessToken) ? "" : "&oauth_token=" + ConfigManager.Instance.AccessToken;
-                    string extra2 = "&share_name=" + shareName;
+                    string extra2 = "&share_name=" + HttpUtility.UrlEncode(shareName);
                     Uri resourceString = new Uri(mDeleteShareUrl + "?" + urlPrefix + "&oauth_signature=" + HttpUtility.UrlEncode(authorization) + extra + extra2);
                     DBG.INFO(string.Format("DeleteShare - Base String = {0}", resourceString.OriginalString));
                     responseString = mWebClient.UploadString(resourceString, "DELETE", string.Empty);
@@ -644,7 +644,7 @@ namespace Galvilix.EvriMex
                     Uri resourceString = new Uri(mAccountInfoUrl + "?" + urlPrefix + "&oauth_signature=" + HttpUtility.UrlEncode(authorization) + extra + id);
                     DBG.VERBOSE(string.Format("GetAccountInfo - URL = {0}", resourceString.OriginalString));
                     byte[] responseBytes = mWebClient.DownloadData(resourceString);
-                    responseString = Encoding.ASCII.GetString(responseBytes);
+                    responseString = Encoding.UTF8.GetString(responseBytes);
                 }
             }
             catch (Exception ex)
@@ -772,7 +772,7 @@ namespace Galvilix.EvriMex
                System.Uri serverStatus = new Uri(mServerStatusPollUrl);
                DBG.VERBOSE(string.Format("IsOnline - Base URI = {0}", serverStatus.OriginalString));
                byte[] responseBytes = mWebClient.DownloadData(serverStatus);
-               responseString = Encoding.ASCII.GetString(responseBytes);
+               responseString = Encoding.UTF8.GetString(responseBytes);
             }
             catch (Exception ex)
             {
@@ -790,7 +790,7 @@ namespace Galvilix.EvriMex
                     System.Uri serverStatus = new Uri(mServerStatusPollUrl);
                     DBG.VERBOSE(string.Format("IsOnline - Base URI = {0}", serverStatus.OriginalString));
                     byte[] responseBytes = mWebClient.DownloadData(serverStatus);
-                    responseString = Encoding.ASCII.GetString(responseBytes);
+                    responseString = Encoding.UTF8.GetString(responseBytes);
                     // Any non-empty page from the fallback site is reported as the status JSON
                     // {"stat":"ok"}, so callers see the same success form from either probe.
                     if (!string.IsNullOrEmpty(responseString))
