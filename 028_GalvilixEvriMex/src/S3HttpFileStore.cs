@@ -227,7 +227,8 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
                 }
                 else
                 {
-                    mEncryptionKey = System.Text.Encoding.ASCII.GetBytes("DUMMYAA000-0000-1111-2222-3333-4444");
+                    byte[] keySalt;
+                    Encryptor.GetEncryptionKeyAndSalt(password + DateTime.UtcNow.ToFileTime(), out mEncryptionKey, out keySalt);
                 }
             }
 
