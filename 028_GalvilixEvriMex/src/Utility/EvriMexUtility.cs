@@ -187,7 +187,7 @@ namespace Galvilix.EvriMex.Utility
             // value non-numeric.
             Regex objNotWholePattern = new Regex("[^0-9]");
 
-            return !objNotWholePattern.IsMatch(strNumber);
+            return strNumber.Length > 0 && !objNotWholePattern.IsMatch(strNumber);
         }
     }
 }
