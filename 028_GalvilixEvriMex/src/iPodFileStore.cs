@@ -287,7 +287,8 @@ namespace Galvilix.EvriMex
                     // Each RssSites value is expected as "url,flag". A value without a comma, or
                     // with a flag that is not a boolean, throws out of the whole method rather
                     // than being counted as a per-feed error.
-                    string[] rssInfo = rssFeeds[i, 1].Split(',');
+                    int sep = rssFeeds[i, 1].LastIndexOf(',');
+                    string[] rssInfo = { rssFeeds[i, 1].Substring(0, sep), rssFeeds[i, 1].Substring(sep + 1) };
                     string strURL = rssInfo[0];
 
                     bool isChecked = Convert.ToBoolean(rssInfo[1]);
