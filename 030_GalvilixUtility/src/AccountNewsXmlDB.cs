@@ -64,6 +64,7 @@ namespace Galvilix.Utility
     public class AccountNewsXmlDB
     {
         public AccountNewsList XmppAccountNewsList = new AccountNewsList();
+        private bool mLoadFailed = false;
         private string mFileName = string.Empty;
 
         public AccountNewsXmlDB()
@@ -76,6 +77,7 @@ namespace Galvilix.Utility
             if (XmppAccountNewsList.Exist(accountNews))
             {
                 XmppAccountNewsList.RemoveItem(accountNews);
+                if (mLoadFailed) return;
 
                 XmlSerializer xs = null;
                 FileStream fs = null;
@@ -102,6 +104,7 @@ namespace Galvilix.Utility
                 return;
 
             XmppAccountNewsList.AddItem(accountNews);
+            if (mLoadFailed) return;
 
             XmlSerializer xs = null;
             FileStream fs = null;
@@ -133,6 +136,7 @@ namespace Galvilix.Utility
                     xs = new XmlSerializer(typeof(AccountNewsList));
                     fs = new FileStream(this.mFileName, FileMode.OpenOrCreate);
                     XmppAccountNewsList = (AccountNewsList)xs.Deserialize(fs);
+                    mLoadFailed = false;
                 }
                 else
                 {
@@ -149,6 +153,7 @@ namespace Galvilix.Utility
             catch (Exception e)
             {
                 DBG.INFO("Unable to load objects: " + e.Message);
+                mLoadFailed = true;
             }
             finally
             {
