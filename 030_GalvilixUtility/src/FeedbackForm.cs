@@ -168,7 +168,7 @@ namespace Galvilix.Utility
         /// </summary>
         private void mReportLinkLabel_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
         {
-            mErrorReport.UserDescription = mProblemDescriptionTextBox.Text;
+            mErrorReport.ProblemDescription = mProblemDescriptionTextBox.Text;
             mErrorReport.UserEmail = mEmailTextBox.Text;
 
             GenericTextForm viewer = new GenericTextForm();
