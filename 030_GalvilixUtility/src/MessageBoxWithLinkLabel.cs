@@ -94,8 +94,10 @@ namespace Galvilix.Utility
                 linkLocation = 0;
             }
             linkLabel1.LinkArea = new LinkArea(linkLocation, link.Length);
-            // Setting LinkArea leaves a single link, so Links[0] is the one that carries the url.
-            linkLabel1.Links[0].LinkData = url;
+            // Setting LinkArea leaves a single link, so Links[0] is the one that carries the url;
+            // an empty link leaves none.
+            if (linkLabel1.Links.Count > 0)
+                linkLabel1.Links[0].LinkData = url;
         }
 
         public MessageBoxWithLinkLabel(string caption, string text, string link, string url)
