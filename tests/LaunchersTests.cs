@@ -186,9 +186,10 @@ namespace Gartelix.Tests
             try
             {
                 Assert.NotEqual(0, Window("BMUMonitorShell", 30));
-                Assert.True(Start("JalbeNex.exe", "-silent -configureDrive E:").WaitForExit(60000));
+                // A value with a space reaches the monitor as one argument.
+                Assert.True(Start("JalbeNex.exe", "-silent -configureDrive \"/media/My Disk\"").WaitForExit(60000));
                 Assert.True(monitor.Quit.WaitOne(5000));
-                Assert.Equal(new string[] { "--silent", "--configureDrive", "E:", "-Update=True", "-url=" + url, "-ver=1.0.7.0", "-Desc=Faster 'backups'" },
+                Assert.Equal(new string[] { "--silent", "--configureDrive", "/media/My Disk", "-Update=True", "-url=" + url, "-ver=1.0.7.0", "-Desc=Faster 'backups'" },
                     Recorded("GartelixBackup.exe", 10));
             }
             finally
@@ -281,6 +282,22 @@ namespace Gartelix.Tests
             Assert.NotEqual(0, Window("Gartelix update", 60));
             Click("Gartelix update", 207, 98, 400, 124);
             Assert.NotNull(Recorded(installer, 30));
+        }
+
+        [Fact]
+        public void UpdaterEndsWhenTheUpdateCannotBeDownloadedAndLeavesTheMonitorRunning()
+        {
+            // The server does not hold the installer offered, and none was downloaded before.
+            Publish(null);
+            // A copy of sleep under the name of the config's ProcessName stands for the running monitor.
+            string fake = Path.Combine(home, "GartelixBackup");
+            File.Copy("/bin/sleep", fake);
+            Process.Start("chmod", "+x \"" + fake + "\"").WaitForExit();
+            Process monitor = Process.Start(fake, "300");
+            started.Add(monitor);
+            Assert.True(Start("ElneRel.exe", "").WaitForExit(60000));
+            Assert.False(monitor.HasExited, "the running monitor was ended");
+            Assert.DoesNotContain("launching updates from", Log("ElneRel.exe"));
         }
 
         [Fact]
