@@ -102,6 +102,18 @@ namespace Gartelix.Tests
             Assert.Equal("Access denied", log.Find(@"C:\Data\A.txt").OriginalExceptionMessage);
             Assert.Equal(1, log.Remove(@"C:\DATA\a.txt"));
             Assert.Empty(log.GetAll());
+
+            // A name with capitals is kept as given, and is still updated in place and removed.
+            item.FileName = "/data/Docs/A.txt";
+            item.ErrorID = 8;
+            log.Add(item);
+            item.ErrorID = 7;
+            log.Add(item);
+            AutoBackupErrorItem kept = (AutoBackupErrorItem)Assert.Single(log.GetAll());
+            Assert.Equal("/data/Docs/A.txt", kept.FileName);
+            Assert.Equal(7, kept.ErrorID);
+            Assert.Equal(1, log.Remove("/data/Docs/A.txt"));
+            Assert.Empty(log.GetAll());
         }
     }
 }
