@@ -176,6 +176,9 @@ namespace Gartelix.Tests
                 Assert.Equal(1, Run(plan, file));
                 FileInstance[] versions = ((IBackupProvider)plan.Provider).EnumerateInstances(file, false);
                 Assert.Equal("minutes of the meeting", Restore(plan, versions[0], file, Path.Combine(dir, "restored")));
+                // Restored over the file where it was, now a longer text: nothing of that is left.
+                File.WriteAllText(file, "minutes of the meeting, with the notes added afterwards");
+                Assert.Equal("minutes of the meeting", Restore(plan, versions[0], file, file));
             }
         }
 
