@@ -157,6 +157,30 @@ namespace Gartelix.Tests
         }
 
         /// <summary>
+        /// The last subfolder deleted on one side goes on the other too, but the synced folder
+        /// itself stays.
+        /// </summary>
+        [Fact]
+        public void FolderSyncKeepsTheSyncedFolderWhenItsLastSubfolderGoes()
+        {
+            string root = Tools.NewTempDir();
+            string left = Path.Combine(root, "left"), right = Path.Combine(root, "right");
+            Write(left, "docs/a.txt", "left a", 60);
+            Directory.CreateDirectory(right);
+            string id;
+            using (ProviderInstance plan = FolderSync(left, right, out id))
+            {
+                ISyncProvider sync = (ISyncProvider)plan.Provider;
+                sync.Sync(false);
+                Assert.Equal("left a", File.ReadAllText(Path.Combine(right, "docs/a.txt")));
+                Directory.Delete(Path.Combine(left, "docs"), true);
+                sync.Sync(false);
+                Assert.False(Directory.Exists(Path.Combine(right, "docs")));
+                Assert.True(Directory.Exists(right), "the right folder itself is kept");
+            }
+        }
+
+        /// <summary>
         /// A file deleted on both sides stays deleted; a file changed on one side and deleted on
         /// the other comes back; a watcher event copies the file at once and the event its copy
         /// raises is taken as an echo; a drive whose marker names another folder is not synced.
