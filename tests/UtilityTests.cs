@@ -143,6 +143,17 @@ namespace Gartelix.Tests
             Assert.True(TaggingHelper.FileTagExistence(photo, "Beach", "Keywords"));
         }
 
+        static FSTally2Collection Tally(FSTally2 tally, string dir)
+        {
+            FSTally2Command command = new FSTally2Command(null, tally, new[] { dir }, true, false, null, (PathSpec[])null);
+            command.TallyForCollection = true;
+            FSTally2Collection last = null;
+            command.NotifyCollection += delegate (object sender, FSTally2Command.Tally2CollectionProgressEventArgs args) { last = args.TallyCollection; };
+            command.Start();
+            Assert.True(command.WaitUntilDone());
+            return last;
+        }
+
         [Fact]
         public void TalliesAFoldersSizeAndFileTypes()
         {
@@ -152,17 +163,21 @@ namespace Gartelix.Tests
             File.WriteAllText(Path.Combine(dir, "sub", "b.txt"), "123");
             File.WriteAllText(Path.Combine(dir, "sub", "c.jpg"), "1234567");
 
-            FSTally2Command command = new FSTally2Command(null, new FSTally2(), new[] { dir }, true, false, null, (PathSpec[])null);
-            command.TallyForCollection = true;
-            FSTally2Collection last = null;
-            command.NotifyCollection += delegate (object sender, FSTally2Command.Tally2CollectionProgressEventArgs args) { last = args.TallyCollection; };
-            command.Start();
-            Assert.True(command.WaitUntilDone());
-
+            // One FSTally2 for every count, as the configuration wizard keeps it.
+            FSTally2 tally = new FSTally2();
+            FSTally2Collection last = Tally(tally, dir);
             Assert.Equal(3, last.Total.TotalFiles);
             Assert.Equal(15, last.Total.TotalBytes);
             Assert.Equal(2, ((FSTally2Info)last.TallyInformation[".txt"]).TotalFiles);
             Assert.Equal(7, ((FSTally2Info)last.TallyInformation[".jpg"]).TotalBytes);
+
+            // A file added a moment later (after the count's time), then counted again: each file once.
+            Thread.Sleep(1000);
+            File.WriteAllText(Path.Combine(dir, "sub", "d.txt"), "12");
+            last = Tally(tally, dir);
+            Assert.Equal(4, last.Total.TotalFiles);
+            Assert.Equal(17, last.Total.TotalBytes);
+            Assert.Equal(3, ((FSTally2Info)last.TallyInformation[".txt"]).TotalFiles);
         }
 
         [Fact]
