@@ -4,7 +4,7 @@
  * popup menus in memory (items inserted, read back by id) so a host can list and invoke them,
  * reads the HDROP blocks and item id lists a host builds the Windows way, and finds top-level
  * windows by title on the X display. Mapped by <dllmap> in Obveto.dll.config and ObvetoHost.exe.config.
- * Built by gcc from 015_Obveto/Obveto.csproj into bin/libshellmenu.so.
+ * Built by gcc from Obveto/Obveto.csproj into bin/libshellmenu.so.
  */
 #include <stdint.h>
 #include <stdlib.h>
