@@ -214,6 +214,12 @@ namespace Gartelix.Tests
                 foreach (ListViewItem item in Field<ListView>(page, "mFileListView").Items)
                     if (item.SubItems[1].Text == "1 version earlier")
                         Assert.Equal("11 bytes", item.SubItems[2].Text);
+
+                // The rule's box toggled with the space key before any mouse click in the tree.
+                TreeView rules = Field<TreeView>(page, "mQuickPickListTreeView");
+                rules.SelectedNode = rules.Nodes[0];
+                typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(rules, new object[] { new KeyEventArgs(Keys.Space) });
+                Assert.False(rules.Nodes[0].Checked);
             });
         }
 
@@ -271,6 +277,18 @@ namespace Gartelix.Tests
             Directory.CreateDirectory(target);
             Run((wizard, page) =>
             {
+                // This folder picked but its dialog cancelled: Restore asks for the folder again and,
+                // cancelled again, stays on the page.
+                Select(page, "holiday.jpg in " + mDocs);
+                int asked = 0;
+                Action<Form> cancel = f => { asked++; ((Button)Array.Find(Controls(f), c => c is Button && c.Text == "Cancel")).PerformClick(); };
+                WhenOpen(f => f.Text == "Browse For Folder", cancel);
+                Field<RadioButton>(page, "mUserSelectRadioBtn").PerformClick();
+                WhenOpen(f => f.Text == "Browse For Folder", cancel);
+                Field<Button>(wizard, "button3").PerformClick();
+                Assert.Equal(2, asked);
+                Assert.Same(page, wizard.HomePage.Frame.CurrentPage);
+
                 RestoreTo(wizard, page, target, "holiday.jpg in " + mDocs, "report.txt in 1 version earlier");
                 Assert.True(Field<RadioButton>(page, "mUserSelectRadioBtn").Checked);
                 RestoreComplete complete = (RestoreComplete)wizard.HomePage.Frame.CurrentPage;

@@ -62,7 +62,8 @@ namespace Restore {
     private Hashtable mhtPath = new Hashtable();
     private Hashtable mhtExtension = new Hashtable();
     /// <summary>
-    /// The node last checked or unchecked by mouse. It is null until the first click.
+    /// The node last checked or unchecked by mouse or keyboard. It is null until the first such
+    /// change.
     /// </summary>
     private TreeNode userInvoke = null;
     /// <summary>
@@ -241,7 +242,12 @@ namespace Restore {
       }
       else
       {
-        // Holds the last folder confirmed in DoSelectFolder.
+        // Holds the last folder confirmed in DoSelectFolder. With none confirmed yet the folder is
+        // asked for again, and the page stays if that is cancelled too.
+        if( this.mUserSelectedRestorePath == null )
+          DoSelectFolder();
+        if( this.mUserSelectedRestorePath == null )
+          return false;
         wizardData["restore_folder"] = this.mUserSelectedRestorePath;
       }
       
@@ -2407,19 +2413,19 @@ namespace Restore {
     }
 
     /// <summary>
-    /// userInvoke remembers the node last changed by mouse. Changes made in code raise this event
-    /// again with that node still set, and these two tests decide whether a change cascades down,
-    /// up or not at all.
+    /// userInvoke remembers the node last changed by mouse or keyboard. Changes made in code raise
+    /// this event again with that node still set, and these two tests decide whether a change
+    /// cascades down, up or not at all.
     /// </summary>
     private void mQuickPickListTreeView_AfterCheck(object sender, System.Windows.Forms.TreeViewEventArgs e)
     {
-      if(e.Action==TreeViewAction.ByMouse)
+      if(e.Action==TreeViewAction.ByMouse || e.Action==TreeViewAction.ByKeyboard)
         userInvoke = e.Node;
-      // When the changed node is the clicked node or lies under it, its check state is pushed to
+      // When the changed node is the user's node or lies under it, its check state is pushed to
       // its direct children. Each child then raises this event again.
       if( IsDescendent(userInvoke,e.Node))
         CheckChildNode( e.Node);
-      // When the changed node is the clicked node or one of its ancestors, an unchecked parent
+      // When the changed node is the user's node or one of its ancestors, an unchecked parent
       // takes the child's state. Checking one extension therefore checks its rule, but unchecking
       // an extension never unchecks the rule.
       if( IsDescendent(e.Node,userInvoke))
