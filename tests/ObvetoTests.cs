@@ -172,6 +172,10 @@ namespace Gartelix.Tests
             Assert.Contains("|Restore from user.machine|", menu);
             Assert.DoesNotContain("My Share1", menu);
             Assert.EndsWith("|Help|About", menu);
+            // The same name in a folder of the backed-up path is no version of the file.
+            string other = Path.Combine(data.Root, "report.txt");
+            File.WriteAllText(other, "other");
+            Assert.DoesNotContain("Restore from", Texts(Menu(h => h.Select(other))));
         }
 
         [Fact]

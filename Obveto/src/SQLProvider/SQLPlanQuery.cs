@@ -33,13 +33,15 @@ namespace Obveto.SQLProvider
 		/// </summary>
 		/// <param name="fullPath"> Full path</param>
 		/// <param name="plan">The plan</param>
+		/// <param name="fileParentIDs">For a file's folder, the parent ids of the files of that name</param>
 		/// <returns></returns>
-		public bool checkPath(string fullPath,BackupPlan plan)
+		public bool checkPath(string fullPath,BackupPlan plan,int[] fileParentIDs = null)
 			{
 			// Walks the path from the last name toward the root. For each adjacent pair, some row
 			// named folders[i-1] must have an id among the parent ids of rows named folders[i].
 			// For "C:\A\B", B is checked against A, then A against "C:". Each step keeps only rows
-			// whose id is a parent id of a row kept at the step before.
+			// whose id is a parent id of a row kept at the step before; the first step keeps only
+			// rows among fileParentIDs when they are given.
 			lock (sync)
 				{
                 SQLiteConnector conn = null;
@@ -49,7 +51,7 @@ namespace Obveto.SQLProvider
 						string[] folders = fullPath.Split(new char[] {'\\'});
 						// Starts with room for 100 matching rows and grows when more are read.
 						int[] IDP= new int[100];
-						int[] prevIDP = null;
+						int[] prevIDP = fileParentIDs;
                         for (int i= folders.Length-1;i>0; i--)
 							{
 							// Unused slots must read -1, since Compare skips them.
@@ -198,8 +200,8 @@ namespace Obveto.SQLProvider
 				
 				conn.OpenConnection();
 				
-				//find the file's ID
-				IDbCommand cmd = conn.CreateCommand("SELECT id FROM files where Name = @path");
+				//find the folders holding a file of that name
+				IDbCommand cmd = conn.CreateCommand("SELECT parent_id FROM files where Name = @path");
 				cmd.Parameters.Add(new SQLiteParameter("path", filePath));
 				IDataReader reader=cmd.ExecuteReader();
 				int Count=0;
@@ -214,11 +216,11 @@ namespace Obveto.SQLProvider
 				cmd.Parameters.Clear();
 				conn.CloseConnection();
 				// The file name may match a row under any folder. The folder path is then checked
-				// on its own.
+				// from one of those folders.
 				if(IDP[0]==-1)
 					return false;
 
-				return checkPath(folderPath,plan);
+				return checkPath(folderPath,plan,IDP);
 				}
 			catch(Exception e)
 				{
