@@ -428,7 +428,7 @@ namespace Galvilix.BMU.Configuration
             
             if( dt == MDriveType.Network)
             {
-                mRightTallyLabel.Text = string.Empty;
+                mRightTallyInfo = string.Empty;
             }
             else
             {
