@@ -267,13 +267,13 @@ namespace Restore
 				properties["name"] = "BriroZo";		//name of port
 				properties["portName"] = "BriroZo";	//name of port
 
-				//Create a IpcChannel with a well-known port name, giving full WORLD right to this shared-memory IPC port
-				SecurityIdentifier sidWorld = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-				string s_worldAccountName = sidWorld.Translate(typeof(NTAccount)).ToString();
-				properties["authorizedGroup"] = s_worldAccountName;
+				//Create a IpcChannel with a well-known port name, giving the backup service (Local System), which calls back into it, right to this shared-memory IPC port
+				SecurityIdentifier sidService = new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null);
+				string s_serviceAccountName = sidService.Translate(typeof(NTAccount)).ToString();
+				properties["authorizedGroup"] = s_serviceAccountName;
 				properties["exclusiveAddressUse"] = false;
 
-				DBG.INFO("RestoreWizard::InitializeRemoting() - Remoting channel/port name = " + properties["name"].ToString() + ", Account name = " + s_worldAccountName);
+				DBG.INFO("RestoreWizard::InitializeRemoting() - Remoting channel/port name = " + properties["name"].ToString() + ", Account name = " + s_serviceAccountName);
 
 				IpcChannel chan = new IpcChannel(properties, clientProvider, serverProvider);
 				ChannelServices.RegisterChannel(chan, false);
