@@ -53,7 +53,7 @@ namespace Galvilix.EvriMex
             channelProperties["name"] = "Utilties_Proxy";
             channelProperties["portName"] = "Utilties_Proxy";
 
-            SecurityIdentifier oSid = new SecurityIdentifier( WellKnownSidType.WorldSid, null );
+            SecurityIdentifier oSid = new SecurityIdentifier( WellKnownSidType.LocalSystemSid, null );
             string strAccountName = oSid.Translate( typeof( NTAccount ) ).ToString();
             channelProperties["authorizedGroup"] = strAccountName;
             channelProperties["exclusiveAddressUse"] = false;
