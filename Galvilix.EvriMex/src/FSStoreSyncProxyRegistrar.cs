@@ -41,11 +41,11 @@ namespace Galvilix.EvriMex
 			props["name"] = "EvriMex_FSSyncProxy";
 			props["portName"] = "EvriMex_FSSyncProxy";
             //security hardening
-            SecurityIdentifier everyoneIdentity = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-            string everyone = everyoneIdentity.Translate(typeof(NTAccount)).ToString();
-            props["authorizedGroup"] = everyone;
+            SecurityIdentifier serviceIdentity = new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null);
+            string service = serviceIdentity.Translate(typeof(NTAccount)).ToString();
+            props["authorizedGroup"] = service;
 			props["exclusiveAddressUse"] = false;
-			DBG.INFO("FSStoreSyncProxyRegistrar::InitializeProxyFileCopier() - Remoting channel/port name = " + props["name"] + ", Account name = " + everyone);
+			DBG.INFO("FSStoreSyncProxyRegistrar::InitializeProxyFileCopier() - Remoting channel/port name = " + props["name"] + ", Account name = " + service);
 			mUserProxyChannel =
 				new IpcChannel(props, clientProvider, serverProvider);
 			ChannelServices.RegisterChannel(mUserProxyChannel, false);
