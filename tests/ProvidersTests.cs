@@ -347,6 +347,12 @@ namespace Gartelix.Tests
             Assert.Equal("False", settings.GetSettingStr("ProviderSettings", "proxy_filecopy", null));
             Assert.True(hardDisk.CommitConfiguration(settings, RuleTask.NEWPROVIDER, false));
             Assert.Equal(new[] { "Docs" }, FileCopyBackupProvider2.GetExistingStoreInstanceNames(disk));
+            // Started from a folder that holds a folder of the plan's name, the program still lists the plan.
+            string cwd = Environment.CurrentDirectory;
+            Directory.CreateDirectory(Path.Combine(dir, "Docs"));
+            Environment.CurrentDirectory = dir;
+            try { Assert.Equal(new[] { "Docs" }, FileCopyBackupProvider2.GetExistingStoreInstanceNames(disk)); }
+            finally { Environment.CurrentDirectory = cwd; }
             // A destination that holds backups asks which one to continue; cancelling keeps the panel open.
             IProviderConfigPanel again = Panel("Galvilix.HardDisk");
             again.Initialize(null, true, string.Empty);

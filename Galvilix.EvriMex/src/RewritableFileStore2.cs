@@ -3671,10 +3671,10 @@ namespace Galvilix.EvriMex
                 // build ret based on directory names - don't search directories
                 // starting with "_" those are system reserved
                 foreach (string job in DoEnumDirectories(mBaseDir)) {
-                    DirectoryInfo di = new DirectoryInfo(job);
-                    // Directories without the Hidden attribute are skipped; only hidden ones go on
-                    // to be examined as jobs.
-                    if ((di.Attributes & FileAttributes.Hidden) != FileAttributes.Hidden) {
+                    DirectoryInfo di = new DirectoryInfo(AppendPath(mBaseDir, job));
+                    // Hidden directories are skipped; the others go on to be examined as jobs. A
+                    // store not on this computer has no such folder here, and its folders all go on.
+                    if (di.Exists && (di.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden) {
                         Galvilix.Utility.DBG.VERBOSE("RewritableFileStore2::DoEnumStoreJobs - Skip hidden folders");
                     } else {
                         // Note bug fix: TT 1397 - if config folder contains OCRBranding.xml this is regular config folder
