@@ -185,6 +185,7 @@ namespace Galvilix.EvriMex
                     }
                     if (Directory.Exists(Path.GetDirectoryName(destination)))
                     {
+                        returnVal = true;
                         try
                         {
                             // A zero-length file counts as a failed download, even though the
@@ -199,13 +200,12 @@ namespace Galvilix.EvriMex
                         }
                         catch (Exception ex)
                         {
+                            // A file that cannot be opened (none was left) fails the download.
                             DBG.ERROR("HttpConnect::DownloadFile() -- Checking file mime type failed" + ex.ToString());
+                            returnVal = false;
                         }
 
                     }
-                    // This is set even when the length check above failed with an exception. The
-                    // zero-size rule below overrides it.
-                    returnVal = true;
                 }
 
                 if (DownloadedFileSize == 0)
