@@ -21,9 +21,24 @@ namespace Gartelix.Tests
     /// </summary>
     public class FolderTestProvider : BackupProviderBase
     {
+        /// <summary>While reset, the manifest's copy to the store waits, as on a slow destination.</summary>
+        public static readonly ManualResetEvent ManifestGate = new ManualResetEvent(true);
+
         protected override IFileStore2 CreateFileStore()
         {
-            return new FSFileStore2((string)mConfig["dest"], (string)mConfig["usermachine"], mInstanceID);
+            return new GatedStore((string)mConfig["dest"], (string)mConfig["usermachine"], mInstanceID);
+        }
+
+        class GatedStore : FSFileStore2
+        {
+            public GatedStore(string baseDir, string userDir, string instanceID) : base(baseDir, userDir, instanceID) { }
+
+            public override void PutFile(string sourceFile, bool bHidden)
+            {
+                if (Path.GetFileName(sourceFile) == "manifest.db3")
+                    ManifestGate.WaitOne(30000);
+                base.PutFile(sourceFile, bHidden);
+            }
         }
     }
 
@@ -111,9 +126,14 @@ namespace Gartelix.Tests
                 msg.Path = file;
                 msg.Name = "report.txt";
                 msg.Type = Message.MessageTypes.Created;
+                FolderTestProvider.ManifestGate.Reset();
                 engine.DragAndDrop(id, new ArrayList(new object[] { msg }));
                 Assert.True(WaitFor(() => hud.GetProcessedCount() == 1));
                 Assert.Equal(1, hud.GetBackedUpCount());
+                // Once the pass is done the plan copies its manifest to the store.
+                Assert.True(WaitFor(() => hud.IsCopyingManifest()));
+                FolderTestProvider.ManifestGate.Set();
+                Assert.True(WaitFor(() => !hud.IsCopyingManifest()));
 
                 IBackupProvider provider = (IBackupProvider)hud.GetProvider();
                 FileInstance[] versions = provider.EnumerateInstances(file, false);

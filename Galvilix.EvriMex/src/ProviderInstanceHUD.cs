@@ -421,11 +421,11 @@ namespace Galvilix.EvriMex
 		{
 			try
 			{
-				return mProviderInstance.IsRebuildingManifest();
+				return (mProviderInstance.Provider is IBackupProvider) && ((IBackupProvider)mProviderInstance.Provider).IsCopyingManifest();
 			}
 			catch (Exception ex)
 			{
-				DBG.ERROR("IsRebuildingManifest() failed: " + ex.ToString());
+				DBG.ERROR("IsCopyingManifest() failed: " + ex.ToString());
 				return false;
 			}
 		}
