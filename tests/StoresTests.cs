@@ -92,6 +92,8 @@ namespace Gartelix.Tests
                 Assert.True(store.IsValidJobName(plan));
                 store.Initialize(true);
                 Assert.False(store.IsValidJobName(plan));
+                // The plan keeps its rules online.
+                Assert.Contains("<ProcessingRules", new StreamReader(store.GetMetaData(plan)).ReadToEnd());
 
                 store.SetPassword("plan-pw", store.GetInstanceID());
                 using (HttpConnect conn = new HttpConnect())

@@ -675,6 +675,9 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
 
                         //write the rules to an xml node
                         filteredRules.WriteXml(writer, System.Data.XmlWriteMode.IgnoreSchema);
+                        writer.Flush();
+
+                        tmpStream.Seek(0, System.IO.SeekOrigin.Begin);
 
                         //Read all of the characters
                         using (StreamReader sRead = new StreamReader(tmpStream, System.Text.Encoding.UTF8))
