@@ -898,13 +898,13 @@ namespace Galvilix.Utility
                 {
                     foreach (ShareSummary obj in shareList)
                     {
-                        // Entries that are null or have an empty rss_url do not assign url.
+                        // Entries that are null or have an empty rss_url add nothing.
                         if (obj != null && obj.rss_url != String.Empty)
                         {
                             url = obj.rss_url;
+                            // Each url is followed by a comma that is stripped below.
+                            strbldr.Append(url + ",");
                         }
-                        // Each entry is followed by a comma that is stripped below.
-                        strbldr.Append(url + ",");
                     }
 
                     // The trailing comma added by the loop is trimmed before splitting, so "a,b,"
