@@ -53,19 +53,21 @@ namespace Gartelix.Tests
             return condition();
         }
 
-        void Start()
+        void Start(string registry = null)
         {
-            mPid = StartService(mRoot);
+            mPid = StartService(mRoot, registry);
         }
 
         /// <summary>mono-service -l:lock -d:bin EvteVik.exe, then waits until the engine answers; the service's pid.</summary>
-        internal static int StartService(string root)
+        internal static int StartService(string root, string registry = null)
         {
             string lockFile = Path.Combine(root, "lock");
             File.Delete(lockFile);
             ProcessStartInfo info = new ProcessStartInfo("mono-service", "-l:" + lockFile + " -d:" + Path.GetDirectoryName(typeof(ServiceTests).Assembly.Location) + " EvteVik.exe");
             info.UseShellExecute = false;
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (registry != null)
+                info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             Process.Start(info).WaitForExit();
             Assert.True(WaitFor(() => File.Exists(lockFile) && File.ReadAllText(lockFile).Trim().Length > 0));
             EngineController engine = (EngineController)Activator.GetObject(typeof(EngineController), EngineUrl);
@@ -155,6 +157,14 @@ namespace Gartelix.Tests
             Assert.True(CleanShutdownMemento.Exists("CleanShutdown"));
             // The next start finds it, and a clean stop clears it
             Start();
+            Stop(string.Empty);
+            Assert.False(CleanShutdownMemento.Exists("CleanShutdown"));
+
+            // A user who may not write HKEY_USERS (here, as root, a file where its folder would be) keeps the marker too
+            string hive = Path.Combine(mRoot, "hive");
+            File.WriteAllText(hive, string.Empty);
+            Start(hive);
+            Assert.True(CleanShutdownMemento.Exists("CleanShutdown"));
             Stop(string.Empty);
             Assert.False(CleanShutdownMemento.Exists("CleanShutdown"));
         }

@@ -224,7 +224,8 @@ namespace Galvilix.Utility
 		/// </summary>
         private RegistryConfigInfo()
         {
-            // Any failure here is logged and swallowed, which leaves mCurrentUser and mUsers null.
+            // Any failure here is logged and swallowed, which leaves mCurrentUser or mUsers null. The
+            // product key comes first, so a user who may not write the default profile hive still has it.
             // Callers should check RegistryExists() before relying on the cached-key helpers.
             try
             {
@@ -247,15 +248,15 @@ namespace Galvilix.Utility
                 mShellExtKey = mRegistryBase + @"\ShellExtension";
                 mBackupPlans = mRegistryBase + @"\Plans";
 
-                // CreateSubKey opens the key, or creates it if it is absent. The HKEY_USERS handle
-                // stays open for the life of the singleton and is never disposed here.
-                mUsers = Microsoft.Win32.Registry.Users.CreateSubKey(mUsersRegistryBase, RegistryKeyPermissionCheck.ReadWriteSubTree);
-
                 // The product key is closed at once: while a key is open, Mono's registry keeps what
                 // this process read and never sees values another process (the monitor, the
                 // service) writes later. GetValue and SetValue open it for each call.
                 mCurrentUser = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(mRegistryBase, RegistryKeyPermissionCheck.ReadWriteSubTree);
                 mCurrentUser.Close();
+
+                // CreateSubKey opens the key, or creates it if it is absent. The HKEY_USERS handle
+                // stays open for the life of the singleton and is never disposed here.
+                mUsers = Microsoft.Win32.Registry.Users.CreateSubKey(mUsersRegistryBase, RegistryKeyPermissionCheck.ReadWriteSubTree);
             }
             catch (Exception exp)
             {
@@ -467,9 +468,13 @@ namespace Galvilix.Utility
             try
             {
                 // throwOnMissingSubKey is true. The call also fails when the subkey still has
-                // child keys, and both cases return false.
-                mCurrentUser.DeleteSubKey(key, true);
-                return true;
+                // child keys, and both cases return false. The key is opened afresh, as DeleteValue
+                // opens it: the handle the constructor kept is closed.
+                using (RegistryKey currentUser = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(mRegistryBase, true))
+                {
+                    currentUser.DeleteSubKey(key, true);
+                    return true;
+                }
             }
             catch (Exception exp)
             {
