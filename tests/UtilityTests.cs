@@ -1,11 +1,14 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -258,7 +261,7 @@ namespace Gartelix.Tests
         [Fact]
         public void ShareFeedClientSubscribesAndGetsTheNews()
         {
-            using (XmppPeer peer = new XmppPeer("ann", "secret"))
+            using (XmppPeer peer = new XmppPeer("ann", "secret", XmppPeer.TrustedCertificate()))
             using (XMPPClient client = new XMPPClient("share.test", "127.0.0.1:" + peer.Port, "ann", "secret"))
             {
                 ShareFeed received = null;
@@ -277,27 +280,58 @@ namespace Gartelix.Tests
                 Assert.NotNull(received);
                 Assert.Equal("Bob added 3 photos", received.NewsText);
             }
+
+            // A server that offers no TLS gets no password
+            using (XmppPeer peer = new XmppPeer("ann", "secret", null))
+            using (XMPPClient client = new XMPPClient("share.test", "127.0.0.1:" + peer.Port, "ann", "secret"))
+            {
+                Assert.False(client.Connect());
+                Assert.DoesNotContain("<auth", peer.Received);
+            }
         }
 
         /// <summary>
-        /// The XMPP server of the share feeds, as far as the client uses it: SASL PLAIN sign-in of one
-        /// user, resource binding, its own presence back, and messages the test sends.
+        /// The XMPP server of the share feeds, as far as the client uses it: STARTTLS when it has a
+        /// certificate, SASL PLAIN sign-in of one user, resource binding, its own presence back, and
+        /// messages the test sends.
         /// </summary>
         sealed class XmppPeer : IDisposable
         {
             readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             readonly string auth;
-            NetworkStream stream;
+            readonly X509Certificate2 certificate;
+            Stream stream;
             readonly StringBuilder received = new StringBuilder();
 
-            public XmppPeer(string user, string password)
+            public XmppPeer(string user, string password, X509Certificate2 certificate)
             {
                 auth = Convert.ToBase64String(Encoding.UTF8.GetBytes("\0" + user + "\0" + password));
+                this.certificate = certificate;
                 listener.Start();
                 new Thread(Run) { IsBackground = true }.Start();
             }
 
             public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
+
+            /// <summary>A certificate of share.test made with openssl, trusted for this user as cert-sync trusts one.</summary>
+            public static X509Certificate2 TrustedCertificate()
+            {
+                string dir = Tools.NewTempDir();
+                foreach (string command in new[] { "openssl req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=share.test -addext subjectAltName=DNS:share.test -keyout key.pem -out cert.pem",
+                    "openssl pkcs12 -export -legacy -passout pass: -inkey key.pem -in cert.pem -out cert.pfx", "cert-sync --user cert.pem" })
+                {
+                    ProcessStartInfo info = new ProcessStartInfo(command.Split(' ')[0], command.Substring(command.IndexOf(' ') + 1));
+                    info.WorkingDirectory = dir;
+                    info.UseShellExecute = false;
+                    info.RedirectStandardOutput = true;
+                    using (Process process = Process.Start(info))
+                    {
+                        process.StandardOutput.ReadToEnd();
+                        process.WaitForExit();
+                    }
+                }
+                return new X509Certificate2(Path.Combine(dir, "cert.pfx"), string.Empty);
+            }
 
             public string Received { get { lock (received) return received.ToString(); } }
 
@@ -325,8 +359,16 @@ namespace Gartelix.Tests
                         lock (received)
                             text = received.Append(Encoding.UTF8.GetString(buffer, 0, n)).ToString();
                         string fresh = text.Substring(handled);
-                        if (fresh.Contains("<stream:stream") && !text.Contains("<auth"))
-                            Send(Header + "<stream:features><mechanisms xmlns='urn:ietf:params:xml:ns:xmpp-sasl'><mechanism>PLAIN</mechanism></mechanisms></stream:features>");
+                        if (fresh.Contains("<starttls"))
+                        {
+                            Send("<proceed xmlns='urn:ietf:params:xml:ns:xmpp-tls'/>");
+                            SslStream tls = new SslStream(stream);
+                            tls.AuthenticateAsServer(certificate);
+                            stream = tls;
+                        }
+                        else if (fresh.Contains("<stream:stream") && !text.Contains("<auth"))
+                            Send(Header + "<stream:features>" + (certificate != null && !(stream is SslStream) ? "<starttls xmlns='urn:ietf:params:xml:ns:xmpp-tls'/>" : "")
+                                + "<mechanisms xmlns='urn:ietf:params:xml:ns:xmpp-sasl'><mechanism>PLAIN</mechanism></mechanisms></stream:features>");
                         else if (fresh.Contains("</auth>"))
                             Send(fresh.Contains(">" + auth + "<") ? "<success xmlns='urn:ietf:params:xml:ns:xmpp-sasl'/>" : "<failure xmlns='urn:ietf:params:xml:ns:xmpp-sasl'><not-authorized/></failure>");
                         else if (fresh.Contains("<stream:stream"))

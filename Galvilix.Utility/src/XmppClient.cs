@@ -229,7 +229,8 @@ namespace Galvilix.Utility
                     // Attach the OnRegisterInfo Method
                     mXmppClient.OnRegisterInfo += new RegisterInfoHandler(mXmppClient_OnRegisterInfo);
 
-                    mXmppClient.PlaintextAuth = true;
+                    // The password is sent only once the stream is encrypted (STARTTLS)
+                    mXmppClient.PlaintextAuth = false;
 
                     // Open up a jabber stream with a server
                     mXmppClient.Connect();
