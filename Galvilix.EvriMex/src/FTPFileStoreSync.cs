@@ -1758,11 +1758,11 @@ namespace Galvilix.EvriMex
 					{
 						tlsParams = new Rebex.Net.TlsParameters();
 						tlsParams.CertificateVerifier = new CertificateVerifier();
-						tlsParams.AllowedSuites = Rebex.Net.TlsCipherSuite.All;
+						tlsParams.AllowedSuites = Rebex.Net.TlsCipherSuite.Secure;
 						// The server name is passed as the expected certificate common name.
 						// Certificate checks are delegated to CertificateVerifier.
 						tlsParams.CommonName = mServer;
-						tlsParams.Version = Rebex.Net.TlsVersion.Any;
+						tlsParams.Version = Rebex.Net.TlsVersion.TLS12;
 						tlsParams.CertificateRequestHandler = new CertificateRequestHandler();
 
 

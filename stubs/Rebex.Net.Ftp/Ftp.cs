@@ -8,6 +8,7 @@ using System.IO;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -313,7 +314,10 @@ namespace Rebex.Net
                     : errors == SslPolicyErrors.None,
                 (sender, target, local, remote, issuers) => p.CertificateRequestHandler != null
                     ? p.CertificateRequestHandler.Request(local) : null);
-            IO(() => ssl.AuthenticateAsClient(name));
+            if (p.Version == TlsVersion.TLS12)
+                IO(() => ssl.AuthenticateAsClient(name, null, SslProtocols.Tls12, false));
+            else
+                IO(() => ssl.AuthenticateAsClient(name));
             if (connection == FtpConnection.Control)
                 TlsSocket = new TlsSocket(ssl);
             if (TlsDebug != null)

@@ -14,8 +14,8 @@ namespace Rebex.Net
     public enum FtpConnection { Control, Data }
     public enum FtpTransferState { Starting, Transferring, Finished }
     public enum FtpExceptionStatus { ProtocolError, ConnectFailed, HostNotFound, NoAuthSupport, TimedOut, ConnectionClosed }
-    public enum TlsCipherSuite { All }
-    public enum TlsVersion { Any }
+    public enum TlsCipherSuite { All, Secure }
+    public enum TlsVersion { Any, TLS12 }
     public enum TlsDebugLevel { Debug }
     public enum TlsDebugEventGroup { Alert, Debug, State }
     public enum TlsDebugEventSource { Sent, Received }
@@ -72,7 +72,7 @@ namespace Rebex.Net
         public ICertificateRequestHandler CertificateRequestHandler { get; set; }
         /// <summary>The name the certificate must carry (the server name by default).</summary>
         public string CommonName { get; set; }
-        /// <summary>Suites and versions are those the platform's TLS offers.</summary>
+        /// <summary>Suites are those the platform's TLS offers; TLS12 allows TLS 1.2 only, Any the platform's versions.</summary>
         public TlsCipherSuite AllowedSuites { get; set; }
         public TlsVersion Version { get; set; }
     }
