@@ -109,8 +109,8 @@ namespace Galvilix.EvriMex
 					tlsParams.CertificateVerifier = new CertificateVerifier();
 					tlsParams.CertificateRequestHandler = new CertificateRequestHandler();
 					tlsParams.CommonName = mFtpConfig.Host;
-					tlsParams.AllowedSuites = Rebex.Net.TlsCipherSuite.All;
-					tlsParams.Version = Rebex.Net.TlsVersion.Any;
+					tlsParams.AllowedSuites = Rebex.Net.TlsCipherSuite.Secure;
+					tlsParams.Version = Rebex.Net.TlsVersion.TLS12;
 					mFtp.SecureTransfers = mFtpConfig.SecureDataTransfer;
 				}
 
