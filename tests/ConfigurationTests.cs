@@ -31,8 +31,17 @@ namespace Gartelix.Tests
     }
 
     [Collection("Configuration")]
-    public class ConfigurationTests
+    public class ConfigurationTests : IDisposable
     {
+        // Each test moves the application data folder (NewUser); the next class gets it back. Mono's TLS reads its
+        // trusted certificates from the folder it first sees, and the XMPP test trusts its certificate there.
+        readonly string mOldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mOldConfigHome);
+        }
+
         /// <summary>
         /// Steps run in order on the UI thread, each as soon as its condition holds (a modal
         /// dialog a step opens does not stop the next steps). Messages shown are answered OK and
