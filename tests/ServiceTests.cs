@@ -116,6 +116,7 @@ namespace Gartelix.Tests
             Start();
             using (ProxyEngineController engine = new ProxyEngineController(EngineUrl))
             {
+                Assert.True(WaitFor(() => engine.EnumMessageSinkControllers().Length > 0));
                 IMessageSinkController plan = engine.EnumMessageSinkControllers()[0];
                 engine.VerifyMessageSink(id, true);
                 Assert.True(WaitFor(() => plan.GetBackedUpCount() == 1));
@@ -135,6 +136,7 @@ namespace Gartelix.Tests
             Start();
             using (ProxyEngineController engine = new ProxyEngineController(EngineUrl))
             {
+                Assert.True(WaitFor(() => engine.EnumMessageSinkControllers().Length > 0));
                 IBackupProvider provider = (IBackupProvider)engine.EnumMessageSinkControllers()[0].GetProvider();
                 engine.VerifyMessageSink(id, true);
                 Assert.True(WaitFor(() => provider.EnumerateInstances(Path.Combine(docs, "before.txt"), false).Length == 2));
