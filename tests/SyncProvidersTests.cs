@@ -157,6 +157,20 @@ namespace Gartelix.Tests
         }
 
         /// <summary>
+        /// The sync manifest's total size, which a full sync adds to file by file, takes the new
+        /// length of a file it holds already.
+        /// </summary>
+        [Fact]
+        public void SnapshotTotalFollowsAChangedFileLength()
+        {
+            SyncSnapshot snapshot = new SyncSnapshot(Path.Combine(Tools.NewTempDir(), "snapshot.db3"));
+            Assert.True(snapshot.Add(new SyncSnapshotEntry("/r/a.txt", "a.txt", DateTime.Now, 5, "")));
+            Assert.Equal(5, snapshot.TotalFileSize);
+            Assert.True(snapshot.Add(new SyncSnapshotEntry("/r/a.txt", "a.txt", DateTime.Now, 8, "")));
+            Assert.Equal(8, snapshot.TotalFileSize);
+        }
+
+        /// <summary>
         /// The last subfolder deleted on one side goes on the other too, but the synced folder
         /// itself stays.
         /// </summary>

@@ -177,11 +177,14 @@ namespace Gartelix.Server.Providers
 				{
 					// FindByRelPath opens a second connection while this one is open; the lock is
 					// re-entrant, so the same thread can take it again.
-					if (FindByRelPath(obj.RelPath) != null)
+					SyncSnapshotEntry entry = FindByRelPath(obj.RelPath);
+					if (entry != null)
 					{
-						// An existing path is updated in place, and neither the count nor the
-						// total size is adjusted, even when the file length has changed.
+						// An existing path is updated in place; the count stays and the total
+						// size takes the change of the file length.
 						rowsAffected = DoUpdate(conn, obj);
+						if (rowsAffected == 1 && mTotalFileSize != -1)
+							mTotalFileSize += obj.Length - entry.Length;
 					}
 					else
 					{
@@ -295,7 +298,10 @@ namespace Gartelix.Server.Providers
 				int rowsAffected = 0;
 				using (SQLiteConnection conn = Connect(mConnectionString, false))
 				{
+					SyncSnapshotEntry entry = FindByRelPath(obj.RelPath);
 					rowsAffected = DoUpdate(conn, obj);
+					if (rowsAffected == 1 && mTotalFileSize != -1)
+						mTotalFileSize += obj.Length - entry.Length;
 				}
 				return rowsAffected;
 			}
