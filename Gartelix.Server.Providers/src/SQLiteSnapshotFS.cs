@@ -147,11 +147,14 @@ namespace Gartelix.Server.Providers
 				using( SQLiteConnection conn = Connect(mConnectionString, false))
 				{
 					// An existing key is updated instead of inserted because relPath is the
-					// primary key and a second insert would fail. An update leaves mCount and
-					// mTotalFileSize unchanged, even when the length changes.
-					if (FindByRelPath(obj.RelPath) != null)
+					// primary key and a second insert would fail. An update leaves mCount
+					// unchanged and adds the change of the length to mTotalFileSize.
+					SyncSnapshotEntry entry = FindByRelPath(obj.RelPath);
+					if (entry != null)
 					{
 						ret = DoUpdate(conn, obj);
+						if (ret == 1 && mTotalFileSize != -1)
+							mTotalFileSize += obj.Length - entry.Length;
 					}
 					else
 					{
@@ -264,7 +267,10 @@ namespace Gartelix.Server.Providers
 			{
 				using (SQLiteConnection conn = Connect(mConnectionString, false))
 				{
+					SyncSnapshotEntry entry = FindByRelPath(obj.RelPath);
 					ret = DoUpdate(conn, obj);
+					if (ret == 1 && mTotalFileSize != -1)
+						mTotalFileSize += obj.Length - entry.Length;
 				}
 			}
 
