@@ -181,6 +181,13 @@ namespace Gartelix.Tests
             Assert.Equal(4, last.Total.TotalFiles);
             Assert.Equal(17, last.Total.TotalBytes);
             Assert.Equal(3, ((FSTally2Info)last.TallyInformation[".txt"]).TotalFiles);
+
+            // The file-type scan leaves out a folder of its exclusion list.
+            System.Collections.Specialized.StringDictionary types = new System.Collections.Specialized.StringDictionary();
+            types[".txt"] = "Text";
+            System.Collections.Specialized.StringDictionary excluded = new System.Collections.Specialized.StringDictionary();
+            excluded[Path.Combine(dir, "sub")] = "sub";
+            Assert.Equal(1, ((FileTypeScanner.TallyInfo)FileTypeScanner.TallyFiles(new[] { dir }, excluded, types, null)[".txt"]).Count);
         }
 
         [Fact]

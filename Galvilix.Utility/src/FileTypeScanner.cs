@@ -304,11 +304,12 @@ namespace Galvilix.Utility
 				DirectoryInfo[] dirInfos = info != null ? info.GetDirectories() : new DirectoryInfo[0];
 				foreach (DirectoryInfo dirInfo in dirInfos)
 				{
-					// Folders flagged hidden, system or temporary are skipped along with
-					// everything under them.
+					// Folders flagged hidden, system or temporary, and the folders of the
+					// exclusion list, are skipped along with everything under them.
 					if ((dirInfo.Attributes & 
 						(FileAttributes.Hidden | FileAttributes.System | 
-						FileAttributes.Temporary)) == 0)
+						FileAttributes.Temporary)) == 0 &&
+						(exclusionList == null || !exclusionList.ContainsKey(dirInfo.FullName)))
 					{
 						DoTallyFiles(dirInfo.FullName, exclusionList, 
 							fileTypes, tally, monitor);
