@@ -191,6 +191,13 @@ namespace Gartelix.Tests
         }
 
         [Fact]
+        public void NetworkLogonNamesAServerGivenWithoutAFolder()
+        {
+            using (NetworkLogon logon = new NetworkLogon(@"\\nas"))
+                Assert.Equal(@"\\nas\", Tools.Field<string>(logon, "mNetworkPath"));
+        }
+
+        [Fact]
         public void ZipsAndBzip2sWithKompressor()
         {
             string file = Path.Combine(Tools.NewTempDir(), "data.txt");

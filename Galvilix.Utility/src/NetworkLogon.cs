@@ -58,10 +58,10 @@ namespace Galvilix.Utility
 			// Convert a Microsoft file connection into one connection string, ex: \\server\path
 			if(networkPath.StartsWith(@"\\"))
 			{
-				// A backslash must follow the server name, else IndexOf returns -1 and Substring
-				// throws; "\\server\path" gives "server".
+				// "\\server\path" and "\\server" both give "server".
 				string rest = networkPath.Substring(2);
-				this.mFriendlyName = rest.Substring(0, rest.IndexOf(@"\"));
+				int end = rest.IndexOf(@"\");
+				this.mFriendlyName = end < 0 ? rest : rest.Substring(0, end);
 			}
 			else
 			{
