@@ -313,8 +313,7 @@ namespace Galvilix.Utility
 		
 		/// <summary>
 		/// Once a cancel is asked for, no more notices go out, including the final one. Each notice
-		/// sends a new snapshot of the byte and file counts, but the distribution is shared with
-		/// the running tally.
+		/// sends a new snapshot of the byte and file counts and of the distribution.
 		/// </summary>
 		public void	DoNotify( FSTally2Info runningTally, string currentPath, bool forceNotify )
 		{
@@ -328,7 +327,8 @@ namespace Galvilix.Utility
 						runningTally.TotalBytes != mTallyInfo.TotalBytes ) )
 				{
 					mTallyInfo	= new FSTally2Info( runningTally.TotalBytes, runningTally.TotalFiles );
-					mTallyInfo.FileTypeDistribution	= runningTally.FileTypeDistribution;
+					foreach ( System.Collections.DictionaryEntry n in runningTally.FileTypeDistribution )
+						mTallyInfo.FileTypeDistribution.Add( n.Key, new TotalTally( ((TotalTally)n.Value).TotalBytes, ((TotalTally)n.Value).TotalFiles ) );
 					if ( Notify != null )
 					{
 						Notify( this, new FSTally2Command.Tally2ProgressEventArgs( mTallyInfo, currentPath ) );
