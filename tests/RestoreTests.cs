@@ -250,6 +250,38 @@ namespace Gartelix.Tests
             });
         }
 
+        /// <summary>
+        /// The service stops while the wizard shows a plan with no files yet: the search's scan of
+        /// the backup fails, and its error box answered with Cancel leaves the wizard on its page.
+        /// </summary>
+        [Fact]
+        public void AScanErrorAnsweredWithCancelLeavesTheWizardOpen()
+        {
+            Directory.CreateDirectory(Path.Combine(mRoot, "store2"));
+            Guid second = EngineTests.MakePlan(mRoot, Path.Combine(mRoot, "store2"));
+            new XMLSettings.Settings(string.Empty, ConfigManager.Instance.PathToInstanceSettings(second.ToString())).SaveSettingStr("Instance", "User Name", "Empty");
+            IEngineController engine = ProxyEngineControllerFactory.Instance.GetEngineController(EngineUrl);
+            engine.ConfigMessageSink(second);
+            Assert.True(WaitFor(() => engine.EnumMessageSinkControllers().Length == 2));
+            string error = null;
+            Run((wizard, page) =>
+            {
+                ImageCombo jobs = Field<ImageCombo>(page, "mJobs");
+                jobs.SelectedIndex = jobs.FindStringExact("Empty");
+                Assert.Empty(Listed(page));
+                Process.Start("kill", "-9 " + mPid).WaitForExit();
+                Assert.True(WaitFor(() => !Directory.Exists("/proc/" + mPid)));
+                WhenOpen(f => f.GetType().FullName.StartsWith("System.Windows.Forms.MessageBox"), f =>
+                {
+                    error = MessageText(f);
+                    f.BeginInvoke(new MethodInvoker(delegate { f.DialogResult = DialogResult.Cancel; }));
+                });
+                Field<Button>(page, "mSearchButton").PerformClick();
+                Assert.Same(page, wizard.HomePage.Frame.CurrentPage);
+            });
+            Assert.Equal("The backup could not be read completely. Press OK to go on with the files found so far.", error);
+        }
+
         [Fact]
         public void SearchesTheFilesByNameAndByTag()
         {

@@ -1094,10 +1094,10 @@ namespace Restore {
       catch (Exception exp)
       {
         Galvilix.Utility.DBG.ERROR(exp.ToString());
-        // OK lets the page continue with whatever was loaded. Any other answer rethrows the
-        // exception.
+        // OK lets the page continue with whatever was loaded. Any other answer ends the scan
+        // too: this runs on a pool thread, where a rethrown exception would end the program.
         if( MessageBox.Show( this, resources.GetString("ScanningBackupError.Text", ci),
-          resources.GetString("ScanningBackupErrorWindowTitle.Text", ci), MessageBoxButtons.OKCancel, MessageBoxIcon.Error ) != DialogResult.OK ) throw;
+          resources.GetString("ScanningBackupErrorWindowTitle.Text", ci), MessageBoxButtons.OKCancel, MessageBoxIcon.Error ) != DialogResult.OK ) return;
       }
       finally
       {
