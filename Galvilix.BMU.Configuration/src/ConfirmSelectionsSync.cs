@@ -503,15 +503,20 @@ namespace Galvilix.BMU.Configuration
                 leftAccessDenied = true;
             }
 
-            try
+            // A folder on the internet disk keeps its "ftp:\" prefix; it is no local path and is
+            // not probed.
+            if (!mRightFolder.StartsWith(@"ftp:\"))
             {
-                file = File.Create(mRightFolder + @"\dummy.tmp");
-                file.Close();
-                File.Delete(mRightFolder + @"\dummy.tmp");
-            }
-            catch (UnauthorizedAccessException)
-            {
-                rightAccessDenied = true;
+                try
+                {
+                    file = File.Create(mRightFolder + @"\dummy.tmp");
+                    file.Close();
+                    File.Delete(mRightFolder + @"\dummy.tmp");
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    rightAccessDenied = true;
+                }
             }
 
             // At most one access warning is shown. When both sides fail the probe, only the left
