@@ -717,6 +717,20 @@ namespace Gartelix.Tests
         }
 
         /// <summary>
+        /// A backup scan cancelled by the user reports Cancelled as its end, and no Done.
+        /// </summary>
+        [Fact]
+        public void ACancelledBackupScanIsNotReportedDone()
+        {
+            ArrayList types = new ArrayList();
+            Galvilix.BMU.BusinessLogic.BackupCommand command = new Galvilix.BMU.BusinessLogic.BackupCommand(new ArrayList(), new ProcessingRules(), null);
+            command.Notify += (sender, e) => types.Add((int)e.Type);
+            command.Cancel();
+            typeof(Galvilix.BMU.BusinessLogic.BackupCommand).GetMethod("DoCommand", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(command, null);
+            Assert.Equal(new object[] { (int)Galvilix.BMU.BusinessLogic.BackupCommand.MessageTypes.Cancelled }, types.ToArray());
+        }
+
+        /// <summary>
         /// The quick pick page checks what is added to a plan and gives the code's messages: a
         /// file type without its type, dot or description, a folder rule without a folder or with
         /// a missing one. The plan is then given up.

@@ -107,10 +107,8 @@ namespace Galvilix.BMU.BusinessLogic
 					BackupLogic.Backup(this, mRules, mBackupQueue);
 				else
 					BackupLogic.Backup(this, mPaths, mRules, mBackupQueue);
+				// BackupLogic.Backup has reported Done or Cancelled.
 				mDone = true;
-				// BackupLogic.Backup already reports Done or Cancelled, so listeners may see Done
-				// twice, even after a cancel.
-				ReportProgress(resourcesReportProgress.GetString("Done.Text"), 100, (int)MessageTypes.Done);
 			}
 			catch(ObjectDisposedException e)
 			{
