@@ -726,7 +726,9 @@ namespace Gartelix.Tests
             Galvilix.BMU.BusinessLogic.BackupCommand command = new Galvilix.BMU.BusinessLogic.BackupCommand(new ArrayList(), new ProcessingRules(), null);
             command.Notify += (sender, e) => types.Add((int)e.Type);
             command.Cancel();
-            typeof(Galvilix.BMU.BusinessLogic.BackupCommand).GetMethod("DoCommand", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(command, null);
+            command.Run();
+            Assert.True(WaitFor(() => command.Done));
+            Field<Thread>(command, "mThread").Join();
             Assert.Equal(new object[] { (int)Galvilix.BMU.BusinessLogic.BackupCommand.MessageTypes.Cancelled }, types.ToArray());
         }
 
