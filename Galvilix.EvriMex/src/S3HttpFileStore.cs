@@ -236,6 +236,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
             // encrypt the encryption key with the newly generated key 
             byte[] encKeyCryptoKey = Encryptor.EncryptBytes(mEncryptionKey, encryptionKey);
 
+            byte[] planKey = mEncryptionKey;
             mEncryptionKey = encKeyCryptoKey;
             // write out the encrypted encryption key into the plan's readme
 
@@ -258,6 +259,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
                         DBG.INFO(String.Format("S3HttpFileStore::DoSetPassword - Timed out - Attempting to reconnect server ({0}/{1}).", retries, HttpConnect.DEFAULT_RETRIES));
                         ProcessRequestDelay();
 
+                        mEncryptionKey = planKey;
                         DoSetPassword(password, instanceID, retries - 1);
                     }
                 }
@@ -2213,6 +2215,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
                     }
                     catch (System.Exception ex)
                     {
+                        result = false;
                         if (HttpConnect.IsGeneralError(ex.Message))
                         {
                             if (retries > 0)
@@ -2798,9 +2801,9 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
 
         private void DoStoreMetaData(string name, Stream data, int retries)
         {
+            string tmpString = string.Empty;
             try
             {
-                string tmpString = string.Empty;
                 using (StreamReader r = new StreamReader(data, System.Text.Encoding.UTF8))
                 {
                     tmpString = r.ReadToEnd();
@@ -2820,7 +2823,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
                         ProcessRequestDelay();
 
 
-                        DoStoreMetaData(name, data, retries - 1);
+                        DoStoreMetaData(name, new MemoryStream(System.Text.Encoding.UTF8.GetBytes(tmpString)), retries - 1);
                     }
                     else
                     {
