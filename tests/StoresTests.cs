@@ -3,6 +3,11 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Galvilix.EvriMex;
 using Galvilix.EvriMex.DataAccess;
 using Galvilix.BMU.Tools;
@@ -124,6 +129,64 @@ namespace Gartelix.Tests
                 string restored = Path.Combine(dir, "restored.bin");
                 store.Restore(source, fi, restored, new ArrayList { string.Empty });
                 Assert.Equal(content, File.ReadAllBytes(restored));
+            }
+        }
+
+        [Fact]
+        public void OnlineStoreKeepsThePlanKeyWhenSetPasswordIsRetried()
+        {
+            string plan = NewName("plan");
+            using (S3HttpFileStore store = new S3HttpFileStore(plan, Guid.NewGuid().ToString(), false, 1))
+            using (DroppingProxy proxy = new DroppingProxy("/backupplan/modify"))
+            {
+                store.Initialize(true);
+                store.SetPassword("plan-pw", store.GetInstanceID());
+                Assert.True(store.Connect(string.Empty, "plan-pw"));
+                string key = store.GetEncryptionKey();
+
+                // A new password; the server times out on the first try.
+                proxy.Use(store);
+                store.SetPassword("new-pw", store.GetInstanceID());
+                Assert.True(proxy.Dropped);
+
+                Assert.True(store.Connect(string.Empty, "new-pw"));
+                Assert.Equal(key, store.GetEncryptionKey());
+            }
+        }
+
+        [Fact]
+        public void OnlineStoreStoresThePlanRulesWhenTheCallIsRetried()
+        {
+            string plan = NewName("plan");
+            using (S3HttpFileStore store = new S3HttpFileStore(plan, Guid.NewGuid().ToString(), false, 1))
+            using (DroppingProxy proxy = new DroppingProxy("/backupplan/modify"))
+            {
+                store.Initialize(true);
+                proxy.Use(store);
+                store.StoreMetaData("EvriMex.ProcessingRules", new MemoryStream(Encoding.UTF8.GetBytes("<ProcessingRules>changed</ProcessingRules>")));
+                Assert.True(proxy.Dropped);
+
+                Assert.Equal("<ProcessingRules>changed</ProcessingRules>", new StreamReader(store.GetMetaData(plan)).ReadToEnd());
+            }
+        }
+
+        [Fact]
+        public void OnlineStoreRestoresNoEncryptedFileWithAWrongKey()
+        {
+            string source = MakeFile("secret.txt", Encoding.UTF8.GetBytes("only for the right key"));
+            FileInstance fi = Instance(source);
+            string encrypted = Path.Combine(dir, "secret.enc");
+            FileUtilities.Encrypt(source, encrypted, "right-key");
+
+            using (S3HttpFileStore store = new S3HttpFileStore(NewName("plan"), Guid.NewGuid().ToString(), true, 1))
+            {
+                store.Initialize(true);
+                Assert.True(store.Connect(string.Empty));
+                store.PutInstance(new StoreFileInstance(fi), encrypted, true);
+
+                string restored = Path.Combine(dir, "secret-restored.txt");
+                Assert.Throws<Galvilix.EvriMex.Providers.RestoreException>(() => store.Restore(source, fi, restored, new ArrayList { "wrong-key" }));
+                Assert.False(File.Exists(restored));
             }
         }
 
@@ -273,6 +336,82 @@ namespace Gartelix.Tests
 
                 string mark = store.CreateRightSyncMarkFile("plan1", "1", "2", false);
                 Assert.Equal(mark, store.VerifyRightSyncMarkFile("plan1"));
+            }
+        }
+
+        /// <summary>
+        /// Passes the online store's calls on to the service stand-in, but closes the connection of
+        /// the first call to the given path unanswered, as a server that times out.
+        /// </summary>
+        sealed class DroppingProxy : IDisposable
+        {
+            readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            readonly string path;
+            int dropped;
+
+            public DroppingProxy(string path)
+            {
+                this.path = path;
+                listener.Start();
+                new Thread(Accept) { IsBackground = true }.Start();
+            }
+
+            public bool Dropped { get { return dropped != 0; } }
+
+            /// <summary>The store's calls go through this proxy from now on.</summary>
+            public void Use(S3HttpFileStore store)
+            {
+                typeof(S3HttpFileStore).GetField("mConn", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .SetValue(store, new HttpConnect("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/api"));
+            }
+
+            void Accept()
+            {
+                try
+                {
+                    while (true)
+                    {
+                        TcpClient client = listener.AcceptTcpClient();
+                        new Thread(() => Serve(client)) { IsBackground = true }.Start();
+                    }
+                }
+                catch (Exception) { }
+            }
+
+            // The client asks for no keep-alive: one request a connection, the server closes after its answer.
+            void Serve(TcpClient client)
+            {
+                try
+                {
+                    using (client)
+                    using (NetworkStream stream = client.GetStream())
+                    {
+                        MemoryStream request = new MemoryStream();
+                        while (!Encoding.ASCII.GetString(request.ToArray()).EndsWith("\r\n\r\n"))
+                            request.WriteByte((byte)stream.ReadByte());
+                        string head = Encoding.ASCII.GetString(request.ToArray());
+                        if (head.Substring(0, head.IndexOf('\r')).Contains(path) && Interlocked.Exchange(ref dropped, 1) == 0)
+                            return;
+                        Match length = Regex.Match(head, @"\r\nContent-Length: *(\d+)", RegexOptions.IgnoreCase);
+                        byte[] body = new byte[length.Success ? int.Parse(length.Groups[1].Value) : 0];
+                        for (int read = 0; read < body.Length; )
+                            read += stream.Read(body, read, body.Length - read);
+                        request.Write(body, 0, body.Length);
+
+                        using (TcpClient server = new TcpClient("127.0.0.1", 8750))
+                        using (NetworkStream upstream = server.GetStream())
+                        {
+                            upstream.Write(request.ToArray(), 0, (int)request.Length);
+                            upstream.CopyTo(stream);
+                        }
+                    }
+                }
+                catch (Exception) { }
+            }
+
+            public void Dispose()
+            {
+                listener.Stop();
             }
         }
     }
