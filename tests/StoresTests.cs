@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -136,8 +135,8 @@ namespace Gartelix.Tests
         public void OnlineStoreKeepsThePlanKeyWhenSetPasswordIsRetried()
         {
             string plan = NewName("plan");
-            using (S3HttpFileStore store = new S3HttpFileStore(plan, Guid.NewGuid().ToString(), false, 1))
             using (DroppingProxy proxy = new DroppingProxy("/backupplan/modify"))
+            using (S3HttpFileStore store = new S3HttpFileStore(plan, Guid.NewGuid().ToString(), false, 1))
             {
                 store.Initialize(true);
                 store.SetPassword("plan-pw", store.GetInstanceID());
@@ -145,7 +144,7 @@ namespace Gartelix.Tests
                 string key = store.GetEncryptionKey();
 
                 // A new password; the server times out on the first try.
-                proxy.Use(store);
+                proxy.Arm();
                 store.SetPassword("new-pw", store.GetInstanceID());
                 Assert.True(proxy.Dropped);
 
@@ -158,11 +157,11 @@ namespace Gartelix.Tests
         public void OnlineStoreStoresThePlanRulesWhenTheCallIsRetried()
         {
             string plan = NewName("plan");
-            using (S3HttpFileStore store = new S3HttpFileStore(plan, Guid.NewGuid().ToString(), false, 1))
             using (DroppingProxy proxy = new DroppingProxy("/backupplan/modify"))
+            using (S3HttpFileStore store = new S3HttpFileStore(plan, Guid.NewGuid().ToString(), false, 1))
             {
                 store.Initialize(true);
-                proxy.Use(store);
+                proxy.Arm();
                 store.StoreMetaData("EvriMex.ProcessingRules", new MemoryStream(Encoding.UTF8.GetBytes("<ProcessingRules>changed</ProcessingRules>")));
                 Assert.True(proxy.Dropped);
 
@@ -340,29 +339,31 @@ namespace Gartelix.Tests
         }
 
         /// <summary>
-        /// Passes the online store's calls on to the service stand-in, but closes the connection of
-        /// the first call to the given path unanswered, as a server that times out.
+        /// The service's address (AutoShare/ServerUrl) points at this proxy while it lives: it passes
+        /// the calls on to the service stand-in, but once armed closes the connection of the next call
+        /// to the given path unanswered, as a server that times out.
         /// </summary>
         sealed class DroppingProxy : IDisposable
         {
             readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             readonly string path;
-            int dropped;
+            readonly string serverUrl = AutoShareSettingsManager.Instance.ServerUrl;
+            int dropped = 1;
 
             public DroppingProxy(string path)
             {
                 this.path = path;
                 listener.Start();
                 new Thread(Accept) { IsBackground = true }.Start();
+                ConfigManager.Instance.SaveSettingStr(ConfigManager.ConfigFile.BackMeUpXML, "AutoShare", "ServerUrl",
+                    serverUrl.Replace(":8750", ":" + ((IPEndPoint)listener.LocalEndpoint).Port));
             }
 
             public bool Dropped { get { return dropped != 0; } }
 
-            /// <summary>The store's calls go through this proxy from now on.</summary>
-            public void Use(S3HttpFileStore store)
+            public void Arm()
             {
-                typeof(S3HttpFileStore).GetField("mConn", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .SetValue(store, new HttpConnect("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/api"));
+                dropped = 0;
             }
 
             void Accept()
@@ -411,6 +412,7 @@ namespace Gartelix.Tests
 
             public void Dispose()
             {
+                ConfigManager.Instance.SaveSettingStr(ConfigManager.ConfigFile.BackMeUpXML, "AutoShare", "ServerUrl", serverUrl);
                 listener.Stop();
             }
         }
