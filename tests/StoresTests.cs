@@ -190,6 +190,84 @@ namespace Gartelix.Tests
         }
 
         [Fact]
+        public void OnlineStoreDeletesTheOldestVersion()
+        {
+            string source = Path.Combine(dir, "notes.txt");
+            File.WriteAllText(source, "one");
+
+            using (S3HttpFileStore store = new S3HttpFileStore(NewName("plan"), Guid.NewGuid().ToString(), false, 1))
+            {
+                store.Initialize(true);
+                Assert.True(store.Connect(string.Empty));
+                store.PutInstance(new StoreFileInstance(Instance(source)), source, false);
+                File.WriteAllText(source, "two, longer");
+                File.SetLastWriteTimeUtc(source, DateTime.UtcNow.AddMinutes(1));
+                store.PutInstance(new StoreFileInstance(Instance(source)), source, false, true, true);
+                Assert.Equal(2, store.EnumInstances(source).Length);
+
+                Assert.Equal(3, store.DeleteOldestInstance(source, 1).Length);
+                Assert.Equal(11, Assert.Single(store.EnumInstances(source)).Length);
+            }
+        }
+
+        [Fact]
+        public void OnlineStoreListingEndsWhenTheServerRefusesIt()
+        {
+            // A server that counts a file in the plan, then refuses to list the plan's files.
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (TcpClient client = server.AcceptTcpClient())
+                        using (NetworkStream stream = client.GetStream())
+                        {
+                            StreamReader reader = new StreamReader(stream);
+                            string request = reader.ReadLine();
+                            while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                            byte[] body = Encoding.UTF8.GetBytes(request.Contains("/backupplan/summary") ? "{\"stat\":\"ok\",\"total_count\":\"1\"}"
+                                : "{\"stat\":\"fail\",\"code\":\"311\",\"msg\":\"No such backup plan\"}");
+                            byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: application/json\r\nContent-Length: " + body.Length + "\r\n\r\n");
+                            stream.Write(head, 0, head.Length);
+                            stream.Write(body, 0, body.Length);
+                        }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+
+            // The service's address setting points at that server while the store is made.
+            string serverUrl = AutoShareSettingsManager.Instance.ServerUrl;
+            ConfigManager.Instance.SaveSettingStr(ConfigManager.ConfigFile.BackMeUpXML, "AutoShare", "ServerUrl", "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/api");
+            S3HttpFileStore store;
+            try
+            {
+                store = new S3HttpFileStore(NewName("plan"), Guid.NewGuid().ToString(), false, 1);
+            }
+            finally
+            {
+                ConfigManager.Instance.SaveSettingStr(ConfigManager.ConfigFile.BackMeUpXML, "AutoShare", "ServerUrl", serverUrl);
+            }
+            using (store)
+            {
+                string[] files = null;
+                Thread listing = new Thread(() => files = store.EnumAllFiles(string.Empty));
+                listing.Start();
+                try
+                {
+                    Assert.True(listing.Join(TimeSpan.FromSeconds(20)));
+                }
+                finally
+                {
+                    server.Stop();
+                    listing.Join();
+                }
+                Assert.Empty(files);
+            }
+        }
+
+        [Fact]
         public void OnlineStoreRefusesAFileOverTheQuota()
         {
             string source = MakeFile("big.bin", new byte[5000]);

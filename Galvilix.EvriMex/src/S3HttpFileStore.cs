@@ -1412,6 +1412,10 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
                         moreCount += Convert.ToInt32(serverResponse.GetFileCount());
                         startIdx = serverResponse.GetStartIndex();
                     }
+                    else if (!tryAgain)
+                    {
+                        break;
+                    }
                 }
 
                 DBG.INFO(String.Format("S3HttpFileStore::DoEnumAllFiles - Retrieved Files: {0} Total Files: {1}.", moreCount, totalCount));
@@ -1617,9 +1621,9 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
             {
                 EnsureConnected();
 
-                // add the store path to the file path
+                // the online store keeps a file under its client path
                 FileInstance fi = new FileInstance(filePath);
-                string storePath = ConvertClientPathToStorePath(fi);
+                string storePath = fi.Name;
 
                 returnValue = DoEnumInstances(storePath, HttpConnect.DEFAULT_RETRIES);
             }
@@ -1760,7 +1764,7 @@ public partial class S3HttpFileStore : IFileStore2, IDisposable
                 StoreFileInstance[] instances = EnumInstances(filePath);
                 if (instances.Length > minInstances)
                 {
-                    deletedInstance = instances[instances.Length - 1];
+                    deletedInstance = instances[0];
                     DeleteInstance(deletedInstance);
                 }
             }
