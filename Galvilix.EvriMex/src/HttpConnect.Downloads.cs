@@ -252,10 +252,12 @@ namespace Galvilix.EvriMex
                     Uri resourceString = new Uri(url + "?" + urlPrefix + "&oauth_signature=" + HttpUtility.UrlEncode(authorization) + extra);
                     fileData = mWebClient.OpenRead(resourceString);
 
-                    // The stream is closed after the Bitmap is built. GDI+ may require a Bitmap's
-                    // source stream to stay open for the Bitmap's lifetime.
-                    requestedFile = new System.Drawing.Bitmap(fileData);
+                    // GDI+ needs a Bitmap's source stream open for the Bitmap's lifetime, so the
+                    // Bitmap is built over an in-memory copy and only the download is closed.
+                    MemoryStream imageData = new MemoryStream();
+                    fileData.CopyTo(imageData);
                     fileData.Close();
+                    requestedFile = new System.Drawing.Bitmap(imageData);
                 }
             }
             catch (Exception e)
@@ -745,7 +747,7 @@ namespace Galvilix.EvriMex
         public string IsOnline()
         {
             // One request at a time on the shared WebClient: the engine and the monitor ask a plan's
-            // store at once, and a refused second request would move the poll to the fallback for good.
+            // store at once, and WebClient refuses a second request while one is running.
             lock (mWebClient)
             {
                 return DoIsOnline();
@@ -764,7 +766,7 @@ namespace Galvilix.EvriMex
 
             try
             {
-               if(!mServerStatusPollUrl.Contains("http://"))
+               if(!mServerStatusPollUrl.Contains("http://") && !mServerStatusPollUrl.Contains("https://"))
                { 
                    mServerStatusPollUrl = gartelixUrl; 
                }
@@ -784,10 +786,8 @@ namespace Galvilix.EvriMex
             {
                 try
                 {
-                    // The fallback also overwrites mServerStatusPollUrl, so every later call
-                    // starts from the fallback site.
-                    mServerStatusPollUrl = gartelixUrl;
-                    System.Uri serverStatus = new Uri(mServerStatusPollUrl);
+                    // mServerStatusPollUrl is kept, so the next call polls the status server again.
+                    System.Uri serverStatus = new Uri(gartelixUrl);
                     DBG.VERBOSE(string.Format("IsOnline - Base URI = {0}", serverStatus.OriginalString));
                     byte[] responseBytes = mWebClient.DownloadData(serverStatus);
                     responseString = Encoding.UTF8.GetString(responseBytes);
