@@ -577,8 +577,8 @@ namespace Galvilix.EvriMex.Utility
                     mConn = new HttpConnect();
                 }
 
-                // Generate request token from OAuth
-                if (String.IsNullOrEmpty(ConfigManager.Instance.AccessToken))
+                // Generate request token from OAuth, also when an access token is stored: the
+                // sign-in that follows replaces it
                 {
                     String requestToken = String.Empty;
                     String requestTokenSecret = String.Empty;
