@@ -1448,8 +1448,8 @@ namespace Galvilix.EvriMex
         }
 
         /// <summary>
-        /// Only the disposing path stops the poll timer and unsubscribes. The pause timer is not
-        /// disposed here, so a pending pause can still fire PauseUpdater.
+        /// Only the disposing path stops the poll and pause timers and unsubscribes, from the
+        /// remote events and from both queues.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -1464,8 +1464,24 @@ namespace Galvilix.EvriMex
                         mUpdateTimer.Dispose();
                         mUpdateTimer = null;
                     }
+                    if (mPauseTimer != null)
+                    {
+                        mPauseTimer.Dispose();
+                    }
 
                     RemoveDelegates();
+                    try
+                    {
+                        if (mRemoteMessageSinkController != null)
+                        {
+                            mRemoteMessageSinkController.GetOutputQueue().Notify -= new EventArrivedHandler(outputQueue_Notify);
+                            mRemoteMessageSinkController.GetErrorQueue().Notify -= new EventArrivedHandler(errorQueue_Notify);
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        DBG.VERBOSE("ProxyMessageSinkController::Dispose() - " + e.ToString());
+                    }
                 }
 
                 // Once this flag is set, the public accessors throw ObjectDisposedException and
