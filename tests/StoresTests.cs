@@ -321,6 +321,81 @@ namespace Gartelix.Tests
         }
 
         [Fact]
+        public void SignedInUserSignsInAgain()
+        {
+            // The fixture's sign-in left its access token stored.
+            OnlineUserRegistration registration = new OnlineUserRegistration();
+            OnlineUserRegistrationResponse response = registration.VerifyLogin(account.UserName, OnlineAccount.Password, 1);
+            Assert.Equal("0", response.ErrorCode);
+            Assert.Equal("0", registration.AuthorizeAccount(account.UserName, OnlineAccount.Password, response.RequestToken, response.RequestTokenSecret, 1).ErrorCode);
+        }
+
+        [Fact]
+        public void StatusPollAsksAnHttpsStatusServer()
+        {
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            ManualResetEvent asked = new ManualResetEvent(false);
+            new Thread(() =>
+            {
+                try
+                {
+                    server.AcceptTcpClient().Close();
+                    asked.Set();
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                using (HttpConnect conn = new HttpConnect("https://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/api"))
+                    conn.IsOnline();
+                Assert.True(asked.WaitOne(5000));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void StatusPollStaysOnItsServerAfterOneFailedPoll()
+        {
+            const string status = "{\"stat\":\"fail\",\"code\":\"503\",\"message\":\"Transfers are stopped\"}";
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    // The first poll gets no answer, the later ones the server's status.
+                    server.AcceptTcpClient().Close();
+                    while (true)
+                        using (TcpClient client = server.AcceptTcpClient())
+                        using (NetworkStream stream = client.GetStream())
+                        {
+                            StreamReader request = new StreamReader(stream);
+                            while (!string.IsNullOrEmpty(request.ReadLine())) { }
+                            byte[] reply = System.Text.Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + status.Length + "\r\n\r\n" + status);
+                            stream.Write(reply, 0, reply.Length);
+                        }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                using (HttpConnect conn = new HttpConnect("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/api"))
+                {
+                    conn.IsOnline();
+                    Assert.Equal(status, conn.IsOnline());
+                }
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
         public void WebDavShareStoreUploadsAndRestoresAPicture()
         {
             byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
