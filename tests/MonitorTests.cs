@@ -809,7 +809,9 @@ namespace Gartelix.Tests
                 shell.ShowBackupMonitor();
                 BackupDestinationActivityPanel row = (BackupDestinationActivityPanel)Assert.Single(Field<FlowLayoutPanel>(Open<GartelixMain>(), "mPlansPanel").Controls);
                 Assert.True(Pump(() => Field<Label>(row, "mFreeSpaceLabel").Text == "2 GB free", 30), Field<Label>(row, "mFreeSpaceLabel").Text);
-                Assert.Matches(@"^[1-9]\d* items? stored \(\d+(\.\d+)? (bytes|KB)\)$", Field<Label>(row, "mFilesBackedUpLabel").Text);
+                // The row asks the service again each tick; the size shows once the service reports the used space.
+                Assert.True(Pump(() => System.Text.RegularExpressions.Regex.IsMatch(Field<Label>(row, "mFilesBackedUpLabel").Text, @"^[1-9]\d* items? stored \(\d+(\.\d+)? (bytes|KB)\)$"), 30),
+                    Field<Label>(row, "mFilesBackedUpLabel").Text);
             }
             finally
             {
