@@ -214,28 +214,8 @@ namespace Gartelix.Tests
         public void OnlineStoreListingEndsWhenTheServerRefusesIt()
         {
             // A server that counts a file in the plan, then refuses to list the plan's files.
-            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-            server.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                        using (TcpClient client = server.AcceptTcpClient())
-                        using (NetworkStream stream = client.GetStream())
-                        {
-                            StreamReader reader = new StreamReader(stream);
-                            string request = reader.ReadLine();
-                            while (!string.IsNullOrEmpty(reader.ReadLine())) { }
-                            byte[] body = Encoding.UTF8.GetBytes(request.Contains("/backupplan/summary") ? "{\"stat\":\"ok\",\"total_count\":\"1\"}"
-                                : "{\"stat\":\"fail\",\"code\":\"311\",\"msg\":\"No such backup plan\"}");
-                            byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: application/json\r\nContent-Length: " + body.Length + "\r\n\r\n");
-                            stream.Write(head, 0, head.Length);
-                            stream.Write(body, 0, body.Length);
-                        }
-                }
-                catch (Exception) { }
-            }) { IsBackground = true }.Start();
+            TcpListener server = Serve(request => request.Contains("/backupplan/summary") ? "{\"stat\":\"ok\",\"total_count\":\"1\"}"
+                : "{\"stat\":\"fail\",\"code\":\"311\",\"msg\":\"No such backup plan\"}");
 
             // The service's address setting points at that server while the store is made.
             string serverUrl = AutoShareSettingsManager.Instance.ServerUrl;
@@ -361,26 +341,9 @@ namespace Gartelix.Tests
         public void StatusPollStaysOnItsServerAfterOneFailedPoll()
         {
             const string status = "{\"stat\":\"fail\",\"code\":\"503\",\"message\":\"Transfers are stopped\"}";
-            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-            server.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    // The first poll gets no answer, the later ones the server's status.
-                    server.AcceptTcpClient().Close();
-                    while (true)
-                        using (TcpClient client = server.AcceptTcpClient())
-                        using (NetworkStream stream = client.GetStream())
-                        {
-                            StreamReader request = new StreamReader(stream);
-                            while (!string.IsNullOrEmpty(request.ReadLine())) { }
-                            byte[] reply = System.Text.Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + status.Length + "\r\n\r\n" + status);
-                            stream.Write(reply, 0, reply.Length);
-                        }
-                }
-                catch (Exception) { }
-            }) { IsBackground = true }.Start();
+            // The first poll gets no answer, the later ones the server's status.
+            int polls = 0;
+            TcpListener server = Serve(request => polls++ == 0 ? null : status);
             try
             {
                 using (HttpConnect conn = new HttpConnect("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/api"))
@@ -489,6 +452,36 @@ namespace Gartelix.Tests
                 string mark = store.CreateRightSyncMarkFile("plan1", "1", "2", false);
                 Assert.Equal(mark, store.VerifyRightSyncMarkFile("plan1"));
             }
+        }
+
+        /// <summary>
+        /// A one-purpose JSON server on 127.0.0.1: answer gives the body for a request line, or null to close the
+        /// connection unanswered. The test stops it.
+        /// </summary>
+        static TcpListener Serve(Func<string, string> answer)
+        {
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (TcpClient client = server.AcceptTcpClient())
+                        using (NetworkStream stream = client.GetStream())
+                        {
+                            StreamReader reader = new StreamReader(stream);
+                            string body = answer(reader.ReadLine());
+                            if (body == null)
+                                continue;
+                            while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                            byte[] reply = Encoding.UTF8.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: application/json\r\nContent-Length: " + Encoding.UTF8.GetByteCount(body) + "\r\n\r\n" + body);
+                            stream.Write(reply, 0, reply.Length);
+                        }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            return server;
         }
 
         /// <summary>
