@@ -830,7 +830,8 @@ namespace Gartelix.Tests
                 Func<ImportEmailFromSCDlg> circles = Open<ImportEmailFromSCDlg>;
                 Script script = new Script()
                     .OnDialog<EditSharePlan>(dlg => Field<ComboBox>(dlg.GetInvitationList(), "mModEmailsComboBox").SelectedIndex = 3)
-                    .When(() => circles() != null && Field<ListView>(circles(), "lvPublishedPlans").Items.Count == 2,
+                    // The circles are ticked once they are all loaded (the loading pumps events after adding them).
+                    .When(() => circles() != null && Field<ListView>(circles(), "lvPublishedPlans").Items.Count == 2 && !Field<bool>(circles(), "mbLoadingCircles"),
                         () => Field<ListView>(circles(), "lvPublishedPlans").Items[0].Checked = true)
                     .When(() => circles() != null && Field<ListView>(circles(), "lvEmailList").CheckedItems.Count == 2,
                         () => Field<Button>(circles(), "mButton1").PerformClick())
